@@ -909,7 +909,7 @@ public class StyleSwapperAction : Action {
         }
 
         // Return finished after an extra time
-        return m_acccumTime >= waitTime && allObjectsExpanded ? ActionStatus.Completed : ActionStatus.Running;
+        return m_acccumTime >= waitTime && allObjectsExpanded ? ActionStatus.Stopped : ActionStatus.Started;
     }
 
     /// <summary>

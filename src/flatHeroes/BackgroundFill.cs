@@ -70,7 +70,7 @@ namespace flatHeroes
 			float width = 50f;
 			// Width falls back to 50 in menus, when fitting is off, or in the super-bomb logo
 			// mode.
-			if (mode == Mode.FitSceneario && Game.Get().GetState() != Game.State.InMenu && TestSettings.Get().logoMode != TestSettings.LogoMode.OnSuperBombExplodes)
+			if (mode == Mode.FitSceneario && Game.Get().GetState() != Game.State.Menu && TestSettings.Get().logoMode != TestSettings.LogoMode.OnSuperBombExplodes)
 				width = scenarioArea.GetWidth();
 
 			// Only calculate a new design of the background if something has changed

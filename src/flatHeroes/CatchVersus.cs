@@ -195,7 +195,7 @@ namespace flatHeroes
 
 		protected override void OnFinish ()
 		{
-			if(finishMode == FinishMode.GameFinish)
+			if(finishMode == FinishMode.Won)
 			{
 				ActionList a = new ActionList();
 				a.Add(new BlockActivePlayersAtackAction());

@@ -93,7 +93,7 @@ namespace flatHeroes
 			m_currentSurvivalPoints.val = Mathf.Max(0, Mathf.RoundToInt(SaveGameManager.Get().GetChallengeScore(m_survivalPointsString)));
 			// Test builds and test events start with a fixed large balance so every challenge can
 			// be bought.
-			if ((Publishing.Get().build == Publishing.Build.Test) || (Publishing.Get().content == Publishing.Content.TestEvent))
+			if ((Publishing.Get().build == Publishing.Build.Development) || (Publishing.Get().content == Publishing.Content.TestEvent))
 				m_currentSurvivalPoints.val = 100000;
 
 

@@ -455,7 +455,7 @@ namespace flatHeroes
             }
 
             // Any set finish mode, including Skiped, ends the action.
-            return m_finishMode != FinishMode.None ? ActionStatus.Stopped : ActionStatus.Running;
+            return m_finishMode != FinishMode.None ? ActionStatus.Stopped : ActionStatus.Started;
         }
 
         public virtual void UpdateSquareMark(PlayerStats killer)

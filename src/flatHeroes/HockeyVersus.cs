@@ -86,7 +86,7 @@ namespace flatHeroes
 		{
 			// Only a normal finish plays the slow-motion sequence and then the score screen; other
 			// finishes go straight to the base handler.
-			if(finishMode == FinishMode.Normal)
+			if(finishMode == FinishMode.Won)
 			{
 				ActionList actionList = new ActionList();
 				actionList.Add(new BlockActivePlayersAtackAction());

@@ -128,7 +128,7 @@ namespace flatHeroes
                 
                 // Non-production builds show a new-version message once the menu transition has
                 // finished.
-                if( Publishing.Get().build != Publishing.Build.Production ) {
+                if( Publishing.Get().build != Publishing.Build.Final ) {
                     Add( new PopUpMessageNewVersion.ShowUpdateMessage() );
                 }
 

@@ -246,7 +246,7 @@ namespace flatHeroes {
                                 icon.Show().Execute();
                                 new DelayedAction(icon.PressLeftButtonAction(), 0.6f).Execute();
                                 m_intputHintIcon = icon;
-                            } else if(controllerType == MenuInput.ControllerType.Joystick) {
+                            } else if(controllerType == MenuInput.ControllerType.GamePad) {
                                 lemon.flat.ButtonIcon icon = lemon.flat.ButtonIcon.Get(GamePad.XboxButton.X, "null");
                                 icon.mode = lemon.flat.ButtonIcon.Mode.Icon;
                                 icon.color = StyleManager.currentPalette.special;

@@ -684,7 +684,7 @@ namespace flatHeroes
             }
 
             // In Dev builds the M key toggles mute.
-            if(Publishing.Get().build == Publishing.Builds.Dev)
+            if(Publishing.Get().build == Publishing.Build.Development)
             {
 
             if(Input.GetKeyDown(KeyCode.M))

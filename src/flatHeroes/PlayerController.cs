@@ -196,7 +196,7 @@ namespace flatHeroes
                 }
                 
                 // If we are in debug mode, enable that.
-                if (Publishing.Get().build == Publishing.Build.Debug)
+                if (Publishing.Get().build == Publishing.Build.Development)
                 {
                     rewiredPlayer.controllers.maps.SetMapsEnabled(true, ControllerType.Joystick, "Default", "Debug");
                 }
@@ -227,7 +227,7 @@ namespace flatHeroes
                 }
                 
                 // If we are in debug mode, enable that.
-                if (Publishing.Get().build == Publishing.Build.Debug)
+                if (Publishing.Get().build == Publishing.Build.Development)
                 {
                     rewiredPlayer.controllers.maps.SetMapsEnabled(true, ControllerType.Joystick, "Default", "Debug");
                 }
@@ -257,7 +257,7 @@ namespace flatHeroes
                 }
                 
                 // If we are in debug mode, enable that.
-                if (Publishing.Get().build == Publishing.Build.Debug)
+                if (Publishing.Get().build == Publishing.Build.Development)
                 {
                     rewiredPlayer.controllers.maps.SetMapsEnabled(true, ControllerType.Joystick, "Default", "Debug");
                 }

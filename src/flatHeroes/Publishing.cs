@@ -20,6 +20,7 @@ namespace flatHeroes
         {
             Development,
             Final,
+            AddNoob,
         }
         
         public enum Content

@@ -121,7 +121,7 @@ namespace flatHeroes
 				m_target.m_scenarioOut.size = scenarioWidth + scenario.wallThickness;
 				m_target.m_scenarioToCircle.hasToUpdateVertices = true;
 
-				return scenario.IsExpanding() || isTheSameWidth? ActionStatus.Working : ActionStatus.Success;
+				return scenario.IsExpanding() || isTheSameWidth? ActionStatus.Started : ActionStatus.Stopped;
 			}
 
 			protected override void OnFinish ()

@@ -221,7 +221,7 @@ namespace flatHeroes
 				if (m_source == null)
 					m_source = soundEffectPlayer.PlaySound(effect, startTime, endTime, objectReference, positionEmitted);
 
-				return m_source.isPlaying ? ActionStatus.Working : ActionStatus.Success;
+				return m_source.isPlaying ? ActionStatus.Started : ActionStatus.Stopped;
 			}
 			
 			/// <summary>

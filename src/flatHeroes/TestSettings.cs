@@ -179,7 +179,7 @@ namespace flatHeroes
 			}
 
 			// Scenario size and screen text only apply to local builds.
-			if( Publishing.Get().build == Publishing.Build.Local)
+			if( Publishing.Get().build == Publishing.Build.Development)
 			{
 				if( levelIndex == -1)
 				{

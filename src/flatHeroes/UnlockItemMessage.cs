@@ -490,7 +490,7 @@ namespace flatHeroes
                 ActionStatus status = base.Step ();
                 if(status == ActionStatus.Stopped)
                 {
-                    return AddNext(false) ? ActionStatus.Continue : ActionStatus.Success;
+                    return AddNext(false) ? ActionStatus.Started : ActionStatus.Stopped;
                 }
                 return status;
             }

@@ -12,7 +12,7 @@ namespace flatHeroes
     {
         protected override ActionStatus Step()
         {
-            return PauseManager.Get().isPaused ? ActionStatus.Working : ActionStatus.Stopped;
+            return PauseManager.Get().isPaused ? ActionStatus.Started : ActionStatus.Stopped;
         }
     }
 }

@@ -200,7 +200,7 @@ namespace flatHeroes{
 		}
 
 		protected override void OnFinish(){
-			if(finishMode == FinishMode.Regular){
+			if(finishMode == FinishMode.Won){
 				ActionList list = new ActionList();
 				list.Add(new BlockActivePlayersAtackAction());
 				list.Add(new Game.SetStateAction(Game.State.Results));

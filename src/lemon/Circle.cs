@@ -688,7 +688,7 @@ namespace lemon
 
 				// The sign of the starting gap sets the direction. UpdateVertices treats a
 				// negative space by its magnitude and with a different start angle.
-				if (rotationDirection == RotationDirection.Clockwise)
+				if (rotationDirection == RotationDirection.ClockWise)
 					Set(time, 6.28318530718f, 0);
 				else
 					Set(time, -6.28318530718f, 0);

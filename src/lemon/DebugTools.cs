@@ -37,7 +37,7 @@ namespace lemon
 		public void Update()
 		{
 			// Hotkeys only work in a DEBUG build and when publishing settings exist.
-			if(Publishing.Get() != null && Publishing.Get().build == Publishing.Build.DEBUG){
+			if(Publishing.Get() != null && Publishing.Get().build == Publishing.Build.Development){
 
 				// Tab toggles slow motion; Shift+Tab toggles the artificial frame drops.
 				if(Input.GetKeyDown(KeyCode.Tab)){

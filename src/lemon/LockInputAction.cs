@@ -21,7 +21,7 @@ namespace lemon
 
 		protected override ActionStatus Step()
 		{
-			if(m_lockMode == LockMode.Lock)
+			if(m_lockMode == LockMode.LockScript)
 			{
 				m_input.LockInput(m_script);
 			}
