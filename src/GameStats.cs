@@ -131,7 +131,7 @@ public class GameStats
 	{
 		float totalTime = 0f;
 
-		for (int i = 0; i < (int)Game.Mode.Max; ++i) 
+		for (int i = 0; i < (int)Game.Mode.Count; ++i) 
 		{
 			if(i == (int)Game.Mode.Coop || i == (int)Game.Mode.TrialsSingle || i == (int)Game.Mode.Challenges)
 				continue;
@@ -782,7 +782,7 @@ public class GameStats
 
 		if(sendStats)
 		{
-			const int max = (int)Game.Mode.Max;
+			const int max = (int)Game.Mode.Count;
 			const int slots = 10;
 			Dictionary<string, object> infoDictionary = new Dictionary<string, object>(slots);
 			

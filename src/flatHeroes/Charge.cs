@@ -171,7 +171,7 @@ namespace flatHeroes {
 		void Update() {
 	        // Dead or out of play: cancel any survival phase with the evaporate effect and fade
 	        // the alpha out, skipping all charge input handling.
-	        if (m_owner.IsAlive() == false || m_owner.GetMode() != GameMode.eMode.INGAME)
+	        if (m_owner.IsAlive() == false || m_owner.GetMode() != PlayerStats.Mode.Player)
 	        {
 	            if (m_survivalTimer > 0)
 	            {

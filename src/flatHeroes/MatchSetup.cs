@@ -88,7 +88,7 @@ namespace flatHeroes
 			{
 			case Game.MetaMode.Party:
 			break;
-			case Game.MetaMode.Single:
+			case Game.MetaMode.Transparent:
 				Game.Get().SetMode(mode);
 				if(mode==Game.Mode.Count)
 				{
@@ -113,7 +113,7 @@ namespace flatHeroes
 				}
 				
 			break;
-			case Game.MetaMode.Story:
+			case Game.MetaMode.QuickMatch:
 			break;		
 			}
 			// Cleared only after a full apply, so a repeat call without changes does nothing.

@@ -48,8 +48,8 @@ namespace flatHeroes
 
 			m_finishActions = m_rotateActionExit;
 
-			modesAllowed[(int)Game.GameModeType.Classic] = true;
-			modesAllowed[(int)Game.GameModeType.OneVsAll] = true;
+			modesAllowed[(int)GameplayMode.EveryManForHimself] = true;
+			modesAllowed[(int)GameplayMode.Coop] = true;
         }
 
         public override void Trigger( PlayerStats player, bool pin ) {

@@ -68,8 +68,8 @@ namespace flatHeroes
 
 			m_finishActionsGood.SetAction( hide );
 
-			modesAllowed[(int)Game.GameModeType.Classic] = true;
-			modesAllowed[(int)Game.GameModeType.OneVsAll] = true;
+			modesAllowed[(int)GameplayMode.EveryManForHimself] = true;
+			modesAllowed[(int)GameplayMode.Coop] = true;
 
         }//Init
 

@@ -26,7 +26,7 @@ namespace flatHeroes
 		protected override bool ShouldBeActiveThisFrame()
 		{
 			// Wobble runs only for a living, unfrozen player in Normal mode.
-			return m_playerOwner.GetMode() == PlayerStats.Mode.Normal && m_playerOwner.IsAlive() && !m_playerOwner.IsFrozen();
+			return m_playerOwner.GetMode() == PlayerStats.Mode.Player && m_playerOwner.IsAlive() && !m_playerOwner.IsFrozen();
 		}
 
 		protected override Mesh GetMainMesh()

@@ -539,7 +539,7 @@ namespace flatHeroes
                     // and any other mode shows no text.
                     if(mode == GameHUD.Mode.Points)
                         m_scoreText[i].text = (GameMetaMode.current.GetInitialScore(team[0]) - GameMetaMode.current.GetTeamOfPlayerScore(team[0])).ToString("0");
-                    else if(mode == GameHUD.Mode.RemainingTime)
+                    else if(mode == GameHUD.Mode.Seconds)
                         m_scoreText[i].text = (GameMetaMode.current.GetInitialScore(team[0]) - GameMetaMode.current.GetTeamOfPlayerScore(team[0])).ToString("0.0");
                     else
                         m_scoreText[i].text = string.Empty;

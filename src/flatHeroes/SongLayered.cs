@@ -40,12 +40,12 @@ namespace flatHeroes
 		public SongLayered()
 		{
 			// create the layers.
-			layers = new SongLayer[ (int)SongLayer.Type.NUM];
+			layers = new SongLayer[ (int)SongLayer.Type.Count];
 			// Relies on NUM being the last enum value, so the first NUM names line up with the
 			// layer indices.
 			string[] 	enumNames = Enum.GetNames( typeof(SongLayer.Type) ) ;
 			
-			for(int i = 0; i < (int)SongLayer.Type.NUM; ++i )
+			for(int i = 0; i < (int)SongLayer.Type.Count; ++i )
 			{
 				layers[i] = new SongLayer();
 				layers[i].name = enumNames[i];
@@ -85,7 +85,7 @@ namespace flatHeroes
 		{
 			get 
 			{
-				return (int)SongLayer.Type.NUM;
+				return (int)SongLayer.Type.Count;
 			}
 		}
 		
@@ -202,7 +202,7 @@ namespace flatHeroes
 			
 			bool[] activeLayer = mng.GetActiveLayers();
 						
-			for(int i = 0; i < (int)SongLayer.Type.NUM; ++i )
+			for(int i = 0; i < (int)SongLayer.Type.Count; ++i )
 			{
 				AudioSource source = m_sources[i].source;
 				SongLayer 	layer  = layers[i];
@@ -236,7 +236,7 @@ namespace flatHeroes
 		public void CheckLayers()
 		{
 			int numActiveLayers = 0;
-			for(int i = 0; i < (int)SongLayer.Type.NUM; ++i )
+			for(int i = 0; i < (int)SongLayer.Type.Count; ++i )
 			{
 				if( layers[i].active )
 					numActiveLayers++;
@@ -245,7 +245,7 @@ namespace flatHeroes
 		
 		public override void Pause()
 		{
-			for(int i = 0; i < (int)SongLayer.Type.NUM; ++i )
+			for(int i = 0; i < (int)SongLayer.Type.Count; ++i )
 			{
 				m_sources[i].source.Pause();
 			}
@@ -253,7 +253,7 @@ namespace flatHeroes
 		
 		public override void Stop()
 		{
-			for(int i = 0; i < (int)SongLayer.Type.NUM; ++i )
+			for(int i = 0; i < (int)SongLayer.Type.Count; ++i )
 			{
 				m_sources[i].source.Stop();
 			}
@@ -270,7 +270,7 @@ namespace flatHeroes
 			float[][] sampleArray = new float[m_numActiveLayers][];
 			
 			int activeLayer = 0;
-			for(int i =  0; i < (int)SongLayer.Type.NUM; ++i )
+			for(int i =  0; i < (int)SongLayer.Type.Count; ++i )
 			{
 				if( layers[i].active )
 				{

@@ -5,6 +5,9 @@ namespace lemon
 {
     public class MathUtils
     {
+        public const float twoPIf = 2f * Mathf.PI;
+        public const float unitRadius = 0.5f;
+
         public static Vector3 Abs(Vector3 vector)
         {
             return new Vector3(Mathf.Abs(vector.x), Mathf.Abs(vector.y), Mathf.Abs(vector.z));
