@@ -17,7 +17,7 @@ namespace lemon {
 
         public bool randomSizes;
         
-        public ChunksExplodeOriginAction(MeshSplitter splitter, Vector3 origin, float power) {
+        public ChunksExplodeOriginAction(MeshSplitter splitter, Vector3 origin, float power = 0) {
             m_splitter = splitter;
             Set(origin, power);
         }

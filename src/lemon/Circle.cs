@@ -682,7 +682,7 @@ namespace lemon
 
 			private Action m_action;
 
-			public FillCircleAction(Circle circle, float time, RotationDirection rotationDirection)
+			public FillCircleAction(Circle circle, float time, RotationDirection rotationDirection = RotationDirection.ClockWise)
 			{
 				m_circle = circle;
 
