@@ -1,0 +1,59 @@
+// Stand-in for the Unity engine's scene management (UnityEngine.SceneManagement): Scene, LoadSceneMode and
+// SceneManager, whose loads run the scenes that the start registered with Engine.RegisterScene.
+using System;
+using System.Linq;
+
+namespace UnityEngine.SceneManagement
+{
+	public enum LoadSceneMode { Single = 0, Additive = 1 }
+
+	public struct Scene
+	{
+		internal string m_name;
+		internal int m_index;
+		public string name { get { return m_name; } }
+		public int buildIndex { get { return m_index; } }
+		public bool isLoaded { get { return m_name != null && m_name == Engine.ms_activeScene; } }
+		public bool IsValid() { return m_name != null; }
+		public string path { get { return "Assets/" + m_name + ".unity"; } }
+		public GameObject[] GetRootGameObjects() { return Engine.LiveObjects().Where(g => g.m_transform.m_parent == null).ToArray(); }
+	}
+
+	public static class SceneManager
+	{
+		public static event Action<Scene, LoadSceneMode> sceneLoaded;
+		public static event Action<Scene> sceneUnloaded;
+		public static event Action<Scene, Scene> activeSceneChanged;
+
+		public static int sceneCount { get { return 1; } }
+		public static int sceneCountInBuildSettings { get { return Engine.SceneNames().Count(); } }
+		public static Scene GetActiveScene() { return new Scene { m_name = Engine.ms_activeScene, m_index = Engine.ms_activeSceneIndex }; }
+
+		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
+		public static void LoadScene(string sceneName, LoadSceneMode mode)
+		{
+			if (Engine.ms_inStep) Engine.ms_queuedScene = sceneName; else Engine.LoadScene(sceneName);
+		}
+		public static void LoadScene(int sceneBuildIndex) { LoadScene(NameOf(sceneBuildIndex)); }
+		public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
+		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+		{
+			AsyncOperation op = new AsyncOperation();
+			op.m_sceneLoad = sceneName;
+			op.m_progress = 0.9f;
+			op.TryActivate();
+			return op;
+		}
+		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(NameOf(sceneBuildIndex)); }
+
+		static string NameOf(int index) { return Engine.SceneNames().ElementAtOrDefault(index) ?? index.ToString(); }
+
+		internal static void RaiseLoaded(string name)
+		{
+			Scene s = GetActiveScene();
+			activeSceneChanged?.Invoke(s, s);
+			sceneLoaded?.Invoke(s, LoadSceneMode.Single);
+		}
+		internal static void ResetEvents() { sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null; }
+	}
+}
