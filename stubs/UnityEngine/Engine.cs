@@ -143,6 +143,7 @@ namespace UnityEngine
 			quitRequested = false;
 			Time.ResetAll();
 			PlayerPrefs.ResetCache();
+			Resources.ResetAll();
 			Input.ResetAll();
 			SceneManagement.SceneManager.ResetEvents();
 		}
