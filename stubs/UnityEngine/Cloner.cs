@@ -92,10 +92,12 @@ namespace UnityEngine
 
 		static bool IsSerialized(FieldInfo f)
 		{
-			if (f.IsInitOnly || f.IsNotSerialized) return false;
+			if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0) return false;
 			if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) return false;
 			return SerializableType(f.FieldType);
 		}
+
+		static bool Serial(Type t) { return (t.Attributes & TypeAttributes.Serializable) != 0 || t.IsPrimitive || t.IsEnum || t == typeof(string); }
 
 		static bool SerializableType(Type t)
 		{
@@ -107,8 +109,8 @@ namespace UnityEngine
 		{
 			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
 			if (t.IsArray || t.IsGenericType || t.IsAbstract || t.IsInterface || typeof(Delegate).IsAssignableFrom(t)) return false;
-			if (t.Assembly == ms_engine) return t.IsValueType || t.IsSerializable;
-			return t.IsSerializable;
+			if (t.Assembly == ms_engine) return t.IsValueType || Serial(t);
+			return Serial(t);
 		}
 
 		static void CopyFields(Component src, Component dst, Dictionary<object, object> map)
@@ -136,7 +138,7 @@ namespace UnityEngine
 				foreach (object e in (IList)v) n.Add(CopyValue(e, all, map, depth + 1));
 				return n;
 			}
-			if (all || !t.IsSerializable) return v;
+			if (all || !Serial(t)) return v;
 			object copy = Activator.CreateInstance(t, true);
 			for (Type bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
 				foreach (FieldInfo f in bt.GetFields(kFlags))

@@ -43,7 +43,6 @@ namespace UnityEngine
 		internal static string ms_queuedScene;
 		internal static AsyncOperation ms_queuedOp;
 		internal static bool ms_inStep;
-		internal static Action<GameObject, PrimitiveType> OnPrimitiveCreated;
 
 		class Invocation { public MonoBehaviour target; public string method; public double time; public float repeat; }
 
@@ -70,6 +69,7 @@ namespace UnityEngine
 			if (!ms_scenes.TryGetValue(name, out Action build)) { Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings"); return; }
 			foreach (GameObject go in ms_objects.ToArray())
 				if (Object.Alive(go) && go.m_transform.m_parent == null && !go.m_asset && !go.m_dontDestroy) DestroyNow(go);
+			SceneManagement.SceneManager.RaiseUnloaded();
 			ms_activeScene = name;
 			ms_activeSceneIndex = ms_scenes.Keys.ToList().IndexOf(name);
 			Time.OnLevelLoad();

@@ -177,8 +177,6 @@ namespace UnityEngine
 				Type t = Engine.FindType(n);
 				if (t != null) go.AddComponent(t);
 			}
-			Component f = go.GetComponent("MeshFilter");
-			if (f != null) Engine.OnPrimitiveCreated?.Invoke(go, type);
 			return go;
 		}
 	}

@@ -21,7 +21,7 @@ namespace UnityEngine
 			for (Type b = t; b != null && b != typeof(object) && b != typeof(MonoBehaviour) && b != typeof(Behaviour) && b != typeof(Component) && b != typeof(Object); b = b.BaseType) chain.Insert(0, b);
 			foreach (Type b in chain)
 				foreach (FieldInfo f in b.GetFields(kFlags | BindingFlags.DeclaredOnly))
-					if (!f.IsLiteral && !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null) && !typeof(Delegate).IsAssignableFrom(f.FieldType))
+					if (!f.IsLiteral && !f.IsInitOnly && (f.Attributes & FieldAttributes.NotSerialized) == 0 && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null) && !typeof(Delegate).IsAssignableFrom(f.FieldType))
 						yield return f;
 		}
 
@@ -58,8 +58,8 @@ namespace UnityEngine
 			if (t == typeof(string)) { w.WriteStringValue((string)v ?? ""); return; }
 			if (t.IsEnum) { w.WriteNumberValue(Convert.ToInt64(v)); return; }
 			if (t == typeof(bool)) { w.WriteBooleanValue((bool)v); return; }
-			if (t == typeof(float)) { w.WriteRawValue(((float)v).ToString("R", CultureInfo.InvariantCulture).Replace("E", "e")); return; }
-			if (t == typeof(double)) { w.WriteRawValue(((double)v).ToString("R", CultureInfo.InvariantCulture).Replace("E", "e")); return; }
+			if (t == typeof(float)) { w.WriteRawValue(Num(((float)v).ToString("R", CultureInfo.InvariantCulture))); return; }
+			if (t == typeof(double)) { w.WriteRawValue(Num(((double)v).ToString("R", CultureInfo.InvariantCulture))); return; }
 			if (t == typeof(char)) { w.WriteNumberValue((char)v); return; }
 			if (t.IsPrimitive || t == typeof(decimal)) { w.WriteRawValue(Convert.ToString(v, CultureInfo.InvariantCulture)); return; }
 			if (IsList(t))
@@ -71,6 +71,13 @@ namespace UnityEngine
 			}
 			if (v == null) v = Activator.CreateInstance(t, true);
 			WriteObject(w, v, depth + 1);
+		}
+
+		static string Num(string s)
+		{
+			if (s == "NaN" || s.Contains("Infinity")) return "0.0";
+			s = s.Replace("E", "e");
+			return s.Contains('.') || s.Contains('e') ? s : s + ".0";
 		}
 
 		public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }

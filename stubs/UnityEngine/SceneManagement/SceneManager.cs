@@ -54,6 +54,7 @@ namespace UnityEngine.SceneManagement
 			activeSceneChanged?.Invoke(s, s);
 			sceneLoaded?.Invoke(s, LoadSceneMode.Single);
 		}
+		internal static void RaiseUnloaded() { if (Engine.ms_activeScene != "") sceneUnloaded?.Invoke(GetActiveScene()); }
 		internal static void ResetEvents() { sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null; }
 	}
 }
