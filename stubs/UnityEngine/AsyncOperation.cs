@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's AsyncOperation (UnityEngine): a scene load waits for allowSceneActivation and
-// is done at the end of the frame that loads the scene; a coroutine may yield it.
+// Stand-in for the Unity engine's AsyncOperation (UnityEngine): a scene load's progress climbs to 0.9 over 30 frames,
+// then waits for allowSceneActivation; the scene loads at the end of that frame and the operation is done.
 using System;
 
 namespace UnityEngine
@@ -15,13 +15,13 @@ namespace UnityEngine
 		public float progress { get { return m_done ? 1f : m_progress; } }
 		public int priority { get; set; }
 		public event Action<AsyncOperation> completed;
-		public bool allowSceneActivation { get { return m_allow; } set { m_allow = value; TryActivate(); } }
+		public bool allowSceneActivation { get { return m_allow; } set { m_allow = value; } }
 
-		internal void TryActivate()
+		// Called at the end of each frame while the load is pending; true when the scene should load now.
+		internal bool Advance()
 		{
-			if (m_sceneLoad == null || !m_allow || m_done) return;
-			Engine.ms_queuedScene = m_sceneLoad;
-			Engine.ms_queuedOp = this;
+			m_progress = System.Math.Min(0.9f, m_progress + 0.9f / 30f);
+			return m_allow && m_progress >= 0.9f;
 		}
 		internal void Finish()
 		{

@@ -27,9 +27,9 @@ namespace UnityEngine
 			if (frames != null && frames.Length > 0 && frames[0].GetMethod() != null)
 			{
 				var m = frames[0].GetMethod();
-				frame = "\n  at " + m.DeclaringType?.FullName + "." + m.Name + (frames[0].GetFileName() != null ? " (" + System.IO.Path.GetFileName(frames[0].GetFileName()) + ":" + frames[0].GetFileLineNumber() + ")" : "");
+				frame = " at " + m.DeclaringType?.FullName + "." + m.Name + (frames[0].GetFileName() != null ? " (" + System.IO.Path.GetFileName(frames[0].GetFileName()) + ":" + frames[0].GetFileLineNumber() + ")" : "");
 			}
-			Engine.Log("Exception: " + exception.GetType().FullName + ": " + exception.Message + frame);
+			Engine.Log(exception.GetType().Name + ": " + exception.Message + frame);
 		}
 		public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
 		public static void Assert(bool condition, object message) { if (!condition) LogError("Assertion failed: " + Str(message)); }

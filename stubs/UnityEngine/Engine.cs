@@ -41,7 +41,7 @@ namespace UnityEngine
 		internal static string ms_activeScene = "";
 		internal static int ms_activeSceneIndex;
 		internal static string ms_queuedScene;
-		internal static AsyncOperation ms_queuedOp;
+		internal static List<AsyncOperation> ms_asyncLoads = new List<AsyncOperation>();
 		internal static bool ms_inStep;
 
 		class Invocation { public MonoBehaviour target; public string method; public double time; public float repeat; }
@@ -115,12 +115,19 @@ namespace UnityEngine
 				foreach (MonoBehaviour mb in Running()) Messages.Call(mb, "LateUpdate", Messages.NoArgs);
 				RunCoroutines(Coroutine.Wake.EndOfFrame);
 				RunDestroys();
-				if (ms_queuedScene != null)
+				AsyncOperation op = null;
+				foreach (AsyncOperation o in ms_asyncLoads.ToArray()) if (o.Advance() && op == null) op = o;
+				if (op != null)
 				{
-					string s = ms_queuedScene; AsyncOperation op = ms_queuedOp;
-					ms_queuedScene = null; ms_queuedOp = null;
+					ms_asyncLoads.Remove(op);
+					LoadScene(op.m_sceneLoad);
+					op.Finish();
+				}
+				else if (ms_queuedScene != null)
+				{
+					string s = ms_queuedScene;
+					ms_queuedScene = null;
 					LoadScene(s);
-					op?.Finish();
 				}
 			}
 			finally { ms_inStep = false; }
@@ -139,7 +146,7 @@ namespace UnityEngine
 			ms_scenes.Clear();
 			ms_building = false;
 			ms_activeScene = "";
-			ms_queuedScene = null; ms_queuedOp = null;
+			ms_queuedScene = null; ms_asyncLoads.Clear();
 			quitRequested = false;
 			Time.ResetAll();
 			PlayerPrefs.ResetCache();

@@ -40,8 +40,7 @@ namespace UnityEngine.SceneManagement
 		{
 			AsyncOperation op = new AsyncOperation();
 			op.m_sceneLoad = sceneName;
-			op.m_progress = 0.9f;
-			op.TryActivate();
+			Engine.ms_asyncLoads.Add(op);
 			return op;
 		}
 		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(NameOf(sceneBuildIndex)); }
