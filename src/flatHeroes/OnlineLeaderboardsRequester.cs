@@ -10,13 +10,14 @@ namespace flatHeroes
 public class OnlineLeaderboardsRequester : MonoBehaviour
 {
 	//ADD YOUR CORRESPONDING URLs HERE
+	private static string ms_serverUrl { get { return Environment.GetEnvironmentVariable("LEADERBOARDS_URL") ?? "http://127.0.0.1:8086"; } }
 	private string m_latestRequestedDate = null;
-	private string m_addScoreUrl = "http://leaderboards.example/FHleaderboards/addScore.php";
-	private string m_getPlayerScoreUrl = "http://leaderboards.example/FHleaderboards/getPlayerScore.php";
-	private string m_highscoresUrl = "http://leaderboards.example/FHleaderboards/getTopScores.php";
-	private string m_localScoresUrl = "http://leaderboards.example/FHleaderboards/getScoresAround.php";
+	private string m_addScoreUrl = ms_serverUrl + "/FHleaderboards/addScore.php";
+	private string m_getPlayerScoreUrl = ms_serverUrl + "/FHleaderboards/getPlayerScore.php";
+	private string m_highscoresUrl = ms_serverUrl + "/FHleaderboards/getTopScores.php";
+	private string m_localScoresUrl = ms_serverUrl + "/FHleaderboards/getScoresAround.php";
 	private string m_secretKey = "YOUR_SECRET_KEY"; // Edit this key and make sure it's the same as on your server
-	private string m_demoUrl = "http://leaderboards.example/FHleaderboards/getDemoURL.php";
+	private string m_demoUrl = ms_serverUrl + "/FHleaderboards/getDemoURL.php";
 	private string m_secretKeyDemo = "YOUR_DEMO_SECRET_KEY"; // Edit this key and make sure it's the same as on your server
 	private float m_latestRequestedDateTime = -1;
 
