@@ -682,13 +682,13 @@ namespace lemon
 
 			private Action m_action;
 
-			public FillCircleAction(Circle circle, float time, RotationDirection rotationDirection)
+			public FillCircleAction(Circle circle, float time, RotationDirection rotationDirection = RotationDirection.ClockWise)
 			{
 				m_circle = circle;
 
 				// The sign of the starting gap sets the direction. UpdateVertices treats a
 				// negative space by its magnitude and with a different start angle.
-				if (rotationDirection == RotationDirection.Clockwise)
+				if (rotationDirection == RotationDirection.ClockWise)
 					Set(time, 6.28318530718f, 0);
 				else
 					Set(time, -6.28318530718f, 0);
