@@ -345,7 +345,7 @@ namespace lemon
 			return new ReconstructInterpolation(this, minDelay, maxDelay, time, ease);
 		}
 
-		public ReconstructByAttraction GenerateReconstructByAttraction(float strenght, float minDelay, float maxDelay)
+		public ReconstructByAttraction GenerateReconstructByAttraction(float strenght, float minDelay = 0, float maxDelay = 0)
 		{
 			return new ReconstructByAttraction(this, minDelay, maxDelay, strenght, Ease.Explosion);
 		}

@@ -125,7 +125,7 @@ namespace lemon
 			return m_reconstruct;
 		}
 
-		public ReconstructInterpolation GenerateReconstructInterpolation(float time, float minDelay, float maxDelay, Ease ease)
+		public ReconstructInterpolation GenerateReconstructInterpolation(float time, float minDelay = 0, float maxDelay = 0, Ease ease = Ease.InBackLight)
 		{
 			return new ReconstructInterpolation(this, minDelay, maxDelay, time, ease);
 		}
@@ -137,7 +137,7 @@ namespace lemon
 			GetComponent<Renderer>().enabled = active;
 		}
 
-		public ActionParallelList GenerateScaleInterpolation(Vector3 end, float minDelay, float maxDelay, float minTime, float maxTime, Ease ease)
+		public ActionParallelList GenerateScaleInterpolation(Vector3 end, float minDelay, float maxDelay, float minTime, float maxTime, Ease ease = Ease.InCubic)
 		{
 			return new ChunksScaleInterpolation(this, end, minDelay, maxDelay, minTime, maxTime, ease);
 		}

@@ -466,7 +466,7 @@ namespace lemon
             return m_reconstruct;
         }
 
-        public ReconstructInterpolation GenerateReconstructInterpolation(float time, float minDelay, float maxDelay, Easings.Ease ease)
+        public ReconstructInterpolation GenerateReconstructInterpolation(float time, float minDelay, float maxDelay, Ease ease)
         {
             return new ReconstructInterpolation(this, minDelay, maxDelay, time, ease);
         }
@@ -542,7 +542,7 @@ namespace lemon
                     var explosion = new ChunksExplodeOriginAction(spliter, Vector3.zero, 10);
                     ActionParallelList par = new ActionParallelList();
                     par.Add(new ActivateGameObject(spliter.parent, true));
-                    par.Add(spliter.GenerateScaleInterpolation(new Vector3(0.1f, 0.1f, 1), 0, 0, 0.5f, 0.6f, Easings.Ease.InCubic));
+                    par.Add(spliter.GenerateScaleInterpolation(new Vector3(0.1f, 0.1f, 1), 0, 0, 0.5f, 0.6f, Ease.InCubic));
                     par.Add(explosion);
                     ActionList act = new ActionList();
                     act.Add(par);
@@ -610,7 +610,7 @@ namespace lemon
                         GameObject original = m_pieces[r][k].pieceObject.gameObject;
                         float delay = UnityEngine.Random.Range(start, end);
                         ActionParallelList par = new ActionParallelList();
-                        par.Add(new ScaleInterpolation(original.transform, Vector3.one * 0.001f, 1.2f, Easings.Ease.InCubic));
+                        par.Add(new ScaleInterpolation(original.transform, Vector3.one * 0.001f, 1.2f, Ease.InCubic));
                         if(explodeAddAction != null)
                         {
                             par.Add(explodeAddAction.Clone());
@@ -667,7 +667,7 @@ namespace lemon
                     var explosion = new ChunksExplodeFromReferenceAction(spliter, m_pieces[0][0].pieceObject.transform, delayLength, 3);
                     ActionParallelList par = new ActionParallelList();
                     par.Add(new ActivateGameObject(spliter.parent, true));
-                    par.Add(spliter.GenerateScaleInterpolation(new Vector3(0.1f, 0.1f, 1), 0, 0, 1.2f, 1.2f, Easings.Ease.InCubic));
+                    par.Add(spliter.GenerateScaleInterpolation(new Vector3(0.1f, 0.1f, 1), 0, 0, 1.2f, 1.2f, Ease.InCubic));
                     par.Add(explosion);
                     ActionList act = new ActionList();
                     act.Add(par);
