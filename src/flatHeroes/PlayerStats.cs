@@ -146,7 +146,7 @@ namespace flatHeroes {
 			// Mesh
 			c_twoSidedMeshControl = lemon.flat.TwoSidedRoundedQuadrillateral.GenerateGameObject(StyleManager.Get().playerRoundness, 4, false);
 			c_twoSidedMeshControl.transform.parent = transform;
-			c_twoSidedMeshControl.transform.ResetLocal();
+			lemon.TransformExtensionMethods.ResetLocal(c_twoSidedMeshControl.transform);
 			c_twoSidedMeshControl.SetFrontColor(StyleManager.Get().GetPlayerColour(index));
 			m_colorChangeShape = c_twoSidedMeshControl.GetRearShape();
 			m_colorChangeShape.transform.rotation = Quaternion.identity;
