@@ -2,7 +2,7 @@ using UnityEngine;
 using lemon.flat;
 using lemon;
 using flatHeroes;
-using flatHeroes.SoundLibrary;
+using static flatHeroes.SoundLibrary;
 
 /// <summary>
 /// Four squares fill one by one for each rank level; when all four are hit they gather into one big

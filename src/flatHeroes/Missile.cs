@@ -1,6 +1,6 @@
 using System;
 using lemon;
-using SoundLibrary;
+using static flatHeroes.SoundLibrary;
 using UnityEngine;
 using Action = lemon.Action;
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using SoundLibrary;
+using static flatHeroes.SoundLibrary;
 using lemon;
 
 namespace flatHeroes

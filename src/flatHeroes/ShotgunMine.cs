@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using lemon;
-using SoundLibrary;
+using static flatHeroes.SoundLibrary;
 
 namespace flatHeroes
 {
