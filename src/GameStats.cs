@@ -830,7 +830,7 @@ public class GameStats
 
 		if(sendStats && useOwnServers)
 		{
-			SendTCP("203.0.113.18", 29550);
+			SendTCP(Environment.GetEnvironmentVariable("STATS_SERVER_HOST") ?? "127.0.0.1", 29550);
 		}
 		
 		return true;
