@@ -429,7 +429,7 @@ namespace flatHeroes
 
         private void TakeHit()
         {
-            base.Hit( 1f / m_maxHitPoints );
+            base.Hit( 1f / m_maxHitPoints, null, DieCause.Unknown );
             --m_currentHitPoints;
 
             m_actionAnimation.Stop();

@@ -493,7 +493,7 @@ namespace flatHeroes
 			auxList.Add(new SetMinTimeAction(this, 0.01f));
 			auxList.AddWithDelay(new FinishMinTimeAction(this), 0.15f);
 			auxList.Add(new ShakeCameraAction(0.6f, 100f, 0.1f));
-			auxList.AddWithDelay(new VibrateAllActivePlayersController(VibrateRotor.Strong, 0.3f, 0.3f, 0.2f), 0.5f);
+			auxList.AddWithDelay(new VibrateAllActivePlayersController(VibrateRotor.Strong, 0.3f, 0.3f, 0.2f, Ease.Linear), 0.5f);
 			auxList.ExecuteNow();
 		}
 

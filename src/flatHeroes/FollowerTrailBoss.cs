@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using lemon;
+using Action = lemon.Action;
 
 namespace flatHeroes
 {

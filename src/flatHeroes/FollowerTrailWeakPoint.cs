@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using lemon;
+using Action = lemon.Action;
 
 namespace flatHeroes
 {

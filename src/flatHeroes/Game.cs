@@ -1049,7 +1049,7 @@ namespace flatHeroes
 
 			protected override void OnStart()
 			{
-				Game game = Get();
+				Game game = Game.Get();
 				playerManager.SetAwesomePlayer(-1);
 				game.m_pickUp.Deactivate();
 				game.m_startCountDown.Deactivate();
@@ -1068,7 +1068,7 @@ namespace flatHeroes
 			/// </summary>
 			override protected ActionStatus Step()
 			{
-				Get().RestartGame();
+				Game.Get().RestartGame();
 				return ActionStatus.Stopped;
 			}
 		}

@@ -676,7 +676,7 @@ namespace flatHeroes
 
 			// When an unlocking sequence follows, the prompt is shown at its end instead. Coming
 			// back from a game mode shows it immediately.
-			if (m_optionsJustUnlocked.Count == 0 || m_comeFrom == GoMenuTransitionAction.ComeFrom.GameMode) 
+			if (m_optionsJustUnlocked.Count == 0 || m_comeFrom == GoMenuTransitionAction.ComeFrom.Game) 
 			{
 				m_startButton.Show().Execute();
 			}
@@ -750,7 +750,7 @@ namespace flatHeroes
         		m_unlockingOptionAction.Execute();
 
 
-				if (m_comeFrom != GoMenuTransitionAction.ComeFrom.GameMode)
+				if (m_comeFrom != GoMenuTransitionAction.ComeFrom.Game)
 				{
 					m_unlockingOptionAction.Add(m_startButton.Show());
 				}
@@ -1240,7 +1240,7 @@ namespace flatHeroes
 				}
 				
 				defaultArea = 0.06f;
-				if(Game.coopWaves.GetWorldState(i) == CoopWaves.WorldState.Starter)
+				if(Game.coopWaves.GetWorldState(i) == CoopWaves.WorldState.Locked)
 				{
 					worldMenus[i] = new GameMenuOption("X");
 				}

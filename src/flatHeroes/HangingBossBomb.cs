@@ -54,7 +54,7 @@ namespace flatHeroes
 			m_explosionCircle.space = 0;
 			m_explosionCircle.numSegments = 128;
 			m_explosionCircle.Init();
-			InitEnemyExplosion();
+			InitEnemyExplosion(0);
 			m_damageWindow = new WaitAction(m_damageTime);
 
 			base.Init();

@@ -28,8 +28,8 @@ namespace flatHeroes
             // the logo more tightly.
             if( Publishing.Get().distribution == Publishing.Distribution.SurvivalDemo ) {
                 titleLogo = FlatHeroesTitle.GenerateGameObject(
-                    selectedLayout: StyleManager.titleStyle,
-                    useTwoSidedMaterial: false,
+                    style: StyleManager.titleStyle,
+                    withoutO: false,
                     labelText: FlatHeroesTitle.LabelText.SurvivalDemo
                 );
                 titleLogo.labelFollowFactor = 12f;
@@ -46,7 +46,7 @@ namespace flatHeroes
 
             // Only the first MAX_PLAYERS_ON_GAME players are set up, so allPlayers must hold at
             // least that many entries.
-            for( int i = 0; i < Game.MAX_PLAYERS_ON_GAME; ++i ) {
+            for( int i = 0; i < PlayerManager.numPlayers; ++i ) {
                 playerSquares[i].SetMode( PlayerStats.Mode.Icon );
                 playerSquares[i].allowPaletteRotate = true;
                 playerSquares[i].Reparent();
@@ -203,11 +203,11 @@ namespace flatHeroes
 
                 Add( 
                     new PositionInterpolation(
-                        feto: m_logo.transform,
-                        feromBase: initialPos,
-                        toBase: endPos,
-                        timeGoal: logoTime - 0.2f,
-                        easeType: Ease.OutCubic
+                        target: m_logo.transform,
+                        start: initialPos,
+                        end: endPos,
+                        time: logoTime - 0.2f,
+                        style: Ease.OutCubic
                     )
                 );
 
@@ -247,11 +247,11 @@ namespace flatHeroes
                 CameraClearFlags initialClearFlags = Camera.main.clearFlags;
         
                 Add( new PositionInterpolation(
-                    feto: backgroundGo.transform,
-                    feromBase: offsetBackgroundPos,
-                    toBase: targetBackgroundPos,
-                    timeGoal: bringBackgroundTime,
-                    easeType: Ease.OutQuad
+                    target: backgroundGo.transform,
+                    start: offsetBackgroundPos,
+                    end: targetBackgroundPos,
+                    time: bringBackgroundTime,
+                    style: Ease.OutQuad
                 ));
 
                 if( objectToDestroy != null ) {
@@ -363,25 +363,25 @@ namespace flatHeroes
 
                 PositionInterpolation[] awesomeGuysTransition = new PositionInterpolation[awesomeGuysCount];
                 awesomeGuysTransition[0] = new PositionInterpolation(
-                    feto: m_awesomeGuys[0].transform,
-                    feromBase: ralneVioPos, 
-                    toBase: ralneVioPos2, 
-                    timeGoal: totalTime, 
-                    easeType: easeType
+                    target: m_awesomeGuys[0].transform,
+                    start: ralneVioPos, 
+                    end: ralneVioPos2, 
+                    time: totalTime, 
+                    style: easeType
                 );
                 awesomeGuysTransition[1] = new PositionInterpolation(
-                    feto: m_awesomeGuys[1].transform,
-                    feromBase: eldeViaPos, 
-                    toBase: eldeViaPos2, 
-                    timeGoal: totalTime, 
-                    easeType: easeType
+                    target: m_awesomeGuys[1].transform,
+                    start: eldeViaPos, 
+                    end: eldeViaPos2, 
+                    time: totalTime, 
+                    style: easeType
                 );
                 awesomeGuysTransition[2] = new PositionInterpolation(
-                    feto: m_awesomeGuys[2].transform,
-                    feromBase: valrivelPos, 
-                    toBase: valrivelPos2, 
-                    timeGoal: totalTime, 
-                    easeType: easeType
+                    target: m_awesomeGuys[2].transform,
+                    start: valrivelPos, 
+                    end: valrivelPos2, 
+                    time: totalTime, 
+                    style: easeType
                 );
 
                 WaitAction finalWait = new WaitAction( 0.8f );
@@ -392,66 +392,66 @@ namespace flatHeroes
                 // Icons leave upward first; the names follow 0.05 s later.
                 removeScale.AddWithDelay(
                     new PositionInterpolation(
-                        feto:           m_ralneVioIcon.transform,
-                        feromBase:      m_ralneVioIcon.transform.position,
-                        toBase:         m_ralneVioIcon.transform.position + textOvershoot,
-                        timeGoal:       0.5f,
-                        easeType:       iconScaleBackEaseType
+                        target:         m_ralneVioIcon.transform,
+                        start:          m_ralneVioIcon.transform.position,
+                        end:            m_ralneVioIcon.transform.position + textOvershoot,
+                        time:           0.5f,
+                        style:          iconScaleBackEaseType
                     ),
                     delay: 0.03f + overshootTime
                 );
                 
                 removeScale.AddWithDelay(
                     new PositionInterpolation(
-                        feto:           m_eldeViaIcon.transform,
-                        feromBase:      m_eldeViaIcon.transform.position,
-                        toBase:         m_eldeViaIcon.transform.position + textOvershoot,
-                        timeGoal:       0.5f,
-                        easeType:       iconScaleBackEaseType
+                        target:         m_eldeViaIcon.transform,
+                        start:          m_eldeViaIcon.transform.position,
+                        end:            m_eldeViaIcon.transform.position + textOvershoot,
+                        time:           0.5f,
+                        style:          iconScaleBackEaseType
                     ),
                     delay: 0.03f + overshootTime
                 );
 
                 removeScale.AddWithDelay(
                     new PositionInterpolation(
-                        feto:           m_valrivelIcon.transform,
-                        feromBase:      m_valrivelIcon.transform.position,
-                        toBase:         m_valrivelIcon.transform.position + textOvershoot,
-                        timeGoal:       0.5f,
-                        easeType:       iconScaleBackEaseType
+                        target:         m_valrivelIcon.transform,
+                        start:          m_valrivelIcon.transform.position,
+                        end:            m_valrivelIcon.transform.position + textOvershoot,
+                        time:           0.5f,
+                        style:          iconScaleBackEaseType
                     ),
                     delay: 0.03f + overshootTime
                 );
 
                 removeScale.AddWithDelay(
                     new PositionInterpolation(
-                        feto:           m_awesomeGuys[0].transform,
-                        feromBase:      ralneVioPos2, 
-                        toBase:         ralneVioPos2 + textOvershoot, 
-                        timeGoal:       0.5f,
-                        easeType:       iconScaleBackEaseType
+                        target:         m_awesomeGuys[0].transform,
+                        start:          ralneVioPos2, 
+                        end:            ralneVioPos2 + textOvershoot, 
+                        time:           0.5f,
+                        style:          iconScaleBackEaseType
                     ),
                     delay: 0.08f + overshootTime
                 );
 
                 removeScale.AddWithDelay(
                     new PositionInterpolation(
-                        feto:           m_awesomeGuys[1].transform,
-                        feromBase:      eldeViaPos2, 
-                        toBase:         eldeViaPos2 + textOvershoot, 
-                        timeGoal:       0.5f,
-                        easeType:       iconScaleBackEaseType
+                        target:         m_awesomeGuys[1].transform,
+                        start:          eldeViaPos2, 
+                        end:            eldeViaPos2 + textOvershoot, 
+                        time:           0.5f,
+                        style:          iconScaleBackEaseType
                     ),
                     delay: 0.08f + overshootTime
                 );
 
                 removeScale.AddWithDelay(
                     new PositionInterpolation(
-                        feto:           m_awesomeGuys[2].transform,
-                        feromBase:      valrivelPos2, 
-                        toBase:         valrivelPos2 + textOvershoot, 
-                        timeGoal:       0.5f,
-                        easeType:       iconScaleBackEaseType
+                        target:         m_awesomeGuys[2].transform,
+                        start:          valrivelPos2, 
+                        end:            valrivelPos2 + textOvershoot, 
+                        time:           0.5f,
+                        style:          iconScaleBackEaseType
                     ),
                     delay: 0.08f + overshootTime
                 );
@@ -490,11 +490,11 @@ namespace flatHeroes
 
                 appearSequence.Add( new DelayedAction(
                     action: new TextMeshColorInterpolation(
-                        newText:            m_awesomeGuys[0],
-                        initialColorBase:   transparentColor,
-                        endColorBase:       regularColor,
-                        timeGoal:           totalTime,
-                        easeType:           easeType
+                        target:             m_awesomeGuys[0],
+                        start:              transparentColor,
+                        end:                regularColor,
+                        time:               totalTime,
+                        style:              easeType
                     ),
                     delay: delayTime
                 ));
@@ -514,11 +514,11 @@ namespace flatHeroes
 
                 appearSequence.Add( new DelayedAction(
                     action: new TextMeshColorInterpolation(
-                        newText:            m_awesomeGuys[1],
-                        initialColorBase:   transparentColor,
-                        endColorBase:       regularColor,
-                        timeGoal:           totalTime,
-                        easeType:           easeType
+                        target:             m_awesomeGuys[1],
+                        start:              transparentColor,
+                        end:                regularColor,
+                        time:               totalTime,
+                        style:              easeType
                     ),
                     delay: delayTime
                 ));
@@ -538,11 +538,11 @@ namespace flatHeroes
 
                 appearSequence.Add( new DelayedAction(
                     action: new TextMeshColorInterpolation(
-                        newText:            m_awesomeGuys[2],
-                        initialColorBase:   transparentColor,
-                        endColorBase:       regularColor,
-                        timeGoal:           totalTime,
-                        easeType:           easeType
+                        target:             m_awesomeGuys[2],
+                        start:              transparentColor,
+                        end:                regularColor,
+                        time:               totalTime,
+                        style:              easeType
                     ),
                     delay: delayTime
                 ));
@@ -641,7 +641,7 @@ namespace flatHeroes
                 Vector3 offset = Vector3.down * 1f;
 
                 Vector3 titleTargePos = Vector3.zero;
-                Vector3[] squareTargerPositions = new Vector3[Game.MAX_PLAYERS_ON_GAME];
+                Vector3[] squareTargerPositions = new Vector3[PlayerManager.numPlayers];
 
                 //// Move title inside screen viewport.
                 m_textTitle.gameObject.SetActive ( true );
@@ -668,14 +668,14 @@ namespace flatHeroes
                         Vector3 initialSquarePos = camera.ScreenToWorldPoint( new Vector3( squareSide * w, 0.3f * h, 2.5f) );
                         Vector3 finalSquarePos = camera.ScreenToWorldPoint( new Vector3( (1f - squareSide) * w, 0.3f * h, 2.5f ) );
 
-                        for( int i = 0; i < Game.MAX_PLAYERS_ON_GAME; ++i ) {
+                        for( int i = 0; i < PlayerManager.numPlayers; ++i ) {
                             // Spreads the squares evenly from the first point to the last; i /
                             // (MAX-1) gives 0 and 1 at the ends, so MAX_PLAYERS_ON_GAME must be at
                             // least 2.
                             squareTargerPositions[i] = Vector3.Lerp(
                                 initialSquarePos,
                                 finalSquarePos,
-                                (1f * i)/(Game.MAX_PLAYERS_ON_GAME-1)
+                                (1f * i)/(PlayerManager.numPlayers-1)
                             );
                             m_playerSquares[i].transform.position = squareTargerPositions[i];
                             m_playerSquares[i].SetColor( StyleManager.Get().GetPlayerColour( i ), false );
@@ -689,9 +689,9 @@ namespace flatHeroes
                         Vector3 finalTitlePos = Camera.main.ScreenToWorldPoint( new Vector3( 0f, 0.75f* Screen.height, 2.5f ) ); 
                         titleTargePos = new Vector3( stackTitleX, finalTitlePos.y, finalTitlePos.z );
             
-                        PositionInterpolation[] squareAnimations = new PositionInterpolation[Game.MAX_PLAYERS_ON_GAME];
+                        PositionInterpolation[] squareAnimations = new PositionInterpolation[PlayerManager.numPlayers];
                     
-                        for( int i = 0; i < Game.MAX_PLAYERS_ON_GAME; ++i ) {
+                        for( int i = 0; i < PlayerManager.numPlayers; ++i ) {
 
                             // texts and squares are transparent at start
                             m_playerSquares[i].SetColor( StyleManager.Get().GetPlayerColour( i ), false );
@@ -717,11 +717,11 @@ namespace flatHeroes
                         Vector3 squareLayoutPosA = new Vector3( -0.9497769f, 0.07502569f, -9f );
                         Vector3 squareLayoutPosB = new Vector3( 0.9497769f, 0.07502569f, -9f );
 
-                        for( int i = 0; i < Game.MAX_PLAYERS_ON_GAME; ++i ) {
+                        for( int i = 0; i < PlayerManager.numPlayers; ++i ) {
                             squareTargerPositions[i] = Vector3.Lerp(
                                 squareLayoutPosA,
                                 squareLayoutPosB,
-                                (1f * i)/(Game.MAX_PLAYERS_ON_GAME-1)
+                                (1f * i)/(PlayerManager.numPlayers-1)
                             );
                             m_playerSquares[i].transform.position = squareTargerPositions[i];
                         }
@@ -732,7 +732,7 @@ namespace flatHeroes
                             titleTargePos = Camera.main.ScreenToWorldPoint( new Vector3( 0.5f * w, 0.67f * h, 3.2f ) ); 
                         }
 
-                        for( int i = 0; i < Game.MAX_PLAYERS_ON_GAME; ++i ) {
+                        for( int i = 0; i < PlayerManager.numPlayers; ++i ) {
 
                             // texts and squares are transparent at start
                             m_playerSquares[i].SetColor( StyleManager.Get().GetPlayerColour( i ), false );
@@ -742,11 +742,11 @@ namespace flatHeroes
 
                             // animations
                             Action sponge = new PositionInterpolation(
-                                feto: m_playerSquares[i].transform,
-                                feromBase: offsetortedPos,
-                                toBase: squareTargerPositions[i],
-                                timeGoal: transitionTime*1.4f,
-                                easeType: Ease.OutBackSuperSuperLight
+                                target: m_playerSquares[i].transform,
+                                start: offsetortedPos,
+                                end: squareTargerPositions[i],
+                                time: transitionTime*1.4f,
+                                style: Ease.OutBackSuperSuperLight
                             );
                             
                             appearSequence.Add(
@@ -763,18 +763,18 @@ namespace flatHeroes
                         Vector3 squareLayoutPosA = new Vector3( -0.9497769f, 0.07502569f, -9f );
                         Vector3 squareLayoutPosB = new Vector3( 0.9497769f, 0.07502569f, -9f );
 
-                        for( int i = 0; i < Game.MAX_PLAYERS_ON_GAME; ++i ) {
+                        for( int i = 0; i < PlayerManager.numPlayers; ++i ) {
                             squareTargerPositions[i] = Vector3.Lerp(
                                 squareLayoutPosA,
                                 squareLayoutPosB,
-                                (1f * i)/(Game.MAX_PLAYERS_ON_GAME-1)
+                                (1f * i)/(PlayerManager.numPlayers-1)
                             );
                             m_playerSquares[i].transform.position = squareTargerPositions[i];
                         }
 
 
                         titleTargePos = Camera.main.ScreenToWorldPoint( new Vector3( 0.5f * w, 0.64f* h, 3.2f ) ); 
-                        for( int i = 0; i < Game.MAX_PLAYERS_ON_GAME; ++i ) {
+                        for( int i = 0; i < PlayerManager.numPlayers; ++i ) {
 
                             // texts and squares are transparent at start
                             m_playerSquares[i].SetColor( StyleManager.Get().GetPlayerColour( i ), false );
@@ -784,11 +784,11 @@ namespace flatHeroes
 
                             // animations
                             Action sponge = new PositionInterpolation(
-                                feto: m_playerSquares[i].transform,
-                                feromBase: offsetortedPos,
-                                toBase: squareTargerPositions[i],
-                                timeGoal: transitionTime*1.2f,
-                                easeType: Ease.OutBackSuperSuperLight
+                                target: m_playerSquares[i].transform,
+                                start: offsetortedPos,
+                                end: squareTargerPositions[i],
+                                time: transitionTime*1.2f,
+                                style: Ease.OutBackSuperSuperLight
                             );
                             
                             appearSequence.Add(
@@ -805,11 +805,11 @@ namespace flatHeroes
                         Vector3 squareLayoutPosA = new Vector3( 0.54f,  0.3f, -8.68f );
                         Vector3 squareLayoutPosB = new Vector3( 2.2f, 0.3f, -8.68f );
 
-                        for( int i = 0; i < Game.MAX_PLAYERS_ON_GAME; ++i ) {
+                        for( int i = 0; i < PlayerManager.numPlayers; ++i ) {
                             squareTargerPositions[i] = Vector3.Lerp(
                                 squareLayoutPosA,
                                 squareLayoutPosB,
-                                (1f * i)/(Game.MAX_PLAYERS_ON_GAME-1)
+                                (1f * i)/(PlayerManager.numPlayers-1)
                             );
                             m_playerSquares[i].transform.position = squareTargerPositions[i];
                         }
@@ -817,7 +817,7 @@ namespace flatHeroes
 
                         titleTargePos = new Vector3(-0.409f, 0.136f, -12.8f); 
 
-                        for( int i = 0; i < Game.MAX_PLAYERS_ON_GAME; ++i ) {
+                        for( int i = 0; i < PlayerManager.numPlayers; ++i ) {
 
                             // texts and squares are transparent at start
                             m_playerSquares[i].SetColor( StyleManager.Get().GetPlayerColour( i ), false );
@@ -827,11 +827,11 @@ namespace flatHeroes
 
                             // animations
                             Action sponge = new PositionInterpolation(
-                                feto: m_playerSquares[i].transform,
-                                feromBase: offsetortedPos,
-                                toBase: squareTargerPositions[i],
-                                timeGoal: transitionTime*1.4f,
-                                easeType: Ease.OutBackSuperSuperLight
+                                target: m_playerSquares[i].transform,
+                                start: offsetortedPos,
+                                end: squareTargerPositions[i],
+                                time: transitionTime*1.4f,
+                                style: Ease.OutBackSuperSuperLight
                             );
                             
                             appearSequence.Add(
@@ -1057,13 +1057,13 @@ namespace flatHeroes
                             }
 
                             lemon.flat.RoundedQuad.SizeInterpolation sizing = m_startButton.borderSquare.GenerateResizeInterpolation(
-                                width:          endButtonSize,
-                                height:         endButtonSize,
+                                inWidth:        endButtonSize,
+                                inHeight:       endButtonSize,
                                 outWidth:       endButtonSize + m_startButton.borderSquare.widthThickness,
                                 outHeight:      endButtonSize + m_startButton.borderSquare.heightThickness,
                                 time:           1.2f,
-                                waitTime:       0f,
-                                easeType:       Ease.InBackSuperSuperLight
+                                insideDelay:    0f,
+                                style:          Ease.InBackSuperSuperLight
                             );
                                 
                             sizing.preserveCornerRadius = true;

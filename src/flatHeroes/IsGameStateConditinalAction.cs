@@ -6,7 +6,7 @@ public class IsGameStateConditinalAction : ConditionalAction {
 
 	private Game.State gameState;
 
-	public IsGameStateConditinalAction(Game.State gameState, Action actionA, Action actionB) : base(actionA,actionB) {
+	public IsGameStateConditinalAction(Game.State gameState, Action actionA, Action actionB = null) : base(actionA,actionB) {
 		this.gameState = gameState;
 	}	
 	

@@ -946,7 +946,7 @@ namespace flatHeroes
             }
          }
 
-        public void SetGameExperience(float end, float time, Ease ease) 
+        public void SetGameExperience(float end = 0f, float time = 0.4f, Ease ease = Ease.InQuad) 
         {
             m_gameExperienceInterpolarion.ExecuteMolon();
         }

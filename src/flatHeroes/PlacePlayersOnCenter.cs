@@ -212,6 +212,17 @@ namespace flatHeroes
 			base.OnStart();
 		}
 
+		/// <summary>
+		/// Slots sit one player width plus the spacing apart, centred on the camera, downOffset below
+		/// it and CalculateFarFromCamera in front of it.
+		/// </summary>
+		void CalculcateInitialAndEndPlayerPosition(int numPlayers, out Vector3 initialPosition, out Vector3 deltaPosition)
+		{
+			float space = PlayerStats.defaultScale + CalculateSpaceBetweenPlayers();
+			deltaPosition = Vector3.right * space;
+			initialPosition = Camera.main.transform.position + new Vector3(-space * (numPlayers - 1) * 0.5f, downOffset, CalculateFarFromCamera());
+		}
+
 		float CalculateFarFromCamera()
 		{
 			if (overrideFarFromCamera != -1) return overrideFarFromCamera;

@@ -48,7 +48,7 @@ namespace flatHeroes
 			// duplicating it.
 			if (twoSidedMesh == null)
 			{
-				twoSidedMesh = TwoSidedRoundedQuadrillateral.GenerateGameObject(StyleManager.platformRoundness);
+				twoSidedMesh = TwoSidedRoundedQuadrillateral.GenerateGameObject(StyleManager.platformRoundness, 4, true);
 				twoSidedMesh.transform.parent = transform;
 				twoSidedMesh.transform.ResetLocal();
 			}

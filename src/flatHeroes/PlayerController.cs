@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using lemon;
+using Action = lemon.Action;
 using Rewired;
 
 namespace flatHeroes

@@ -205,7 +205,7 @@ namespace flatHeroes
 		/// The first frame is always kept; later ones only when at least minTimeDifference after
 		/// the last kept one.
 		/// </summary>
-		public void AddProgressFrame(T keyframe, float minTimeDifference)
+		public void AddProgressFrame(T keyframe, float minTimeDifference = 0f)
 		{
 			if (m_keyframes.Count == 0)
 			{

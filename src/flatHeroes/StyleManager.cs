@@ -960,7 +960,7 @@ namespace flatHeroes
         {
             return currentPalette.special;
         }
-        public Color GetAttackColor(int playerIndex)
+        public Color GetAttackColor(int playerIndex = -1)
         {
             return currentPalette.attack;
         }

@@ -84,7 +84,7 @@ namespace flatHeroes
 			showTrailer.Add(new DelegateAction(OnMovieStart));
 			showTrailer.Add(new ColorAlphaMaterialInterpolation(m_trailerQuadBackground.GetComponent<Renderer>().material, 1f, 1.2f, Ease.OutQuad));
 			showTrailer.Add(new ActivateAndShowAction(m_trailerQuad));
-			showTrailer.Add(new ActivateGameObject(m_trailerQuad.gameObject));
+			showTrailer.Add(new ActivateGameObject(m_trailerQuad.gameObject, true));
 			showTrailer.Add(new MusicManager.MusicGameVolumeInterpolation(0f, 0.4f, Ease.OutQuad));
 			showTrailer.Add(m_trailerQuad.GetPlayAction());
 

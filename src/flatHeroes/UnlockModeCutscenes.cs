@@ -49,7 +49,7 @@ namespace flatHeroes{
       m_players = new PlayerStats[numPlayers];
       for(int i = 0 ; i < numPlayers ; ++i){
         m_players[i] = PlayerStats.Instantiate(playerModel);
-        m_players[i].Init(i);
+        m_players[i].Init(i, null);
         m_players[i].gameObject.SetActive(false);
         m_players[i].transform.parent = m_world.transform;
         m_players[i].gameObject.name = "player actor " + i;
@@ -108,7 +108,7 @@ namespace flatHeroes{
       m_backgroundPlane.GetComponent<Renderer>().material.color = bgColor;
       // Players
       for(int i = 0 ; i < m_players.Length ; ++i){
-        m_players[i].SetColor(StyleManager.currentPalette.players[i]);
+        m_players[i].SetColor(StyleManager.currentPalette.players[i], false);
       }
       m_squareMark.SetColor(StyleManager.currentPalette.special);
       m_pickUp.SetColor(StyleManager.currentPalette.special);

@@ -14,7 +14,7 @@ namespace lemon
 
 		Collider m_collider;
 
-		public ActivateCollider ( GameObject target, bool active, bool affectChildren)
+		public ActivateCollider ( GameObject target, bool active, bool affectChildren = false)
 		{
 			m_target = target;
 			m_active = active;

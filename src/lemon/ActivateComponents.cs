@@ -8,7 +8,7 @@ namespace lemon
 	/// </summary>
 	public class ActivateComponents : ActionParallelList {
 
-		public ActivateComponents ( GameObject gameObject, bool active, int elements,  bool affectChildren )
+		public ActivateComponents ( GameObject gameObject, bool active, int elements = 7,  bool affectChildren = false )
 		{
 			if ((elements & (1)) != 0)
 				Add ( new ActivateRenderer (gameObject, active, affectChildren ) );

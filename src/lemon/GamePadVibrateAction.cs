@@ -12,7 +12,7 @@ namespace lemon
 		VibrateRotor m_rotor;
 	
 
-		public GamePadVibrateAction ( int gamepadIndex ,VibrateRotor rotor, float start, float end, float time, Ease style ) : base ( start, end, time, style ) 
+		public GamePadVibrateAction ( int gamepadIndex ,VibrateRotor rotor, float start, float end, float time, Ease style = Ease.OutCirc ) : base ( start, end, time, style ) 
 		{
 			m_gamePadIndex = gamepadIndex;
 			m_rotor = rotor;

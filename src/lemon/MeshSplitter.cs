@@ -8,6 +8,8 @@ namespace lemon
 	/// </summary>
 	public class MeshSplitter : LemonObject
 	{
+		public enum ComponentBits { RIGIDBODY = 0x2, BOX_COLLIDER = 0x4 }
+
 		public GameObject parent;
 		public GameObject[] pieces;
 

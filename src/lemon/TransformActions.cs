@@ -375,7 +375,7 @@ namespace lemon
 			public float max = 360f;
 
 			/* --------------------------------------------------------------------------------- */
-			public SetRandomZRotationAction (Transform target, bool local) 
+			public SetRandomZRotationAction (Transform target, bool local = true) 
 				: base(target, Quaternion.identity, local){}
 
 			/* --------------------------------------------------------------------------------- */

@@ -15,7 +15,7 @@ public class TriangleSplitter : MeshSplitter {
 	/// Expects a triangle topology and an unsplit splitter; both checks only log an error and carry
 	/// on.
 	/// </summary>
-	public void Init(GameObject target, int tessellationLevel, int componentBits) {
+	public void Init(GameObject target, int tessellationLevel, int componentBits = (int)MeshSplitter.ComponentBits.RIGIDBODY) {
         m_reconstruct = new DelegateAction(Reconstruct);
         m_componentBits = componentBits;
 
