@@ -12,7 +12,7 @@ namespace flatHeroes
 		/// Scene that builds caption words, flips four platforms and plays a preloaded replay on
 		/// one shared timeline, then slides the scene out for a replica.
 		/// </summary>
-		private class IntroduceHerosScreen : ActionParallelList
+		private partial class IntroduceHerosScreen : ActionParallelList
 		{
 			private enum Mode
 			{
@@ -310,10 +310,6 @@ namespace flatHeroes
 				}
 				
 			}
-			
-			private int m_preloadedDataIndex;
-			private PickUp pickUp;
-			private float pickupAppear;
 			
 			protected override void OnStart ()
 			{
