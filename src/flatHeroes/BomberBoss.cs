@@ -923,10 +923,10 @@ namespace flatHeroes
 
 			// Gravity, a downward kick and a low mass let the loose shield pieces fall. Turning
 			// shattering on lets them break on impact.
-			foreach(Rigidbody r in m_shieldPieced.GetComponentsInChildren<Rigidbody>(true)) {
-				r.useGravity = true;
-				r.velocity += Vector3.down*Random.Range(5f, 10f);
-				r.mass = .5f;
+			foreach(Rigidbody rb in m_shieldPieced.GetComponentsInChildren<Rigidbody>(true)) {
+				rb.useGravity = true;
+				rb.velocity += Vector3.down*Random.Range(5f, 10f);
+				rb.mass = .5f;
 			}
 			for(int i=0; i<m_shatterOnCollisionShield.Count; i++) {
 				m_shatterOnCollisionShield[i].shatteringActive = true;

@@ -423,7 +423,7 @@ namespace flatHeroes
                     GameStats.OnPlayerKill(killer.GetPlayerIndex());
                 }
 
-                List<WinerSquare> winningSquares = Game.Get().GetWinningSquares();
+                WinerSquare[] winningSquares = Game.Get().GetWinningSquares();
                 foreach (WinerSquare s in winningSquares)
                 {
                     if (s.m_target == m_owner.transform)

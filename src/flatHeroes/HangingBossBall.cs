@@ -202,7 +202,7 @@ namespace flatHeroes
 							m_collider.isTrigger = true;
 
 							// end animation
-							ActionParallelList animate = new ActionParallelList();
+							animate = new ActionParallelList();
 							animate.Add(new Circle.ExpandCircleAction(c_innerCircle,0,c_innerCircle.outRadius, c_innerCircle.outRadius*2,c_innerCircle.outRadius*2, 0.3f,1.15f,0.3f, Ease.Explosion)); // expand inner
 							animate.Add(new Circle.ExpandCircleAction(c_outterCircle,c_outterCircle.inRadius,c_outterCircle.outRadius,c_outterCircle.inRadius    , c_outterCircle.inRadius, 0.3f,1.15f,0.3f, Ease.InOutSin));	// decrease outer
 

@@ -191,7 +191,7 @@ namespace flatHeroes
                 GameObject backgroundFill = BackgroundFill.Get().gameObject;
                 Action positionBackground = new ChangeBackgroundPosAndReset( m_logo.gameObject );
                 
-                ActionList sequence = new ActionParallelList();
+                ActionParallelList sequence = new ActionParallelList();
                 sequence.Add( new ActivateGameObject( backgroundFill, true ) );
                 sequence.Add( positionBackground );
 

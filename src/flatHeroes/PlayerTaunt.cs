@@ -93,7 +93,7 @@ namespace flatHeroes
 				if(taunt.magnitude > 0.2f)
 				{
 					WinerSquare tempWinnerSquare = null;
-					List<WinerSquare> tempWinnerSquareList = Game.Get().GetWinningSquares();
+					WinerSquare[] tempWinnerSquareList = Game.Get().GetWinningSquares();
 					foreach(WinerSquare winerSquare in tempWinnerSquareList)
 					{
 						if(winerSquare.m_target == m_owner.transform)

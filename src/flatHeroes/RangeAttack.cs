@@ -705,7 +705,7 @@ namespace flatHeroes
 						// the timer resumes instead of resetting.
 						m_quickApearFillTimerAction.Set(0.4f, 2f*Mathf.PI, m_totalTime/timeLimit*2.0f*Mathf.PI);
 
-						float currentThickness = thickness*1.2f + Mathf.Sin(m_thicknessTimer*thicknessSpeed)*thicknessRange;
+						currentThickness = thickness*1.2f + Mathf.Sin(m_thicknessTimer*thicknessSpeed)*thicknessRange;
 						float s = radius - thickness*0.5f;
 						float e = radius + currentThickness*0.5f;
 						m_quickApearCircleAction.Set(s, s, s, e, 0.6f, 1f, 0f, Ease.OutQuartic);

@@ -287,10 +287,10 @@ namespace flatHeroes
 			m_lastZoneGridY = randomYGridIndex;
 			// A random jitter inside the chosen cell is added, and the result is shifted so the
 			// grid is centred on zero.
-			float newXGrap = (float)randomXGridIndex * positionSize + Random.Range(0f,positionSize) - usableWidth * 0.5f;
-			float newYGrap = (float)randomYGridIndex * positionSize + Random.Range(0f,positionSize) - usableWidth * 0.5f;
+			float randomX = (float)randomXGridIndex * positionSize + Random.Range(0f,positionSize) - usableWidth * 0.5f;
+			float randomY = (float)randomYGridIndex * positionSize + Random.Range(0f,positionSize) - usableWidth * 0.5f;
 			
-			return new Vector3(newXGrap, newYGrap, zPlane );
+			return new Vector3(randomX, randomY, zPlane );
 		}
 		private float CalculateRadius()
 		{

@@ -154,7 +154,7 @@ namespace lemon
 
             if(shakeEnabled && m_shakeAction.IsActive())
             {
-                if (TestSettings.Get().logoMode == TestSettings.AdvertisingMode.None)
+                if (TestSettings.Get().logoMode == TestSettings.LogoMode.None)
                 {
                     m_shakeAction.Update();
 

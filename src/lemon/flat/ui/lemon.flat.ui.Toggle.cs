@@ -206,12 +206,12 @@ namespace lemon.flat.ui
             protected override void OnStart()
             {
                 // Turning on an already-On toggle runs nothing and does not raise onTurnOn.
-                if (target.status == Status.Off)
+                if (target.status == Toggle.Status.Off)
                     action = target.m_turnOnCore;
                 else
                     action = Action.dummy;
 
-                target.status = Status.On;
+                target.status = Toggle.Status.On;
 
                 // Resets the pulse ring to border size because the previous pulse left it
                 // expanded.
@@ -235,12 +235,12 @@ namespace lemon.flat.ui
             protected override void OnStart()
             {
                 // Only a change from On runs the turn-off animation and raises onTurnOff.
-                if (target.status == Status.On)
+                if (target.status == Toggle.Status.On)
                     action = target.m_turnOffCore;
                 else
                     action = Action.dummy;
 
-                target.status = Status.Off;
+                target.status = Toggle.Status.Off;
 
                 base.OnStart();
             }
