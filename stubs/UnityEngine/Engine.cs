@@ -103,7 +103,7 @@ namespace UnityEngine
 				while (Time.NextFixedStep())
 				{
 					foreach (MonoBehaviour mb in Running()) Messages.Call(mb, "FixedUpdate", Messages.NoArgs);
-					// Physics.Simulate(Time.fixedDeltaTime) goes here.
+					Physics.Simulate(Time.fixedDeltaTime);
 					RunCoroutines(Coroutine.Wake.FixedUpdate);
 					RunStarts();
 				}
@@ -151,6 +151,7 @@ namespace UnityEngine
 			Time.ResetAll();
 			PlayerPrefs.ResetCache();
 			Resources.ResetAll();
+			Physics.ResetState();
 			Input.ResetAll();
 			SceneManagement.SceneManager.ResetEvents();
 		}
