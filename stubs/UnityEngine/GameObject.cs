@@ -62,6 +62,9 @@ namespace UnityEngine
 
 		public Component AddComponent(Type componentType)
 		{
+			foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+				foreach (Type t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+					if (t != null && GetComponent(t) == null) AddComponent(t);
 			Component c = (Component)Activator.CreateInstance(componentType, true);
 			c.m_gameObject = this;
 			m_components.Add(c);
@@ -177,6 +180,7 @@ namespace UnityEngine
 				Type t = Engine.FindType(n);
 				if (t != null) go.AddComponent(t);
 			}
+			MeshFilter.SetUpPrimitive(go, type);
 			return go;
 		}
 	}

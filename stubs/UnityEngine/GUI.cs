@@ -1,0 +1,28 @@
+// Stand-in for the Unity engine's immediate-mode GUI and debug drawing: GUI, GUILayout and Gizmos
+// (UnityEngine). Plain: they keep their color/matrix values and draw nothing; the controls answer their
+// unchanged value.
+namespace UnityEngine
+{
+	public static class GUI
+	{
+		public static Color color { get; set; } = Color.white;
+		public static void DrawTexture(Rect position, Texture image) { }
+	}
+
+	public static class GUILayout
+	{
+		public static float VerticalSlider(float value, float topValue, float bottomValue) { return value; }
+	}
+
+	public static class Gizmos
+	{
+		public static Color color { get; set; } = Color.white;
+		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+		public static void DrawLine(Vector3 from, Vector3 to) { }
+		public static void DrawRay(Vector3 from, Vector3 direction) { }
+		public static void DrawCube(Vector3 center, Vector3 size) { }
+		public static void DrawWireCube(Vector3 center, Vector3 size) { }
+		public static void DrawSphere(Vector3 center, float radius) { }
+		public static void DrawWireSphere(Vector3 center, float radius) { }
+	}
+}

@@ -1,0 +1,137 @@
+// Stand-in for the Unity engine's Texture, Texture2D, RenderTexture, MovieTexture and their enums
+// (UnityEngine): plain. A Texture2D keeps its pixels (GetPixel/SetPixel, ReadPixels reads blank screen
+// pixels) and EncodeToPNG writes a real PNG of them. A RenderTexture and a MovieTexture keep their values;
+// nothing is drawn or played.
+using System;
+using System.IO;
+using System.IO.Compression;
+
+namespace UnityEngine
+{
+	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+	public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
+	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, ARGBFloat = 11 }
+	public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
+
+	public class Texture : Object
+	{
+		protected int m_width, m_height;
+		public virtual int width { get { return m_width; } set { m_width = value; } }
+		public virtual int height { get { return m_height; } set { m_height = value; } }
+		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+		public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
+		public int anisoLevel { get; set; } = 1;
+	}
+
+	public class Texture2D : Texture
+	{
+		Color[] m_pixels;
+
+		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
+		{
+			m_width = width; m_height = height; this.format = format;
+			m_pixels = new Color[width * height];
+		}
+		Texture2D() : this(2, 2) { }
+
+		public TextureFormat format { get; private set; }
+		public override int width { get { return m_width; } set { } }
+		public override int height { get { return m_height; } set { } }
+
+		public Color GetPixel(int x, int y)
+		{
+			if (m_width == 0 || m_height == 0) return Color.clear;
+			x = Mathf.Clamp(x, 0, m_width - 1); y = Mathf.Clamp(y, 0, m_height - 1);
+			return m_pixels[y * m_width + x];
+		}
+		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < m_width && y < m_height) m_pixels[y * m_width + x] = c; }
+		public Color[] GetPixels() { return (Color[])m_pixels.Clone(); }
+		public void SetPixels(Color[] colors) { Array.Copy(colors, m_pixels, Math.Min(colors.Length, m_pixels.Length)); }
+		public void Apply() { }
+		public void Apply(bool updateMipmaps) { }
+		public bool Resize(int width, int height) { m_width = width; m_height = height; m_pixels = new Color[width * height]; return true; }
+
+		public void ReadPixels(Rect source, int destX, int destY)
+		{
+			for (int y = 0; y < (int)source.height; y++)
+				for (int x = 0; x < (int)source.width; x++)
+					SetPixel(destX + x, destY + y, Color.black);
+		}
+		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { ReadPixels(source, destX, destY); }
+
+		public byte[] EncodeToPNG()
+		{
+			var raw = new MemoryStream();
+			for (int y = m_height - 1; y >= 0; y--)
+			{
+				raw.WriteByte(0);
+				for (int x = 0; x < m_width; x++)
+				{
+					Color32 c = m_pixels[y * m_width + x];
+					raw.WriteByte(c.r); raw.WriteByte(c.g); raw.WriteByte(c.b); raw.WriteByte(c.a);
+				}
+			}
+			var packed = new MemoryStream();
+			using (var z = new ZLibStream(packed, CompressionLevel.Optimal, true)) raw.WriteTo(z);
+
+			var png = new MemoryStream();
+			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
+			var header = new byte[13];
+			BigEndian(header, 0, (uint)m_width); BigEndian(header, 4, (uint)m_height);
+			header[8] = 8; header[9] = 6;
+			Chunk(png, "IHDR", header);
+			Chunk(png, "IDAT", packed.ToArray());
+			Chunk(png, "IEND", new byte[0]);
+			return png.ToArray();
+		}
+
+		static void BigEndian(byte[] b, int at, uint v) { b[at] = (byte)(v >> 24); b[at + 1] = (byte)(v >> 16); b[at + 2] = (byte)(v >> 8); b[at + 3] = (byte)v; }
+
+		static void Chunk(Stream s, string type, byte[] data)
+		{
+			var b = new byte[12 + data.Length];
+			BigEndian(b, 0, (uint)data.Length);
+			for (int i = 0; i < 4; i++) b[4 + i] = (byte)type[i];
+			Array.Copy(data, 0, b, 8, data.Length);
+			uint crc = 0xFFFFFFFF;
+			for (int i = 4; i < 8 + data.Length; i++)
+			{
+				crc ^= b[i];
+				for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+			}
+			BigEndian(b, 8 + data.Length, crc ^ 0xFFFFFFFF);
+			s.Write(b, 0, b.Length);
+		}
+	}
+
+	public class RenderTexture : Texture
+	{
+		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default, RenderTextureReadWrite.Default) { }
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
+		{
+			m_width = width; m_height = height; this.depth = depth; this.format = format;
+		}
+		RenderTexture() : this(256, 256, 16) { }
+
+		public int depth { get; set; }
+		public RenderTextureFormat format { get; set; }
+		public int antiAliasing { get; set; } = 1;
+		public static RenderTexture active { get; set; }
+		public bool Create() { return true; }
+		public void Release() { }
+		public bool IsCreated() { return true; }
+	}
+
+	public sealed class MovieTexture : Texture
+	{
+		public MovieTexture() { m_width = 1920; m_height = 1080; }
+		public AudioClip audioClip { get; set; }
+		public bool loop { get; set; }
+		public bool isPlaying { get; private set; }
+		public void Play() { isPlaying = true; }
+		public void Pause() { isPlaying = false; }
+		public void Stop() { isPlaying = false; }
+	}
+}
