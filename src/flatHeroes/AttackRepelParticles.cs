@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using lemon;
-using DG.Tweening;
 using flatHeroes;
 
 namespace flatHeroes

@@ -10,7 +10,6 @@ using lemon;
 using lemon.language;
 using lemon.flat;
 using lemon.statistics;
-using I2.Loc;
 using Action = lemon.Action;
 using Event = lemon.Event;
 
