@@ -24,6 +24,7 @@ namespace UnityEngine
 		public Rigidbody rigidbody { get { return m_rigidbody; } }
 		public GameObject gameObject { get { return m_rigidbody != null ? m_rigidbody.gameObject : m_collider.gameObject; } }
 		public Transform transform { get { return m_rigidbody != null ? m_rigidbody.transform : m_collider.transform; } }
+		public Component other { get { return m_rigidbody != null ? (Component)m_rigidbody : m_collider; } }
 		// The other body's velocity less this one's, taken before the contact was resolved.
 		public Vector3 relativeVelocity { get { return m_relativeVelocity; } }
 		public ContactPoint[] contacts { get { return m_contacts; } }
