@@ -164,7 +164,7 @@ namespace UnityEngine
 				rbs[i] = colliders[i].attachedRigidbody;
 				order[i] = i;
 			}
-			System.Array.Sort(order, (x, y) => x != y ? min[x].x.CompareTo(min[y].x) != 0 ? min[x].x.CompareTo(min[y].x) : x.CompareTo(y) : 0);
+			System.Array.Sort(order, (x, y) => { int c = min[x].x.CompareTo(min[y].x); return c != 0 ? c : x.CompareTo(y); });
 			for (int oi = 0; oi < n; oi++)
 			{
 				int i = order[oi];
