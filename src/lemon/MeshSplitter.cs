@@ -8,6 +8,8 @@ namespace lemon
 	/// </summary>
 	public class MeshSplitter : LemonObject
 	{
+		public enum ComponentBits { RIGIDBODY = 0x2, BOX_COLLIDER = 0x4 }
+
 		public GameObject parent;
 		public GameObject[] pieces;
 
@@ -125,7 +127,7 @@ namespace lemon
 			return m_reconstruct;
 		}
 
-		public ReconstructInterpolation GenerateReconstructInterpolation(float time, float minDelay, float maxDelay, Ease ease)
+		public ReconstructInterpolation GenerateReconstructInterpolation(float time, float minDelay = 0, float maxDelay = 0, Ease ease = Ease.InBackLight)
 		{
 			return new ReconstructInterpolation(this, minDelay, maxDelay, time, ease);
 		}
@@ -137,7 +139,7 @@ namespace lemon
 			GetComponent<Renderer>().enabled = active;
 		}
 
-		public ActionParallelList GenerateScaleInterpolation(Vector3 end, float minDelay, float maxDelay, float minTime, float maxTime, Ease ease)
+		public ActionParallelList GenerateScaleInterpolation(Vector3 end, float minDelay, float maxDelay, float minTime, float maxTime, Ease ease = Ease.InCubic)
 		{
 			return new ChunksScaleInterpolation(this, end, minDelay, maxDelay, minTime, maxTime, ease);
 		}
