@@ -308,17 +308,17 @@ namespace flatHeroes
                 int awesomeGuysCount = 3;
                 m_awesomeGuys = new TextMesh[awesomeGuysCount];
                 
-                m_awesomeGuys[0] = Instantiate<TextMesh>( m_textPrefab, offsetScreenPos, Quaternion.identity );
+                m_awesomeGuys[0] = GameObject.Instantiate<TextMesh>( m_textPrefab, offsetScreenPos, Quaternion.identity );
                 m_awesomeGuys[0].text = "@RalneVio";
                 m_awesomeGuys[0].color = transparentColor;
                 m_awesomeGuys[0].transform.localScale = Vector3.one * 0.016f;
                 
-                m_awesomeGuys[1] = Instantiate<TextMesh>( m_textPrefab, offsetScreenPos, Quaternion.identity );
+                m_awesomeGuys[1] = GameObject.Instantiate<TextMesh>( m_textPrefab, offsetScreenPos, Quaternion.identity );
                 m_awesomeGuys[1].text = "@EldeVia";
                 m_awesomeGuys[1].color = transparentColor;
                 m_awesomeGuys[1].transform.localScale = Vector3.one * 0.016f;
 
-                m_awesomeGuys[2] = Instantiate<TextMesh>( m_textPrefab, offsetScreenPos, Quaternion.identity );
+                m_awesomeGuys[2] = GameObject.Instantiate<TextMesh>( m_textPrefab, offsetScreenPos, Quaternion.identity );
                 m_awesomeGuys[2].text = "@Valrivel";
                 m_awesomeGuys[2].color = transparentColor;
                 m_awesomeGuys[2].transform.localScale = Vector3.one * 0.016f;
@@ -570,11 +570,11 @@ namespace flatHeroes
             protected override void OnFinish() {
                 base.OnFinish();
                 
-                Destroy( m_ralneVioIcon.gameObject );
-                Destroy( m_eldeViaIcon.gameObject );
-                Destroy( m_valrivelIcon.gameObject ); 
+                GameObject.Destroy( m_ralneVioIcon.gameObject );
+                GameObject.Destroy( m_eldeViaIcon.gameObject );
+                GameObject.Destroy( m_valrivelIcon.gameObject ); 
                 for( int i = 0; i < m_awesomeGuys.Length; ++i ) {
-                    Destroy( m_awesomeGuys[i].gameObject ); 
+                    GameObject.Destroy( m_awesomeGuys[i].gameObject ); 
                 }
             }
         }

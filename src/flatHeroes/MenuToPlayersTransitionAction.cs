@@ -279,7 +279,7 @@ public class MenuToPlayersTransitionAction : lemon.ActionList
 
 				lemon.ActionList ra = new lemon.ActionList();
 				ra.Add(new lemon.WaitAction(0.2f*i + delayTexts));
-				ra.Add(modeText.Rotate(flatHeroes.TwoSidedMeshControl.RotateDirection.HorizontalDown));
+				ra.Add(modeText.Rotate(TwoSidedMeshControl.RotateDirection.HorizontalDown));
 
 				// The rotate-in starts at once, independent of this action list, staggered 0.2 s
 				// per option after an initial 0.8 s.

@@ -28,7 +28,7 @@ namespace flatHeroes{
 			m_minNumPlayers = 1;
 			totalTime = 12.0f;
 			m_sinMovement = null;
-			m_scenarioArea = FindObjectOfType (typeof(ScenarioArea)) as ScenarioArea;
+			m_scenarioArea = GameObject.FindObjectOfType (typeof(ScenarioArea)) as ScenarioArea;
 
 			Color color = StyleManager.Get ().GetSpecialColor ();
 			color = new Color (color.r, color.g, color.b, StyleManager.Get ().GetBackgroundInfoAlpha ());
@@ -36,7 +36,7 @@ namespace flatHeroes{
 			GameObject prefabSpring = Resources.Load("spring", typeof(GameObject)) as GameObject;
 			float rocketScaleX = 3.6f; 
 
-			m_springIcon = Instantiate (prefabSpring);
+			m_springIcon = GameObject.Instantiate (prefabSpring);
 			m_springIcon.transform.parent = m_iconNode.transform;
 			m_springIcon.transform.localPosition = new Vector3 (0.0f, -0.2f, 0.0f);
 			// Starts with zero height so the start tween grows it from flat to 3.6 by 3.6.

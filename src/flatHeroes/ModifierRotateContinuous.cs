@@ -21,7 +21,7 @@ namespace flatHeroes{
 			this.probability = AppearProbability.Rare;
 
 			m_minNumPlayers = 1;
-			m_scenarioBehaviour = FindObjectOfType (typeof(ScenarioBehaviour)) as ScenarioBehaviour;
+			m_scenarioBehaviour = GameObject.FindObjectOfType (typeof(ScenarioBehaviour)) as ScenarioBehaviour;
 			totalTime = 2.8f;
 			m_pickupAction = null;
 		}

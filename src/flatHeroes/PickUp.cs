@@ -240,7 +240,7 @@ namespace flatHeroes
 
             m_regenerateShow = new ActionList();
             m_regenerateShow.Add(new ActivateGameObject(m_iconFragments.parent.gameObject, true));
-            m_reconstruct = m_iconFragments.GenerateReconstructInterpolation(0.38f, 0f, 0f, Ease.InBackLight);
+            m_reconstruct = m_iconFragments.GenerateReconstructInterpolation(0.38f);
             m_regenerateShow.Add(m_reconstruct);
 
             m_status = Status.Sleep;
@@ -249,7 +249,7 @@ namespace flatHeroes
             m_iconFragments.parent.transform.localScale = Vector3.one * scaleMax;
 
             m_chunksDispersionScaleDown = new ActionList();
-            m_chunksDispersionScaleDown.Add(m_iconFragments.GenerateScaleInterpolation(new Vector3(0.1f, 0.1f, 1.0f), 0f, 0f, 0.5f, 0.6f, Ease.InCubic));
+            m_chunksDispersionScaleDown.Add(m_iconFragments.GenerateScaleInterpolation(new Vector3(0.1f, 0.1f, 1.0f), 0f, 0f, 0.5f, 0.6f));
             m_chunksDispersionScaleDown.Add(new ActivateGameObject(m_iconFragments.parent, false));
 
             m_iconFragments.parent.SetActive(false);

@@ -258,7 +258,7 @@ namespace flatHeroes
                 // away instead of killing it or piercing.
                 if(m_lifeTime < m_prepareTime * 1.5f)
                 {
-                    Vector3 dir = transform.position - collision.other.transform.position;
+                    Vector3 dir = transform.position - collision.collider.transform.position;
                     m_myRigidbody.velocity += dir.normalized * Time.fixedDeltaTime * repellingForce;
                 }
                 else if (collision.collider.CompareTag(PlayerStats.playerTag))

@@ -201,7 +201,7 @@ namespace flatHeroes
 				m_finalHitSlowMo.Add(new lemon.ShakeCameraAction(0.2f, 10.0f, 0.5f));
 
 				
-				m_reconstructInterpolation = m_circlePieced.GenerateReconstructByAttraction(128, 0f, 0f);
+				m_reconstructInterpolation = m_circlePieced.GenerateReconstructByAttraction(128);
 
 				ActionParallelList reconstruct = new lemon.ActionParallelList();
 				reconstruct.Add(new lemon.DelegateActionBool(m_circlePieced.ActivateColliders, false));

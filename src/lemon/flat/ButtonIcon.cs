@@ -1010,7 +1010,7 @@ namespace lemon.flat
                 {
                     m_changeSideText.Clear();
                     m_changeSideText.Add(m_sideTextTransitionOut);
-                    m_changeSideText.Add(new flatHeroes.TextMeshSetText(m_sideText, text));
+                    m_changeSideText.Add(new lemon.TextMeshSetText(m_sideText, text));
                     m_changeSideText.Add(m_sideTextTransitionIn);
                     m_changeSideText.Execute();
                 }

@@ -49,7 +49,7 @@ namespace lemon.flat
 			float h = Mathf.Sin (beta);
 			Vector3 localPos = new Vector3 (-(tickLenght*piecesLongFactor + h*tickWidth)*0.5f, -0.02922535f, 0f);
 
-			cornersRoundness = StyleManager.Get().tickRoundness;
+			cornersRoundness = flatHeroes.StyleManager.Get().tickRoundness;
 
 			m_quadrilateralA = new QuadRoundedCornersContour ();
 			m_quadrilateralA.width = 1f;
