@@ -1,4 +1,5 @@
 using UnityEngine;
+using lemon;
 
 namespace flatHeroes {
 	/// <summary>

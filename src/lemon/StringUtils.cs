@@ -2,9 +2,9 @@ using UnityEngine;
 
 namespace lemon
 {
-    public class StringUtils
+    public static class StringUtils
     {
-        public static string CamelToText(string camelString)
+        public static string CamelToText(this string camelString)
         {
             // The buffer is twice the input length because at most one space is inserted per
             // character.
