@@ -29,14 +29,14 @@ namespace flatHeroes
             int numModes = 8;
             Color[] modeColors = new Color[numModes];
 
-            Palette pPalette = StyleManager.palettesList[(int)PaletteName.Player];
-            Palette cPalette = StyleManager.palettesList[(int)PaletteName.City];
+            Palette pPalette = StyleManager.palettesList[(int)PaletteName.Prototype5];
+            Palette cPalette = StyleManager.palettesList[(int)PaletteName.The80s];
 
             // Only six modes get colours. The remaining entries keep the default colour.
-            modeColors[(int)Game.Mode.Puzzle] = pPalette.players[0];
-            modeColors[(int)Game.Mode.Collapse] = pPalette.players[1];
-            modeColors[(int)Game.Mode.Hunters] = pPalette.players[2];
-            modeColors[(int)Game.Mode.Blocks] = pPalette.players[3];
+            modeColors[(int)Game.Mode.Zones] = pPalette.players[0];
+            modeColors[(int)Game.Mode.DeathMatch] = pPalette.players[1];
+            modeColors[(int)Game.Mode.FlatBall] = pPalette.players[2];
+            modeColors[(int)Game.Mode.Challenges] = pPalette.players[3];
             modeColors[(int)Game.Mode.Catch] = cPalette.players[0];
             modeColors[(int)Game.Mode.Runner] = cPalette.players[1];
             string[] modesName = new string[numModes];
@@ -68,7 +68,7 @@ namespace flatHeroes
             {
                 string[] statesNames = new string[] { "menu", "game", "pause", "result screen"};
 
-                Palette statusPalette = StyleManager.palettesList[(int)PaletteName.Puzzle];
+                Palette statusPalette = StyleManager.palettesList[(int)PaletteName.NeonPunk];
                 float[] statusTimeValues = GenerateStatusTimeValues(gameStats);
 
                 statusTime = PieChart.GenerateGameObject();

@@ -25,8 +25,8 @@ namespace flatHeroes
         {
             int numModes = 8;
             Color[] modeColors = new Color[numModes];
-            modeColors[(int)Game.Mode.Puzzle] = Color.red;
-            modeColors[(int)Game.Mode.Collapse] = Color.green;
+            modeColors[(int)Game.Mode.Zones] = Color.red;
+            modeColors[(int)Game.Mode.DeathMatch] = Color.green;
             
             string[] modesName = System.Enum.GetNames(typeof(Game.Mode));
             // Base layout uses a 2x5 grid, enough for exactly the ten charts.

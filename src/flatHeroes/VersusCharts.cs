@@ -22,7 +22,7 @@ namespace flatHeroes
         {
             // One entry per scenario size. Only the first three get colours.
             int numModes = 4;
-            Palette modeSizePalette = StyleManager.palettesList[(int)PaletteName.Gesture];
+            Palette modeSizePalette = StyleManager.palettesList[(int)PaletteName.FastFlow];
             Color[] sizeModeColors = new Color[numModes];
             sizeModeColors[0] = modeSizePalette.players[0];
             sizeModeColors[1] = modeSizePalette.players[1];

@@ -33,7 +33,7 @@ namespace flatHeroes
 
         public virtual void Init(StatsData gameStats)
         {
-            Palette playersPalette = StyleManager.palettesList[(int)PaletteName.Player];
+            Palette playersPalette = StyleManager.palettesList[(int)PaletteName.Prototype5];
             Init(gameStats.wavesStats, playersPalette.players, Color.white);
         }
         
