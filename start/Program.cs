@@ -1,9 +1,111 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using flatHeroes;
 
+/// <summary>The start: dotnet run --project start [INITIAL_STATE], commands on standard input, one a line.</summary>
 static class Program
 {
 	static int Main(string[] args)
 	{
+		LeaderboardsServer.Start();
+		Scenes.Register(args.Length > 0 ? args[0] : null);
+		Engine.LoadScene("preload");
+		Commands.Print(Words.Changed());
+		string line;
+		while (!Engine.quitRequested && (line = Console.ReadLine()) != null)
+			if (!Commands.Run(line)) break;
+		LeaderboardsServer.Stop();
 		return 0;
 	}
+}
+
+/// <summary>Typed commands: `P ACTION` (one frame), `P ACTION hold|release`, `P AXIS value`, `chat NAME TEXT`, `wait N`, `quit`.</summary>
+public static class Commands
+{
+	public static Action<string> output = Console.WriteLine;
+
+	/// <summary>Runs one command line; false once it is `quit`.</summary>
+	public static bool Run(string line)
+	{
+		string[] w = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+		if (w.Length == 0) return true;
+		int player;
+		float value;
+		if (w[0] == "quit") return false;
+		if (w[0] == "wait" && w.Length == 2 && int.TryParse(w[1], out int frames))
+		{
+			for (int i = 0; i < frames && !Engine.quitRequested; i++)
+			{
+				Engine.Step();
+				Print(Words.Changed());
+			}
+			return true;
+		}
+		if (w[0] == "chat" && w.Length >= 3)
+			TwitchChatter.TwitchChatClient.singleton.Receive(w[1], string.Join(" ", w.Skip(2)));
+		else if (w.Length == 2 && int.TryParse(w[0], out player))
+			Rewired.ReInput.Simulate.Press(player, w[1]);
+		else if (w.Length == 3 && int.TryParse(w[0], out player) && w[2] == "hold")
+			Rewired.ReInput.Simulate.Hold(player, w[1]);
+		else if (w.Length == 3 && int.TryParse(w[0], out player) && w[2] == "release")
+			Rewired.ReInput.Simulate.Release(player, w[1]);
+		else if (w.Length == 3 && int.TryParse(w[0], out player) && float.TryParse(w[2], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+			Rewired.ReInput.Simulate.SetAxis(player, w[1], value);
+		else
+			output("? " + line);
+		Print(Words.Changed());
+		return true;
+	}
+
+	public static void Print(List<string> lines)
+	{
+		if (lines != null) foreach (string l in lines) output(l);
+	}
+}
+
+/// <summary>The screen in words: the logo and title when shown, the texts of the active TextMeshes from top to
+/// bottom, then Game's state and mode.</summary>
+public static class Words
+{
+	static List<string> ms_last = new List<string>();
+
+	public static List<string> Lines()
+	{
+		List<string> lines = new List<string>();
+		Camera camera = Camera.main;
+		if (Shown(UnityEngine.Object.FindObjectOfType<lemon.flat.CalreMexLogo>())) lines.Add("[logo]");
+		if (Shown(UnityEngine.Object.FindObjectOfType<FlatHeroesTitle>())) lines.Add("[title]");
+		List<(float y, float x, string text)> texts = new List<(float, float, string)>();
+		foreach (TextMesh t in UnityEngine.Object.FindObjectsOfType<TextMesh>())
+		{
+			if (!t.gameObject.activeInHierarchy || string.IsNullOrWhiteSpace(t.text) || t.color.a <= 0.01f) continue;
+			Renderer r = t.GetComponent<Renderer>();
+			if (r != null && !r.enabled) continue;
+			Vector3 p = camera != null ? camera.WorldToScreenPoint(t.transform.position) : t.transform.position;
+			if (camera != null && (p.z <= 0f || p.x < 0f || p.x > Screen.width || p.y < 0f || p.y > Screen.height)) continue;
+			texts.Add((p.y, p.x, t.text.Replace("\n", " / ")));
+		}
+		foreach (var t in texts.OrderByDescending(t => Mathf.Round(t.y)).ThenBy(t => t.x)) lines.Add(t.text);
+		Game game = Game.Get();
+		if (game != null && game) lines.Add("Game: state " + game.GetState() + ", mode " + game.mode);
+		return lines;
+	}
+
+	static bool Shown(Component c) { return c != null && c && c.gameObject.activeInHierarchy; }
+
+	/// <summary>The lines when they differ from the last call's, else null.</summary>
+	public static List<string> Changed()
+	{
+		List<string> now = Lines();
+		if (now.SequenceEqual(ms_last)) return null;
+		ms_last = now;
+		List<string> shown = new List<string> { "--- frame " + Time.frameCount };
+		shown.AddRange(now);
+		return shown;
+	}
+
+	public static void Reset() { ms_last = new List<string>(); }
 }
