@@ -121,6 +121,7 @@ public static class Scenes
 		prefabs.playCountDown = CountDown();
 		prefabs.gifMovie = new MovieTexture();
 		prefabs.trailerMovie = new MovieTexture();
+		foreach (string path in new[] { "simplePlane", "PivotedQuad" }) Resources.Register(path, Drawn(Engine.CreateAsset(path)));
 		Resources.Register("circle", prefabs.circlePrefab.gameObject);
 		Resources.Register("player", prefabs.playerPrefab.gameObject);
 	}
@@ -217,9 +218,14 @@ public static class Scenes
 	/// <summary>A drawn component: mesh filter and renderer, then the component.</summary>
 	static T Visual<T>(GameObject go) where T : Component
 	{
-		if (go.GetComponent<MeshFilter>() == null) go.AddComponent<MeshFilter>();
+		return Add<T>(Drawn(go));
+	}
+
+	static GameObject Drawn(GameObject go)
+	{
+		if (go.GetComponent<MeshFilter>() == null) go.AddComponent<MeshFilter>().sharedMesh = new Mesh();
 		if (go.GetComponent<MeshRenderer>() == null) go.AddComponent<MeshRenderer>();
-		return Add<T>(go);
+		return go;
 	}
 
 	/// <summary>Adds the component with its serialized fields as a loaded scene holds them: strings, arrays,

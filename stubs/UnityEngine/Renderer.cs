@@ -57,7 +57,7 @@ namespace UnityEngine
 
 		public Material material
 		{
-			get { return Mats().Length > 0 ? Own(0) : null; }
+			get { if (Mats().Length == 0) sharedMaterial = new Material(Shader.Find("Standard")) { name = "Default-Material" }; return Own(0); }
 			set { sharedMaterial = value; }
 		}
 
