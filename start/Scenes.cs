@@ -118,11 +118,28 @@ public static class Scenes
 		prefabs.playerPrefab = Player();
 		prefabs.scenarioPrefab = Scenario(Engine.CreateAsset("scenario"));
 		prefabs.gettingAwesomeParticle = Visual<GettingAwesomeParticle>(Engine.CreateAsset("gettingAwesomeParticle"));
+		prefabs.gettingAwesomeParticle.circleElastic = Visual<CircleElastic>(Child(prefabs.gettingAwesomeParticle.gameObject, "circle elastic"));
 		prefabs.playCountDown = CountDown();
 		prefabs.gifMovie = new MovieTexture();
 		prefabs.trailerMovie = new MovieTexture();
 		foreach (string path in new[] { "simplePlane", "PivotedQuad" }) Resources.Register(path, Drawn(Engine.CreateAsset(path)));
+		TrailTail trail = Add<TrailTail>(Engine.CreateAsset("playerTrail"));
+		trail.trailWidths = new float[] { 0.05f, 0.05f };
+		trail.trailMaterial = new Material(Shader.Find("Particles/Alpha Blended"));
+		Resources.Register("playerTrail", trail.gameObject);
 		Resources.Register("circle", prefabs.circlePrefab.gameObject);
+		Resources.Register("triangle", Visual<Triangle>(Engine.CreateAsset("triangle")).gameObject);
+		GameObject ball = Drawn(Engine.CreateAsset("volleyBall"));
+		ball.AddComponent<SphereCollider>();
+		ball.AddComponent<Rigidbody>();
+		Add<VolleyBall>(ball).c_trailTail = Add<TrailTail>(Child(ball, "trail"));
+		ball.GetComponentInChildren<TrailTail>().trailWidths = new float[] { 0.1f, 0.1f };
+		Resources.Register("flatBall/volleyBall", ball);
+		GameObject goal = Drawn(Engine.CreateAsset("flatGoal"));
+		goal.AddComponent<BoxCollider>().isTrigger = true;
+		Add<FlatBallGoal>(goal);
+		Resources.Register("flatBall/flatGoal", goal);
+		Resources.Register("SquareExpansion", Visual<ShapeExpansion>(Engine.CreateAsset("SquareExpansion")).gameObject);
 		Resources.Register("player", prefabs.playerPrefab.gameObject);
 	}
 
@@ -165,7 +182,18 @@ public static class Scenes
 		pulse.c_roundedQuad = Visual<RoundedQuad>(Child(pulse.gameObject, "rounded quad"));
 		player.c_playerPulseEffects = pulse;
 		player.c_dashParticles = Child(go, "dash particles").AddComponent<ParticleSystem>();
+		player.c_playerMovement.dashParticles = player.c_dashParticles;
+		player.c_dieAndRespawn.chunkPrefab = Chunk("chunk").gameObject;
+		player.c_dieAndRespawn.chunkPrefabRounded = Visual<RoundedQuad>(Chunk("rounded chunk").gameObject).gameObject;
 		return player;
+	}
+
+	static PlayerChunk Chunk(string name)
+	{
+		GameObject go = Drawn(Engine.CreateAsset(name));
+		go.AddComponent<BoxCollider>();
+		go.AddComponent<Rigidbody>();
+		return Add<PlayerChunk>(go);
 	}
 
 	static PlayCountDown CountDown()
