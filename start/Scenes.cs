@@ -46,9 +46,6 @@ public static class Scenes
 		p.modesUnlocked = p.palletesUnlocked = p.levelsUnlocked = false;
 		Add<PublishingComponents>(publishing);
 
-		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
-		settings.initialState = initialState;
-
 		GameObject lemon = new GameObject("Lemon");
 		Add<ShaderUtils>(lemon);
 		Add<Lemon>(lemon);
@@ -102,6 +99,10 @@ public static class Scenes
 		Game game = Add<Game>(new GameObject("Game"));
 		game.WaveExpansionEffectPrefab = Visual<WaveExpansionEffect>(Engine.CreateAsset("WaveExpansionEffect"));
 		game.startCountDownPrefab = Add<StartCountDown>(Engine.CreateAsset("StartCountDown"));
+
+		// Last, so that its Start comes after Game's, which loads the scenario it sizes.
+		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
+		settings.initialState = initialState;
 	}
 
 	/// <summary>The prefabs that GamePrefabs holds, also given to Resources.Load under the paths the code loads them by.</summary>
@@ -122,7 +123,7 @@ public static class Scenes
 		prefabs.playCountDown = CountDown();
 		prefabs.gifMovie = new MovieTexture();
 		prefabs.trailerMovie = new MovieTexture();
-		foreach (string path in new[] { "simplePlane", "PivotedQuad" }) Resources.Register(path, Drawn(Engine.CreateAsset(path)));
+		foreach (string path in new[] { "simplePlane", "PivotedQuad", "spring", "brush", "toolIcon", "gamepadIcon" }) Resources.Register(path, Drawn(Engine.CreateAsset(path)));
 		TrailTail trail = Add<TrailTail>(Engine.CreateAsset("playerTrail"));
 		trail.trailWidths = new float[] { 0.05f, 0.05f };
 		trail.trailMaterial = new Material(Shader.Find("Particles/Alpha Blended"));
