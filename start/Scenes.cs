@@ -10,7 +10,7 @@ using flatHeroes;
 /// The two scenes and the prefabs, as the engine loads them from the project's scene files: the boot scene
 /// "preload" and the scene "game" with the game's singletons.
 /// </summary>
-public static class Scenes
+public static partial class Scenes
 {
 	public static TestSettings.InitialState initialState = TestSettings.InitialState.Intro;
 
