@@ -52,7 +52,7 @@ public class GameStats
 	private static GameStyle m_gameStyle = GameStyle.None;
 
 	private static bool m_saveStats = false;
-	private static bool useOwnServers = false;
+	private static bool useOwnServers { get { return Environment.GetEnvironmentVariable("STATS_SERVER_HOST") != null; } }
 
 	/// <summary>
 	/// Stats go out only when three things hold: the player preference, the publishing permission,
@@ -960,6 +960,7 @@ public class GameStats
 			MemoryStream mStream = new MemoryStream();
 			
 			m_statsData.md5HashCode = null;
+			new System.Xml.Serialization.XmlSerializer(typeof(StatsData)).Serialize(mStream, m_statsData);
 			
 			mStream.Position = 0;
 			
@@ -970,6 +971,7 @@ public class GameStats
 			m_statsData.md5HashCode = md5.ComputeHash(mStream.ToArray());
 
 			MemoryStream memoryStream = new MemoryStream();
+			new System.Xml.Serialization.XmlSerializer(typeof(StatsData)).Serialize(memoryStream, m_statsData);
 			
 			// data to be sent by TCP/IP
 			byte[] data = memoryStream.ToArray();

@@ -11,8 +11,9 @@ static class Program
 	static int Main(string[] args)
 	{
 		LeaderboardsServer.Start();
-		Scenes.Register(args.Length > 0 ? args[0] : null);
-		Engine.LoadScene("preload");
+		bool scene = args.Length > 0 && !Enum.TryParse(args[0], true, out TestSettings.InitialState _);
+		Scenes.Register(args.Length > 0 && !scene ? args[0] : null);
+		Engine.LoadScene(scene ? args[0] : "preload");
 		Commands.Print(Words.Changed());
 		string line;
 		while (!Engine.quitRequested && (line = Console.ReadLine()) != null)
