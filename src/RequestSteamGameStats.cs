@@ -35,7 +35,7 @@ public class RequestSteamGameStats : lemon.Action
 	
     WWW m_postResult;
     PetitionChecker<Stats> m_petitionChecker;
-	private string m_queryUrl = "http://store.steampowered.com/api/appdetails";
+	private string m_queryUrl = (Environment.GetEnvironmentVariable("STEAM_STORE_URL") ?? "http://127.0.0.1") + "/api/appdetails";
 	public RequestSteamGameStats(PetitionChecker<Stats> petitionChecker)
 	{
 		m_petitionChecker = petitionChecker;

@@ -89,6 +89,7 @@ public static partial class Scenes
 		Add<PoolPreloadManager>(managers);
 		Add<QualityManager>(managers);
 		Add<PostOnTwitter>(managers);
+		Add<SteamManager>(new GameObject("SteamManager"));
 		Add<PauseManager>(new GameObject("PauseManager"));
 		FPSCounter fps = Add<FPSCounter>(new GameObject("FPSCounter"));
 		Child(fps.gameObject, "fps text", false).AddComponent<GUIText>();

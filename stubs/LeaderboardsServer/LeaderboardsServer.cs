@@ -3,6 +3,8 @@
 // to): a plain local HTTP server on 127.0.0.1 that keeps the scores it receives in memory (the best,
 // highest, score of each player per table) and answers in the format the requester parses.
 // Start sets the environment variable LEADERBOARDS_URL to its base URL, which the requester reads.
+// It also answers the Steam store's appdetails query (RequestSteamGameStats) with a plain price
+// overview for the asked app id, at the base URL that Start puts in STEAM_STORE_URL.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -52,6 +54,7 @@ public static class LeaderboardsServer
 		HttpListener listener = ms_listener;
 		Task.Run(() => Serve(listener));
 		Environment.SetEnvironmentVariable(UrlVariable, url);
+		Environment.SetEnvironmentVariable("STEAM_STORE_URL", url);
 		return url;
 	}
 
@@ -153,6 +156,8 @@ public static class LeaderboardsServer
 				return Join(sorted.Skip(first).Take(10).Select((e, i) => (first + i + 1) + "," + Fields(e)));
 			case "getDemoURL":
 				return demoUrl;
+			case "appdetails":
+				return "{\"" + form["appids"] + "\":{\"success\":true,\"data\":{\"price_overview\":{\"currency\":\"EUR\",\"initial\":1499,\"final\":1499,\"discount_percent\":0}}}}";
 		}
 		return null;
 	}

@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using lemon;
+using Steamworks;
+using UnityEngine;
+using Xunit;
+
+public class StatsTests
+{
+	[Fact]
+	public void StatsTestScreenKeepsTheSessionThatGameStatsSends()
+	{
+		GameRun.Boot();
+		Directory.SetCurrentDirectory(GameRun.saveDir);
+		Engine.LoadScene("StatsTest");
+		Assert.Contains(GameRun.Do("wait 30"), l => l.StartsWith("Listening on port 29550") && l.Contains("Sessions kept: 0"));
+
+		GameStats.SendTCP("127.0.0.1", 29550);
+
+		Assert.Contains(GameRun.Do("wait 5"), l => l.Contains("Connections: 1 / Sessions kept: 1"));
+		StatsData kept = GameStats.LoadStats(Directory.GetFiles("stats", "*.xml")[0], GameStats.SerializationFormat.XML);
+		Assert.NotNull(kept.md5HashCode);
+		Assert.Empty(GameRun.Exceptions().FindAll(e => e.Contains("Stats")));
+	}
+
+	[Fact]
+	public void SteamGameStatsReadThePriceTheStoreAnswers()
+	{
+		LeaderboardsServer.Start();
+		GameRun.Boot();
+		Engine.LoadScene("game");
+		PetitionChecker<RequestSteamGameStats.Stats> stats = new PetitionChecker<RequestSteamGameStats.Stats>(new RequestSteamGameStats.Stats());
+		new RequestSteamGameStats(stats).Execute();
+		for (int i = 0; i < 60 && stats.state == PetitionChecker<RequestSteamGameStats.Stats>.State.Processing; i++) Engine.Step();
+
+		Assert.Equal(PetitionChecker<RequestSteamGameStats.Stats>.State.Succeeded, stats.state);
+		Assert.Equal(1499, stats.result.data.price_overview.final);
+		LeaderboardsServer.Stop();
+	}
+
+	[Fact]
+	public void SteamLeaderboardKeepsTheBestScoreAndRanksTheUser()
+	{
+		GameRun.Boot();
+		Engine.LoadScene("game");
+		Assert.True(SteamManager.Initialized);
+		SteamLeaderboardsHelper helper = new SteamLeaderboardsHelper();
+
+		Assert.Equal(PetitionChecker<bool>.State.Failed, helper.UploadScore(10).state);
+		Engine.Step();
+		PetitionChecker<bool> found = helper.FindOrCreateLeaderboardIfNeeded("waves", ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending, ELeaderboardDisplayType.k_ELeaderboardDisplayTypeNumeric);
+		Engine.Step();
+		Assert.Equal(PetitionChecker<bool>.State.Succeeded, found.state);
+		helper.UploadScore(30);
+		Engine.Step();
+		PetitionChecker<bool> worse = helper.UploadScore(20);
+		Engine.Step();
+		Assert.Equal(PetitionChecker<bool>.State.Succeeded, worse.state);
+		PetitionChecker<List<LeaderboardEntry_t>> scores = helper.DownloadScores(ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal, 1, 10);
+		Engine.Step();
+
+		Assert.Equal(PetitionChecker<List<LeaderboardEntry_t>>.State.Succeeded, scores.state);
+		LeaderboardEntry_t entry = Assert.Single(scores.result);
+		Assert.Equal(30, entry.m_nScore);
+		Assert.Equal(1, entry.m_nGlobalRank);
+		Assert.Equal(SteamUser.GetSteamID().m_SteamID, entry.m_steamIDUser.m_SteamID);
+
+		PetitionChecker<bool> missing = helper.FindLeaderboardIfNeeded("missing");
+		Engine.Step();
+		Assert.Equal(PetitionChecker<bool>.State.Failed, missing.state);
+		Assert.Equal(PetitionChecker<bool>.State.Failed, helper.UploadScore(40).state);
+	}
+}
