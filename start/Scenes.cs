@@ -46,16 +46,13 @@ public static partial class Scenes
 		p.modesUnlocked = p.palletesUnlocked = p.levelsUnlocked = false;
 		Add<PublishingComponents>(publishing);
 
-		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
-		settings.initialState = initialState;
-
 		GameObject lemon = new GameObject("Lemon");
 		Add<ShaderUtils>(lemon);
 		Add<Lemon>(lemon);
 		Add<ActionTaskManager>(lemon);
 		Add<TimeManager>(lemon);
 		Add<TrailTailManager>(lemon);
-		Add<MenuInput>(lemon);
+		Add<MenuInput>(new GameObject("MenuInput"));
 		Add<KonamiCode>(lemon);
 
 		GameObject camera = MainCamera("Main Camera");
@@ -102,6 +99,9 @@ public static partial class Scenes
 		Game game = Add<Game>(new GameObject("Game"));
 		game.WaveExpansionEffectPrefab = Visual<WaveExpansionEffect>(Engine.CreateAsset("WaveExpansionEffect"));
 		game.startCountDownPrefab = Add<StartCountDown>(Engine.CreateAsset("StartCountDown"));
+
+		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
+		settings.initialState = initialState;
 	}
 
 	/// <summary>The prefabs that GamePrefabs holds, also given to Resources.Load under the paths the code loads them by.</summary>
