@@ -20,6 +20,7 @@ public static partial class Scenes
 		initialState = string.IsNullOrEmpty(state) ? TestSettings.InitialState.Intro : (TestSettings.InitialState)Enum.Parse(typeof(TestSettings.InitialState), state, true);
 		Engine.RegisterScene("preload", BuildPreload);
 		Engine.RegisterScene("game", BuildGame);
+		RegisterCoop();
 	}
 
 	public static void BuildPreload()
@@ -45,9 +46,6 @@ public static partial class Scenes
 		p.versionNumber = 0.55f;
 		p.modesUnlocked = p.palletesUnlocked = p.levelsUnlocked = false;
 		Add<PublishingComponents>(publishing);
-
-		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
-		settings.initialState = initialState;
 
 		GameObject lemon = new GameObject("Lemon");
 		Add<ShaderUtils>(lemon);
@@ -102,6 +100,10 @@ public static partial class Scenes
 		Game game = Add<Game>(new GameObject("Game"));
 		game.WaveExpansionEffectPrefab = Visual<WaveExpansionEffect>(Engine.CreateAsset("WaveExpansionEffect"));
 		game.startCountDownPrefab = Add<StartCountDown>(Engine.CreateAsset("StartCountDown"));
+
+		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
+		settings.initialState = initialState;
+		if (initialState == TestSettings.InitialState.GameWaves || initialState == TestSettings.InitialState.GameTrials) settings.levelIndex = 1;
 	}
 
 	/// <summary>The prefabs that GamePrefabs holds, also given to Resources.Load under the paths the code loads them by.</summary>

@@ -82,6 +82,8 @@ namespace flatHeroes {
 			allowsAI = false;
 
 			levelSchedulerListWorlds = new LevelSchedulerListWorlds (this, modeSubFolder);
+			levelSchedulerListWorlds.AddWorld ("world1", PaletteName.Prototype5);
+			levelSchedulerListWorlds.AddWorld ("world2", PaletteName.NeonPunk);
 			// The trailer world is added before the per-world arrays are sized, so it gets its own
 			// unlock slot.
 			if (TestSettings.Get ().trailerStage || TestSettings.Get ().initialState == TestSettings.InitialState.None || EditorInfo.editorMode)
