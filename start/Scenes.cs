@@ -21,6 +21,7 @@ public static partial class Scenes
 		Engine.RegisterScene("preload", BuildPreload);
 		Engine.RegisterScene("game", BuildGame);
 		RegisterStats();
+		RegisterCoop();
 	}
 
 	public static void BuildPreload()
@@ -105,6 +106,7 @@ public static partial class Scenes
 		// Last, so that its Start comes after Game's, which loads the scenario it sizes.
 		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
 		settings.initialState = initialState;
+		if (initialState == TestSettings.InitialState.GameWaves || initialState == TestSettings.InitialState.GameTrials) settings.levelIndex = 1;
 	}
 
 	/// <summary>The prefabs that GamePrefabs holds, also given to Resources.Load under the paths the code loads them by.</summary>
