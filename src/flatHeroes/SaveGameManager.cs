@@ -191,12 +191,44 @@ namespace flatHeroes
 			{
 				case SaveMode.SteamCloud:
 					m_savedDataDictionary = new Dictionary<string, int>();
+					LoadData();
 					break;
 			}
 		}
 
+		string GetSaveGamePath()
+		{
+			return System.IO.Path.Combine(Application.persistentDataPath, m_saveGamePath);
+		}
+
+		void LoadData()
+		{
+			if (!System.IO.File.Exists(GetSaveGamePath()))
+				return;
+			foreach (string line in System.IO.File.ReadAllLines(GetSaveGamePath()))
+			{
+				int split = line.LastIndexOf('=');
+				m_savedDataDictionary[line.Substring(0, split)] = int.Parse(line.Substring(split + 1));
+			}
+			if (GetVersionState(Versions.GameVersion) != m_saveVersion)
+				m_savedDataDictionary.Clear();
+		}
+
 		public void SaveData()
 		{
+			switch (m_saveMode)
+			{
+				case SaveMode.PlayerPrefs:
+					PlayerPrefs.Save();
+					break;
+				case SaveMode.SteamCloud:
+					SetVersionState(Versions.GameVersion, m_saveVersion);
+					List<string> lines = new List<string>();
+					foreach (KeyValuePair<string, int> pair in m_savedDataDictionary)
+						lines.Add(pair.Key + "=" + pair.Value);
+					System.IO.File.WriteAllLines(GetSaveGamePath(), lines);
+					break;
+			}
 		}
 		
 		public void Update()
