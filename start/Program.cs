@@ -44,7 +44,8 @@ public static class Commands
 			}
 			return true;
 		}
-		if (w[0] == "chat" && w.Length >= 3)
+		if (w[0] == "type" && w.Length >= 2) Input.AddInputString(line.Trim().Substring(5) + "\n");
+		else if (w[0] == "chat" && w.Length >= 3)
 			TwitchChatter.TwitchChatClient.singleton.Receive(w[1], string.Join(" ", w.Skip(2)));
 		else if (w.Length == 2 && int.TryParse(w[0], out player))
 			Rewired.ReInput.Simulate.Press(player, w[1]);
@@ -88,6 +89,7 @@ public static class Words
 			if (camera != null && (p.z <= 0f || p.x < 0f || p.x > Screen.width || p.y < 0f || p.y > Screen.height)) continue;
 			texts.Add((p.y, p.x, t.text.Replace("\n", " / ")));
 		}
+		texts.AddRange(Scenes.Widgets(camera));
 		foreach (var t in texts.OrderByDescending(t => Mathf.Round(t.y)).ThenBy(t => t.x)) lines.Add(t.text);
 		Game game = Game.Get();
 		if (game != null && game) lines.Add("Game: state " + game.GetState() + ", mode " + game.mode);
