@@ -20,6 +20,7 @@ public static partial class Scenes
 		initialState = string.IsNullOrEmpty(state) ? TestSettings.InitialState.Intro : (TestSettings.InitialState)Enum.Parse(typeof(TestSettings.InitialState), state, true);
 		Engine.RegisterScene("preload", BuildPreload);
 		Engine.RegisterScene("game", BuildGame);
+		RegisterStats();
 		RegisterOptions();
 	}
 
@@ -46,9 +47,6 @@ public static partial class Scenes
 		p.versionNumber = 0.55f;
 		p.modesUnlocked = p.palletesUnlocked = p.levelsUnlocked = false;
 		Add<PublishingComponents>(publishing);
-
-		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
-		settings.initialState = initialState;
 
 		GameObject lemon = new GameObject("Lemon");
 		Add<ShaderUtils>(lemon);
@@ -89,6 +87,7 @@ public static partial class Scenes
 		Add<PoolPreloadManager>(managers);
 		Add<QualityManager>(managers);
 		Add<PostOnTwitter>(managers);
+		Add<SteamManager>(new GameObject("SteamManager"));
 		Add<PauseManager>(new GameObject("PauseManager"));
 		FPSCounter fps = Add<FPSCounter>(new GameObject("FPSCounter"));
 		Child(fps.gameObject, "fps text", false).AddComponent<GUIText>();
@@ -103,6 +102,10 @@ public static partial class Scenes
 		Game game = Add<Game>(new GameObject("Game"));
 		game.WaveExpansionEffectPrefab = Visual<WaveExpansionEffect>(Engine.CreateAsset("WaveExpansionEffect"));
 		game.startCountDownPrefab = Add<StartCountDown>(Engine.CreateAsset("StartCountDown"));
+
+		// Last, so that its Start comes after Game's, which loads the scenario it sizes.
+		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
+		settings.initialState = initialState;
 	}
 
 	/// <summary>The prefabs that GamePrefabs holds, also given to Resources.Load under the paths the code loads them by.</summary>
@@ -123,7 +126,7 @@ public static partial class Scenes
 		prefabs.playCountDown = CountDown();
 		prefabs.gifMovie = new MovieTexture();
 		prefabs.trailerMovie = new MovieTexture();
-		foreach (string path in new[] { "simplePlane", "PivotedQuad" }) Resources.Register(path, Drawn(Engine.CreateAsset(path)));
+		foreach (string path in new[] { "simplePlane", "PivotedQuad", "spring", "brush", "toolIcon", "gamepadIcon" }) Resources.Register(path, Drawn(Engine.CreateAsset(path)));
 		TrailTail trail = Add<TrailTail>(Engine.CreateAsset("playerTrail"));
 		trail.trailWidths = new float[] { 0.05f, 0.05f };
 		trail.trailMaterial = new Material(Shader.Find("Particles/Alpha Blended"));
