@@ -54,7 +54,7 @@ public static partial class Scenes
 		Add<ActionTaskManager>(lemon);
 		Add<TimeManager>(lemon);
 		Add<TrailTailManager>(lemon);
-		Add<MenuInput>(lemon);
+		Add<MenuInput>(new GameObject("MenuInput"));
 		Add<KonamiCode>(lemon);
 
 		GameObject camera = MainCamera("Main Camera");
