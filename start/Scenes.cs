@@ -22,6 +22,7 @@ public static partial class Scenes
 		Engine.RegisterScene("game", BuildGame);
 		RegisterStats();
 		RegisterCoop();
+		RegisterOptions();
 	}
 
 	public static void BuildPreload()
