@@ -11,7 +11,7 @@ public class SaveLoadNeuralNet {
 	/// </summary>
 	public static void SaveNet(NeuralNet neuralNet, string neuralNetName)
 	{
-		string path = "Assets/Resources/ai/"+neuralNetName+".txt";
+		string path = Application.dataPath + "/Resources/ai/"+neuralNetName+".txt";
 
 		XmlSerializer serializer = new XmlSerializer(typeof(NeuralNet));
 		Stream stream = System.IO.File.Open(path, FileMode.Create);

@@ -5,24 +5,26 @@ using System.Linq;
 using UnityEngine;
 using flatHeroes;
 
-/// <summary>The start: dotnet run --project start [INITIAL_STATE], commands on standard input, one a line.</summary>
+/// <summary>The start: dotnet run --project start [INITIAL_STATE or SCENE], commands on standard input, one a line.</summary>
 static class Program
 {
 	static int Main(string[] args)
 	{
 		LeaderboardsServer.Start();
-		Scenes.Register(args.Length > 0 ? args[0] : null);
-		Engine.LoadScene("preload");
+		string scene = args.Length > 0 && !Enum.TryParse(args[0], true, out TestSettings.InitialState _) ? args[0] : null;
+		Scenes.Register(scene == null && args.Length > 0 ? args[0] : null);
+		Engine.LoadScene(scene ?? "preload");
 		Commands.Print(Words.Changed());
 		string line;
 		while (!Engine.quitRequested && (line = Console.ReadLine()) != null)
 			if (!Commands.Run(line)) break;
+		Engine.Quit();
 		LeaderboardsServer.Stop();
 		return 0;
 	}
 }
 
-/// <summary>Typed commands: `P ACTION` (one frame), `P ACTION hold|release`, `P AXIS value`, `chat NAME TEXT`, `wait N`, `quit`.</summary>
+/// <summary>Typed commands: `P ACTION` (one frame), `P ACTION hold|release`, `P AXIS value`, `key KEYCODE [hold|release]`, `chat NAME TEXT`, `wait N`, `quit`; an ACTION may hold spaces.</summary>
 public static class Commands
 {
 	public static Action<string> output = Console.WriteLine;
@@ -31,6 +33,8 @@ public static class Commands
 	public static bool Run(string line)
 	{
 		string[] w = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+		if (w.Length > 2 && int.TryParse(w[0], out _) && (w.Length > 3 || !(w[2] == "hold" || w[2] == "release" || float.TryParse(w[2], NumberStyles.Float, CultureInfo.InvariantCulture, out _))))
+			w = w[^1] == "hold" || w[^1] == "release" || float.TryParse(w[^1], NumberStyles.Float, CultureInfo.InvariantCulture, out _) ? new[] { w[0], string.Join(" ", w[1..^1]), w[^1] } : new[] { w[0], string.Join(" ", w[1..]) };
 		if (w.Length == 0) return true;
 		int player;
 		float value;
@@ -44,7 +48,9 @@ public static class Commands
 			}
 			return true;
 		}
-		if (w[0] == "chat" && w.Length >= 3)
+		if (w[0] == "key" && w.Length >= 2 && Enum.TryParse(w[1], true, out KeyCode key))
+			((Action<KeyCode>)(w.Length == 2 ? Input.Press : w[2] == "hold" ? Input.Hold : Input.Release))(key);
+		else if (w[0] == "chat" && w.Length >= 3)
 			TwitchChatter.TwitchChatClient.singleton.Receive(w[1], string.Join(" ", w.Skip(2)));
 		else if (w.Length == 2 && int.TryParse(w[0], out player))
 			Rewired.ReInput.Simulate.Press(player, w[1]);

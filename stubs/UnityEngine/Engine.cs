@@ -135,6 +135,16 @@ namespace UnityEngine
 
 		public static void Run(int frames) { for (int i = 0; i < frames; i++) Step(); }
 
+		/// <summary>The player closing: Application.Quit's messages, then every object of the scene and every
+		/// DontDestroyOnLoad object is destroyed (OnDisable, OnDestroy), and PlayerPrefs are saved.</summary>
+		public static void Quit()
+		{
+			Application.Quit();
+			foreach (GameObject go in ms_objects.ToArray())
+				if (Object.Alive(go) && go.m_transform.m_parent == null && !go.m_asset) DestroyNow(go);
+			PlayerPrefs.Save();
+		}
+
 		public static void Reset()
 		{
 			foreach (GameObject go in ms_objects) { go.m_destroyed = true; foreach (Component c in go.m_components) c.m_destroyed = true; }
