@@ -37,7 +37,7 @@ namespace lemon
 
         void Update()
         {
- 
+            DebugTools.Get().Update();
         }
 
         void LateUpdate()

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's Application (UnityEngine), RuntimePlatform and SystemLanguage: a standalone
 // Linux player; persistentDataPath is $GAME_SAVE_DIR (default: "save" in the temp dir), dataPath is Engine.dataPath.
-// Quit sends OnApplicationQuit, saves PlayerPrefs and sets Engine.quitRequested; OpenURL only logs.
+// Quit sends OnApplicationQuit, saves PlayerPrefs and sets Engine.quitRequested; OpenURL only logs; CaptureScreenshot
+// writes a black PNG of the screen's size times superSize into persistentDataPath (a relative name).
 using System;
 using System.IO;
 
@@ -71,7 +72,11 @@ namespace UnityEngine
 		}
 		public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
 		public static void CaptureScreenshot(string filename) { CaptureScreenshot(filename, 1); }
-		public static void CaptureScreenshot(string filename, int superSize) { Debug.Log("Application.CaptureScreenshot: " + filename); }
+		public static void CaptureScreenshot(string filename, int superSize)
+		{
+			int scale = Math.Max(1, superSize);
+			File.WriteAllBytes(Path.Combine(persistentDataPath, filename), Texture2D.BlackPNG(Screen.width * scale, Screen.height * scale));
+		}
 		public static void ExternalCall(string functionName, params object[] args) { }
 
 		// The focus and pause messages the window system would send.

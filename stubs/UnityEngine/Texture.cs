@@ -75,6 +75,22 @@ namespace UnityEngine
 			}
 			var packed = new MemoryStream();
 			using (var z = new ZLibStream(packed, CompressionLevel.Optimal, true)) raw.WriteTo(z);
+			return PNG(m_width, m_height, packed);
+		}
+
+		// A PNG of opaque black pixels (the screen, as nothing is drawn), row by row.
+		internal static byte[] BlackPNG(int width, int height)
+		{
+			byte[] row = new byte[1 + width * 4];
+			for (int x = 0; x < width; x++) row[4 + x * 4] = 255;
+			var packed = new MemoryStream();
+			using (var z = new ZLibStream(packed, CompressionLevel.Fastest, true))
+				for (int y = 0; y < height; y++) z.Write(row, 0, row.Length);
+			return PNG(width, height, packed);
+		}
+
+		static byte[] PNG(int m_width, int m_height, MemoryStream packed)
+		{
 
 			var png = new MemoryStream();
 			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
