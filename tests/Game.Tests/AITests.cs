@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using lemon;
+using UnityEngine;
+using Xunit;
+
+public class AITests
+{
+	static readonly string[] Konami = { "DPad Up", "DPad Up", "DPad Down", "DPad Down", "DPad Left", "DPad Right", "DPad Left", "DPad Right", "B", "A" };
+
+	static void Type(IEnumerable<string> actions, int framesBetween = 2)
+	{
+		foreach (string a in actions) GameRun.Do("0 " + a, "wait " + framesBetween);
+	}
+
+	[Fact]
+	public void NeuralNetTestTrainsItsNetAndTheNextRunLoadsIt()
+	{
+		string saved = Engine.dataPath;
+		Engine.dataPath = Path.Combine(Path.GetTempPath(), "game-tests-data-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(Path.Combine(Engine.dataPath, "Resources", "ai"));
+		try
+		{
+			GameRun.Boot();
+			Engine.LoadScene("NeuralNetTest");
+			GameRun.Do("wait 4000");
+			Engine.Quit();
+			Assert.Contains("Error: Failed to load net: netCUAC", GameRun.log);
+			Assert.Contains("Saved net: netCUAC", GameRun.log);
+
+			NeuralNet net = SaveLoadNeuralNet.LoadNet("netCUAC");
+			float[][] inputs = { new[] { 0f, 1f }, new[] { 1f, 1f }, new[] { -1f, -1f } };
+			float[] targets = { 1f, -1f, 0.5f };
+			for (int i = 0; i < inputs.Length; i++)
+			{
+				net.FeedForward(inputs[i]);
+				net.GetResults(out List<float> results);
+				Assert.InRange(results[0], targets[i] - 0.3f, targets[i] + 0.3f);
+			}
+
+			GameRun.Boot();
+			Engine.LoadScene("NeuralNetTest");
+			GameRun.Do("wait 1");
+			Assert.Contains("Loaded net: netCUAC", GameRun.log);
+			Assert.Empty(GameRun.Exceptions());
+		}
+		finally
+		{
+			Engine.dataPath = saved;
+		}
+	}
+
+	[Fact]
+	public void KonamiCodeOnTheMenuCountsOnlyTheWholeSequenceInTime()
+	{
+		GameRun.Boot();
+		Assert.True(GameRun.WaitFor("Game: state Menu"));
+
+		List<string> wrong = new List<string>(Konami);
+		wrong.Insert(4, "B");
+		Type(wrong);
+		Type(Konami, 40);
+		Assert.False(KonamiCode.Get().HasBeenIntroduced());
+
+		Type(Konami);
+		Assert.Contains("KONAMI CHAPA", GameRun.log);
+		Assert.Equal(1, KonamiCode.Get().numTimesIntroduced);
+	}
+
+	[Fact]
+	public void DebugToolsKeysWorkInADevelopmentBuildOnly()
+	{
+		GameRun.Boot("Menu");
+		Assert.True(GameRun.WaitFor("Game: state Menu"));
+		GameRun.Do("key Tab", "wait 30");
+		Assert.Equal(0.25f, Time.timeScale, 2);
+		GameRun.Do("key Tab", "wait 30");
+		Assert.Equal(1f, Time.timeScale, 2);
+		GameRun.Do("key F", "wait 1");
+		Assert.False(FPSCounter.Get().gameObject.activeSelf);
+		Vector3 gravity = Physics.gravity;
+		GameRun.Do("key G hold", "wait 2");
+		Assert.Equal(Vector3.zero, Physics.gravity);
+		GameRun.Do("key G release", "wait 2");
+		Assert.Equal(gravity, Physics.gravity);
+
+		GameRun.Boot();
+		Assert.True(GameRun.WaitFor("Game: state Menu"));
+		GameRun.Do("key Tab", "wait 30", "key F", "wait 1");
+		Assert.Equal(1f, Time.timeScale, 2);
+		Assert.True(FPSCounter.Get().gameObject.activeSelf);
+		Assert.StartsWith("FPS ", FPSCounter.Get().GetComponentInChildren<GUIText>().text);
+	}
+
+	[Fact]
+	public void ScreenShotTakerWritesItsPngIntoTheSaveFolderOnTheNextFrame()
+	{
+		GameRun.Boot("Menu");
+		Assert.True(GameRun.WaitFor("Game: state Menu"));
+		ScreenShotTaker taker = Scenes.Add<flatHeroes.ScreenshotUtils>(new GameObject("ScreenshotUtils"));
+		taker.superSize = 2;
+		taker.TakeScreenShotPaused();
+		Assert.Empty(Directory.GetFiles(GameRun.saveDir, "screenshot *.png"));
+		GameRun.Do("wait 2");
+		string[] shots = Directory.GetFiles(GameRun.saveDir, "screenshot *.png");
+		Assert.Single(shots);
+		byte[] png = File.ReadAllBytes(shots[0]);
+		Assert.Equal(3840, (png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19]);
+		Assert.Equal(0f, Time.timeScale);
+	}
+}
