@@ -109,4 +109,37 @@ public class AITests
 		Assert.Equal(3840, (png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19]);
 		Assert.Equal(0f, Time.timeScale);
 	}
+
+	[Fact]
+	public void PostOnTwitterSignsInWithAPinKeepsItAndPostsTheScoreWithItsPicture()
+	{
+		GameRun.Boot();
+		Assert.True(GameRun.WaitFor("Game: state Menu"));
+		PostOnTwitter twitter = PostOnTwitter.Get();
+		Assert.Equal(PostOnTwitter.State.NeedsAccess, twitter.currentState);
+		twitter.RequestAccess();
+		GameRun.Do("wait 2");
+		Assert.Equal(PostOnTwitter.State.NeedsPIN, twitter.currentState);
+		twitter.EnterPIN("12a4");
+		GameRun.Do("wait 2");
+		Assert.Equal(PostOnTwitter.State.NeedsAccess, twitter.currentState);
+		twitter.RequestAccess();
+		GameRun.Do("wait 2");
+		twitter.EnterPIN("1234");
+		GameRun.Do("wait 2");
+		Assert.Equal(PostOnTwitter.State.CanTweet, twitter.currentState);
+
+		int posts = SocialIntegration.Twitter.API.posts.Count;
+		PetitionChecker<int> checker = new PetitionChecker<int>(0);
+		twitter.TweetMessage("I scored 1234 points", new Texture2D(240, 135), checker);
+		GameRun.Do("wait 60");
+		Assert.Equal(PostOnTwitter.State.WaitingForResponse, twitter.currentState);
+		GameRun.Do("wait 200");
+		Assert.Equal(PostOnTwitter.State.CanTweet, twitter.currentState);
+		Assert.Equal(posts + 1, SocialIntegration.Twitter.API.posts.Count);
+		Assert.Equal("I scored 1234 points", SocialIntegration.Twitter.API.posts[posts].text);
+		Assert.Equal("texture 240x135", SocialIntegration.Twitter.API.posts[posts].media);
+
+		Assert.Equal(SocialIntegration.Twitter.API.screenName, PlayerPrefs.GetString("TwitterUserScreenName"));
+	}
 }
