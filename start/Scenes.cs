@@ -23,6 +23,7 @@ public static partial class Scenes
 		RegisterStats();
 		RegisterCoop();
 		RegisterOptions();
+		RegisterAI();
 	}
 
 	public static void BuildPreload()
