@@ -11,8 +11,8 @@ static class Program
 	static int Main(string[] args)
 	{
 		LeaderboardsServer.Start();
-		Scenes.Register(args.Length > 0 ? args[0] : null);
-		Engine.LoadScene("preload");
+		Scenes.Register(args.Length > 0 && Scenes.OtherScene(args[0]) == null ? args[0] : null);
+		Engine.LoadScene(Scenes.OtherScene(args.Length > 0 ? args[0] : null) ?? "preload");
 		Commands.Print(Words.Changed());
 		string line;
 		while (!Engine.quitRequested && (line = Console.ReadLine()) != null)
@@ -46,6 +46,7 @@ public static class Commands
 		}
 		if (w[0] == "chat" && w.Length >= 3)
 			TwitchChatter.TwitchChatClient.singleton.Receive(w[1], string.Join(" ", w.Skip(2)));
+		else if (w[0] == "input" && w.Length == 3) { if (w[2] == "hold") Input.HoldButton(w[1]); else Input.ReleaseButton(w[1]); }
 		else if (w.Length == 2 && int.TryParse(w[0], out player))
 			Rewired.ReInput.Simulate.Press(player, w[1]);
 		else if (w.Length == 3 && int.TryParse(w[0], out player) && w[2] == "hold")

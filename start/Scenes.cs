@@ -20,6 +20,7 @@ public static partial class Scenes
 		initialState = string.IsNullOrEmpty(state) ? TestSettings.InitialState.Intro : (TestSettings.InitialState)Enum.Parse(typeof(TestSettings.InitialState), state, true);
 		Engine.RegisterScene("preload", BuildPreload);
 		Engine.RegisterScene("game", BuildGame);
+		RegisterTrailers();
 	}
 
 	public static void BuildPreload()
