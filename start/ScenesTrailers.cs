@@ -53,13 +53,13 @@ public static partial class Scenes
 		Add<ShaderUtils>(lemon);
 		Add<ActionTaskManager>(lemon);
 		Add<TimeManager>(lemon);
-		Add<StyleManager>(new GameObject("StyleManager")).enabled = false;
 		BuildPrefabs(Add<GamePrefabs>(new GameObject("GamePrefabs")));
+		Add<StyleManager>(new GameObject("StyleManager")).enabled = false;
 	}
 
 	public static void BuildPresentationOld()
 	{
-		MainCamera("Main Camera");
+		MainCamera("Main Camera").transform.position = Vector3.back * 10f;
 		Style();
 		PresentationOld presentation = Add<PresentationOld>(new GameObject("Presentation"));
 		presentation.mainLogo = Drawn(new GameObject("main logo"));
@@ -107,6 +107,7 @@ public static partial class Scenes
 		GameObject spawner = new GameObject("TestSpawner");
 		spawner.AddComponent<BoxCollider>().size = new Vector3(4f, 2f, 0f);
 		TestSpawner testSpawner = Add<TestSpawner>(spawner);
+		testSpawner.spawnArea = spawner.GetComponent<BoxCollider>();
 		testSpawner.prefab = Drawn(Engine.CreateAsset("spawned"));
 		testSpawner.unitsPerSecond = 10;
 		testSpawner.stopAfter = 5;
@@ -195,8 +196,9 @@ public class SceneView : MonoBehaviour
 		}
 		finally { Gizmos.onDraw -= count; }
 		List<string> lines = drawn.OrderBy(d => d.Key).Select(d => d.Key + " x" + d.Value).ToList();
-		lines.Add("objects: " + FindObjectsOfType<MeshFilter>().Count(f => f.sharedMesh != null && f.sharedMesh.vertexCount > 0) + " meshes built, "
-			+ FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("spawned")) + " spawned");
+		foreach (var g in FindObjectsOfType<MeshFilter>().Where(f => f.sharedMesh != null && f.sharedMesh.vertexCount > 0).GroupBy(f => f.transform.root.name).OrderBy(g => g.Key))
+			lines.Add("meshes built under " + g.Key + ": " + g.Count());
+		lines.Add("spawned: " + FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("spawned")));
 		DrawableEnemyWave wave = FindObjectOfType<DrawableEnemyWave>();
 		if (wave != null) lines.Add("wave spline: " + string.Join(" ", wave.wave.enemySpawner.spawnSpline.GetBezierPoints().Select(p => p.position.ToString())));
 		string now = string.Join("\n", lines);
