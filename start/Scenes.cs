@@ -47,9 +47,6 @@ public static partial class Scenes
 		p.modesUnlocked = p.palletesUnlocked = p.levelsUnlocked = false;
 		Add<PublishingComponents>(publishing);
 
-		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
-		settings.initialState = initialState;
-
 		GameObject lemon = new GameObject("Lemon");
 		Add<ShaderUtils>(lemon);
 		Add<Lemon>(lemon);
@@ -103,6 +100,10 @@ public static partial class Scenes
 		Game game = Add<Game>(new GameObject("Game"));
 		game.WaveExpansionEffectPrefab = Visual<WaveExpansionEffect>(Engine.CreateAsset("WaveExpansionEffect"));
 		game.startCountDownPrefab = Add<StartCountDown>(Engine.CreateAsset("StartCountDown"));
+
+		// Last, so that its Start comes after Game's, which loads the scenario it sizes.
+		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
+		settings.initialState = initialState;
 	}
 
 	/// <summary>The prefabs that GamePrefabs holds, also given to Resources.Load under the paths the code loads them by.</summary>
@@ -119,11 +120,28 @@ public static partial class Scenes
 		prefabs.playerPrefab = Player();
 		prefabs.scenarioPrefab = Scenario(Engine.CreateAsset("scenario"));
 		prefabs.gettingAwesomeParticle = Visual<GettingAwesomeParticle>(Engine.CreateAsset("gettingAwesomeParticle"));
+		prefabs.gettingAwesomeParticle.circleElastic = Visual<CircleElastic>(Child(prefabs.gettingAwesomeParticle.gameObject, "circle elastic"));
 		prefabs.playCountDown = CountDown();
 		prefabs.gifMovie = new MovieTexture();
 		prefabs.trailerMovie = new MovieTexture();
-		foreach (string path in new[] { "simplePlane", "PivotedQuad" }) Resources.Register(path, Drawn(Engine.CreateAsset(path)));
+		foreach (string path in new[] { "simplePlane", "PivotedQuad", "spring", "brush", "toolIcon", "gamepadIcon" }) Resources.Register(path, Drawn(Engine.CreateAsset(path)));
+		TrailTail trail = Add<TrailTail>(Engine.CreateAsset("playerTrail"));
+		trail.trailWidths = new float[] { 0.05f, 0.05f };
+		trail.trailMaterial = new Material(Shader.Find("Particles/Alpha Blended"));
+		Resources.Register("playerTrail", trail.gameObject);
 		Resources.Register("circle", prefabs.circlePrefab.gameObject);
+		Resources.Register("triangle", Visual<Triangle>(Engine.CreateAsset("triangle")).gameObject);
+		GameObject ball = Drawn(Engine.CreateAsset("volleyBall"));
+		ball.AddComponent<SphereCollider>();
+		ball.AddComponent<Rigidbody>();
+		Add<VolleyBall>(ball).c_trailTail = Add<TrailTail>(Child(ball, "trail"));
+		ball.GetComponentInChildren<TrailTail>().trailWidths = new float[] { 0.1f, 0.1f };
+		Resources.Register("flatBall/volleyBall", ball);
+		GameObject goal = Drawn(Engine.CreateAsset("flatGoal"));
+		goal.AddComponent<BoxCollider>().isTrigger = true;
+		Add<FlatBallGoal>(goal);
+		Resources.Register("flatBall/flatGoal", goal);
+		Resources.Register("SquareExpansion", Visual<ShapeExpansion>(Engine.CreateAsset("SquareExpansion")).gameObject);
 		Resources.Register("player", prefabs.playerPrefab.gameObject);
 	}
 
@@ -166,7 +184,18 @@ public static partial class Scenes
 		pulse.c_roundedQuad = Visual<RoundedQuad>(Child(pulse.gameObject, "rounded quad"));
 		player.c_playerPulseEffects = pulse;
 		player.c_dashParticles = Child(go, "dash particles").AddComponent<ParticleSystem>();
+		player.c_playerMovement.dashParticles = player.c_dashParticles;
+		player.c_dieAndRespawn.chunkPrefab = Chunk("chunk").gameObject;
+		player.c_dieAndRespawn.chunkPrefabRounded = Visual<RoundedQuad>(Chunk("rounded chunk").gameObject).gameObject;
 		return player;
+	}
+
+	static PlayerChunk Chunk(string name)
+	{
+		GameObject go = Drawn(Engine.CreateAsset(name));
+		go.AddComponent<BoxCollider>();
+		go.AddComponent<Rigidbody>();
+		return Add<PlayerChunk>(go);
 	}
 
 	static PlayCountDown CountDown()
