@@ -49,18 +49,24 @@ public static partial class Scenes
 		p.build = Publishing.Build.Development;
 		p.content = Publishing.Content.Complete;
 		p.distribution = Publishing.Distribution.Stable;
+		Lemon();
+		BuildPrefabs(Add<GamePrefabs>(new GameObject("GamePrefabs")));
+		Add<StyleManager>(new GameObject("StyleManager")).enabled = false;
+	}
+
+	static void Lemon()
+	{
 		GameObject lemon = new GameObject("Lemon");
 		Add<ShaderUtils>(lemon);
 		Add<ActionTaskManager>(lemon);
 		Add<TimeManager>(lemon);
-		BuildPrefabs(Add<GamePrefabs>(new GameObject("GamePrefabs")));
-		Add<StyleManager>(new GameObject("StyleManager")).enabled = false;
 	}
 
 	public static void BuildPresentationOld()
 	{
 		MainCamera("Main Camera").transform.position = Vector3.back * 10f;
-		Style();
+		Lemon();
+		Text("simple3DTextLight");
 		PresentationOld presentation = Add<PresentationOld>(new GameObject("Presentation"));
 		presentation.mainLogo = Drawn(new GameObject("main logo"));
 		presentation.cameraController = Add<CameraControl>(Camera.main.gameObject);

@@ -1,0 +1,80 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class TrailerTests
+{
+	static void Load(string scene)
+	{
+		GameRun.Boot();
+		Engine.Reset();
+		Scenes.Register();
+		Engine.LoadScene(scene);
+	}
+
+	[Fact]
+	public void PresentationStepsSlidesBackAndForthAndHidesThemForTheDemo()
+	{
+		Load("presentation");
+		Assert.True(GameRun.WaitFor("Flat heroes", 600));
+		Assert.DoesNotContain("- local coop", GameRun.Do());
+		Assert.DoesNotContain("- versus modes", GameRun.Do("0 NextItem", "wait 20"));
+		Assert.Contains("- versus modes", GameRun.Do("0 NextItem", "wait 20"));
+		Assert.Contains("Actions", GameRun.Do("0 NextSlide", "wait 40"));
+		Assert.Contains("Flat heroes", GameRun.Do("0 PreviousSlide", "wait 40"));
+		GameRun.Do("0 TogglePresention", "wait 40", "0 TogglePresention", "wait 40");
+		Assert.Equal(new[] { "Presentation: slides", "Presentation: next slide, Actions", "Presentation: previous slide, Flat heroes", "Presentation: demo", "Presentation: slides" },
+			GameRun.log.FindAll(l => l.StartsWith("Presentation: ")));
+		Assert.Empty(GameRun.log.FindAll(l => l.Contains("Exception") && (l.Contains("slide") || l.Contains("Slide") || l.Contains("Presentation"))));
+	}
+
+	[Fact]
+	public void OldPresentationPlaysItsStepsWhileHeldAndRewindsThem()
+	{
+		Load("presentationOld");
+		GameRun.Do("input RB hold", "wait 30", "input RB release", "wait 60", "input RB hold", "wait 30", "input RB release");
+		Assert.True(GameRun.WaitFor("Fucking Elsaza Coorporation", 120));
+		Assert.Contains(" -flat style pioneers", GameRun.Do("wait 60"));
+		GameRun.Do("input LButtonP1 hold", "wait 70", "input LButtonP1 release", "wait 200");
+		Assert.DoesNotContain("Fucking Elsaza Coorporation", GameRun.Do());
+		Assert.Empty(GameRun.Exceptions());
+	}
+
+	[Fact]
+	public void EditorDrawsTheWaveSplinePlatformsAndStartsAndSavesLevelLists()
+	{
+		string dataPath = Engine.dataPath, dir = Directory.GetCurrentDirectory();
+		try
+		{
+			Load("editor");
+			GameRun.Do("wait 2");
+			string view = GameRun.log.Find(l => l.StartsWith("Scene view:"));
+			Assert.Contains("DrawableEnemyWave: line x101", view);
+			Assert.Contains("DrawableEnemyWave: wire sphere x3", view);
+			Assert.Contains("DrawablePlatform: cube x1", view);
+			Assert.Contains("DrawablePlayerPosition: cube x1", view);
+			Assert.Contains("wave spline: (0.0, 0.0, 0.0) (-2.0, 1.0, 0.0) (-3.0, 3.0, 0.0)", view);
+			Assert.Contains("Level list loaded: 0, 1, 2", GameRun.log);
+			Assert.True(File.Exists(Path.Combine(GameRun.saveDir, "editor project", "Assets", "Resources", "levels", "coop", "levelList.txt")));
+			Assert.Empty(GameRun.Exceptions());
+		}
+		finally
+		{
+			Engine.dataPath = dataPath;
+			Directory.SetCurrentDirectory(dir);
+		}
+	}
+
+	[Fact]
+	public void TestScenesBuildTheirShapesMosaicsSpawnsAndVoronoiCells()
+	{
+		Load("testScenes");
+		GameRun.Do("wait 40");
+		string view = GameRun.log.FindLast(l => l.StartsWith("Scene view:"));
+		Assert.Matches("VoronoiDiagramTest: line x[1-9][0-9]+", view);
+		Assert.Contains("meshes built under ShapeTest: 1", view);
+		Assert.Contains("meshes built under LogoMosaic: 440", view);
+		Assert.Contains("spawned: 5", view);
+		Assert.Empty(GameRun.Exceptions());
+	}
+}
