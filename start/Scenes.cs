@@ -24,6 +24,7 @@ public static partial class Scenes
 		RegisterCoop();
 		RegisterOptions();
 		RegisterAI();
+		RegisterTrailers();
 	}
 
 	public static void BuildPreload()
