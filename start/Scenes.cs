@@ -20,7 +20,6 @@ public static partial class Scenes
 		initialState = string.IsNullOrEmpty(state) ? TestSettings.InitialState.Intro : (TestSettings.InitialState)Enum.Parse(typeof(TestSettings.InitialState), state, true);
 		Engine.RegisterScene("preload", BuildPreload);
 		Engine.RegisterScene("game", BuildGame);
-		RegisterCoop();
 	}
 
 	public static void BuildPreload()
@@ -53,7 +52,7 @@ public static partial class Scenes
 		Add<ActionTaskManager>(lemon);
 		Add<TimeManager>(lemon);
 		Add<TrailTailManager>(lemon);
-		Add<MenuInput>(lemon);
+		Add<MenuInput>(new GameObject("MenuInput"));
 		Add<KonamiCode>(lemon);
 
 		GameObject camera = MainCamera("Main Camera");
@@ -101,9 +100,11 @@ public static partial class Scenes
 		game.WaveExpansionEffectPrefab = Visual<WaveExpansionEffect>(Engine.CreateAsset("WaveExpansionEffect"));
 		game.startCountDownPrefab = Add<StartCountDown>(Engine.CreateAsset("StartCountDown"));
 
+		// Last, so that its Start comes after Game's, which loads the scenario it sizes.
 		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
 		settings.initialState = initialState;
 		if (initialState == TestSettings.InitialState.GameWaves || initialState == TestSettings.InitialState.GameTrials) settings.levelIndex = 1;
+		BuildCoop();
 	}
 
 	/// <summary>The prefabs that GamePrefabs holds, also given to Resources.Load under the paths the code loads them by.</summary>
@@ -124,7 +125,7 @@ public static partial class Scenes
 		prefabs.playCountDown = CountDown();
 		prefabs.gifMovie = new MovieTexture();
 		prefabs.trailerMovie = new MovieTexture();
-		foreach (string path in new[] { "simplePlane", "PivotedQuad" }) Resources.Register(path, Drawn(Engine.CreateAsset(path)));
+		foreach (string path in new[] { "simplePlane", "PivotedQuad", "spring", "brush", "toolIcon", "gamepadIcon" }) Resources.Register(path, Drawn(Engine.CreateAsset(path)));
 		TrailTail trail = Add<TrailTail>(Engine.CreateAsset("playerTrail"));
 		trail.trailWidths = new float[] { 0.05f, 0.05f };
 		trail.trailMaterial = new Material(Shader.Find("Particles/Alpha Blended"));
