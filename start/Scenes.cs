@@ -20,6 +20,7 @@ public static partial class Scenes
 		initialState = string.IsNullOrEmpty(state) ? TestSettings.InitialState.Intro : (TestSettings.InitialState)Enum.Parse(typeof(TestSettings.InitialState), state, true);
 		Engine.RegisterScene("preload", BuildPreload);
 		Engine.RegisterScene("game", BuildGame);
+		RegisterStats();
 	}
 
 	public static void BuildPreload()
@@ -85,6 +86,7 @@ public static partial class Scenes
 		Add<PoolPreloadManager>(managers);
 		Add<QualityManager>(managers);
 		Add<PostOnTwitter>(managers);
+		Add<SteamManager>(new GameObject("SteamManager"));
 		Add<PauseManager>(new GameObject("PauseManager"));
 		FPSCounter fps = Add<FPSCounter>(new GameObject("FPSCounter"));
 		Child(fps.gameObject, "fps text", false).AddComponent<GUIText>();
