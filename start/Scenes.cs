@@ -21,7 +21,6 @@ public static partial class Scenes
 		Engine.RegisterScene("preload", BuildPreload);
 		Engine.RegisterScene("game", BuildGame);
 		RegisterStats();
-		RegisterCoop();
 		RegisterOptions();
 		RegisterAI();
 		RegisterTrailers();
@@ -110,6 +109,7 @@ public static partial class Scenes
 		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
 		settings.initialState = initialState;
 		if (initialState == TestSettings.InitialState.GameWaves || initialState == TestSettings.InitialState.GameTrials) settings.levelIndex = 1;
+		BuildCoop();
 	}
 
 	/// <summary>The prefabs that GamePrefabs holds, also given to Resources.Load under the paths the code loads them by.</summary>

@@ -1,10 +1,39 @@
 using UnityEngine;
+using lemon;
+using flatHeroes;
 
-/// <summary>The prefabs that the coop, challenge, trial and party jobs load by path (Resources), as placeholders.</summary>
+/// <summary>The pools that the waves, challenges and trials levels spawn from, with placeholder prefabs carrying the project's components.</summary>
 public static partial class Scenes
 {
-	public static void RegisterCoop()
+	public static void BuildCoop()
 	{
-		foreach (string path in new[] { "spring", "brush" }) Resources.Register(path, Drawn(Engine.CreateAsset(path)));
+		GameObject pools = new GameObject("Pools");
+		GameObject platform = Drawn(Engine.CreateAsset("platform"));
+		platform.AddComponent<BoxCollider>();
+		Pool<PlatformPoolManager, Platform>(pools, Add<Platform>(platform));
+
+		GameObject missile = Enemy("missile");
+		Missile m = Add<Missile>(missile);
+		m.c_triangle = Visual<Triangle>(Child(missile, "triangle"));
+		m.m_trailTail = Add<TrailTail>(Child(missile, "trail"));
+		m.m_trailTail.trailWidths = new float[] { 0.05f, 0.05f };
+		Pool<MissilePoolManager, Missile>(pools, m);
+
+		Pool<TrialTargetPoolManager, TrialTarget>(pools, Add<TrialTarget>(Enemy("trialTarget")));
+	}
+
+	static GameObject Enemy(string name)
+	{
+		GameObject go = Drawn(Engine.CreateAsset(name));
+		go.AddComponent<SphereCollider>();
+		go.AddComponent<Rigidbody>().useGravity = false;
+		return go;
+	}
+
+	static void Pool<TPool, T>(GameObject parent, T prefab) where TPool : InstancePoolManager<T> where T : Component
+	{
+		GameObject go = new GameObject(typeof(TPool).Name);
+		go.transform.parent = parent.transform;
+		Add<TPool>(go).m_prefab = prefab;
 	}
 }
