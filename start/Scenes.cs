@@ -20,6 +20,8 @@ public static partial class Scenes
 		initialState = string.IsNullOrEmpty(state) ? TestSettings.InitialState.Intro : (TestSettings.InitialState)Enum.Parse(typeof(TestSettings.InitialState), state, true);
 		Engine.RegisterScene("preload", BuildPreload);
 		Engine.RegisterScene("game", BuildGame);
+		RegisterStats();
+		RegisterCoop();
 		RegisterAI();
 	}
 
@@ -53,7 +55,7 @@ public static partial class Scenes
 		Add<ActionTaskManager>(lemon);
 		Add<TimeManager>(lemon);
 		Add<TrailTailManager>(lemon);
-		Add<MenuInput>(lemon);
+		Add<MenuInput>(new GameObject("MenuInput"));
 		Add<KonamiCode>(lemon);
 
 		GameObject camera = MainCamera("Main Camera");
@@ -86,6 +88,7 @@ public static partial class Scenes
 		Add<PoolPreloadManager>(managers);
 		Add<QualityManager>(managers);
 		Add<PostOnTwitter>(managers);
+		Add<SteamManager>(new GameObject("SteamManager"));
 		Add<PauseManager>(new GameObject("PauseManager"));
 		FPSCounter fps = Add<FPSCounter>(new GameObject("FPSCounter"));
 		Child(fps.gameObject, "fps text", false).AddComponent<GUIText>();
@@ -104,6 +107,7 @@ public static partial class Scenes
 		// Last, so that its Start comes after Game's, which loads the scenario it sizes.
 		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
 		settings.initialState = initialState;
+		if (initialState == TestSettings.InitialState.GameWaves || initialState == TestSettings.InitialState.GameTrials) settings.levelIndex = 1;
 	}
 
 	/// <summary>The prefabs that GamePrefabs holds, also given to Resources.Load under the paths the code loads them by.</summary>
