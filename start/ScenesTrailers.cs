@@ -86,7 +86,7 @@ public static partial class Scenes
 		Style();
 		Add<EditorInfo>(new GameObject("EditorInfo"));
 		DrawableEnemyWave wave = Add<DrawableEnemyWave>(new GameObject("wave"));
-		wave.wave = new EnemyStage.EnemyWave { enemySpawner = new EnemySpawner { enemyType = Enemy.Type.Missle, spawnerType = EnemySpawner.eSpawnerType.SplineSpawner, pointsAlongSpline = 3 } };
+		wave.wave = new EnemyStage.EnemyWave { enemySpawner = new EnemySpawner { enemyType = flatHeroes.Enemy.Type.Missle, spawnerType = EnemySpawner.eSpawnerType.SplineSpawner, pointsAlongSpline = 3 } };
 		wave.ReadPositions();
 		wave.AddPoint().transform.position = new Vector3(-2f, 1f, 0f);
 		wave.AddPoint().transform.position = new Vector3(-3f, 3f, 0f);
