@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -25,6 +26,7 @@ public static class GameRun
 			Environment.SetEnvironmentVariable("GAME_SAVE_DIR", saveDir);
 		}
 		Engine.Reset();
+		ResetStatics(typeof(flatHeroes.Game).Assembly);
 		Rewired.ReInput.Simulate.Reset();
 		Steamworks.SteamAPI.Reset();
 		TwitchChatter.TwitchChatClient.Reset();
@@ -40,6 +42,30 @@ public static class GameRun
 	}
 
 	static void Log(string line) { log.Add(line); }
+
+	static List<(FieldInfo field, object start)> ms_statics;
+
+	/// <summary>
+	/// Gives the game's static references the values they had before the first run (each field read once, which runs its class's initializer) (each run of the
+	/// program is a process of its own; the tests share one): the caches the last run filled are empty
+	/// again, and its objects' listeners are off the static events.
+	/// </summary>
+	static void ResetStatics(Assembly assembly)
+	{
+		if (ms_statics == null)
+		{
+			ms_statics = new List<(FieldInfo, object)>();
+			foreach (Type type in assembly.GetTypes())
+				if (!type.IsGenericTypeDefinition)
+					foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+						if (!field.IsLiteral && !field.IsInitOnly)
+							ms_statics.Add((field, field.GetValue(null)));
+			return;
+		}
+		foreach ((FieldInfo field, object start) in ms_statics)
+			if (start == null || field.FieldType.IsValueType) field.SetValue(null, start);
+			else if (start is lemon.Event) field.SetValue(null, new lemon.Event());
+	}
 
 	/// <summary>Runs the commands and answers the screen in words after them.</summary>
 	public static List<string> Do(params string[] commands)
