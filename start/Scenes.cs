@@ -227,7 +227,7 @@ public static partial class Scenes
 	{
 		GameObject go = new GameObject(name);
 		go.tag = "MainCamera";
-		go.AddComponent<Camera>();
+		go.AddComponent<Camera>().fieldOfView = 30f;
 		go.AddComponent<AudioListener>();
 		return go;
 	}
