@@ -10,6 +10,7 @@ public static partial class Scenes
 		GameObject pools = new GameObject("Pools");
 		GameObject platform = Drawn(Engine.CreateAsset("platform"));
 		platform.AddComponent<BoxCollider>();
+		platform.AddComponent<Rigidbody>().isKinematic = true;
 		Pool<PlatformPoolManager, Platform>(pools, Add<Platform>(platform));
 
 		GameObject missile = Enemy("missile");
