@@ -103,6 +103,7 @@ public static partial class Scenes
 		// Last, so that its Start comes after Game's, which loads the scenario it sizes.
 		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
 		settings.initialState = initialState;
+		BuildVersus();
 	}
 
 	/// <summary>The prefabs that GamePrefabs holds, also given to Resources.Load under the paths the code loads them by.</summary>
@@ -168,9 +169,13 @@ public static partial class Scenes
 		player.c_playerGhost = Add<PlayerGhost>(go);
 		player.c_playerScoreText = Add<PlayerScoreText>(go);
 		player.c_shield = Add<Shield>(go);
-		player.c_charge = Add<Charge>(go);
-		player.c_charge.c_shape = Visual<Shape>(Child(go, "charge shape"));
+		player.c_charge = Visual<Charge>(Child(go, "charge"));
+		player.c_charge.c_shape = Visual<Shape>(Child(player.c_charge.gameObject, "charge shape"));
+		go.tag = PlayerStats.playerTag;
+		go.layer = LayerMask.NameToLayer("Player");
 		GameObject attack = Child(go, "attack circle");
+		attack.tag = "AttackCircle";
+		attack.layer = go.layer;
 		attack.AddComponent<SphereCollider>().isTrigger = true;
 		player.c_attackCircle = Visual<AttackCircle>(attack);
 		player.c_rangeAttack = Visual<RangeAttack>(Child(go, "range attack"));
