@@ -20,6 +20,10 @@ public static partial class Scenes
 		initialState = string.IsNullOrEmpty(state) ? TestSettings.InitialState.Intro : (TestSettings.InitialState)Enum.Parse(typeof(TestSettings.InitialState), state, true);
 		Engine.RegisterScene("preload", BuildPreload);
 		Engine.RegisterScene("game", BuildGame);
+		RegisterStats();
+		RegisterOptions();
+		RegisterAI();
+		RegisterTrailers();
 	}
 
 	public static void BuildPreload()
@@ -85,6 +89,7 @@ public static partial class Scenes
 		Add<PoolPreloadManager>(managers);
 		Add<QualityManager>(managers);
 		Add<PostOnTwitter>(managers);
+		Add<SteamManager>(new GameObject("SteamManager"));
 		Add<PauseManager>(new GameObject("PauseManager"));
 		FPSCounter fps = Add<FPSCounter>(new GameObject("FPSCounter"));
 		Child(fps.gameObject, "fps text", false).AddComponent<GUIText>();
@@ -103,6 +108,8 @@ public static partial class Scenes
 		// Last, so that its Start comes after Game's, which loads the scenario it sizes.
 		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
 		settings.initialState = initialState;
+		if (initialState == TestSettings.InitialState.GameWaves || initialState == TestSettings.InitialState.GameTrials) settings.levelIndex = 1;
+		BuildCoop();
 		BuildVersus();
 	}
 
