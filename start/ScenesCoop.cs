@@ -10,6 +10,8 @@ public static partial class Scenes
 		GameObject pools = new GameObject("Pools");
 		GameObject platform = Drawn(Engine.CreateAsset("platform"));
 		platform.AddComponent<BoxCollider>();
+		platform.tag = "Platform";
+		platform.layer = LayerMask.NameToLayer("PlatformLayer");
 		Pool<PlatformPoolManager, Platform>(pools, Add<Platform>(platform));
 
 		GameObject missile = Enemy("missile");

@@ -12,38 +12,31 @@ public static partial class Scenes
 		GameObject pools = new GameObject("Versus Pools");
 		PlayerCollisionParticles playerParticles = Add<PlayerCollisionParticles>(Engine.CreateAsset("playerCollisionParticles"));
 		playerParticles.collisionParticles = Child(playerParticles.gameObject, "particles").AddComponent<ParticleSystem>();
-		PoolOf<PlayerCollisionParticlesPoolManager, PlayerCollisionParticles>(pools, playerParticles);
+		Pool<PlayerCollisionParticlesPoolManager, PlayerCollisionParticles>(pools, playerParticles);
 
 		CollisionParticles particles = Add<CollisionParticles>(Engine.CreateAsset("collisionParticles"));
 		particles.collisionParticles = Child(particles.gameObject, "particles").AddComponent<ParticleSystem>();
-		PoolOf<CollisionParticlesPoolManager, CollisionParticles>(pools, particles);
+		Pool<CollisionParticlesPoolManager, CollisionParticles>(pools, particles);
 
 		GameObject repel = Engine.CreateAsset("attackRepelParticles");
 		AttackRepelParticles repelParticles = Add<AttackRepelParticles>(repel);
 		repelParticles.attackRepelParticles = repel.AddComponent<ParticleSystem>();
-		PoolOf<AttackRepelParticlesPoolManager, AttackRepelParticles>(pools, repelParticles);
+		Pool<AttackRepelParticlesPoolManager, AttackRepelParticles>(pools, repelParticles);
 
 		SpeedLine speedLine = Add<SpeedLine>(Engine.CreateAsset("speedLine"));
 		speedLine.isInAPool = true;
-		PoolOf<SpeedSparkPoolManager, SpeedLine>(pools, speedLine);
+		Pool<SpeedSparkPoolManager, SpeedLine>(pools, speedLine);
 
-		PoolOf<GettingAwesomeParticlePoolManager, GettingAwesomeParticle>(pools, Object.FindObjectOfType<GamePrefabs>().gettingAwesomeParticle);
+		Pool<GettingAwesomeParticlePoolManager, GettingAwesomeParticle>(pools, Object.FindObjectOfType<GamePrefabs>().gettingAwesomeParticle);
 
 		Resources.Register("circleExpansion", Visual<ShapeExpansion>(Engine.CreateAsset("circleExpansion")).gameObject);
-		PoolOf<BulletRepelEffectPoolManager, WaveExpansionEffect>(pools, Visual<WaveExpansionEffect>(Engine.CreateAsset("bulletRepelEffect")));
+		Pool<BulletRepelEffectPoolManager, WaveExpansionEffect>(pools, Visual<WaveExpansionEffect>(Engine.CreateAsset("bulletRepelEffect")));
 
 		GameObject bullet = Drawn(Engine.CreateAsset("bullet"));
 		bullet.AddComponent<SphereCollider>();
 		bullet.AddComponent<Rigidbody>().useGravity = false;
 		Bullet b = Add<Bullet>(bullet);
 		b.c_circle = Visual<Circle>(Child(bullet, "circle"));
-		PoolOf<BulletPoolManager, Bullet>(pools, b);
-	}
-
-	static void PoolOf<TPool, T>(GameObject parent, T prefab) where TPool : InstancePoolManager<T> where T : Component
-	{
-		GameObject go = new GameObject(typeof(TPool).Name);
-		go.transform.parent = parent.transform;
-		Add<TPool>(go).m_prefab = prefab;
+		Pool<BulletPoolManager, Bullet>(pools, b);
 	}
 }
