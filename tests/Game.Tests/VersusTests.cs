@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using lemon;
+using UnityEngine;
+using flatHeroes;
+using Xunit;
+
+public class VersusTests
+{
+	[Fact]
+	public void MenuVersusBattleWithAJoinedPlayerAndAnAIStartsTheMatch()
+	{
+		GameRun.Boot("Menu");
+		Assert.True(GameRun.WaitFor("Versus", 500));
+		GameRun.Do("wait 150");
+		GameRun.Do("4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60", "4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60");
+		Assert.Contains("Battle", GameRun.Do("4 Select", "wait 120"));
+		Assert.Contains("Medium", GameRun.Do("4 Select", "wait 120"));
+		GameRun.Do("4 Select", "wait 200", "4 PlayerJoin");
+		Assert.True(GameRun.WaitFor("Add AI", 300));
+		GameRun.Do("4 AddAI");
+		Assert.True(WaitForLine("AI", 300));
+		Assert.True(GameRun.WaitFor("Ready", 300));
+		GameRun.Do("wait 60", "4 StartGame");
+		Assert.True(GameRun.WaitFor("Game: state InGame, mode DeathMatch", 600));
+		Assert.Equal(MenuInput.ControllerType.AIBrain, PlayerManager.main.activePlayers[1].c_playerController.type);
+		Assert.DoesNotContain(GameRun.Exceptions(), e => !e.Contains("GameHUD+TeamHUD.GetScoreColor"));
+	}
+
+	[Fact]
+	public void BattleEndsAtTheKillGoalShowsTheScoresAndRetryPlaysTheNextArena()
+	{
+		GameRun.Boot("GameBattle");
+		GameRun.Do("wait 400");
+		Assert.True(Fight(0, 1, 3000));
+		Assert.Equal(TestSettings.Get().killGoal, PlayerManager.main.allPlayers[0].GetTotalKills());
+		Assert.True(GameRun.WaitFor("Restart", 900));
+		List<string> scores = GameRun.Do("wait 1");
+		Assert.Contains("Match scores", scores);
+		Assert.Contains("4", scores);
+		GameRun.Do("0 Retry hold", "wait 40", "0 Retry release");
+		Assert.True(GameRun.WaitFor("Game: state InGame, mode DeathMatch", 300));
+		Assert.Empty(GameRun.Exceptions());
+	}
+
+	static bool WaitForLine(string line, int frames)
+	{
+		for (int f = 0; f < frames; f++)
+			if (GameRun.Do("wait 1").Contains(line)) return true;
+		return false;
+	}
+
+	/// <summary>Player a's pad aims at player b, jumps, dashes and attacks until the match has a winner.</summary>
+	static bool Fight(int a, int b, int frames)
+	{
+		for (int f = 0; f < frames; f++)
+		{
+			if (Game.Get().GetState() == Game.State.Results) return true;
+			Vector3 d = (PlayerManager.main.allPlayers[b].transform.position - PlayerManager.main.allPlayers[a].transform.position).normalized;
+			GameRun.Do(a + " MoveHorizontal " + d.x.ToString(System.Globalization.CultureInfo.InvariantCulture), a + " MoveVertical " + d.y.ToString(System.Globalization.CultureInfo.InvariantCulture));
+			if (f % 40 == 0 || f % 40 == 10) GameRun.Do(a + " Jump");
+			if (f % 40 == 14) GameRun.Do(a + " Attack");
+			GameRun.Do("wait 1");
+		}
+		return false;
+	}
+}
