@@ -110,6 +110,7 @@ public static partial class Scenes
 		settings.initialState = initialState;
 		if (initialState == TestSettings.InitialState.GameWaves || initialState == TestSettings.InitialState.GameTrials) settings.levelIndex = 1;
 		BuildCoop();
+		BuildVersus();
 	}
 
 	/// <summary>The prefabs that GamePrefabs holds, also given to Resources.Load under the paths the code loads them by.</summary>
@@ -175,9 +176,13 @@ public static partial class Scenes
 		player.c_playerGhost = Add<PlayerGhost>(go);
 		player.c_playerScoreText = Add<PlayerScoreText>(go);
 		player.c_shield = Add<Shield>(go);
-		player.c_charge = Add<Charge>(go);
-		player.c_charge.c_shape = Visual<Shape>(Child(go, "charge shape"));
+		player.c_charge = Visual<Charge>(Child(go, "charge"));
+		player.c_charge.c_shape = Visual<Shape>(Child(player.c_charge.gameObject, "charge shape"));
+		go.tag = PlayerStats.playerTag;
+		go.layer = LayerMask.NameToLayer("Player");
 		GameObject attack = Child(go, "attack circle");
+		attack.tag = "AttackCircle";
+		attack.layer = go.layer;
 		attack.AddComponent<SphereCollider>().isTrigger = true;
 		player.c_attackCircle = Visual<AttackCircle>(attack);
 		player.c_rangeAttack = Visual<RangeAttack>(Child(go, "range attack"));

@@ -11,6 +11,8 @@ public static partial class Scenes
 		GameObject platform = Drawn(Engine.CreateAsset("platform"));
 		platform.AddComponent<BoxCollider>();
 		platform.AddComponent<Rigidbody>().isKinematic = true;
+		platform.tag = "Platform";
+		platform.layer = LayerMask.NameToLayer("PlatformLayer");
 		Pool<PlatformPoolManager, Platform>(pools, Add<Platform>(platform));
 
 		GameObject missile = Enemy("missile");
