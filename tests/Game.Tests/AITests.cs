@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using lemon;
 using UnityEngine;
+using flatHeroes;
 using Xunit;
 
 public class AITests
@@ -141,5 +142,50 @@ public class AITests
 		Assert.Equal("texture 240x135", SocialIntegration.Twitter.API.posts[posts].media);
 
 		Assert.Equal(SocialIntegration.Twitter.API.screenName, PlayerPrefs.GetString("TwitterUserScreenName"));
+	}
+
+	[Fact]
+	public void AnAIAddedOnTheSelectionScreenHuntsAndKillsTheIdlePlayer()
+	{
+		GameRun.Boot("Menu");
+		Assert.True(GameRun.WaitFor("Versus", 500));
+		GameRun.Do("wait 150", "4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60", "4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60");
+		GameRun.Do("4 Select", "wait 120", "4 Select", "wait 120", "4 Select", "wait 200", "4 PlayerJoin", "wait 200", "4 AddAI", "wait 260", "4 StartGame");
+		Assert.True(GameRun.WaitFor("Game: state InGame, mode DeathMatch", 600));
+		PlayerStats ai = PlayerManager.main.activePlayers[1];
+		Assert.True(ai.c_playerController.IsAI());
+		Vector3 start = ai.transform.position;
+		for (int f = 0; f < 2400 && ai.GetTotalKills() == 0; f += 20) GameRun.Do("wait 20");
+		Assert.Equal(1, ai.GetTotalKills());
+		Assert.Equal(1, PlayerManager.main.activePlayers[0].GetDeaths());
+		Assert.NotEqual(start, ai.transform.position);
+	}
+
+	[Fact]
+	public void LearnFromPlayerTrainsTheNetOnAHumanInputsAndSavesItOnQuit()
+	{
+		string saved = Engine.dataPath;
+		try
+		{
+			GameRun.Boot("GameBattle");
+			Engine.LoadScene("LearnFromPlayer");
+			Assert.True(GameRun.WaitFor("Game: state InGame, mode DeathMatch", 600));
+			GameRun.Do("wait 150", "0 MoveHorizontal -1", "wait 400");
+			Engine.dataPath = Path.Combine(Path.GetTempPath(), "game-tests-data-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(Engine.dataPath, "Resources", "ai"));
+			Engine.Quit();
+			Assert.Contains("Saved net: netPlayTest", GameRun.log);
+			Assert.Contains(GameRun.log, l => l.StartsWith("input: "));
+
+			NeuralNet net = SaveLoadNeuralNet.LoadNet("netPlayTest");
+			net.FeedForward(new[] { -0.5f, 0f, 0f, 0f, -0.3f, -0.2f });
+			net.GetResults(out List<float> results);
+			Assert.InRange(results[1], -1f, -0.5f);
+			Assert.Empty(GameRun.Exceptions());
+		}
+		finally
+		{
+			Engine.dataPath = saved;
+		}
 	}
 }
