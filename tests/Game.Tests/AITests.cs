@@ -188,4 +188,28 @@ public class AITests
 			Engine.dataPath = saved;
 		}
 	}
+
+	[Fact]
+	public void WithATwitchChannelSetTheTwitchSurvivalLevelShowsTheChatAndCountsItsVotes()
+	{
+		GameRun.Boot();
+		GameRun.Do("wait 700", "4 Select", "wait 200", "4 OptionsMenu", "wait 30");
+		for (int i = 0; i < 6; i++) GameRun.Do("4 MoveVertical -1", "wait 2", "4 MoveVertical 0", "wait 2");
+		GameRun.Do("wait 30", "4 Select", "wait 10", "type MyChannel", "wait 30", "4 OptionsMenu", "wait 60");
+		GameRun.Do("4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60", "4 Select", "wait 120");
+		for (int i = 0; i < 5; i++) GameRun.Do("4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 40");
+		Assert.Contains("twitch", GameRun.Do("wait 60"));
+		GameRun.Do("4 Select", "wait 200", "4 PlayerJoin", "wait 200", "4 StartGame");
+		Assert.True(GameRun.WaitFor("Type to <b>VOTE!</b>", 900));
+		Assert.Equal(new[] { "mychannel" }, TwitchChatter.TwitchChatClient.singleton.joinedChannels);
+
+		List<string> options = GameRun.Do("wait 120").FindAll(l => l.StartsWith("'"));
+		Assert.Equal(3, options.Count);
+		string first = options[0].Split('\'')[1], last = options[2].Split('\'')[1];
+		List<string> screen = GameRun.Do("chat viewer1 hello streamer", "wait 30", "chat viewer2 " + first, "chat viewer3 " + last.ToUpper() + "!", "wait 30");
+		Assert.Contains("<b><size=40>viewer1</size></b>: hello streamer ", screen);
+		Assert.Equal(screen.IndexOf(options[0]) + 1, screen.IndexOf("viewer2"));
+		Assert.Equal(screen.IndexOf(options[2]) + 1, screen.IndexOf("viewer3"));
+		Assert.DoesNotContain(screen, l => l.Contains("viewer2</size>") || l.Contains("viewer3</size>"));
+	}
 }
