@@ -158,6 +158,7 @@ namespace flatHeroes
 			// in front of the camera.
 			m_unlockMessage.transform.localPosition = new Vector3(-0.389f, -0.52f, 2.41f);
 			m_unlockMessage.transform.localScale = new Vector3(0.2f, 0.2f, 0.2f);
+			AllowToUnlock(true);
 		}
 
 		/// <summary>

@@ -24,7 +24,7 @@ namespace lemon
                 m_completionPointUpdated.Add(achievement);
         }
 
-        void AllowToUnlock(bool allow)
+        protected void AllowToUnlock(bool allow)
         {
             m_allowToUnlock = allow;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using flatHeroes;
 using lemon;
 using Steamworks;
 using UnityEngine;
@@ -70,5 +71,17 @@ public class StatsTests
 		Engine.Step();
 		Assert.Equal(PetitionChecker<bool>.State.Failed, missing.state);
 		Assert.Equal(PetitionChecker<bool>.State.Failed, helper.UploadScore(40).state);
+	}
+
+	[Fact]
+	public void CompletingEveryLevelOfAWorldUnlocksItsAchievementAndShowsTheMessage()
+	{
+		GameRun.Boot("GameWaves");
+		Assert.True(GameRun.WaitFor("Game: state InGame, mode Coop", 400));
+		for (int i = 0; i < Game.coopWaves.GetNumLevelsInWorld(0); i++) Game.coopWaves.SetLevelComplete(0, i);
+
+		Assert.True(GameRun.WaitFor("World 1 Complete", 120));
+		Assert.Single(GameRun.log, l => l == "Achievement Unlocked: World 1 Complete");
+		Assert.Empty(GameRun.Exceptions());
 	}
 }
