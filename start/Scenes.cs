@@ -109,6 +109,7 @@ public static partial class Scenes
 		// Last, so that its Start comes after Game's, which loads the scenario it sizes.
 		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
 		settings.initialState = initialState;
+		settings.recordReplay = Environment.GetEnvironmentVariable("RECORD_REPLAYS") == "1";
 		if (initialState == TestSettings.InitialState.GameWaves || initialState == TestSettings.InitialState.GameTrials) settings.levelIndex = 1;
 		BuildCoop();
 		BuildVersus();

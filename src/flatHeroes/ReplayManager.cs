@@ -94,8 +94,32 @@ namespace flatHeroes
             switch (m_state)
             {
                 case State.Off:
+                    if (startRecording)
+                    {
+                        FindReplayableObjects();
+                        for (int i = 0; i < replayablePlayers.Count; ++i)
+                        {
+                            replayablePlayers[i].StartRecording(this);
+                        }
+                        replayableEnemyManager.StartRecording(this);
+                        m_timer = 0;
+                        m_state = State.Recording;
+                    }
                     break;
                 case State.Recording:
+                    if (stopRecording)
+                    {
+                        for (int i = 0; i < replayablePlayers.Count; ++i)
+                        {
+                            replayablePlayers[i].StopRecording();
+                            replayDataSet.SetPlayerData(i, replayablePlayers[i].GetRecordedData());
+                        }
+                        replayableEnemyManager.StopRecording();
+                        replayDataSet.SetEnemyManagerData(replayableEnemyManager.GetRecordedData());
+                        replayDataSet.replayDuration = m_timer;
+                        m_state = State.Off;
+                        SaveLastData();
+                    }
                     break;
                 case State.Replaying:
 

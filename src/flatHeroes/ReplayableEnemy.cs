@@ -25,6 +25,7 @@ namespace flatHeroes
 		public ReplayKeyFrameListProgress<TransformKeyFrame> m_transformFrames;
 		
 		[Serializable]
+		[XmlType("EnemyDieKeyFrame")]
 		public class DieKeyFrame : ReplayKeyFrame
 		{
 			private PlayerStats m_killer;

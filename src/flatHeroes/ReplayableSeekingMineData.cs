@@ -13,6 +13,7 @@ namespace flatHeroes
         #region SERIALIZATION STRUCTS
 
         [Serializable]
+        [XmlType("SeekingMineExplosionKeyFrame")]
         public class ExplosionKeyFrame : ReplayKeyFrame
         {
             public ExplosionKeyFrame()

@@ -13,6 +13,7 @@ namespace flatHeroes
         #region SERIALIZATION STRUCTS
 
         [Serializable]
+        [XmlType("SuperBombExplosionKeyFrame")]
         public class ExplosionKeyFrame : ReplayKeyFrame
         {
             public ExplosionKeyFrame()

@@ -78,10 +78,35 @@ public class StatsTests
 	{
 		GameRun.Boot("GameWaves");
 		Assert.True(GameRun.WaitFor("Game: state InGame, mode Coop", 400));
+		Environment.SetEnvironmentVariable("RECORD_REPLAYS", null);
 		for (int i = 0; i < Game.coopWaves.GetNumLevelsInWorld(0); i++) Game.coopWaves.SetLevelComplete(0, i);
 
 		Assert.True(GameRun.WaitFor("World 1 Complete", 120));
 		Assert.Single(GameRun.log, l => l == "Achievement Unlocked: World 1 Complete");
+		Assert.Empty(GameRun.Exceptions());
+	}
+
+	[Fact]
+	public void ARecordedMatchIsSavedThenLoadedAndPlayedBack()
+	{
+		Environment.SetEnvironmentVariable("RECORD_REPLAYS", "1");
+		GameRun.Boot("GameWaves");
+		Directory.SetCurrentDirectory(GameRun.saveDir);
+		string replays = Directory.CreateDirectory("Assets/Resources/NotGameStuff/Replays").FullName;
+		Assert.True(GameRun.WaitFor("Game: state InGame, mode Coop", 400));
+		Environment.SetEnvironmentVariable("RECORD_REPLAYS", null);
+		GameRun.Do("wait 240");
+		Assert.Equal(ReplayManager.State.Recording, ReplayManager.main.state);
+		GameMode.current.Stop();
+		GameRun.Do("wait 1");
+
+		string saved = Assert.Single(Directory.GetFiles(replays));
+		ReplayManager.main.UsePreloadData(ReplayManager.main.PreloadData(Path.GetFileName(saved)));
+		Assert.InRange(ReplayManager.main.replayDataSet.replayDuration, 3.9f, 4.1f);
+		ReplayManager.main.ReplayFromSave();
+		Assert.Equal(ReplayManager.State.Replaying, ReplayManager.main.state);
+		for (int i = 0; i < 300 && ReplayManager.main.state == ReplayManager.State.Replaying; i++) Engine.Step();
+		Assert.Contains("ReplayManager: finished replaying", GameRun.log);
 		Assert.Empty(GameRun.Exceptions());
 	}
 }
