@@ -97,6 +97,7 @@ public static class Words
 			texts.Add((p.y, p.x, t.text.Replace("\n", " / ")));
 		}
 		texts.AddRange(Scenes.Widgets(camera));
+		texts.AddRange(Scenes.PartyWidgets(camera));
 		foreach (var t in texts.OrderByDescending(t => Mathf.Round(t.y)).ThenBy(t => t.x)) lines.Add(t.text);
 		Game game = Game.Get();
 		if (game != null && game) lines.Add("Game: state " + game.GetState() + ", mode " + game.mode);

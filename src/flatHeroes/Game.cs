@@ -251,6 +251,7 @@ namespace flatHeroes
                 }
                 else if(TestSettings.Get().initialState == TestSettings.InitialState.PartyScreen)
                 {
+                    PartyStagesScreen.Create();
                     PartyStagesScreen.Get().Execute();
                 }
                 else if(TestSettings.Get().trailerStage == true)

@@ -172,7 +172,7 @@ namespace lemon.flat
             if (m_verticesDistribution == VertexDistribution.Distributed)
             {
                 extraVertices = m_extraVerticesPerSegment;
-                if (m_indexToAddExtraVertex != 0 && (m_segmentCount % m_indexToAddExtraVertex == 0))
+                if (m_indexToAddExtraVertex != 0 && (m_segmentCount % m_indexToAddExtraVertex == 0) && m_numOfNotDistributedVertices > 0)
                 {
                     extraVertices++;
                 }
