@@ -11,9 +11,7 @@ namespace Rewired
 
 		public int id { get; }
 		public string name { get; }
-		public string hardwareName { get { return name; } }
 		public ControllerType type { get; }
-		public bool isConnected { get; internal set; } = true;
 
 		protected Controller(int id, string name, ControllerType type)
 		{

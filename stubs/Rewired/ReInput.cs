@@ -7,7 +7,7 @@ using System.Collections.Generic;
 
 namespace Rewired
 {
-	public enum ControllerType { Keyboard, Mouse, Joystick, Custom }
+	public enum ControllerType { Keyboard, Mouse, Joystick }
 
 	public class ControllerStatusChangedEventArgs : EventArgs
 	{
@@ -28,7 +28,6 @@ namespace Rewired
 		public const int PlayerCount = 5;
 		public const int SystemPlayerId = 9999999;
 
-		public static bool isReady { get { return true; } }
 		public static PlayerHelper players { get; } = new PlayerHelper();
 		public static ControllerHelper controllers { get; } = new ControllerHelper();
 
@@ -83,9 +82,6 @@ namespace Rewired
 		public sealed class ControllerHelper
 		{
 			internal readonly List<Joystick> joysticks = new List<Joystick>();
-
-			public int joystickCount { get { return joysticks.Count; } }
-			public IList<Joystick> Joysticks { get { return joysticks.AsReadOnly(); } }
 
 			public int GetControllerCount(ControllerType controllerType)
 			{

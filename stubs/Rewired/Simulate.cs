@@ -69,33 +69,6 @@ namespace Rewired
 				a.fromFrame = f;
 			}
 
-			/// Plugs a joystick into the player (ids are the lowest free, from 0) and raises
-			/// ReInput.ControllerConnectedEvent. A name holding "DualShock 4" gives a DualShock4Extension.
-			public static Joystick ConnectJoystick(int player, string name = "XInput Gamepad")
-			{
-				Player p = Get(player);
-				int id = 0;
-				while (controllers.joysticks.Exists(j => j.id == id)) id++;
-				Joystick joystick = new Joystick(id, name);
-				controllers.joysticks.Add(joystick);
-				p.controllers.joysticks.Add(joystick);
-				RaiseConnected(joystick);
-				return joystick;
-			}
-
-			/// Unplugs the player's first joystick and raises ReInput.ControllerDisconnectedEvent.
-			public static bool DisconnectJoystick(int player)
-			{
-				Player p = Get(player);
-				if (p.controllers.joysticks.Count == 0) return false;
-				Joystick joystick = p.controllers.joysticks[0];
-				p.controllers.joysticks.RemoveAt(0);
-				controllers.joysticks.Remove(joystick);
-				joystick.isConnected = false;
-				RaiseDisconnected(joystick);
-				return true;
-			}
-
 			/// Back to the start state (tests): fresh players with every map enabled, no joystick,
 			/// no input. Event subscribers stay.
 			public static void Reset()

@@ -18,13 +18,10 @@ namespace Steamworks
 	{
 		k_ELeaderboardDisplayTypeNone = 0,
 		k_ELeaderboardDisplayTypeNumeric = 1,
-		k_ELeaderboardDisplayTypeTimeSeconds = 2,
-		k_ELeaderboardDisplayTypeTimeMilliSeconds = 3,
 	}
 
 	public enum ELeaderboardUploadScoreMethod
 	{
-		k_ELeaderboardUploadScoreMethodNone = 0,
 		k_ELeaderboardUploadScoreMethodKeepBest = 1,
 		k_ELeaderboardUploadScoreMethodForceUpdate = 2,
 	}
@@ -54,7 +51,6 @@ namespace Steamworks
 		public CSteamID m_steamIDUser;
 		public int m_nGlobalRank;
 		public int m_nScore;
-		public int m_cDetails;
 	}
 
 	public struct LeaderboardFindResult_t
@@ -147,12 +143,6 @@ namespace Steamworks
 		public static SteamAPICall_t FindOrCreateLeaderboard(string pchLeaderboardName, ELeaderboardSortMethod eLeaderboardSortMethod, ELeaderboardDisplayType eLeaderboardDisplayType)
 		{
 			return Found(pchLeaderboardName, true, eLeaderboardSortMethod);
-		}
-
-		public static int GetLeaderboardEntryCount(SteamLeaderboard_t hSteamLeaderboard)
-		{
-			Board board = Get(hSteamLeaderboard);
-			return board == null ? 0 : board.scores.Count;
 		}
 
 		public static SteamAPICall_t UploadLeaderboardScore(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardUploadScoreMethod eLeaderboardUploadScoreMethod, int nScore, int[] pScoreDetails, int cScoreDetailsCount)

@@ -13,7 +13,6 @@ namespace UnityEngine
 
 		public bool isDone { get { return m_done; } }
 		public float progress { get { return m_done ? 1f : m_progress; } }
-		public int priority { get; set; }
 		public event Action<AsyncOperation> completed;
 		public bool allowSceneActivation { get { return m_allow; } set { m_allow = value; } }
 

@@ -4,7 +4,7 @@
 // Spectrum and output data are silence (zeros). A blank clip (as Resources gives) lasts one second.
 namespace UnityEngine
 {
-	public enum FFTWindow { Rectangular, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
+	public enum FFTWindow { BlackmanHarris }
 
 	public sealed class AudioClip : Object
 	{
@@ -13,11 +13,6 @@ namespace UnityEngine
 		public int frequency { get; private set; }
 		public int channels { get; private set; }
 		public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
-
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-		{
-			return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
-		}
 	}
 
 	public sealed class AudioSource : Behaviour
@@ -29,7 +24,6 @@ namespace UnityEngine
 		public float volume { get; set; } = 1f;
 		public float pitch { get; set; } = 1f;
 		public float panStereo { get; set; }
-		public float spatialBlend { get; set; }
 		public int priority { get; set; } = 128;
 		public bool loop { get; set; }
 		public bool mute { get; set; }
@@ -64,21 +58,12 @@ namespace UnityEngine
 		public void PlayDelayed(float delay) { Play(); m_startTime = Time.time + delay; }
 		public void Stop() { m_playing = false; m_paused = false; m_oneShotEnd = float.MinValue; }
 		public void Pause() { if (m_playing && !m_paused) { m_pausedAt = played; m_paused = true; } }
-		public void UnPause() { if (m_paused) { m_paused = false; m_startTime = Time.time - (speed > 0f ? m_pausedAt / speed : 0f); } }
-
-		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-		public void PlayOneShot(AudioClip clip, float volumeScale)
-		{
-			if (clip != null && speed > 0f) m_oneShotEnd = Mathf.Max(m_oneShotEnd, Time.time + clip.length / speed);
-		}
 
 		public void GetSpectrumData(float[] samples, int channel, FFTWindow window) { System.Array.Clear(samples, 0, samples.Length); }
-		public void GetOutputData(float[] samples, int channel) { System.Array.Clear(samples, 0, samples.Length); }
 	}
 
 	public sealed class AudioListener : Behaviour
 	{
-		public static float volume { get; set; } = 1f;
 		public static bool pause { get; set; }
 	}
 

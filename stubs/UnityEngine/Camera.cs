@@ -7,8 +7,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-	public enum RenderingPath { UsePlayerSettings = -1, VertexLit = 0, Forward = 1, DeferredLighting = 2, DeferredShading = 3 }
+	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3 }
+	public enum RenderingPath { UsePlayerSettings = -1, Forward = 1 }
 
 	public sealed class Camera : Behaviour
 	{
@@ -34,9 +34,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Camera[] allCameras { get { return Live().FindAll(c => c.live).ToArray(); } }
-		public static int allCamerasCount { get { return allCameras.Length; } }
-
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
 		public float fieldOfView { get; set; } = 60f;
@@ -44,12 +41,8 @@ namespace UnityEngine
 		public float farClipPlane { get; set; } = 1000f;
 		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-		public int cullingMask { get; set; } = -1;
 		public float depth { get; set; }
 		public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
-		public bool allowHDR { get; set; }
-		public bool allowMSAA { get; set; } = true;
-		public bool useOcclusionCulling { get; set; } = true;
 		public RenderTexture targetTexture { get; set; }
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
@@ -65,7 +58,6 @@ namespace UnityEngine
 			get { return m_aspect > 0f ? m_aspect : (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); }
 			set { m_aspect = value; }
 		}
-		public void ResetAspect() { m_aspect = -1f; }
 
 		public void Render() { }
 
@@ -101,25 +93,14 @@ namespace UnityEngine
 
 		public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(ScreenToViewportPoint(p)); }
 		public Vector3 WorldToScreenPoint(Vector3 p) { return ViewportToScreenPoint(WorldToViewportPoint(p)); }
-
-		public Ray ViewportPointToRay(Vector3 p)
-		{
-			Vector3 origin = ViewportToWorldPoint(new Vector3(p.x, p.y, nearClipPlane));
-			Vector3 dir = orthographic ? transform.rotation * Vector3.forward : (origin - transform.position).normalized;
-			return new Ray(origin, dir);
-		}
-
-		public Ray ScreenPointToRay(Vector3 p) { return ViewportPointToRay(ScreenToViewportPoint(p)); }
 	}
 
-	public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
+	public enum LightType { Point = 2 }
 
 	public sealed class Light : Behaviour
 	{
 		public LightType type { get; set; } = LightType.Point;
 		public Color color { get; set; } = Color.white;
 		public float intensity { get; set; } = 1f;
-		public float range { get; set; } = 10f;
-		public float spotAngle { get; set; } = 30f;
 	}
 }

@@ -7,10 +7,7 @@ namespace UnityEngine
 	public class PhysicMaterial : Object
 	{
 		public float bounciness;
-		public float dynamicFriction = 0.6f;
-		public float staticFriction = 0.6f;
 		public PhysicMaterialCombine bounceCombine;
-		public PhysicMaterialCombine frictionCombine;
 	}
 
 	// A world-space shape: a sphere (a == b), a capsule (segment a-b) or an oriented box.
@@ -43,7 +40,6 @@ namespace UnityEngine
 		public bool enabled = true;
 		public bool isTrigger;
 		public PhysicMaterial sharedMaterial;
-		public PhysicMaterial material { get { return sharedMaterial ?? (sharedMaterial = new PhysicMaterial()); } set { sharedMaterial = value; } }
 
 		public Rigidbody attachedRigidbody
 		{
@@ -65,13 +61,6 @@ namespace UnityEngine
 				PhysShape s = Shape();
 				return new Bounds(s.Center, s.Extents() * 2f);
 			}
-		}
-
-		public Vector3 ClosestPointOnBounds(Vector3 position)
-		{
-			Bounds b = bounds;
-			Vector3 min = b.min, max = b.max;
-			return new Vector3(Mathf.Clamp(position.x, min.x, max.x), Mathf.Clamp(position.y, min.y, max.y), Mathf.Clamp(position.z, min.z, max.z));
 		}
 
 		internal static Vector3 Abs(Vector3 v) { return new Vector3(Mathf.Abs(v.x), Mathf.Abs(v.y), Mathf.Abs(v.z)); }

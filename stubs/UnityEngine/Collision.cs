@@ -9,8 +9,6 @@ namespace UnityEngine
 		public Vector3 point { get { return m_point; } }
 		// Points away from the other collider, towards the one that receives the message.
 		public Vector3 normal { get { return m_normal; } }
-		public Collider thisCollider { get { return m_this; } }
-		public Collider otherCollider { get { return m_other; } }
 	}
 
 	public class Collision
@@ -37,15 +35,5 @@ namespace UnityEngine
 		public Vector3 normal;
 		public float distance;
 		public Collider collider { get { return m_collider; } }
-		public Rigidbody rigidbody { get { return m_collider != null ? m_collider.attachedRigidbody : null; } }
-		public Transform transform
-		{
-			get
-			{
-				if (m_collider == null) return null;
-				Rigidbody rb = m_collider.attachedRigidbody;
-				return rb != null ? rb.transform : m_collider.transform;
-			}
-		}
 	}
 }

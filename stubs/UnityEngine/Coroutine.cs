@@ -12,7 +12,6 @@ namespace UnityEngine
 	public sealed class WaitForSeconds : YieldInstruction
 	{
 		internal float m_seconds;
-		public WaitForSeconds(float seconds) { m_seconds = seconds; }
 	}
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
@@ -32,20 +31,6 @@ namespace UnityEngine
 		public float waitTime { get; set; }
 		public WaitForSecondsRealtime(float time) { waitTime = time; m_until = Time.realtimeSinceStartup + time; }
 		public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_until - 1e-5f; } }
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		Func<bool> m_predicate;
-		public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-		public override bool keepWaiting { get { return !m_predicate(); } }
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		Func<bool> m_predicate;
-		public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-		public override bool keepWaiting { get { return m_predicate(); } }
 	}
 
 	public sealed class Coroutine : YieldInstruction

@@ -34,10 +34,8 @@ namespace UnityEngine
 		public bool isStatic { get; set; }
 		public string tag { get { return m_tag; } set { m_tag = value ?? "Untagged"; } }
 		public bool CompareTag(string tag) { return m_tag == tag; }
-		public SceneManagement.Scene scene { get { return SceneManagement.SceneManager.GetActiveScene(); } }
 
 		public bool activeSelf { get { return m_activeSelf; } }
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 		public bool activeInHierarchy
 		{
 			get
@@ -55,10 +53,6 @@ namespace UnityEngine
 			m_activeSelf = value;
 			Engine.SyncTree(this);
 		}
-		public void SetActiveRecursively(bool state)
-		{
-			foreach (Transform t in m_transform.SelfAndDescendants().ToList()) t.m_gameObject.SetActive(state);
-		}
 
 		public Component AddComponent(Type componentType)
 		{
@@ -72,11 +66,6 @@ namespace UnityEngine
 			return c;
 		}
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-		public Component AddComponent(string className)
-		{
-			Type t = Engine.FindType(className);
-			return t == null ? null : AddComponent(t);
-		}
 
 		internal IEnumerable<Component> Live(Type type)
 		{
@@ -119,34 +108,10 @@ namespace UnityEngine
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return Typed(InChildren(type, includeInactive), type); }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return Cast<T>(InChildren(typeof(T), includeInactive)); }
-		public Component GetComponentInParent(Type type) { return InParent(type, false).FirstOrDefault(); }
-		public T GetComponentInParent<T>() { object c = GetComponentInParent(typeof(T)); return c == null ? default : (T)c; }
-		public Component[] GetComponentsInParent(Type type) { return GetComponentsInParent(type, false); }
-		public Component[] GetComponentsInParent(Type type, bool includeInactive) { return Typed(InParent(type, includeInactive), type); }
-		public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-		public T[] GetComponentsInParent<T>(bool includeInactive) { return Cast<T>(InParent(typeof(T), includeInactive)); }
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			Messages.Send(new[] { this }, methodName, value, options);
-		}
-		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			List<GameObject> l = new List<GameObject>();
-			for (Transform t = m_transform; t != null; t = t.m_parent) l.Add(t.m_gameObject);
-			Messages.Send(l, methodName, value, options);
-		}
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			Messages.Send(m_transform.SelfAndDescendants(false).Select(t => t.m_gameObject).ToList(), methodName, parameter, options);
 		}
 
 		public static GameObject Find(string name)
@@ -166,9 +131,6 @@ namespace UnityEngine
 			}
 			return Engine.LiveObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag) { return Engine.LiveObjects().FirstOrDefault(g => g.m_tag == tag && g.activeInHierarchy); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.LiveObjects().Where(g => g.m_tag == tag && g.activeInHierarchy).ToArray(); }
 
 		public static GameObject CreatePrimitive(PrimitiveType type)
 		{

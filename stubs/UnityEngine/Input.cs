@@ -8,16 +8,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
-
 	public struct Touch
 	{
-		public int fingerId { get; set; }
-		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
-		public TouchPhase phase { get; set; }
 	}
 
 	public sealed class Input
@@ -31,20 +23,9 @@ namespace UnityEngine
 		static string ms_inputString = "", ms_pendingString = "";
 
 		public static Vector3 mousePosition { get; private set; }
-		public static Vector2 mouseScrollDelta { get; private set; }
-		public static bool mousePresent { get { return true; } }
 		public static Touch[] touches { get; private set; } = new Touch[0];
-		public static int touchCount { get { return touches.Length; } }
-		public static bool touchSupported { get { return false; } }
-		public static bool multiTouchEnabled { get; set; }
-		public static bool simulateMouseWithTouches { get; set; }
-		public static Vector3 acceleration { get { return Vector3.zero; } }
-		public static string compositionString { get { return ""; } }
-		public static bool imeIsSelected { get { return false; } }
 		public static string inputString { get { return ms_inputString; } }
-		public static bool anyKey { get { return ms_now.Count > 0; } }
 		public static bool anyKeyDown { get { return ms_now.Any(k => !ms_before.Contains(k)); } }
-		public static Touch GetTouch(int index) { return touches[index]; }
 
 		// The state seen during a frame is fixed when the frame begins (Engine.Step).
 		internal static void Sync()
@@ -81,35 +62,22 @@ namespace UnityEngine
 		static string Button(string b) { return "button:" + b; }
 
 		public static bool GetKey(KeyCode key) { return Down(Key(key)); }
-		public static bool GetKey(string name) { return Down(Key(name)); }
 		public static bool GetKeyDown(KeyCode key) { return Pressed(Key(key)); }
-		public static bool GetKeyDown(string name) { return Pressed(Key(name)); }
 		public static bool GetKeyUp(KeyCode key) { return Released(Key(key)); }
-		public static bool GetKeyUp(string name) { return Released(Key(name)); }
 		public static bool GetButton(string buttonName) { return Down(Button(buttonName)); }
 		public static bool GetButtonDown(string buttonName) { return Pressed(Button(buttonName)); }
 		public static bool GetButtonUp(string buttonName) { return Released(Button(buttonName)); }
 		public static float GetAxis(string axisName) { return ms_axes.TryGetValue(axisName, out float v) ? v : 0f; }
-		public static float GetAxisRaw(string axisName) { float v = GetAxis(axisName); return v > 0f ? 1f : v < 0f ? -1f : 0f; }
 		public static bool GetMouseButton(int button) { return Down("Mouse" + button); }
 		public static bool GetMouseButtonDown(int button) { return Pressed("Mouse" + button); }
-		public static bool GetMouseButtonUp(int button) { return Released("Mouse" + button); }
-		public static string[] GetJoystickNames() { return new string[0]; }
-		public static void ResetInputAxes() { ms_axes.Clear(); ms_held.Clear(); }
 
 		// Driving input from code (the start, tests).
 		public static void Press(KeyCode key) { ms_pressedOnce.Add(Key(key)); }
 		public static void Hold(KeyCode key) { ms_held.Add(Key(key)); }
 		public static void Release(KeyCode key) { ms_held.Remove(Key(key)); }
-		public static void PressButton(string buttonName) { ms_pressedOnce.Add(Button(buttonName)); }
 		public static void HoldButton(string buttonName) { ms_held.Add(Button(buttonName)); }
 		public static void ReleaseButton(string buttonName) { ms_held.Remove(Button(buttonName)); }
-		public static void SetAxis(string axisName, float value) { ms_axes[axisName] = value; }
-		public static void SetMousePosition(Vector3 position) { mousePosition = position; }
-		public static void SetMouseButton(int button, bool down) { if (down) ms_held.Add("Mouse" + button); else ms_held.Remove("Mouse" + button); }
-		public static void ClickMouse(int button) { ms_pressedOnce.Add("Mouse" + button); }
 		public static void AddInputString(string text) { ms_pendingString += text; }
-		public static void SetTouches(Touch[] t) { touches = t ?? new Touch[0]; }
 
 		internal static void ResetAll()
 		{

@@ -24,8 +24,6 @@ namespace UnityEngine
 		public Vector3 connectedAnchor;
 		public Vector3 axis = Vector3.right;
 		public bool autoConfigureConnectedAnchor = true;
-		public float breakForce = float.PositiveInfinity;
-		public float breakTorque = float.PositiveInfinity;
 	}
 
 	public class SpringJoint : Joint

@@ -25,16 +25,6 @@ namespace UnityEngine
 						yield return f;
 		}
 
-		public static string ToJson(object obj) { return ToJson(obj, false); }
-		public static string ToJson(object obj, bool prettyPrint)
-		{
-			if (obj == null) return "";
-			MemoryStream ms = new MemoryStream();
-			using (Utf8JsonWriter w = new Utf8JsonWriter(ms, new JsonWriterOptions { Indented = prettyPrint, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
-				WriteObject(w, obj, 0);
-			return Encoding.UTF8.GetString(ms.ToArray());
-		}
-
 		static void WriteObject(Utf8JsonWriter w, object obj, int depth)
 		{
 			w.WriteStartObject();
@@ -88,11 +78,6 @@ namespace UnityEngine
 			object obj = Activator.CreateInstance(type, true);
 			FromJsonOverwrite(json, ref obj);
 			return obj;
-		}
-		public static void FromJsonOverwrite(string json, object objectToOverwrite)
-		{
-			object o = objectToOverwrite;
-			FromJsonOverwrite(json, ref o);
 		}
 		static void FromJsonOverwrite(string json, ref object obj)
 		{

@@ -16,21 +16,11 @@ namespace UnityEngine
 		}
 
 		int m_Mask;
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-		public static implicit operator LayerMask(int intVal) { return new LayerMask { m_Mask = intVal }; }
 
 		public static int NameToLayer(string layerName)
 		{
 			for (int i = 0; i < 32; i++) if (ms_names[i] != null && ms_names[i] == layerName) return i;
 			return -1;
-		}
-		public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? ms_names[layer] ?? "" : ""; }
-		public static int GetMask(params string[] layerNames)
-		{
-			int m = 0;
-			foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; }
-			return m;
 		}
 	}
 }

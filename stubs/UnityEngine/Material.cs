@@ -23,7 +23,6 @@ namespace UnityEngine
 		}
 
 		public int renderQueue { get; set; } = 2000;
-		public bool isSupported { get { return true; } }
 
 		public static int PropertyToID(string name)
 		{
@@ -33,16 +32,8 @@ namespace UnityEngine
 		}
 		internal static string IDToName(int id) { return id >= 0 && id < ms_names.Count ? ms_names[id] : ""; }
 
-		public static void SetGlobalColor(string name, Color value) { globals[name] = value; }
 		public static void SetGlobalColor(int id, Color value) { globals[IDToName(id)] = value; }
-		public static void SetGlobalFloat(string name, float value) { globals[name] = value; }
 		public static void SetGlobalFloat(int id, float value) { globals[IDToName(id)] = value; }
-		public static void SetGlobalVector(string name, Vector4 value) { globals[name] = value; }
-		public static void SetGlobalVector(int id, Vector4 value) { globals[IDToName(id)] = value; }
-		public static void SetGlobalTexture(string name, Texture value) { globals[name] = value; }
-		public static void SetGlobalTexture(int id, Texture value) { globals[IDToName(id)] = value; }
-		public static Color GetGlobalColor(string name) { object v; return globals.TryGetValue(name, out v) && v is Color c ? c : new Color(0, 0, 0, 0); }
-		public static float GetGlobalFloat(string name) { object v; return globals.TryGetValue(name, out v) && v is float f ? f : 0f; }
 	}
 
 	public class Material : Object
@@ -62,13 +53,11 @@ namespace UnityEngine
 			shaderKeywords = (string[])source.shaderKeywords.Clone();
 			name = source.name;
 		}
-		public Material(string contents) { m_shader = Shader.Find(contents); }
 		Material() : this((Shader)null) { }
 
 		public Shader shader { get { return m_shader; } set { m_shader = value; } }
 		public int renderQueue { get { return m_renderQueue >= 0 ? m_renderQueue : (m_shader != null ? m_shader.renderQueue : 2000); } set { m_renderQueue = value; } }
 		public string[] shaderKeywords { get; set; } = new string[0];
-		public int passCount { get { return 1; } }
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
@@ -85,39 +74,16 @@ namespace UnityEngine
 		T Get<T>(string name, T fallback) { object v; return m_props.TryGetValue(name, out v) && v is T t ? t : fallback; }
 		static string N(int id) { return Shader.IDToName(id); }
 
-		public bool HasProperty(string name) { return true; }
-		public bool HasProperty(int id) { return true; }
-
 		public void SetColor(string name, Color value) { Set(name, value); }
 		public void SetColor(int id, Color value) { SetColor(N(id), value); }
 		public Color GetColor(string name) { return Get(name, name == "_Color" || name == "_TintColor" ? Color.white : new Color(0, 0, 0, 0)); }
-		public Color GetColor(int id) { return GetColor(N(id)); }
-		public void SetFloat(string name, float value) { Set(name, value); }
-		public void SetFloat(int id, float value) { SetFloat(N(id), value); }
-		public float GetFloat(string name) { object v; if (!m_props.TryGetValue(name, out v)) return 0f; return v is int i ? i : v is float f ? f : 0f; }
-		public float GetFloat(int id) { return GetFloat(N(id)); }
-		public void SetInt(string name, int value) { Set(name, (float)value); }
-		public void SetInt(int id, int value) { SetInt(N(id), value); }
-		public int GetInt(string name) { return (int)GetFloat(name); }
-		public int GetInt(int id) { return GetInt(N(id)); }
 		public void SetVector(string name, Vector4 value) { Set(name, value); }
 		public void SetVector(int id, Vector4 value) { SetVector(N(id), value); }
-		public Vector4 GetVector(string name) { return Get(name, Vector4.zero); }
-		public Vector4 GetVector(int id) { return GetVector(N(id)); }
 		public void SetTexture(string name, Texture value) { Set(name, value); }
-		public void SetTexture(int id, Texture value) { SetTexture(N(id), value); }
 		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
-		public Texture GetTexture(int id) { return GetTexture(N(id)); }
-		public void SetMatrix(string name, Matrix4x4 value) { Set(name, value); }
 		public void SetTextureOffset(string name, Vector2 value) { Set(name + "_ST_offset", value); }
 		public Vector2 GetTextureOffset(string name) { return Get(name + "_ST_offset", Vector2.zero); }
 		public void SetTextureScale(string name, Vector2 value) { Set(name + "_ST_scale", value); }
 		public Vector2 GetTextureScale(string name) { return Get(name + "_ST_scale", Vector2.one); }
-
-		public void EnableKeyword(string keyword) { var l = new List<string>(shaderKeywords); if (!l.Contains(keyword)) l.Add(keyword); shaderKeywords = l.ToArray(); }
-		public void DisableKeyword(string keyword) { var l = new List<string>(shaderKeywords); l.Remove(keyword); shaderKeywords = l.ToArray(); }
-		public bool IsKeywordEnabled(string keyword) { return System.Array.IndexOf(shaderKeywords, keyword) >= 0; }
-		public void CopyPropertiesFromMaterial(Material mat) { m_props = new Dictionary<string, object>(mat.m_props); }
-		public bool SetPass(int pass) { return true; }
 	}
 }

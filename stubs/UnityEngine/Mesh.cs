@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+	public enum MeshTopology { Triangles = 0 }
 
 	public sealed class Mesh : Object
 	{
@@ -33,7 +33,6 @@ namespace UnityEngine
 
 		public Vector3[] vertices { get { return Copy(m_vertices); } set { m_vertices = Copy(value) ?? new Vector3[0]; RecalculateBounds(); } }
 		public Vector3[] normals { get { return Copy(m_normals); } set { m_normals = Copy(value) ?? new Vector3[0]; } }
-		public Vector4[] tangents { get { return Copy(m_tangents); } set { m_tangents = Copy(value) ?? new Vector4[0]; } }
 		public Color[] colors { get { return Copy(m_colors); } set { m_colors = Copy(value) ?? new Color[0]; } }
 		public Color32[] colors32
 		{
@@ -41,7 +40,6 @@ namespace UnityEngine
 			set { m_colors = new Color[value == null ? 0 : value.Length]; for (int i = 0; i < m_colors.Length; i++) m_colors[i] = value[i]; }
 		}
 		public Vector2[] uv { get { return Copy(m_uv); } set { m_uv = Copy(value) ?? new Vector2[0]; } }
-		public Vector2[] uv2 { get { return Copy(m_uv2); } set { m_uv2 = Copy(value) ?? new Vector2[0]; } }
 		public int vertexCount { get { return m_vertices.Length; } }
 
 		public int[] triangles
@@ -67,8 +65,6 @@ namespace UnityEngine
 		}
 
 		public void SetTriangles(int[] triangles, int submesh) { SetIndices(triangles, MeshTopology.Triangles, submesh); }
-		public void SetTriangles(List<int> triangles, int submesh) { SetTriangles(triangles.ToArray(), submesh); }
-		public int[] GetTriangles(int submesh) { return m_topology[submesh] == MeshTopology.Triangles ? Copy(m_indices[submesh]) : new int[0]; }
 
 		public void SetIndices(int[] indices, MeshTopology topology, int submesh)
 		{
@@ -78,12 +74,7 @@ namespace UnityEngine
 			m_topology[submesh] = topology;
 			RecalculateBounds();
 		}
-		public int[] GetIndices(int submesh) { return Copy(m_indices[submesh]); }
 		public MeshTopology GetTopology(int submesh) { return m_topology[submesh]; }
-
-		public void SetVertices(List<Vector3> v) { vertices = v.ToArray(); }
-		public void SetColors(List<Color> c) { colors = c.ToArray(); }
-		public void SetUVs(int channel, List<Vector2> u) { if (channel == 0) uv = u.ToArray(); else uv2 = u.ToArray(); }
 
 		public Bounds bounds { get { return m_bounds; } set { m_bounds = value; } }
 
@@ -112,11 +103,6 @@ namespace UnityEngine
 			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
 			m_normals = n;
 		}
-
-		public void RecalculateTangents() { }
-		public void MarkDynamic() { }
-		public void Optimize() { }
-		public void UploadMeshData(bool markNoLongerReadable) { }
 
 		public void Clear() { Clear(true); }
 		public void Clear(bool keepVertexLayout)

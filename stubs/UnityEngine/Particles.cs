@@ -25,10 +25,7 @@ namespace UnityEngine
 			readonly ParticleSystem m_system;
 			internal MainModule(ParticleSystem system) { m_system = system; }
 			public float duration { get { return m_system.duration; } set { m_system.duration = value; } }
-			public bool loop { get { return m_system.loop; } set { m_system.loop = value; } }
 			public float startSpeedMultiplier { get { return m_system.startSpeed; } set { m_system.startSpeed = value; } }
-			public float startSizeMultiplier { get { return m_system.startSize; } set { m_system.startSize = value; } }
-			public float startLifetimeMultiplier { get { return m_system.startLifetime; } set { m_system.startLifetime = value; } }
 		}
 
 		readonly List<Particle> m_particles = new List<Particle>();
@@ -37,18 +34,11 @@ namespace UnityEngine
 
 		public MainModule main { get { return new MainModule(this); } }
 		public float duration { get; set; } = 5f;
-		public bool loop { get; set; } = true;
-		public bool playOnAwake { get; set; } = true;
 		public Color startColor { get; set; } = Color.white;
 		public float startSize { get; set; } = 1f;
 		public float startSpeed { get; set; } = 5f;
 		public float startLifetime { get; set; } = 5f;
 		public float startRotation { get; set; }
-		public float simulationSpeed { get; set; } = 1f;
-
-		public bool isPlaying { get { return m_playing && !m_paused; } }
-		public bool isPaused { get { return m_paused; } }
-		public bool isStopped { get { return !m_playing && particleCount == 0; } }
 
 		void Prune()
 		{
@@ -59,14 +49,9 @@ namespace UnityEngine
 		public int particleCount { get { Prune(); return m_particles.Count; } }
 
 		public void Play() { m_playing = true; m_paused = false; }
-		public void Play(bool withChildren) { Play(); }
 		public void Stop() { m_playing = false; m_paused = false; }
-		public void Stop(bool withChildren) { Stop(); }
 		public void Pause() { m_paused = true; }
-		public void Clear() { m_particles.Clear(); m_births.Clear(); }
-		public void Clear(bool withChildren) { Clear(); }
 		public void Simulate(float t, bool withChildren) { }
-		public void Simulate(float t, bool withChildren, bool restart) { }
 
 		public void Emit(int count)
 		{
@@ -108,9 +93,6 @@ namespace UnityEngine
 	{
 		readonly List<float> m_deaths = new List<float>();
 
-		public bool emit { get; set; } = true;
-		public float minSize { get; set; } = 0.1f;
-		public float maxSize { get; set; } = 0.1f;
 		public float minEnergy { get; set; } = 3f;
 		public float maxEnergy { get; set; } = 3f;
 		public float minEmission { get; set; } = 50f;
@@ -120,7 +102,6 @@ namespace UnityEngine
 
 		public void Emit() { Emit(Mathf.RoundToInt((minEmission + maxEmission) * 0.5f)); }
 		public void Emit(int count) { for (int i = 0; i < count; i++) m_deaths.Add(Time.time + (minEnergy + maxEnergy) * 0.5f); }
-		public void ClearParticles() { m_deaths.Clear(); }
 	}
 
 	public sealed class ParticleRenderer : Renderer { }

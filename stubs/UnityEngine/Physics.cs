@@ -6,13 +6,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+	public enum QueryTriggerInteraction { UseGlobal = 0, Collide = 2 }
 
 	public static class Physics
 	{
-		public const int IgnoreRaycastLayer = 4;
 		public const int DefaultRaycastLayers = -5;
-		public const int AllLayers = -1;
 		// Bodies closer than this count as touching (Unity's default contact offset).
 		const float kContactOffset = 0.01f;
 		// Slower approaches than this do not bounce (Unity's default bounce threshold).
@@ -37,20 +35,6 @@ namespace UnityEngine
 			int x = a.m_id, y = b.m_id;
 			return x < y ? ((long)x << 32) | (uint)y : ((long)y << 32) | (uint)x;
 		}
-
-		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
-		{
-			if (ignore) ms_ignorePairs.Add(Key(collider1, collider2));
-			else ms_ignorePairs.Remove(Key(collider1, collider2));
-		}
-
-		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-		{
-			ms_ignoreLayers[layer1 * 32 + layer2] = ignore;
-			ms_ignoreLayers[layer2 * 32 + layer1] = ignore;
-		}
-
-		public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return ms_ignoreLayers[layer1 * 32 + layer2]; }
 
 		// Back to the start-up state (gravity, ignores, contacts); for Engine.Reset.
 		internal static void ResetState()

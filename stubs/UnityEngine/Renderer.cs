@@ -13,10 +13,8 @@ namespace UnityEngine
 
 		public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
 		public int sortingOrder { get; set; }
-		public string sortingLayerName { get; set; } = "Default";
 		public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 		public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
-		public bool receiveShadows { get; set; } = true;
 		public bool isVisible { get { return m_enabled && gameObject.activeInHierarchy; } }
 
 		// A text's renderer starts with its font's material (the built-in font's when none is set).
@@ -36,12 +34,6 @@ namespace UnityEngine
 			set { if (m_materials.Length == 0) m_materials = new Material[1]; m_materials[0] = value; }
 		}
 
-		public Material[] sharedMaterials
-		{
-			get { return (Material[])Mats().Clone(); }
-			set { m_materials = value == null ? new Material[0] : (Material[])value.Clone(); }
-		}
-
 		Material Own(int i)
 		{
 			Material m = m_materials[i];
@@ -59,12 +51,6 @@ namespace UnityEngine
 		{
 			get { if (Mats().Length == 0) sharedMaterial = new Material(Shader.Find("Standard")) { name = "Default-Material" }; return Own(0); }
 			set { sharedMaterial = value; }
-		}
-
-		public Material[] materials
-		{
-			get { for (int i = 0; i < Mats().Length; i++) Own(i); return (Material[])m_materials.Clone(); }
-			set { sharedMaterials = value; }
 		}
 
 		public Bounds bounds
@@ -87,9 +73,4 @@ namespace UnityEngine
 	}
 
 	public class MeshRenderer : Renderer { }
-
-	public class SkinnedMeshRenderer : Renderer
-	{
-		public Mesh sharedMesh { get; set; }
-	}
 }

@@ -26,14 +26,7 @@ namespace UnityEngine
 				return Encoding.UTF8.GetString(m_bytes, skip, m_bytes.Length - skip);
 			}
 		}
-		public byte[] bytes { get { return m_bytes; } }
 		public override string ToString() { return text; }
-	}
-
-	public class ResourceRequest : AsyncOperation
-	{
-		internal Object m_asset;
-		public Object asset { get { return m_asset; } }
 	}
 
 	public sealed class Resources
@@ -48,7 +41,6 @@ namespace UnityEngine
 		internal static void ResetAll() { ms_registered.Clear(); ms_placeholders.Clear(); }
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
-		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			Type type = systemTypeInstance ?? typeof(Object);
@@ -101,33 +93,5 @@ namespace UnityEngine
 			object[] args = c.GetParameters().Select(p => p.HasDefaultValue ? p.DefaultValue : p.ParameterType == typeof(int) ? 1 : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray();
 			return (Object)c.Invoke(args);
 		}
-
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
-		public static Object[] LoadAll(string path, Type systemTypeInstance)
-		{
-			List<Object> found = new List<Object>();
-			string k = Key(path);
-			foreach (KeyValuePair<string, Object> r in ms_registered.OrderBy(r => r.Key))
-				if ((r.Key.StartsWith(k + "/") || k == "") && systemTypeInstance.IsInstanceOfType(r.Value)) found.Add(r.Value);
-			string dir = Path.Combine(Engine.dataPath, "Resources", path);
-			if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) && Directory.Exists(dir))
-				foreach (string f in Directory.GetFiles(dir).Where(f => !f.EndsWith(".meta")).OrderBy(f => f))
-					found.Add(new TextAsset(File.ReadAllBytes(f), Path.GetFileNameWithoutExtension(f)));
-			Array a = Array.CreateInstance(systemTypeInstance, found.Count);
-			for (int i = 0; i < found.Count; i++) a.SetValue(found[i], i);
-			return (Object[])a;
-		}
-
-		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-		public static ResourceRequest LoadAsync(string path, Type type)
-		{
-			ResourceRequest r = new ResourceRequest { m_asset = Load(path, type) };
-			r.Finish();
-			return r;
-		}
-		public static AsyncOperation UnloadUnusedAssets() { AsyncOperation op = new AsyncOperation(); op.Finish(); return op; }
-		public static void UnloadAsset(Object assetToUnload) { }
 	}
 }

@@ -9,10 +9,9 @@ namespace UnityEngine
 	[Flags]
 	public enum RigidbodyConstraints
 	{
-		None = 0,
 		FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
 		FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-		FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+		FreezeRotation = 112
 	}
 
 	public class Rigidbody : Component
@@ -30,7 +29,6 @@ namespace UnityEngine
 
 		public Vector3 velocity { get { return m_velocity; } set { m_velocity = value; m_sleeping = false; } }
 		public Vector3 angularVelocity { get { return m_angularVelocity; } set { m_angularVelocity = value; m_sleeping = false; } }
-		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
 		internal float invMass { get { return isKinematic || mass <= 0f ? 0f : 1f / mass; } }
@@ -84,10 +82,7 @@ namespace UnityEngine
 		}
 
 		public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
-		public void MovePosition(Vector3 pos) { transform.position = pos; }
 		public void WakeUp() { m_sleeping = false; }
-		public void Sleep() { m_sleeping = true; }
-		public bool IsSleeping() { return m_sleeping; }
 
 		internal bool Frozen(RigidbodyConstraints c) { return (constraints & c) != 0; }
 

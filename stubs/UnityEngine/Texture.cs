@@ -8,11 +8,10 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-	public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, ARGBFloat = 11 }
-	public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
+	public enum FilterMode { Point = 0, Bilinear = 1 }
+	public enum TextureFormat { RGBA32 = 4 }
+	public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
+	public enum RenderTextureReadWrite { Default = 0 }
 
 	public class Texture : Object
 	{
@@ -20,8 +19,6 @@ namespace UnityEngine
 		public virtual int width { get { return m_width; } set { m_width = value; } }
 		public virtual int height { get { return m_height; } set { m_height = value; } }
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-		public int anisoLevel { get; set; } = 1;
 	}
 
 	public class Texture2D : Texture
@@ -47,35 +44,13 @@ namespace UnityEngine
 			return m_pixels[y * m_width + x];
 		}
 		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < m_width && y < m_height) m_pixels[y * m_width + x] = c; }
-		public Color[] GetPixels() { return (Color[])m_pixels.Clone(); }
-		public void SetPixels(Color[] colors) { Array.Copy(colors, m_pixels, Math.Min(colors.Length, m_pixels.Length)); }
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public bool Resize(int width, int height) { m_width = width; m_height = height; m_pixels = new Color[width * height]; return true; }
 
 		public void ReadPixels(Rect source, int destX, int destY)
 		{
 			for (int y = 0; y < (int)source.height; y++)
 				for (int x = 0; x < (int)source.width; x++)
 					SetPixel(destX + x, destY + y, Color.black);
-		}
-		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { ReadPixels(source, destX, destY); }
-
-		public byte[] EncodeToPNG()
-		{
-			var raw = new MemoryStream();
-			for (int y = m_height - 1; y >= 0; y--)
-			{
-				raw.WriteByte(0);
-				for (int x = 0; x < m_width; x++)
-				{
-					Color32 c = m_pixels[y * m_width + x];
-					raw.WriteByte(c.r); raw.WriteByte(c.g); raw.WriteByte(c.b); raw.WriteByte(c.a);
-				}
-			}
-			var packed = new MemoryStream();
-			using (var z = new ZLibStream(packed, CompressionLevel.Optimal, true)) raw.WriteTo(z);
-			return PNG(m_width, m_height, packed);
 		}
 
 		// A PNG of opaque black pixels (the screen, as nothing is drawn), row by row.
@@ -134,10 +109,6 @@ namespace UnityEngine
 		public int depth { get; set; }
 		public RenderTextureFormat format { get; set; }
 		public int antiAliasing { get; set; } = 1;
-		public static RenderTexture active { get; set; }
-		public bool Create() { return true; }
-		public void Release() { }
-		public bool IsCreated() { return true; }
 	}
 
 	public sealed class MovieTexture : Texture

@@ -12,20 +12,13 @@ namespace UnityEngine
 		public static float time { get { return (float)timeAsDouble; } }
 		public static double timeAsDouble { get { return ms_inFixed ? ms_fixedTime : ms_time; } }
 		public static float deltaTime { get { return ms_inFixed ? fixedDeltaTime : ms_deltaTime; } }
-		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static float unscaledTime { get { return (float)ms_unscaled; } }
 		public static float unscaledDeltaTime { get { return ms_frameCount == 0 ? 0f : Engine.kFrameStep; } }
-		public static float fixedTime { get { return (float)ms_fixedTime; } }
 		public static float fixedDeltaTime { get { return ms_fixedDeltaTime; } set { ms_fixedDeltaTime = value > 0.0001f ? value : 0.0001f; } }
-		public static float fixedUnscaledDeltaTime { get { return ms_timeScale > 0f ? ms_fixedDeltaTime / ms_timeScale : ms_fixedDeltaTime; } }
-		public static float maximumDeltaTime { get; set; } = 0.3333333f;
 		public static float timeScale { get { return ms_timeScale; } set { ms_timeScale = value < 0f ? 0f : value; } }
 		public static int frameCount { get { return ms_frameCount; } }
-		public static int renderedFrameCount { get { return ms_frameCount; } }
 		public static float realtimeSinceStartup { get { return (float)ms_unscaled; } }
 		public static float timeSinceLevelLoad { get { return (float)(ms_time - ms_levelLoad); } }
-		public static int captureFramerate { get; set; }
-		public static bool inFixedTimeStep { get { return ms_inFixed; } }
 
 		internal static void BeginFrame()
 		{

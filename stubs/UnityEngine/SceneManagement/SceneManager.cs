@@ -5,18 +5,13 @@ using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode { Single = 0, Additive = 1 }
+	public enum LoadSceneMode { Single = 0 }
 
 	public struct Scene
 	{
 		internal string m_name;
 		internal int m_index;
 		public string name { get { return m_name; } }
-		public int buildIndex { get { return m_index; } }
-		public bool isLoaded { get { return m_name != null && m_name == Engine.ms_activeScene; } }
-		public bool IsValid() { return m_name != null; }
-		public string path { get { return "Assets/" + m_name + ".unity"; } }
-		public GameObject[] GetRootGameObjects() { return Engine.LiveObjects().Where(g => g.m_transform.m_parent == null).ToArray(); }
 	}
 
 	public static class SceneManager
@@ -25,17 +20,8 @@ namespace UnityEngine.SceneManagement
 		public static event Action<Scene> sceneUnloaded;
 		public static event Action<Scene, Scene> activeSceneChanged;
 
-		public static int sceneCount { get { return 1; } }
-		public static int sceneCountInBuildSettings { get { return Engine.SceneNames().Count(); } }
 		public static Scene GetActiveScene() { return new Scene { m_name = Engine.ms_activeScene, m_index = Engine.ms_activeSceneIndex }; }
 
-		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-		public static void LoadScene(string sceneName, LoadSceneMode mode)
-		{
-			if (Engine.ms_inStep) Engine.ms_queuedScene = sceneName; else Engine.LoadScene(sceneName);
-		}
-		public static void LoadScene(int sceneBuildIndex) { LoadScene(NameOf(sceneBuildIndex)); }
-		public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{
 			AsyncOperation op = new AsyncOperation();
@@ -43,7 +29,6 @@ namespace UnityEngine.SceneManagement
 			Engine.ms_asyncLoads.Add(op);
 			return op;
 		}
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(NameOf(sceneBuildIndex)); }
 
 		static string NameOf(int index) { return Engine.SceneNames().ElementAtOrDefault(index) ?? index.ToString(); }
 
