@@ -1,6 +1,5 @@
-// Stand-in for Rewired's Controller and Joystick (Rewired input library): a connected device's
-// identity, its extension (a DualShock 4 for a joystick named "...DualShock 4...") and its two
-// vibration motor values, kept and read back; nothing vibrates.
+// Stand-in for Rewired's Controller and Joystick (Rewired input library): a device's identity,
+// its extension and its two vibration motor values, kept and read back; nothing vibrates.
 using System;
 
 namespace Rewired
@@ -13,15 +12,6 @@ namespace Rewired
 		public string name { get; }
 		public ControllerType type { get; }
 
-		protected Controller(int id, string name, ControllerType type)
-		{
-			this.id = id;
-			this.name = name;
-			this.type = type;
-			if (name.IndexOf("DualShock 4", StringComparison.OrdinalIgnoreCase) >= 0)
-				m_extension = new Rewired.ControllerExtensions.DualShock4Extension();
-		}
-
 		public T GetExtension<T>() where T : Rewired.ControllerExtensions.ControllerExtension
 		{
 			return m_extension as T;
@@ -32,7 +22,5 @@ namespace Rewired
 	{
 		public float vibrationLeftMotor { get; set; }
 		public float vibrationRightMotor { get; set; }
-
-		internal Joystick(int id, string name) : base(id, name, ControllerType.Joystick) { }
 	}
 }

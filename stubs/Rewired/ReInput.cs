@@ -14,13 +14,6 @@ namespace Rewired
 		public string name { get; }
 		public int controllerId { get; }
 		public ControllerType controllerType { get; }
-
-		public ControllerStatusChangedEventArgs(string name, int controllerId, ControllerType controllerType)
-		{
-			this.name = name;
-			this.controllerId = controllerId;
-			this.controllerType = controllerType;
-		}
 	}
 
 	public static partial class ReInput
@@ -33,16 +26,6 @@ namespace Rewired
 
 		public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
 		public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
-
-		internal static void RaiseConnected(Controller c)
-		{
-			ControllerConnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(c.name, c.id, c.type));
-		}
-
-		internal static void RaiseDisconnected(Controller c)
-		{
-			ControllerDisconnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(c.name, c.id, c.type));
-		}
 
 		public sealed class PlayerHelper
 		{

@@ -1,5 +1,5 @@
 // Stand-in input source for the Rewired stand-in (no part of Rewired): the start's typed commands
-// and the tests press, hold and release actions, set axes and plug joysticks in through
+// and the tests press, hold and release actions, set axes through
 // ReInput.Simulate. An input given between two frames (or during one) takes effect from the next
 // frame that UnityEngine.Engine.Step runs: frame Time.frameCount + 1.
 using System;

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's audio (UnityEngine): AudioSource, AudioClip, AudioListener, the audio
 // filters and FFTWindow. No sound: an AudioSource plays for its clip's length over |pitch| in game time
 // (Time.time), so isPlaying and time behave as the engine's do; a looping source plays until stopped.
-// Spectrum and output data are silence (zeros). A blank clip (as Resources gives) lasts one second.
+// Spectrum data is silence (zeros). A blank clip (as Resources gives) lasts one second.
 namespace UnityEngine
 {
 	public enum FFTWindow { BlackmanHarris }

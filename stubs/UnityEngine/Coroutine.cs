@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's coroutine types (UnityEngine): Coroutine, YieldInstruction, WaitForSeconds(Realtime),
-// WaitForEndOfFrame, WaitForFixedUpdate, CustomYieldInstruction, WaitUntil, WaitWhile. A Coroutine steps its
+// WaitForEndOfFrame, WaitForFixedUpdate, CustomYieldInstruction. A Coroutine steps its
 // IEnumerator (and the nested ones it yields) on the frame loop.
 using System;
 using System.Collections;

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's Debug (UnityEngine): log lines go to Engine.onLog and the console
-// (exceptions as "Type: message" with the top stack frame, as Unity prints them); the drawing calls draw nothing.
+// (exceptions as "Type: message" with the top stack frame, as Unity prints them).
 using System;
 using System.Diagnostics;
 

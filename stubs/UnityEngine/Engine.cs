@@ -61,8 +61,6 @@ namespace UnityEngine
 
 		// ---------------------------------------------------------------- scenes and assets
 		public static void RegisterScene(string name, Action build) { ms_scenes[name] = build; }
-		internal static IEnumerable<string> SceneNames() { return ms_scenes.Keys; }
-		internal static bool HasScene(string name) { return name != null && ms_scenes.ContainsKey(name); }
 
 		public static void LoadScene(string name)
 		{
@@ -204,12 +202,7 @@ namespace UnityEngine
 			ms_coroutines.RemoveAll(c => c.m_done);
 		}
 
-		internal static void AddInvoke(MonoBehaviour mb, string method, float time, float repeat)
-		{
-			ms_invokes.Add(new Invocation { target = mb, method = method, time = Time.timeAsDouble + Math.Max(0f, time), repeat = repeat });
-		}
 		internal static void CancelInvoke(MonoBehaviour mb, string method) { ms_invokes.RemoveAll(i => i.target == (object)mb && (method == null || i.method == method)); }
-		internal static bool IsInvoking(MonoBehaviour mb, string method) { return ms_invokes.Any(i => i.target == (object)mb && (method == null || i.method == method)); }
 
 		static void RunInvokes()
 		{
@@ -233,7 +226,6 @@ namespace UnityEngine
 		{
 			foreach (GameObject go in ms_objects.ToArray()) if (!go.m_destroyed && !go.isAsset) yield return go;
 		}
-		internal static int RootIndex(Transform t) { return ms_objects.Where(g => g.m_transform.m_parent == null).ToList().IndexOf(t.m_gameObject); }
 
 		internal static void ComponentAdded(Component c) { SyncComponent(c); }
 		internal static void EnabledChanged(Component c) { SyncComponent(c); }

@@ -92,14 +92,6 @@ namespace UnityEngine
 			foreach (Transform t in m_transform.SelfAndDescendants(includeInactive))
 				foreach (Component c in t.m_gameObject.Live(type)) yield return c;
 		}
-		IEnumerable<Component> InParent(Type type, bool includeInactive)
-		{
-			for (Transform t = m_transform; t != null; t = t.m_parent)
-			{
-				if (!includeInactive && !t.m_gameObject.activeInHierarchy) continue;
-				foreach (Component c in t.m_gameObject.Live(type)) yield return c;
-			}
-		}
 		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 		public Component GetComponentInChildren(Type type, bool includeInactive) { return InChildren(type, includeInactive).FirstOrDefault(); }
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }

@@ -1,7 +1,7 @@
-// Stand-in for the Unity engine's Input (UnityEngine): keys, buttons, axes, mouse and touches, set from code.
-// The start or a test drives it: Press(key) holds a key for one frame, Hold/Release keep it down or let it go;
-// PressButton/HoldButton/ReleaseButton the same for virtual buttons; SetAxis, SetMousePosition, SetMouseButton,
-// AddInputString. A press made between frames is seen (GetKeyDown) during the next Engine.Step.
+// Stand-in for the Unity engine's Input (UnityEngine): keys, buttons and typed text, set from code; axes, mouse
+// and touches stay at rest. The start or a test drives it: Press(key) holds a key for one frame, Hold/Release
+// keep it down or let it go; HoldButton/ReleaseButton the same for virtual buttons; AddInputString.
+// A press made between frames is seen (GetKeyDown) during the next Engine.Step.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,22 +42,6 @@ namespace UnityEngine
 		static bool Down(string k) { return ms_now.Contains(k); }
 		static bool Pressed(string k) { return ms_now.Contains(k) && !ms_before.Contains(k); }
 		static bool Released(string k) { return !ms_now.Contains(k) && ms_before.Contains(k); }
-		static string Key(string name)
-		{
-			name = name.Trim();
-			string map = name.ToLowerInvariant() switch
-			{
-				"space" => "Space", "escape" => "Escape", "return" => "Return", "enter" => "Return", "tab" => "Tab", "backspace" => "Backspace",
-				"up" => "UpArrow", "down" => "DownArrow", "left" => "LeftArrow", "right" => "RightArrow",
-				"left shift" => "LeftShift", "right shift" => "RightShift", "left ctrl" => "LeftControl", "right ctrl" => "RightControl",
-				"left alt" => "LeftAlt", "right alt" => "RightAlt", "mouse 0" => "Mouse0", "mouse 1" => "Mouse1", "mouse 2" => "Mouse2",
-				_ => null
-			};
-			if (map != null) return map;
-			if (name.Length == 1 && char.IsLetter(name[0])) return name.ToUpperInvariant();
-			if (name.Length == 1 && char.IsDigit(name[0])) return "Alpha" + name;
-			return Enum.TryParse(name, true, out KeyCode k) ? k.ToString() : name;
-		}
 		static string Key(KeyCode k) { return k.ToString(); }
 		static string Button(string b) { return "button:" + b; }
 

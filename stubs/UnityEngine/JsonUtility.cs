@@ -25,50 +25,8 @@ namespace UnityEngine
 						yield return f;
 		}
 
-		static void WriteObject(Utf8JsonWriter w, object obj, int depth)
-		{
-			w.WriteStartObject();
-			if (depth < 10)
-				foreach (FieldInfo f in Fields(obj.GetType()))
-				{
-					object v = f.GetValue(obj);
-					if (v == null && !(f.FieldType == typeof(string) || IsList(f.FieldType) || typeof(Object).IsAssignableFrom(f.FieldType))) continue;
-					w.WritePropertyName(f.Name);
-					WriteValue(w, v, f.FieldType, depth);
-				}
-			w.WriteEndObject();
-		}
-
 		static bool IsList(Type t) { return t.IsArray || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)); }
 		static Type ElementType(Type t) { return t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0]; }
-
-		static void WriteValue(Utf8JsonWriter w, object v, Type t, int depth)
-		{
-			if (typeof(Object).IsAssignableFrom(t)) { w.WriteStartObject(); w.WriteNumber("instanceID", v is Object o && Object.Alive(o) ? o.GetInstanceID() : 0); w.WriteEndObject(); return; }
-			if (t == typeof(string)) { w.WriteStringValue((string)v ?? ""); return; }
-			if (t.IsEnum) { w.WriteNumberValue(Convert.ToInt64(v)); return; }
-			if (t == typeof(bool)) { w.WriteBooleanValue((bool)v); return; }
-			if (t == typeof(float)) { w.WriteRawValue(Num(((float)v).ToString("R", CultureInfo.InvariantCulture))); return; }
-			if (t == typeof(double)) { w.WriteRawValue(Num(((double)v).ToString("R", CultureInfo.InvariantCulture))); return; }
-			if (t == typeof(char)) { w.WriteNumberValue((char)v); return; }
-			if (t.IsPrimitive || t == typeof(decimal)) { w.WriteRawValue(Convert.ToString(v, CultureInfo.InvariantCulture)); return; }
-			if (IsList(t))
-			{
-				w.WriteStartArray();
-				if (v != null) foreach (object e in (IEnumerable)v) WriteValue(w, e, ElementType(t), depth + 1);
-				w.WriteEndArray();
-				return;
-			}
-			if (v == null) v = Activator.CreateInstance(t, true);
-			WriteObject(w, v, depth + 1);
-		}
-
-		static string Num(string s)
-		{
-			if (s == "NaN" || s.Contains("Infinity")) return "0.0";
-			s = s.Replace("E", "e");
-			return s.Contains('.') || s.Contains('e') ? s : s + ".0";
-		}
 
 		public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
 		public static object FromJson(string json, Type type)

@@ -15,8 +15,6 @@ namespace UnityEngine
 			names.CopyTo(ms_names, 0);
 		}
 
-		int m_Mask;
-
 		public static int NameToLayer(string layerName)
 		{
 			for (int i = 0; i < 32; i++) if (ms_names[i] != null && ms_names[i] == layerName) return i;

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's MonoBehaviour (UnityEngine): the base of the project's scripts.
-// Coroutines and Invoke run on the frame loop in game time (see Engine, Coroutine).
+// Coroutines run on the frame loop in game time (see Engine, Coroutine).
 using System;
 using System.Collections;
 using System.Collections.Generic;

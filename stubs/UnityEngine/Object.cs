@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Object (UnityEngine): base of every engine object. Names, instance ids,
+// Stand-in for the Unity engine's Object (UnityEngine): base of every engine object. Names,
 // "== null" once destroyed, Destroy at the end of the frame, Instantiate (deep copy of a GameObject tree),
 // FindObjectOfType(s) over the live (non-asset) objects.
 using System;
@@ -20,7 +20,6 @@ namespace UnityEngine
 		internal virtual string GetName() { return m_name; }
 		internal virtual void SetName(string value) { m_name = value ?? ""; }
 
-		public int GetInstanceID() { return m_id; }
 		public override int GetHashCode() { return m_id; }
 		public override bool Equals(object other) { return other is Object o ? this == o : (other == null && !Alive(this)); }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }

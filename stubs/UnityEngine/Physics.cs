@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's Physics (UnityEngine) and QueryTriggerInteraction: gravity, ray and
-// sphere casts against the box, sphere and capsule colliders, layer/pair ignores, and Simulate, the
+// sphere casts against the box, sphere and capsule colliders, and Simulate, the
 // plain fixed step the frame loop runs: bodies move, solid contacts push them apart, and the
 // OnCollision*/OnTrigger* messages go out.
 using System.Collections.Generic;

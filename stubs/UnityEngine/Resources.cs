@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Resources, ResourceRequest and TextAsset (UnityEngine). Load answers, in order:
+// Stand-in for the Unity engine's Resources and TextAsset (UnityEngine). Load answers, in order:
 // an asset the start registered under that path (Resources.Register), a TextAsset read from
 // Engine.dataPath/Resources/<path>.* , or a blank placeholder of the asked type, kept for later loads (for a
 // component type: an asset GameObject holding that component, which receives no messages).

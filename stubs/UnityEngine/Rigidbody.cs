@@ -119,7 +119,5 @@ namespace UnityEngine
 			if (angle > 1e-7f)
 				transform.rotation = Quaternion.AngleAxis(angle * Mathf.Rad2Deg, m_angularVelocity.normalized) * transform.rotation;
 		}
-
-		internal void SetVelocityQuiet(Vector3 v) { m_velocity = v; }
 	}
 }

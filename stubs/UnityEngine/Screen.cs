@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Screen, Resolution, Cursor, CursorLockMode, SystemInfo and QualitySettings
+// Stand-in for the Unity engine's Screen, Resolution, Cursor and QualitySettings
 // (UnityEngine): a 1920x1080 full-screen display at 60 Hz; the values set are kept.
 namespace UnityEngine
 {
@@ -38,6 +38,5 @@ namespace UnityEngine
 	public sealed class QualitySettings
 	{
 		public static int antiAliasing { get; set; }
-		static int ms_level = 5;
 	}
 }

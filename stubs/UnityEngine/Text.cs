@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's TextMesh, TextAnchor, TextAlignment, Font, FontStyle, GUIText and
+// Stand-in for the Unity engine's TextMesh, TextAnchor, TextAlignment, Font, GUIText and
 // TextEditor (UnityEngine): plain. A TextMesh keeps its text exactly as set (the start prints it) and the
 // other values; its box (used by Renderer.bounds) is estimated from the lines' lengths at about half an
 // em per character, one em being fontSize (16 when 0) times characterSize over ten. TextEditor copies and

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's Texture, Texture2D, RenderTexture, MovieTexture and their enums
 // (UnityEngine): plain. A Texture2D keeps its pixels (GetPixel/SetPixel, ReadPixels reads blank screen
-// pixels) and EncodeToPNG writes a real PNG of them. A RenderTexture and a MovieTexture keep their values;
+// pixels). A RenderTexture and a MovieTexture keep their values;
 // nothing is drawn or played.
 using System;
 using System.IO;

@@ -30,8 +30,6 @@ namespace UnityEngine.SceneManagement
 			return op;
 		}
 
-		static string NameOf(int index) { return Engine.SceneNames().ElementAtOrDefault(index) ?? index.ToString(); }
-
 		internal static void RaiseLoaded(string name)
 		{
 			Scene s = GetActiveScene();
