@@ -7,20 +7,13 @@ using System.Collections.Generic;
 
 namespace Rewired
 {
-	public enum ControllerType { Keyboard, Mouse, Joystick, Custom }
+	public enum ControllerType { Keyboard, Mouse, Joystick }
 
 	public class ControllerStatusChangedEventArgs : EventArgs
 	{
 		public string name { get; }
 		public int controllerId { get; }
 		public ControllerType controllerType { get; }
-
-		public ControllerStatusChangedEventArgs(string name, int controllerId, ControllerType controllerType)
-		{
-			this.name = name;
-			this.controllerId = controllerId;
-			this.controllerType = controllerType;
-		}
 	}
 
 	public static partial class ReInput
@@ -28,22 +21,11 @@ namespace Rewired
 		public const int PlayerCount = 5;
 		public const int SystemPlayerId = 9999999;
 
-		public static bool isReady { get { return true; } }
 		public static PlayerHelper players { get; } = new PlayerHelper();
 		public static ControllerHelper controllers { get; } = new ControllerHelper();
 
 		public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
 		public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
-
-		internal static void RaiseConnected(Controller c)
-		{
-			ControllerConnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(c.name, c.id, c.type));
-		}
-
-		internal static void RaiseDisconnected(Controller c)
-		{
-			ControllerDisconnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(c.name, c.id, c.type));
-		}
 
 		public sealed class PlayerHelper
 		{
@@ -83,9 +65,6 @@ namespace Rewired
 		public sealed class ControllerHelper
 		{
 			internal readonly List<Joystick> joysticks = new List<Joystick>();
-
-			public int joystickCount { get { return joysticks.Count; } }
-			public IList<Joystick> Joysticks { get { return joysticks.AsReadOnly(); } }
 
 			public int GetControllerCount(ControllerType controllerType)
 			{
