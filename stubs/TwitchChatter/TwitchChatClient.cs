@@ -20,6 +20,7 @@ namespace TwitchChatter
 
 		private readonly List<ChatMessageNotificationDelegate> m_listeners = new List<ChatMessageNotificationDelegate>();
 		private readonly List<string> m_channels = new List<string>();
+		public IList<string> joinedChannels { get { return m_channels.AsReadOnly(); } }
 
 		public void AddChatListener(ChatMessageNotificationDelegate listener)
 		{
