@@ -16,6 +16,7 @@ public static partial class Scenes
 		initialState = TestSettings.InitialState.Menu;
 		BuildGame();
 		GameObject.Find("Main Camera").transform.position = new Vector3(0f, 0f, -10f);
+		GameObject.Find("Main Camera").GetComponent<Camera>().fieldOfView = 60f;
 		Drawn(new GameObject("Background"));
 		Add<StatsServer>(new GameObject("StatsServer"));
 		Add<StatsTest>(new GameObject("StatsTest"));
