@@ -159,6 +159,7 @@ namespace UnityEngine
 			ms_queuedScene = null; ms_asyncLoads.Clear();
 			quitRequested = false;
 			Time.ResetAll();
+			Random.InitState(0);
 			PlayerPrefs.ResetCache();
 			Resources.ResetAll();
 			Physics.ResetState();

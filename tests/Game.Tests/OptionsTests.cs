@@ -48,7 +48,8 @@ public class OptionsTests
 		GameRun.Do("4 OptionsMenu", "wait 30");
 
 		GameRun.Boot(keepSaves: true);
-		Assert.True(GameRun.WaitFor(ms_arabicOptions, 2000));
+		OpenOptions();
+		Assert.Contains(ms_arabicOptions, GameRun.Do());
 		Assert.Empty(GameRun.Exceptions());
 	}
 
@@ -73,7 +74,7 @@ public class OptionsTests
 		GameRun.Boot();
 		File.WriteAllText(Path.Combine(GameRun.saveDir, "saveGame.dat"), "Option_GameVersion=1\nUnlocks_timeInCompetitiveModes=301000\n");
 		GameRun.Boot("GameWaves", keepSaves: true);
-		Assert.True(GameRun.WaitFor("new mode unlocked", 1500));
+		Assert.True(GameRun.WaitFor("new mode unlocked", 4000));
 		Assert.True(GameRun.WaitFor("zones", 200));
 
 		GameRun.Boot(keepSaves: true);

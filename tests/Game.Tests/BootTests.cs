@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using Xunit;
+
+public class BootTests
+{
+	[Fact]
+	public void TheStartShowsTheLogoThenTheTitleAndOnSelectTheMainMenu()
+	{
+		GameRun.Boot();
+		List<string> title = GameRun.Do("wait 700");
+		int logo = GameRun.output.IndexOf("[logo]");
+		Assert.InRange(logo, 0, GameRun.output.IndexOf("[title]") - 1);
+		Assert.Contains("[title]", title);
+		Assert.DoesNotContain("Campaign", title);
+
+		List<string> menu = GameRun.Do("4 Select", "wait 200");
+		Assert.Equal(new[] { "Campaign", "Survival", "Versus", "Options" }, menu.FindAll(l => l == "Campaign" || l == "Survival" || l == "Versus" || l == "Options"));
+		Assert.Empty(GameRun.Exceptions());
+	}
+}
