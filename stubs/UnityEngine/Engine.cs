@@ -157,6 +157,7 @@ namespace UnityEngine
 			ms_queuedScene = null; ms_asyncLoads.Clear();
 			quitRequested = false;
 			Time.ResetAll();
+			Random.InitState(0);
 			PlayerPrefs.ResetCache();
 			Resources.ResetAll();
 			Physics.ResetState();
