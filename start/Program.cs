@@ -92,7 +92,9 @@ public static class Words
 			if (!t.gameObject.activeInHierarchy || string.IsNullOrWhiteSpace(t.text) || t.color.a <= 0.01f) continue;
 			Renderer r = t.GetComponent<Renderer>();
 			if (r != null && !r.enabled) continue;
-			Camera seen = t.GetComponentInParent<Camera>() ?? camera;
+			Camera seen = camera;
+			for (Transform up = t.transform; up != null; up = up.parent)
+				if (up.GetComponent<Camera>() != null) { seen = up.GetComponent<Camera>(); break; }
 			Vector3 p = seen != null ? seen.WorldToScreenPoint(t.transform.position) : t.transform.position;
 			if (seen != null && (p.z <= 0f || p.x < 0f || p.x > Screen.width || p.y < 0f || p.y > Screen.height)) continue;
 			texts.Add((p.y, p.x, t.text.Replace("\n", " / ")));
