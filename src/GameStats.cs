@@ -934,6 +934,7 @@ public class GameStats
 			case SerializationFormat.ProtocolBuffers:
 				break;
 		}
+		fileStream.Close();
 
 		return statsData;
 	}
