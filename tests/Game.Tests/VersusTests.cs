@@ -42,6 +42,51 @@ public class VersusTests
 		Assert.Empty(GameRun.Exceptions());
 	}
 
+	[Fact]
+	public void RunnerIsWonByHoldingTheRunForTheGoalAndMenuLeavesTheScores()
+	{
+		GameRun.Boot("GameRunner");
+		GameRun.Do("wait 400");
+		PickUp pickUp = Game.Get().GetPickUp();
+		Assert.True(Steer(0, () => pickUp.status == PickUp.Status.Active ? pickUp.c_twoSidedMeshControl.transform.position : new Vector3(-3f, -3f, 0f), 3600));
+		Assert.Equal(0, PlayerManager.main.allPlayers[0].GetTeam());
+		Assert.True(((RunnerVersus)GameMode.current).GetTeamOfPlayerScore(PlayerManager.main.allPlayers[0]) <= 0f);
+		Assert.True(GameRun.WaitFor("Match scores", 900));
+		Assert.True(GameRun.WaitFor("Restart", 600));
+		GameRun.Do("0 Menu hold", "wait 40", "0 Menu release");
+		Assert.True(GameRun.WaitFor("Campaign", 600));
+		Assert.Empty(GameRun.Exceptions());
+	}
+
+	[Fact]
+	public void CatchIsWonByTheFirstToCatchTheBallFiveTimes()
+	{
+		GameRun.Boot("GameCatch");
+		GameRun.Do("wait 400");
+		PickUp ball = Game.Get().GetPickUp();
+		Assert.True(Steer(0, () => ball.c_twoSidedMeshControl.transform.position, 9000));
+		Assert.Equal(5, PlayerManager.main.allPlayers[0].GetTotalKills());
+		Assert.True(GameRun.WaitFor("Match scores", 900));
+		Assert.Empty(GameRun.Exceptions());
+	}
+
+	/// <summary>Player a's pad steers at a moving target: the stick toward it, jumps (dashes and wall jumps in the
+	/// air) while it is above or far, attacks when near; until the match has a winner.</summary>
+	static bool Steer(int a, System.Func<Vector3> target, int frames)
+	{
+		for (int f = 0; f < frames; f++)
+		{
+			if (Game.Get().GetState() == Game.State.Results) return true;
+			Vector3 d = target() - PlayerManager.main.allPlayers[a].transform.position;
+			Rewired.ReInput.Simulate.SetAxis(a, "MoveHorizontal", d.normalized.x);
+			Rewired.ReInput.Simulate.SetAxis(a, "MoveVertical", d.normalized.y);
+			if ((d.y > 0.3f || d.magnitude > 1.5f) && f % 6 == 0) Rewired.ReInput.Simulate.Press(a, "Jump");
+			if (f % 10 == 3 && d.magnitude < 2f) Rewired.ReInput.Simulate.Press(a, "Attack");
+			Engine.Step();
+		}
+		return false;
+	}
+
 	static bool WaitForLine(string line, int frames)
 	{
 		for (int f = 0; f < frames; f++)
