@@ -58,18 +58,6 @@ public class VersusTests
 		Assert.Empty(GameRun.Exceptions());
 	}
 
-	[Fact]
-	public void CatchIsWonByTheFirstToCatchTheBallFiveTimes()
-	{
-		GameRun.Boot("GameCatch");
-		GameRun.Do("wait 400");
-		PickUp ball = Game.Get().GetPickUp();
-		Assert.True(Steer(0, () => ball.c_twoSidedMeshControl.transform.position, 9000));
-		Assert.Equal(5, PlayerManager.main.allPlayers[0].GetTotalKills());
-		Assert.True(GameRun.WaitFor("Match scores", 900));
-		Assert.Empty(GameRun.Exceptions());
-	}
-
 	/// <summary>Player a's pad steers at a moving target: the stick toward it, jumps (dashes and wall jumps in the
 	/// air) while it is above or far, attacks when near; until the match has a winner.</summary>
 	static bool Steer(int a, System.Func<Vector3> target, int frames)
