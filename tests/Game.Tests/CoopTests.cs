@@ -7,6 +7,7 @@ public class CoopTests
 	public void ClearingAWavesLevelSavesItAndUnlocksTheNextOnes()
 	{
 		GameRun.Boot("GameWaves");
+		GameRun.Seed(0);
 		Assert.True(GameRun.WaitFor("Game: state InGame, mode Coop", 400));
 		Assert.Equal(1, Game.coopWaves.GetUnlockedLevelsInWorld(0));
 		Assert.True(GameRun.WaitFor("Next", 4000));

@@ -67,6 +67,16 @@ public static class GameRun
 			else if (start is lemon.Event) field.SetValue(null, new lemon.Event());
 	}
 
+	/// <summary>
+	/// Runs frames until the game scene's Game has woken (it seeds Random from the clock), then seeds
+	/// Random with seed, so the rest of the run repeats.
+	/// </summary>
+	public static void Seed(int seed)
+	{
+		while (flatHeroes.Game.Get() == null) Engine.Step();
+		UnityEngine.Random.InitState(seed);
+	}
+
 	/// <summary>Runs the commands and answers the screen in words after them.</summary>
 	public static List<string> Do(params string[] commands)
 	{

@@ -74,6 +74,7 @@ public class OptionsTests
 		GameRun.Boot();
 		File.WriteAllText(Path.Combine(GameRun.saveDir, "saveGame.dat"), "Option_GameVersion=1\nUnlocks_timeInCompetitiveModes=301000\n");
 		GameRun.Boot("GameWaves", keepSaves: true);
+		GameRun.Seed(0);
 		Assert.True(GameRun.WaitFor("new mode unlocked", 4000));
 		Assert.True(GameRun.WaitFor("zones", 200));
 
