@@ -24,6 +24,17 @@ public static partial class Scenes
 		Engine.RegisterScene("editor", BuildEditor);
 		Engine.RegisterScene("testScenes", BuildTestScenes);
 		Engine.RegisterScene("testEvent", () => WithGame(() => UnityEngine.Object.FindObjectOfType<Publishing>().content = Publishing.Content.TestEvent));
+		if (initialState.ToString().Contains("Trailer")) TrailerProject();
+	}
+
+	/// <summary>The trailers read their replays from the editor's project folder (the working directory), whose
+	/// Assets folder is the data folder: a folder in the save folder with Assets linked to it.</summary>
+	static void TrailerProject()
+	{
+		string project = Path.Combine(Application.persistentDataPath, "trailer project"), assets = Path.Combine(project, "Assets");
+		Directory.CreateDirectory(project);
+		if (!Directory.Exists(assets)) Directory.CreateSymbolicLink(assets, Path.GetFullPath(Engine.dataPath));
+		Directory.SetCurrentDirectory(project);
 	}
 
 	/// <summary>The boot scene, then the game scene with more in it.</summary>

@@ -431,8 +431,7 @@ namespace flatHeroes
 		}
 
 		/// <summary>
-		/// Dictionary.Add throws ArgumentException if the key already exists, so each key may be
-		/// created only once per Trailer instance. The text gets the palette's special colour,
+		/// A key created again points at the newer text. The text gets the palette's special colour,
 		/// centred, at scale 0.12 and the origin.
 		/// </summary>
 		public static TextObject CreateText(string name, string key, FontType font)
@@ -449,7 +448,7 @@ namespace flatHeroes
 				text.transform.localScale = Vector3.one * 0.12f;
 				text.transform.position = Vector3.zero;
 				
-				m_textObjects.Add(key,text);
+				m_textObjects[key] = text;
 
 				return text;
 		}

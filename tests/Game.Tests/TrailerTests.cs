@@ -77,4 +77,21 @@ public class TrailerTests
 		Assert.Contains("spawned: 5", view);
 		Assert.Empty(GameRun.Exceptions());
 	}
+
+	[Fact]
+	public void BiggerTrailerPlaysItsReplaysFromTheEditorProjectToTheCredits()
+	{
+		string dir = Directory.GetCurrentDirectory();
+		try
+		{
+			GameRun.Boot("TrailerBigger");
+			Assert.True(GameRun.WaitFor("@RalneVio", 1000));
+			Assert.Contains("ReplayManager: finished replaying", GameRun.log);
+			Assert.Empty(GameRun.Exceptions());
+		}
+		finally
+		{
+			Directory.SetCurrentDirectory(dir);
+		}
+	}
 }
