@@ -73,6 +73,7 @@ public static partial class Scenes
 		Add<MusicManager>(sound);
 		Add<SoundEffectPlayer>(sound);
 
+		BuildCoop();
 		Add<PlayerManager>(new GameObject("PlayerManager"));
 		Add<EnemyManager>(new GameObject("EnemyManager"));
 		Add<ReplayManager>(new GameObject("ReplayManager"));
@@ -109,7 +110,6 @@ public static partial class Scenes
 		TestSettings settings = Add<TestSettings>(new GameObject("TestSettings"));
 		settings.initialState = initialState;
 		if (initialState == TestSettings.InitialState.GameWaves || initialState == TestSettings.InitialState.GameTrials) settings.levelIndex = 1;
-		BuildCoop();
 		BuildVersus();
 	}
 

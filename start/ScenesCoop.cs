@@ -22,12 +22,22 @@ public static partial class Scenes
 		m.m_trailTail.trailWidths = new float[] { 0.05f, 0.05f };
 		Pool<MissilePoolManager, Missile>(pools, m);
 
-		Pool<TrialTargetPoolManager, TrialTarget>(pools, Add<TrialTarget>(Enemy("trialTarget")));
+		TrialTarget target = Add<TrialTarget>(Enemy("trialTarget"));
+		target.GetComponent<Rigidbody>().isKinematic = true;
+		Pool<TrialTargetPoolManager, TrialTarget>(pools, target);
+
+		GameObject particles = Drawn(Engine.CreateAsset("playerCollisionParticles"));
+		particles.AddComponent<ParticleSystem>();
+		PlayerCollisionParticles p = Add<PlayerCollisionParticles>(particles);
+		p.collisionParticles = particles.GetComponent<ParticleSystem>();
+		Pool<PlayerCollisionParticlesPoolManager, PlayerCollisionParticles>(pools, p);
 	}
 
 	static GameObject Enemy(string name)
 	{
 		GameObject go = Drawn(Engine.CreateAsset(name));
+		go.tag = "Enemy";
+		go.layer = LayerMask.NameToLayer("Enemy");
 		go.AddComponent<SphereCollider>();
 		go.AddComponent<Rigidbody>().useGravity = false;
 		return go;

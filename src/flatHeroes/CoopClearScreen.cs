@@ -1414,7 +1414,7 @@ public class CoopClearScreen : lemon.ActionList {
 		protected override ActionStatus Step ()
 		{
 			bool levelForBoss = false;
-			if(!TestSettings.Get().trailerStageHowTo){
+			if((GameMode.current == Game.coopWaves) && !TestSettings.Get().trailerStageHowTo){
 				var levelScheduler = Game.coopWaves.levelSchedulerListWorlds;
 				levelForBoss = levelScheduler.levelIndex == levelScheduler.GetNumLevelsInWorld(levelScheduler.worldIndex) - 1;
 			}
