@@ -26,6 +26,11 @@ public static partial class Scenes
 		target.GetComponent<Rigidbody>().isKinematic = true;
 		Pool<TrialTargetPoolManager, TrialTarget>(pools, target);
 
+		Ghost ghost = Add<Ghost>(Enemy("ghost"));
+		ghost.c_circle = Visual<Circle>(Child(ghost.gameObject, "circle"));
+		ghost.c_tail = Visual<Triangle>(Child(ghost.gameObject, "tail"));
+		Pool<GhostPoolManager, Ghost>(pools, ghost);
+
 		GameObject particles = Drawn(Engine.CreateAsset("playerCollisionParticles"));
 		particles.AddComponent<ParticleSystem>();
 		PlayerCollisionParticles p = Add<PlayerCollisionParticles>(particles);
