@@ -36,6 +36,33 @@ public class CoopTests
 		Assert.Empty(GameRun.Exceptions());
 	}
 
+	[Fact]
+	public void ASurvivalRunFromTheMenuEndsInTheScoreBeatenPopUpWithTheLeaderboardsAndRetry()
+	{
+		LeaderboardsServer.Start();
+		LeaderboardsServer.Clear();
+		GameRun.Boot("Menu");
+		GameRun.Do("wait 700", "4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60");
+		Assert.Contains("mix", GameRun.Do("4 Select", "wait 120"));
+		GameRun.Do("4 Select", "wait 120", "4 PlayerJoin");
+		Assert.True(GameRun.WaitFor("Ready", 300));
+		GameRun.Do("4 StartGame");
+		Assert.True(GameRun.WaitFor("Game: state InGame, mode Challenges", 600));
+		Assert.True(GameRun.WaitFor("New high score!", 3000));
+		float best = Game.challengeMode.highScoreTimer;
+		Assert.True(best > 0);
+		Assert.Contains(LeaderboardsServer.Scores("easyScores"), e => e.name == "Player" && System.Math.Abs(e.score - best) < 0.01f);
+		Assert.True(GameRun.WaitFor("#1. Player", 400));
+		Assert.Contains("Not enough for the leaderboard yet", string.Join("|", GameRun.Do("wait 1")));
+		GameRun.Do("4 ShowLeaderboards hold", "wait 30", "4 ShowLeaderboards release");
+		Assert.True(GameRun.WaitFor("1. Player", 200));
+		Assert.Contains("Worldwide rank", GameRun.Do("wait 1"));
+		GameRun.Do("4 ShowLeaderboards hold", "wait 30", "4 ShowLeaderboards release", "wait 100", "4 Retry hold", "wait 50", "4 Retry release");
+		Assert.True(GameRun.WaitFor("Game: state InGame, mode Challenges", 300));
+		Assert.DoesNotContain(GameRun.Exceptions(), e => !e.Contains("GameHUD+TeamHUD.GetScoreColor"));
+		LeaderboardsServer.Stop();
+	}
+
 	/// <summary>Player 0's pad aims at the nearest target, jumps, dashes three times and attacks, until the trial ends.</summary>
 	static bool StrikeTargets(int frames)
 	{
