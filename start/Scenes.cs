@@ -74,7 +74,7 @@ public static partial class Scenes
 		Add<SoundEffectPlayer>(sound);
 
 		BuildCoop();
-		Add<PlayerManager>(new GameObject("PlayerManager"));
+		Add<PlayerManager>(new GameObject("PlayerManager")).allPlayers = new PlayerStats[PlayerManager.numPlayers];
 		Add<EnemyManager>(new GameObject("EnemyManager"));
 		Add<ReplayManager>(new GameObject("ReplayManager"));
 		Scenario(new GameObject("ScenarioArea"));
