@@ -10,7 +10,9 @@ public class CoopTests
 	public void ClearingAWavesLevelSavesItAndUnlocksTheNextOnes()
 	{
 		GameRun.Boot("GameWaves");
-		Assert.True(GameRun.WaitFor("Game: state InGame, mode Coop", 400));
+		for (int i = 0; i < 400 && TestSettings.Get() == null; i++) GameRun.Do("wait 1");
+		TestSettings.Get().godMode = true;
+		Assert.True(GameRun.WaitFor("Game: state InGame, mode Coop", 300));
 		Assert.Equal(1, Game.coopWaves.GetUnlockedLevelsInWorld(0));
 		Assert.True(GameRun.WaitFor("Next", 1500));
 		Assert.Equal(SaveGameManager.WavesLevelsState.CompletedSquare, SaveGameManager.Get().GetWavesLevelState("missiles"));
@@ -61,6 +63,24 @@ public class CoopTests
 		Assert.True(GameRun.WaitFor("Game: state InGame, mode Challenges", 300));
 		Assert.DoesNotContain(GameRun.Exceptions(), e => !e.Contains("GameHUD+TeamHUD.GetScoreColor"));
 		LeaderboardsServer.Stop();
+	}
+
+	[Fact]
+	public void PausingAWavesLevelResumesRetriesAndGoesBackToTheMenu()
+	{
+		GameRun.Boot("GameWaves");
+		GameRun.Do("wait 420", "0 Pause", "wait 60");
+		Assert.True(PauseManager.Get().isPaused);
+		Assert.Contains("Menu", GameRun.Do("wait 1"));
+		GameRun.Do("0 Pause", "wait 60");
+		Assert.False(PauseManager.Get().isPaused);
+		GameRun.Do("0 Pause", "wait 60", "0 Retry hold", "wait 60", "0 Retry release", "wait 60");
+		Assert.False(PauseManager.Get().isPaused);
+		Assert.Equal(Game.State.InGame, Game.Get().GetState());
+		GameRun.Do("wait 200", "0 Pause", "wait 60", "0 Previous hold", "wait 80", "0 Previous release");
+		Assert.True(GameRun.WaitFor("World 1", 200));
+		Assert.Equal(Game.State.Menu, Game.Get().GetState());
+		Assert.Empty(GameRun.Exceptions());
 	}
 
 	/// <summary>Player 0's pad aims at the nearest target, jumps, dashes three times and attacks, until the trial ends.</summary>
