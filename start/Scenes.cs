@@ -73,7 +73,8 @@ public static partial class Scenes
 		Add<MusicManager>(sound);
 		Add<SoundEffectPlayer>(sound);
 
-		Add<PlayerManager>(new GameObject("PlayerManager"));
+		BuildCoop();
+		Add<PlayerManager>(new GameObject("PlayerManager")).allPlayers = new PlayerStats[PlayerManager.numPlayers];
 		Add<EnemyManager>(new GameObject("EnemyManager"));
 		Add<ReplayManager>(new GameObject("ReplayManager"));
 		Scenario(new GameObject("ScenarioArea"));
@@ -111,7 +112,6 @@ public static partial class Scenes
 		settings.initialState = initialState;
 		settings.recordReplay = Environment.GetEnvironmentVariable("RECORD_REPLAYS") == "1";
 		if (initialState == TestSettings.InitialState.GameWaves || initialState == TestSettings.InitialState.GameTrials) settings.levelIndex = 1;
-		BuildCoop();
 		BuildVersus();
 	}
 

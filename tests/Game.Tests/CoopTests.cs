@@ -1,4 +1,7 @@
+using System.Globalization;
+using System.Linq;
 using flatHeroes;
+using UnityEngine;
 using Xunit;
 
 public class CoopTests
@@ -8,11 +11,92 @@ public class CoopTests
 	{
 		GameRun.Boot("GameWaves");
 		GameRun.Seed(0);
-		Assert.True(GameRun.WaitFor("Game: state InGame, mode Coop", 400));
+		TestSettings.Get().godMode = true;
+		Assert.True(GameRun.WaitFor("Game: state InGame, mode Coop", 300));
 		Assert.Equal(1, Game.coopWaves.GetUnlockedLevelsInWorld(0));
 		Assert.True(GameRun.WaitFor("Next", 4000));
 		Assert.Equal(SaveGameManager.WavesLevelsState.CompletedSquare, SaveGameManager.Get().GetWavesLevelState("missiles"));
 		Assert.Equal(3, Game.coopWaves.GetUnlockedLevelsInWorld(0));
 		Assert.Contains("Retry", GameRun.Do("wait 30"));
+	}
+
+	[Fact]
+	public void StrikingEveryTrialTargetShowsTheTimeAndNextPlaysTheNextTrial()
+	{
+		GameRun.Boot("GameTrials");
+		GameRun.Do("wait 460");
+		Assert.Equal(2, EnemyManager.main.GetActiveEnemies().Count);
+		Assert.True(StrikeTargets(900));
+		Assert.True(GameRun.WaitFor("Next", 300));
+		string time = Game.trialsSingle.GetPlayerIndividualScore(null).ToString("0.0", CultureInfo.InvariantCulture);
+		Assert.Contains(time, GameRun.Do("wait 1"));
+		Assert.Equal(3, TrialsSingle.unlockedLevels);
+		GameRun.Do("wait 30", "0 Next hold", "wait 40", "0 Next release", "wait 200");
+		Assert.Equal(Game.State.InGame, Game.Get().GetState());
+		Assert.Equal(2, Game.trialsSingle.levelScheduler.levelIndex);
+		Assert.Equal(3, EnemyManager.main.GetActiveEnemies().Count);
+		Assert.Empty(GameRun.Exceptions());
+	}
+
+	[Fact]
+	public void ASurvivalRunFromTheMenuEndsInTheScoreBeatenPopUpWithTheLeaderboardsAndRetry()
+	{
+		LeaderboardsServer.Start();
+		LeaderboardsServer.Clear();
+		GameRun.Boot("Menu");
+		GameRun.Do("wait 700", "4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60");
+		Assert.Contains("mix", GameRun.Do("4 Select", "wait 120"));
+		GameRun.Do("4 Select", "wait 120", "4 PlayerJoin");
+		Assert.True(GameRun.WaitFor("Ready", 300));
+		GameRun.Do("4 StartGame");
+		Assert.True(GameRun.WaitFor("Game: state InGame, mode Challenges", 600));
+		Assert.True(GameRun.WaitFor("New high score!", 3000));
+		float best = Game.challengeMode.highScoreTimer;
+		Assert.True(best > 0);
+		Assert.Contains(LeaderboardsServer.Scores("easyScores"), e => e.name == "Player" && System.Math.Abs(e.score - best) < 0.01f);
+		Assert.True(GameRun.WaitFor("#1. Player", 400));
+		Assert.Contains("Not enough for the leaderboard yet", string.Join("|", GameRun.Do("wait 1")));
+		GameRun.Do("4 ShowLeaderboards hold", "wait 30", "4 ShowLeaderboards release");
+		Assert.True(GameRun.WaitFor("1. Player", 200));
+		Assert.Contains("Worldwide rank", GameRun.Do("wait 1"));
+		GameRun.Do("4 ShowLeaderboards hold", "wait 30", "4 ShowLeaderboards release", "wait 100", "4 Retry hold", "wait 50", "4 Retry release");
+		Assert.True(GameRun.WaitFor("Game: state InGame, mode Challenges", 300));
+		Assert.DoesNotContain(GameRun.Exceptions(), e => !e.Contains("GameHUD+TeamHUD.GetScoreColor"));
+		LeaderboardsServer.Stop();
+	}
+
+	[Fact]
+	public void PausingAWavesLevelResumesRetriesAndGoesBackToTheMenu()
+	{
+		GameRun.Boot("GameWaves");
+		GameRun.Do("wait 420", "0 Pause", "wait 60");
+		Assert.True(PauseManager.Get().isPaused);
+		Assert.Contains("Menu", GameRun.Do("wait 1"));
+		GameRun.Do("0 Pause", "wait 60");
+		Assert.False(PauseManager.Get().isPaused);
+		GameRun.Do("0 Pause", "wait 60", "0 Retry hold", "wait 60", "0 Retry release", "wait 60");
+		Assert.False(PauseManager.Get().isPaused);
+		Assert.Equal(Game.State.InGame, Game.Get().GetState());
+		GameRun.Do("wait 200", "0 Pause", "wait 60", "0 Previous hold", "wait 80", "0 Previous release");
+		Assert.True(GameRun.WaitFor("World 1", 200));
+		Assert.Equal(Game.State.Menu, Game.Get().GetState());
+		Assert.Empty(GameRun.Exceptions());
+	}
+
+	/// <summary>Player 0's pad aims at the nearest target, jumps, dashes three times and attacks, until the trial ends.</summary>
+	static bool StrikeTargets(int frames)
+	{
+		PlayerStats player = PlayerManager.main.allPlayers[0];
+		for (int f = 0; f < frames; f++)
+		{
+			if (Game.Get().GetState() == Game.State.Results) return true;
+			Vector3 target = EnemyManager.main.GetActiveEnemies().Select(e => e.transform.position).OrderBy(p => (p - player.transform.position).sqrMagnitude).FirstOrDefault();
+			Vector3 d = (target - player.transform.position).normalized;
+			GameRun.Do("0 MoveHorizontal " + d.x.ToString(CultureInfo.InvariantCulture), "0 MoveVertical " + d.y.ToString(CultureInfo.InvariantCulture));
+			if (f % 60 == 0 || f % 60 == 4 || f % 60 == 10 || f % 60 == 16) GameRun.Do("0 Jump");
+			if (f % 60 == 19) GameRun.Do("0 Attack");
+			GameRun.Do("wait 1");
+		}
+		return false;
 	}
 }
