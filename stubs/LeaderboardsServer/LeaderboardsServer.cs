@@ -66,6 +66,19 @@ public static class LeaderboardsServer
 		ms_listener = null;
 	}
 
+	public static void Clear()
+	{
+		lock (ms_tables)
+			ms_tables.Clear();
+	}
+
+	/// <summary>The table's entries, best first (a copy).</summary>
+	public static List<Entry> Scores(string table)
+	{
+		lock (ms_tables)
+			return Sorted(table).ToList();
+	}
+
 	static async Task Serve(HttpListener listener)
 	{
 		while (listener.IsListening)
