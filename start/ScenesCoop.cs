@@ -31,6 +31,40 @@ public static partial class Scenes
 		ghost.c_tail = Visual<Triangle>(Child(ghost.gameObject, "tail"));
 		Pool<GhostPoolManager, Ghost>(pools, ghost);
 
+		SeekingMine mine = Add<SeekingMine>(Enemy("seekingMine"));
+		mine.m_trailTail = Trail(mine.gameObject);
+		Pool<SeekingMinePoolManager, SeekingMine>(pools, mine);
+
+		Ninja ninja = Add<Ninja>(Enemy("ninja"));
+		ninja.c_quad = Add<Quadrilateral>(ninja.gameObject);
+		ninja.m_myTrail = Trail(ninja.gameObject);
+		ninja.pathPreviewMaterial = new Material(Shader.Find("Transparent/Diffuse"));
+		Pool<NinjaPoolManager, Ninja>(pools, ninja);
+
+		BubbleCell cell = Add<BubbleCell>(Enemy("bubbleCell"));
+		cell.m_myParticleSystem = Child(cell.gameObject, "particles").AddComponent<ParticleSystem>();
+		Pool<BubbleCellPoolManager, BubbleCell>(pools, cell);
+
+		Pool<CeilingBallPoolManager, CeilingBall>(pools, Add<CeilingBall>(Enemy("ceilingBall")));
+		MiniArrow arrow = Add<MiniArrow>(Enemy("miniArrow"));
+		arrow.c_triangle = Visual<Triangle>(Child(arrow.gameObject, "triangle"));
+		arrow.m_trailTail = Trail(arrow.gameObject);
+		arrow.collisionParticlesPrefab = Engine.CreateAsset("miniArrowParticles").AddComponent<ParticleEmitter>();
+		Pool<MiniArrowPoolManager, MiniArrow>(pools, arrow);
+
+		Pool<TargeterPoolManager, Targeter>(pools, Add<Targeter>(Enemy("targeter")));
+		ExplosionParticles explosion = Add<ExplosionParticles>(Engine.CreateAsset("explosionParticles"));
+		explosion.wallCollisionParticles = Child(explosion.gameObject, "particles").AddComponent<ParticleSystem>();
+		Pool<ExplosionParticlesPoolManager, ExplosionParticles>(pools, explosion);
+
+		MinigunSquared minigun = Add<MinigunSquared>(Enemy("minigunSquared"));
+		GameObject square = Enemy("minigunSubSquare");
+		minigun.minigunSubSquarePrefab = Add<MinigunSubSquare>(square);
+		minigun.minigunSubSquarePrefab.m_trailTail = Trail(square);
+		Pool<MinigunSquaredPoolManager, MinigunSquared>(pools, minigun);
+
+		Pool<BeamerPoolManager, Beamer>(pools, Add<Beamer>(Enemy("beamer")));
+
 		GameObject particles = Drawn(Engine.CreateAsset("playerCollisionParticles"));
 		particles.AddComponent<ParticleSystem>();
 		PlayerCollisionParticles p = Add<PlayerCollisionParticles>(particles);
@@ -46,6 +80,13 @@ public static partial class Scenes
 		go.AddComponent<SphereCollider>();
 		go.AddComponent<Rigidbody>().useGravity = false;
 		return go;
+	}
+
+	static TrailTail Trail(GameObject parent)
+	{
+		TrailTail trail = Add<TrailTail>(Child(parent, "trail"));
+		trail.trailWidths = new float[] { 0.05f, 0.05f };
+		return trail;
 	}
 
 	static void Pool<TPool, T>(GameObject parent, T prefab) where TPool : InstancePoolManager<T> where T : Component

@@ -211,5 +211,9 @@ public class AITests
 		Assert.Equal(screen.IndexOf(options[0]) + 1, screen.IndexOf("viewer2"));
 		Assert.Equal(screen.IndexOf(options[2]) + 1, screen.IndexOf("viewer3"));
 		Assert.DoesNotContain(screen, l => l.Contains("viewer2</size>") || l.Contains("viewer3</size>"));
+
+		GameRun.Do("wait 2400");
+		Assert.NotEmpty(EnemyManager.main.GetActiveEnemies());
+		Assert.DoesNotContain(GameRun.Exceptions(), e => !e.Contains("GameHUD+TeamHUD.GetScoreColor"));
 	}
 }
