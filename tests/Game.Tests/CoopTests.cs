@@ -99,4 +99,22 @@ public class CoopTests
 		}
 		return false;
 	}
+
+	[Fact]
+	public void ASurvivalRunPast25SecondsOffersThePostWithTheScoreAndTheGif()
+	{
+		GameRun.Boot("Menu");
+		GameRun.Do("wait 700", "4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60", "4 Select", "wait 120", "4 Select", "wait 120", "4 PlayerJoin");
+		Assert.True(GameRun.WaitFor("Ready", 300));
+		TestSettings.Get().godMode = true;
+		GameRun.Do("4 StartGame", "wait 1900");
+		foreach (PlayerStats p in PlayerManager.main.allPlayers) { p.c_shield.Hide(); p.c_shield.mode = Game.challengeMode.shieldMode; }
+		Assert.True(GameRun.WaitFor("Tweet", 3000));
+		GameRun.Do("wait 200");
+		Assert.NotNull(AwesomenessTracker.Get().lastEncodedGif);
+		Assert.Contains("PIN:", string.Join("|", GameRun.Do("4 Select hold", "wait 60", "4 Select release", "wait 60")));
+		GameRun.Do("type 1234567", "wait 300");
+		string score = OnlineLeaderboards.LeaderboardEntry.GetFormattedScore(Game.challengeMode.highScoreTimer, Game.challengeMode.GetCurrentScoreFormat());
+		Assert.Contains(SocialIntegration.Twitter.API.posts, p => p.text.Contains(score) && p.media != null);
+	}
 }
