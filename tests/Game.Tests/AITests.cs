@@ -148,6 +148,7 @@ public class AITests
 	public void AnAIAddedOnTheSelectionScreenHuntsAndKillsTheIdlePlayer()
 	{
 		GameRun.Boot("Menu");
+		GameRun.Seed(0);
 		Assert.True(GameRun.WaitFor("Versus", 500));
 		GameRun.Do("wait 150", "4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60", "4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60");
 		GameRun.Do("4 Select", "wait 120", "4 Select", "wait 120", "4 Select", "wait 200", "4 PlayerJoin", "wait 200", "4 AddAI", "wait 260", "4 StartGame");
@@ -193,6 +194,7 @@ public class AITests
 	public void WithATwitchChannelSetTheTwitchSurvivalLevelShowsTheChatAndCountsItsVotes()
 	{
 		GameRun.Boot();
+		GameRun.Seed(0);
 		GameRun.Do("wait 700", "4 Select", "wait 200", "4 OptionsMenu", "wait 30");
 		for (int i = 0; i < 6; i++) GameRun.Do("4 MoveVertical -1", "wait 2", "4 MoveVertical 0", "wait 2");
 		GameRun.Do("wait 30", "4 Select", "wait 10", "type MyChannel", "wait 30", "4 OptionsMenu", "wait 60");

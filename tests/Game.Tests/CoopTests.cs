@@ -24,6 +24,7 @@ public class CoopTests
 	public void StrikingEveryTrialTargetShowsTheTimeAndNextPlaysTheNextTrial()
 	{
 		GameRun.Boot("GameTrials");
+		GameRun.Seed(0);
 		GameRun.Do("wait 460");
 		Assert.Equal(2, EnemyManager.main.GetActiveEnemies().Count);
 		Assert.True(StrikeTargets(900));
@@ -44,6 +45,7 @@ public class CoopTests
 		LeaderboardsServer.Start();
 		LeaderboardsServer.Clear();
 		GameRun.Boot("Menu");
+		GameRun.Seed(0);
 		GameRun.Do("wait 700", "4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60");
 		Assert.Contains("mix", GameRun.Do("4 Select", "wait 120"));
 		GameRun.Do("4 Select", "wait 120", "4 PlayerJoin");
@@ -69,6 +71,7 @@ public class CoopTests
 	public void PausingAWavesLevelResumesRetriesAndGoesBackToTheMenu()
 	{
 		GameRun.Boot("GameWaves");
+		GameRun.Seed(0);
 		GameRun.Do("wait 420", "0 Pause", "wait 60");
 		Assert.True(PauseManager.Get().isPaused);
 		Assert.Contains("Menu", GameRun.Do("wait 1"));
@@ -104,6 +107,7 @@ public class CoopTests
 	public void ASurvivalRunPast25SecondsOffersThePostWithTheScoreAndTheGif()
 	{
 		GameRun.Boot("Menu");
+		GameRun.Seed(0);
 		GameRun.Do("wait 700", "4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60", "4 Select", "wait 120", "4 Select", "wait 120", "4 PlayerJoin");
 		Assert.True(GameRun.WaitFor("Ready", 300));
 		TestSettings.Get().godMode = true;

@@ -85,6 +85,7 @@ public class StatsTests
 	public void CompletingEveryLevelOfAWorldUnlocksItsAchievementAndShowsTheMessage()
 	{
 		GameRun.Boot("GameWaves");
+		GameRun.Seed(0);
 		Assert.True(GameRun.WaitFor("Game: state InGame, mode Coop", 400));
 		Environment.SetEnvironmentVariable("RECORD_REPLAYS", null);
 		for (int i = 0; i < Game.coopWaves.GetNumLevelsInWorld(0); i++) Game.coopWaves.SetLevelComplete(0, i);
@@ -99,6 +100,7 @@ public class StatsTests
 	{
 		Environment.SetEnvironmentVariable("RECORD_REPLAYS", "1");
 		GameRun.Boot("GameWaves");
+		GameRun.Seed(0);
 		Directory.SetCurrentDirectory(GameRun.saveDir);
 		string replays = Directory.CreateDirectory("Assets/Resources/NotGameStuff/Replays").FullName;
 		Assert.True(GameRun.WaitFor("Game: state InGame, mode Coop", 400));

@@ -10,6 +10,7 @@ public class VersusTests
 	public void MenuVersusBattleWithAJoinedPlayerAndAnAIStartsTheMatch()
 	{
 		GameRun.Boot("Menu");
+		GameRun.Seed(0);
 		Assert.True(GameRun.WaitFor("Versus", 500));
 		GameRun.Do("wait 150");
 		GameRun.Do("4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60", "4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60");
@@ -30,6 +31,7 @@ public class VersusTests
 	public void BattleEndsAtTheKillGoalShowsTheScoresAndRetryPlaysTheNextArena()
 	{
 		GameRun.Boot("GameBattle");
+		GameRun.Seed(0);
 		GameRun.Do("wait 400");
 		Assert.True(Fight(0, 1, 3000));
 		Assert.Equal(TestSettings.Get().killGoal, PlayerManager.main.allPlayers[0].GetTotalKills());
@@ -46,6 +48,7 @@ public class VersusTests
 	public void RunnerIsWonByHoldingTheRunForTheGoalAndMenuLeavesTheScores()
 	{
 		GameRun.Boot("GameRunner");
+		GameRun.Seed(1);
 		GameRun.Do("wait 400");
 		PickUp pickUp = Game.Get().GetPickUp();
 		Assert.True(Steer(0, () => pickUp.status == PickUp.Status.Active ? pickUp.c_twoSidedMeshControl.transform.position : new Vector3(-3f, -3f, 0f), 3600));
