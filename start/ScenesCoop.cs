@@ -64,6 +64,7 @@ public static partial class Scenes
 		Pool<MinigunSquaredPoolManager, MinigunSquared>(pools, minigun);
 
 		Pool<BeamerPoolManager, Beamer>(pools, Add<Beamer>(Enemy("beamer")));
+		Pool<DasherBossPoolManager, DasherBoss>(pools, Add<DasherBoss>(Enemy("dasherBoss")));
 
 		GameObject particles = Drawn(Engine.CreateAsset("playerCollisionParticles"));
 		particles.AddComponent<ParticleSystem>();

@@ -83,6 +83,39 @@ public class CoopTests
 		Assert.Empty(GameRun.Exceptions());
 	}
 
+	[Fact]
+	public void DyingInAWavesLevelRunsTheFailScreenThatSlowsTimeAndRetriesTheSameLevel()
+	{
+		GameRun.Boot("GameWaves");
+		GameRun.Seed(0);
+		Assert.True(GameRun.WaitFor("Game: state Results, mode Coop", 900));
+		GameRun.Do("wait 10");
+		Assert.True(Time.timeScale < 0.5f);
+		Assert.Equal(1, CoopFailScreen.Get().numRetries);
+		Assert.Equal(Game.State.InGame, Game.Get().GetState());
+		GameRun.Do("wait 200");
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(1, Game.coopWaves.levelScheduler.levelIndex);
+		Assert.NotEmpty(EnemyManager.main.GetActiveEnemies());
+		Assert.Empty(GameRun.Exceptions());
+	}
+
+	[Fact]
+	public void TheBossLevelPlaysToTheDasherBossAndBeatingItCompletesTheWorld()
+	{
+		GameRun.Boot("GameWaves");
+		GameRun.Seed(0);
+		TestSettings.Get().levelIndex = 3;
+		TestSettings.Get().godMode = true;
+		bool beaten = false;
+		DasherBoss.onBeaten.Subscribe(e => beaten = true);
+		Assert.True(GameRun.WaitFor("World 1 complete", 2400));
+		Assert.True(beaten);
+		Assert.Equal(SaveGameManager.WavesLevelsState.CompletedSquare, SaveGameManager.Get().GetWavesLevelState("dasherBoss"));
+		Assert.True(GameRun.WaitFor("Continue", 300));
+		Assert.Empty(GameRun.Exceptions());
+	}
+
 	/// <summary>Player 0's pad aims at the nearest target, jumps, dashes three times and attacks, until the trial ends.</summary>
 	static bool StrikeTargets(int frames)
 	{
