@@ -112,6 +112,7 @@ public static partial class Scenes
 		settings.initialState = initialState;
 		settings.recordReplay = Environment.GetEnvironmentVariable("RECORD_REPLAYS") == "1";
 		if (initialState == TestSettings.InitialState.GameWaves || initialState == TestSettings.InitialState.GameTrials) settings.levelIndex = 1;
+		if (settings.trailerStage) settings.defaultNumberOfPlayers = 4;
 		BuildVersus();
 	}
 

@@ -315,7 +315,7 @@ namespace flatHeroes
 			{
 				// This reloads level 5,1 at start time, apart from the level loaded in the
 				// constructor.
-				Game.coopWaves.levelSchedulerListWorlds.LoadWorldLevel (5, 1, GameManagersSet.main);
+				Game.coopWaves.levelSchedulerListWorlds.LoadWorldLevel (Game.coopWaves.levelSchedulerListWorlds.GetNumWorlds () - 1, 1, GameManagersSet.main);
 				
 				Game.Get ().showAddOnIcons = false;
 				Game.Get ().quickStart = true;
@@ -489,7 +489,7 @@ namespace flatHeroes
 				Game.coopWaves.shieldMode = Shield.Mode.NoShield;
 				// The level is loaded in OnStart, before the base start runs the scheduled
 				// actions.
-				Game.coopWaves.levelSchedulerListWorlds.LoadWorldLevel (5, 2, GameManagersSet.main);
+				Game.coopWaves.levelSchedulerListWorlds.LoadWorldLevel (Game.coopWaves.levelSchedulerListWorlds.GetNumWorlds () - 1, 2, GameManagersSet.main);
 				
 				
 				
