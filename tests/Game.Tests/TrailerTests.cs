@@ -94,4 +94,23 @@ public class TrailerTests
 			Directory.SetCurrentDirectory(dir);
 		}
 	}
+
+	[Fact]
+	public void TrailerFlipsItsLevelsPlatformsAndPlaysToItsEnd()
+	{
+		string dir = Directory.GetCurrentDirectory();
+		try
+		{
+			GameRun.Boot("Trailer");
+			GameRun.Seed(1);
+			Assert.True(GameRun.WaitFor("enemies", 2200));
+			for (int i = 0; i < 600 && lemon.ActionTaskManager.Get().m_activeActions.Exists(a => a is flatHeroes.Trailer); i++) Engine.Step();
+			Assert.DoesNotContain(lemon.ActionTaskManager.Get().m_activeActions, a => a is flatHeroes.Trailer);
+			Assert.Empty(GameRun.Exceptions());
+		}
+		finally
+		{
+			Directory.SetCurrentDirectory(dir);
+		}
+	}
 }
