@@ -165,14 +165,17 @@ namespace UnityEngine
 			SceneManagement.SceneManager.ResetEvents();
 		}
 
+		// The scripts running when a pass begins: one enabled or activated during the pass waits for the next pass
+		// (as Unity's script lists do); one disabled or destroyed during it is skipped at once.
 		static IEnumerable<MonoBehaviour> Running()
 		{
+			List<MonoBehaviour> running = new List<MonoBehaviour>();
 			foreach (GameObject go in ms_objects.ToArray())
-			{
-				if (go.m_destroyed || go.m_asset || !go.activeInHierarchy) continue;
-				foreach (Component c in go.m_components.ToArray())
-					if (c is MonoBehaviour mb && mb.m_started && mb.m_enabled && !mb.m_destroyed && mb.m_gameObject == go && go.activeInHierarchy) yield return mb;
-			}
+				if (!go.m_destroyed && !go.m_asset && go.activeInHierarchy)
+					foreach (Component c in go.m_components)
+						if (c is MonoBehaviour mb && mb.m_started && mb.m_enabled && !mb.m_destroyed) running.Add(mb);
+			foreach (MonoBehaviour mb in running)
+				if (mb.m_enabled && !mb.m_destroyed && mb.m_gameObject != null && mb.m_gameObject.activeInHierarchy) yield return mb;
 		}
 
 		static void RunStarts()

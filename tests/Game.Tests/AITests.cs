@@ -214,6 +214,6 @@ public class AITests
 
 		GameRun.Do("wait 2400");
 		Assert.NotEmpty(EnemyManager.main.GetActiveEnemies());
-		Assert.DoesNotContain(GameRun.Exceptions(), e => !e.Contains("GameHUD+TeamHUD.GetScoreColor"));
+		Assert.Empty(GameRun.Exceptions());
 	}
 }

@@ -61,7 +61,7 @@ public class CoopTests
 		Assert.Contains("Worldwide rank", GameRun.Do("wait 1"));
 		GameRun.Do("4 ShowLeaderboards hold", "wait 30", "4 ShowLeaderboards release", "wait 100", "4 Retry hold", "wait 50", "4 Retry release");
 		Assert.True(GameRun.WaitFor("Game: state InGame, mode Challenges", 300));
-		Assert.DoesNotContain(GameRun.Exceptions(), e => !e.Contains("GameHUD+TeamHUD.GetScoreColor"));
+		Assert.Empty(GameRun.Exceptions());
 		LeaderboardsServer.Stop();
 	}
 

@@ -23,7 +23,7 @@ public class VersusTests
 		GameRun.Do("wait 60", "4 StartGame");
 		Assert.True(GameRun.WaitFor("Game: state InGame, mode DeathMatch", 600));
 		Assert.Equal(MenuInput.ControllerType.AIBrain, PlayerManager.main.activePlayers[1].c_playerController.type);
-		Assert.DoesNotContain(GameRun.Exceptions(), e => !e.Contains("GameHUD+TeamHUD.GetScoreColor"));
+		Assert.Empty(GameRun.Exceptions());
 	}
 
 	[Fact]
