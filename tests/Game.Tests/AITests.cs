@@ -170,6 +170,7 @@ public class AITests
 		{
 			GameRun.Boot("GameBattle");
 			Engine.LoadScene("LearnFromPlayer");
+			GameRun.Seed(0);
 			Assert.True(GameRun.WaitFor("Game: state InGame, mode DeathMatch", 600));
 			GameRun.Do("wait 150", "0 MoveHorizontal -1", "wait 400");
 			Engine.dataPath = Path.Combine(Path.GetTempPath(), "game-tests-data-" + Guid.NewGuid().ToString("N"));
