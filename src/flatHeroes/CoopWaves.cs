@@ -84,6 +84,7 @@ namespace flatHeroes {
 			levelSchedulerListWorlds = new LevelSchedulerListWorlds (this, modeSubFolder);
 			levelSchedulerListWorlds.AddWorld ("world1", PaletteName.Prototype5);
 			levelSchedulerListWorlds.AddWorld ("world2", PaletteName.NeonPunk);
+			for (int w = 3; w <= 5; w++) levelSchedulerListWorlds.AddWorld ("world" + w, PaletteName.FastFlow + (w - 3));
 			// The trailer world is added before the per-world arrays are sized, so it gets its own
 			// unlock slot.
 			if (TestSettings.Get ().trailerStage || TestSettings.Get ().initialState == TestSettings.InitialState.None || EditorInfo.editorMode)
