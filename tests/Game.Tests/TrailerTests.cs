@@ -94,4 +94,23 @@ public class TrailerTests
 			Directory.SetCurrentDirectory(dir);
 		}
 	}
+
+	[Theory]
+	[InlineData("NeatTrailer", "now", 1200)]
+	[InlineData("TrailerFeelLikeThis", "Can these squares", 1600)]
+	public void TrailersLoadTheTrailerWorldAndItsLevelsAndShowTheirWords(string state, string words, int frames)
+	{
+		string dir = Directory.GetCurrentDirectory();
+		try
+		{
+			GameRun.Boot(state);
+			GameRun.Seed(1);
+			Assert.True(GameRun.WaitFor(words, frames));
+			Assert.Empty(GameRun.Exceptions());
+		}
+		finally
+		{
+			Directory.SetCurrentDirectory(dir);
+		}
+	}
 }
