@@ -24,6 +24,7 @@ public class CoopTests
 	public void StrikingEveryTrialTargetShowsTheTimeAndNextPlaysTheNextTrial()
 	{
 		GameRun.Boot("GameTrials");
+		GameRun.Seed(0);
 		GameRun.Do("wait 460");
 		Assert.Equal(2, EnemyManager.main.GetActiveEnemies().Count);
 		Assert.True(StrikeTargets(900));
@@ -44,6 +45,7 @@ public class CoopTests
 		LeaderboardsServer.Start();
 		LeaderboardsServer.Clear();
 		GameRun.Boot("Menu");
+		GameRun.Seed(0);
 		GameRun.Do("wait 700", "4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60");
 		Assert.Contains("mix", GameRun.Do("4 Select", "wait 120"));
 		GameRun.Do("4 Select", "wait 120", "4 PlayerJoin");
@@ -61,7 +63,7 @@ public class CoopTests
 		Assert.Contains("Worldwide rank", GameRun.Do("wait 1"));
 		GameRun.Do("4 ShowLeaderboards hold", "wait 30", "4 ShowLeaderboards release", "wait 100", "4 Retry hold", "wait 50", "4 Retry release");
 		Assert.True(GameRun.WaitFor("Game: state InGame, mode Challenges", 300));
-		Assert.DoesNotContain(GameRun.Exceptions(), e => !e.Contains("GameHUD+TeamHUD.GetScoreColor"));
+		Assert.Empty(GameRun.Exceptions());
 		LeaderboardsServer.Stop();
 	}
 
@@ -69,6 +71,7 @@ public class CoopTests
 	public void PausingAWavesLevelResumesRetriesAndGoesBackToTheMenu()
 	{
 		GameRun.Boot("GameWaves");
+		GameRun.Seed(0);
 		GameRun.Do("wait 420", "0 Pause", "wait 60");
 		Assert.True(PauseManager.Get().isPaused);
 		Assert.Contains("Menu", GameRun.Do("wait 1"));
@@ -80,6 +83,39 @@ public class CoopTests
 		GameRun.Do("wait 200", "0 Pause", "wait 60", "0 Previous hold", "wait 80", "0 Previous release");
 		Assert.True(GameRun.WaitFor("World 1", 200));
 		Assert.Equal(Game.State.Menu, Game.Get().GetState());
+		Assert.Empty(GameRun.Exceptions());
+	}
+
+	[Fact]
+	public void DyingInAWavesLevelRunsTheFailScreenThatSlowsTimeAndRetriesTheSameLevel()
+	{
+		GameRun.Boot("GameWaves");
+		GameRun.Seed(0);
+		Assert.True(GameRun.WaitFor("Game: state Results, mode Coop", 900));
+		GameRun.Do("wait 10");
+		Assert.True(Time.timeScale < 0.5f);
+		Assert.Equal(1, CoopFailScreen.Get().numRetries);
+		Assert.Equal(Game.State.InGame, Game.Get().GetState());
+		GameRun.Do("wait 200");
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(1, Game.coopWaves.levelScheduler.levelIndex);
+		Assert.NotEmpty(EnemyManager.main.GetActiveEnemies());
+		Assert.Empty(GameRun.Exceptions());
+	}
+
+	[Fact]
+	public void TheBossLevelPlaysToTheDasherBossAndBeatingItCompletesTheWorld()
+	{
+		GameRun.Boot("GameWaves");
+		GameRun.Seed(0);
+		TestSettings.Get().levelIndex = 3;
+		TestSettings.Get().godMode = true;
+		bool beaten = false;
+		DasherBoss.onBeaten.Subscribe(e => beaten = true);
+		Assert.True(GameRun.WaitFor("World 1 complete", 2400));
+		Assert.True(beaten);
+		Assert.Equal(SaveGameManager.WavesLevelsState.CompletedSquare, SaveGameManager.Get().GetWavesLevelState("dasherBoss"));
+		Assert.True(GameRun.WaitFor("Continue", 300));
 		Assert.Empty(GameRun.Exceptions());
 	}
 
@@ -104,6 +140,7 @@ public class CoopTests
 	public void ASurvivalRunPast25SecondsOffersThePostWithTheScoreAndTheGif()
 	{
 		GameRun.Boot("Menu");
+		GameRun.Seed(0);
 		GameRun.Do("wait 700", "4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60", "4 Select", "wait 120", "4 Select", "wait 120", "4 PlayerJoin");
 		Assert.True(GameRun.WaitFor("Ready", 300));
 		TestSettings.Get().godMode = true;
