@@ -391,7 +391,7 @@ namespace flatHeroes {
 
 				// The level is loaded in the constructor so its platforms can be moved before the
 				// trailer starts.
-				Game.coopWaves.levelSchedulerListWorlds.LoadLevel ( 500, GameManagersSet.main );
+				Game.coopWaves.levelSchedulerListWorlds.LoadWorldLevel ( Game.coopWaves.levelSchedulerListWorlds.GetNumWorlds () - 1, 0, GameManagersSet.main );
 				ScenarioArea area = GameObject.FindObjectOfType <ScenarioArea>();
 				area.c_scenarioPlatforms.PreCreatePlatforms ( true );
 				List <Platform> platforms = area.c_scenarioPlatforms.GetPlatforms ();
