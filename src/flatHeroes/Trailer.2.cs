@@ -313,7 +313,7 @@ namespace flatHeroes
 			
 			protected override void OnStart ()
 			{
-				// This reloads level 5,1 at start time, apart from the level loaded in the
+				// This reloads the trailer world's level 1 at start time, apart from the level loaded in the
 				// constructor.
 				Game.coopWaves.levelSchedulerListWorlds.LoadWorldLevel (Game.coopWaves.levelSchedulerListWorlds.GetNumWorlds () - 1, 1, GameManagersSet.main);
 				

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's Debug (UnityEngine): log lines go to Engine.onLog and the console
-// (exceptions as "Type: message" with the top stack frame, as Unity prints them).
+// (exceptions as "Type: message" with the top stack frame that has a source file, as Unity prints them).
 using System;
 using System.Diagnostics;
 
@@ -15,10 +15,11 @@ namespace UnityEngine
 		{
 			string frame = "";
 			StackFrame[] frames = new StackTrace(exception, true).GetFrames();
-			if (frames != null && frames.Length > 0 && frames[0].GetMethod() != null)
+			StackFrame top = frames == null ? null : Array.Find(frames, f => f.GetFileName() != null) ?? (frames.Length > 0 ? frames[0] : null);
+			if (top != null && top.GetMethod() != null)
 			{
-				var m = frames[0].GetMethod();
-				frame = " at " + m.DeclaringType?.FullName + "." + m.Name + (frames[0].GetFileName() != null ? " (" + System.IO.Path.GetFileName(frames[0].GetFileName()) + ":" + frames[0].GetFileLineNumber() + ")" : "");
+				var m = top.GetMethod();
+				frame = " at " + m.DeclaringType?.FullName + "." + m.Name + (top.GetFileName() != null ? " (" + System.IO.Path.GetFileName(top.GetFileName()) + ":" + top.GetFileLineNumber() + ")" : "");
 			}
 			Engine.Log(exception.GetType().Name + ": " + exception.Message + frame);
 		}
