@@ -117,7 +117,10 @@ public class TrailerTests
 	[Theory]
 	[InlineData("NeatTrailer", "now", 1200)]
 	[InlineData("TrailerFeelLikeThis", "Can these squares", 1600)]
-	public void TrailersLoadTheTrailerWorldAndItsLevelsAndShowTheirWords(string state, string words, int frames)
+	[InlineData("TrailerVersus", "Pow", 1500)]
+	[InlineData("TrailerMinimal", "massive", 1400)]
+	[InlineData("TrailerMinimalVersus", "smash", 1400)]
+	public void TrailersLoadTheirTrailerLevelsAndPlatformsAndShowTheirWords(string state, string words, int frames)
 	{
 		string dir = Directory.GetCurrentDirectory();
 		try
