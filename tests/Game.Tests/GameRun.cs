@@ -8,7 +8,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Runs the game as the start does: a fresh engine and save folder, the start's scenes, the boot
+/// Runs the game as the start does: a fresh engine and save folder, the first working directory, the start's scenes, the boot
 /// scene loaded, typed commands through the start's Commands, the screen through its Words.
 /// </summary>
 public static class GameRun
@@ -16,6 +16,7 @@ public static class GameRun
 	public static List<string> log = new List<string>();
 	public static List<string> output = new List<string>();
 	public static string saveDir;
+	static readonly string ms_startDir = Directory.GetCurrentDirectory();
 
 	public static void Boot(string initialState = null, bool keepSaves = false)
 	{
@@ -25,6 +26,7 @@ public static class GameRun
 			Directory.CreateDirectory(saveDir);
 			Environment.SetEnvironmentVariable("GAME_SAVE_DIR", saveDir);
 		}
+		Directory.SetCurrentDirectory(ms_startDir);
 		Engine.Reset();
 		ResetStatics(typeof(flatHeroes.Game).Assembly);
 		Rewired.ReInput.Simulate.Reset();

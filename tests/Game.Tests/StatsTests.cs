@@ -12,25 +12,17 @@ public class StatsTests
 	[Fact]
 	public void StatsTestScreenKeepsTheSessionThatGameStatsSends()
 	{
-		string dir = Directory.GetCurrentDirectory();
 		GameRun.Boot();
 		Directory.SetCurrentDirectory(GameRun.saveDir);
-		try
-		{
-			Engine.LoadScene("StatsTest");
-			Assert.Contains(GameRun.Do("wait 30"), l => l.StartsWith("Listening on port 29550") && l.Contains("Sessions kept: 0"));
+		Engine.LoadScene("StatsTest");
+		Assert.Contains(GameRun.Do("wait 30"), l => l.StartsWith("Listening on port 29550") && l.Contains("Sessions kept: 0"));
 
-			GameStats.SendTCP("127.0.0.1", 29550);
+		GameStats.SendTCP("127.0.0.1", 29550);
 
-			Assert.Contains(GameRun.Do("wait 5"), l => l.Contains("Connections: 1 / Sessions kept: 1"));
-			StatsData kept = GameStats.LoadStats(Directory.GetFiles("stats", "*.xml")[0], GameStats.SerializationFormat.XML);
-			Assert.NotNull(kept.md5HashCode);
-			Assert.Empty(GameRun.Exceptions().FindAll(e => e.Contains("Stats")));
-		}
-		finally
-		{
-			Directory.SetCurrentDirectory(dir);
-		}
+		Assert.Contains(GameRun.Do("wait 5"), l => l.Contains("Connections: 1 / Sessions kept: 1"));
+		StatsData kept = GameStats.LoadStats(Directory.GetFiles("stats", "*.xml")[0], GameStats.SerializationFormat.XML);
+		Assert.NotNull(kept.md5HashCode);
+		Assert.Empty(GameRun.Exceptions().FindAll(e => e.Contains("Stats")));
 	}
 
 	[Fact]

@@ -43,7 +43,7 @@ public class TrailerTests
 	[Fact]
 	public void EditorDrawsTheWaveSplinePlatformsAndStartsAndSavesLevelLists()
 	{
-		string dataPath = Engine.dataPath, dir = Directory.GetCurrentDirectory();
+		string dataPath = Engine.dataPath;
 		try
 		{
 			Load("editor");
@@ -61,7 +61,6 @@ public class TrailerTests
 		finally
 		{
 			Engine.dataPath = dataPath;
-			Directory.SetCurrentDirectory(dir);
 		}
 	}
 
@@ -81,37 +80,21 @@ public class TrailerTests
 	[Fact]
 	public void BiggerTrailerPlaysItsReplaysFromTheEditorProjectToTheCredits()
 	{
-		string dir = Directory.GetCurrentDirectory();
-		try
-		{
-			GameRun.Boot("TrailerBigger");
-			Assert.True(GameRun.WaitFor("@RalneVio", 1000));
-			Assert.Contains("ReplayManager: finished replaying", GameRun.log);
-			Assert.Empty(GameRun.Exceptions());
-		}
-		finally
-		{
-			Directory.SetCurrentDirectory(dir);
-		}
+		GameRun.Boot("TrailerBigger");
+		Assert.True(GameRun.WaitFor("@RalneVio", 1000));
+		Assert.Contains("ReplayManager: finished replaying", GameRun.log);
+		Assert.Empty(GameRun.Exceptions());
 	}
 
 	[Fact]
 	public void TrailerFlipsItsLevelsPlatformsAndPlaysToItsEnd()
 	{
-		string dir = Directory.GetCurrentDirectory();
-		try
-		{
-			GameRun.Boot("Trailer");
-			GameRun.Seed(1);
-			Assert.True(GameRun.WaitFor("enemies", 2200));
-			for (int i = 0; i < 600 && lemon.ActionTaskManager.Get().m_activeActions.Exists(a => a is flatHeroes.Trailer); i++) Engine.Step();
-			Assert.DoesNotContain(lemon.ActionTaskManager.Get().m_activeActions, a => a is flatHeroes.Trailer);
-			Assert.Empty(GameRun.Exceptions());
-		}
-		finally
-		{
-			Directory.SetCurrentDirectory(dir);
-		}
+		GameRun.Boot("Trailer");
+		GameRun.Seed(1);
+		Assert.True(GameRun.WaitFor("enemies", 2200));
+		for (int i = 0; i < 600 && lemon.ActionTaskManager.Get().m_activeActions.Exists(a => a is flatHeroes.Trailer); i++) Engine.Step();
+		Assert.DoesNotContain(lemon.ActionTaskManager.Get().m_activeActions, a => a is flatHeroes.Trailer);
+		Assert.Empty(GameRun.Exceptions());
 	}
 
 	[Theory]
@@ -122,17 +105,9 @@ public class TrailerTests
 	[InlineData("TrailerMinimalVersus", "smash", 1400)]
 	public void TrailersLoadTheirTrailerLevelsAndPlatformsAndShowTheirWords(string state, string words, int frames)
 	{
-		string dir = Directory.GetCurrentDirectory();
-		try
-		{
-			GameRun.Boot(state);
-			GameRun.Seed(1);
-			Assert.True(GameRun.WaitFor(words, frames));
-			Assert.Empty(GameRun.Exceptions());
-		}
-		finally
-		{
-			Directory.SetCurrentDirectory(dir);
-		}
+		GameRun.Boot(state);
+		GameRun.Seed(1);
+		Assert.True(GameRun.WaitFor(words, frames));
+		Assert.Empty(GameRun.Exceptions());
 	}
 }
