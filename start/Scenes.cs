@@ -59,7 +59,8 @@ public static partial class Scenes
 		Add<MenuInput>(new GameObject("MenuInput"));
 		Add<KonamiCode>(lemon);
 
-		GameObject camera = MainCamera("Main Camera"); camera.transform.position = Vector3.back * 9.55f;
+		GameObject camera = MainCamera("Main Camera");
+		camera.transform.position = Vector3.back * 9.55f;
 		Add<CameraManager>(camera);
 
 		GamePrefabs prefabs = Add<GamePrefabs>(new GameObject("GamePrefabs"));

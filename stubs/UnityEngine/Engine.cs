@@ -170,7 +170,7 @@ namespace UnityEngine
 		static IEnumerable<MonoBehaviour> Running()
 		{
 			List<MonoBehaviour> running = new List<MonoBehaviour>();
-			foreach (GameObject go in ms_objects.ToArray())
+			foreach (GameObject go in ms_objects)
 				if (!go.m_destroyed && !go.m_asset && go.activeInHierarchy)
 					foreach (Component c in go.m_components)
 						if (c is MonoBehaviour mb && mb.m_started && mb.m_enabled && !mb.m_destroyed) running.Add(mb);
