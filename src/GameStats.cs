@@ -618,15 +618,15 @@ public class GameStats
 			}
 			else
 			{
-				m_statsData.menuStats.numPaletteChanges[(int)Horizontal.Right]++;
+				m_statsData.menuStats.numPaletteChanges[1]++;
 			}
 
 			int numTimesNeededToLearn = Mathf.RoundToInt(m_statsData.menuStats.numPaletteChanges[(int)Horizontal.Left] + 
-						m_statsData.menuStats.numPaletteChanges[(int)Horizontal.Right]);
+						m_statsData.menuStats.numPaletteChanges[1]);
 			if(numTimesNeededToLearn >= 6)
 			{
 				if(m_statsData.menuStats.numPaletteChanges[(int)Horizontal.Left] != numTimesNeededToLearn &&
-					m_statsData.menuStats.numPaletteChanges[(int)Horizontal.Right] != numTimesNeededToLearn)
+					m_statsData.menuStats.numPaletteChanges[1] != numTimesNeededToLearn)
 				{
 					SaveGameManager.Get().SetHaveLearnedToChangePalette(true);
 					SaveGameManager.Get().SaveData();
