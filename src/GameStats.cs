@@ -527,12 +527,12 @@ public class GameStats
 	/// </summary>
 	public static void OnPlayerDead(int playerIndex)
 	{
-		m_statsData.modesStats[(int)Game.Get().GetMode()].numPlayerDeads[playerIndex]++;
+		GetCurrentMode().numPlayerDeads[playerIndex]++;
 	}
 
 	public static void OnPlayerKill(int playerIndex)
 	{
-		m_statsData.modesStats[(int)Game.Get().GetMode()].numPlayerKills[playerIndex]++;
+		GetCurrentMode().numPlayerKills[playerIndex]++;
 	}	
 
 	public static void OnCombo(int playerIndex, int comboValue) 

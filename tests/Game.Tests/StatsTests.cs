@@ -111,4 +111,30 @@ public class StatsTests
 		Assert.Contains("ReplayManager: finished replaying", GameRun.log);
 		Assert.Empty(GameRun.Exceptions());
 	}
+
+	[Fact]
+	public void ARecordedMatchWhereThePlayerDiesPlaysInTheReplaysCarrouselOfTheFriendsTrailer()
+	{
+		Environment.SetEnvironmentVariable("RECORD_REPLAYS", "1");
+		GameRun.Boot("GameWaves");
+		GameRun.Seed(0);
+		Directory.SetCurrentDirectory(GameRun.saveDir);
+		string replays = Directory.CreateDirectory("Assets/Resources/NotGameStuff/Replays").FullName;
+		Assert.True(GameRun.WaitFor("Game: state InGame, mode Coop", 400));
+		Environment.SetEnvironmentVariable("RECORD_REPLAYS", null);
+		Assert.True(GameRun.WaitFor("Game: state Results, mode Coop", 900));
+		string saved = Assert.Single(Directory.GetFiles(replays));
+
+		string shipped = Path.Combine(Engine.dataPath, "Resources", "NotGameStuff", "Replays");
+		foreach (string file in Directory.GetFiles(shipped, "*.txt", SearchOption.AllDirectories))
+		{
+			string to = Path.Combine(GameRun.saveDir, "trailer project", "Assets", "Resources", "NotGameStuff", "Replays", Path.GetRelativePath(shipped, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(to));
+			File.Copy(file.Contains("TrailerBWF") ? saved : file, to);
+		}
+		GameRun.Boot("TrailerBetterWithFriends", true);
+		for (int i = 0; i < 1200 && !GameRun.log.Contains("Finished Prewarm"); i++) Engine.Step();
+		Assert.Contains("Finished Prewarm", GameRun.log);
+		Assert.Empty(GameRun.Exceptions());
+	}
 }
