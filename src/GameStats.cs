@@ -177,12 +177,12 @@ public class GameStats
 		float totalMatchTime = GameMode.current.GetAccumTime();
 		AddGameStyleTime(totalMatchTime);
 
-		// numGamesFinished is incremented before the average is updated, so the count already
-		// includes this match.
+		// numGamesFinished is incremented before the average is updated, so the average takes
+		// the count before this match.
 		StatsData.ModeStats modeStats = m_statsData.modesStats[(int)Game.Get().GetMode()];
 		modeStats.numGamesFinished++;
 		modeStats.totalTimePlayed += totalMatchTime;
-		modeStats.matchAverageTime = StatisticsUtils.AddToAverage(modeStats.matchAverageTime, (int)modeStats.numGamesFinished, totalMatchTime);
+		modeStats.matchAverageTime = StatisticsUtils.AddToAverage(modeStats.matchAverageTime, (int)modeStats.numGamesFinished - 1, totalMatchTime);
 
 		switch(Game.Get().GetMode())
 		{
@@ -191,7 +191,7 @@ public class GameStats
 				StatsData.VersusModeStats versusModeStat = GetCurrentVersusMode();
 				versusModeStat.numGamesFinished++;
 				versusModeStat.totalTimePlayed += totalMatchTime;
-				versusModeStat.matchAverageTime = StatisticsUtils.AddToAverage(versusModeStat.matchAverageTime, (int)versusModeStat.numGamesFinished, totalMatchTime);
+				versusModeStat.matchAverageTime = StatisticsUtils.AddToAverage(versusModeStat.matchAverageTime, (int)versusModeStat.numGamesFinished - 1, totalMatchTime);
 			}
 			break;
 

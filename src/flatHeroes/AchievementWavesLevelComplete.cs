@@ -20,8 +20,9 @@ namespace flatHeroes
 		void OnLevelComplete(Event caller)
 		{
 			CoopWaves.LevelData levelData = (CoopWaves.LevelData)(caller.data);
-			// Both world and level must match; the unlocked check skips repeat unlocks.
-			if (!unlocked && worldIndex == levelData.worldIndex && levelIndex == levelData.levelIndex)
+			// Both world and level must match (levelIndex -1 is the world's last level); the unlocked check skips repeat unlocks.
+			if (!unlocked && worldIndex == levelData.worldIndex && (levelIndex == levelData.levelIndex ||
+				levelIndex == -1 && levelData.levelIndex == Game.coopWaves.GetNumLevelsInWorld(worldIndex) - 1))
 			{
 				Unlock();
 			}

@@ -385,12 +385,13 @@ namespace flatHeroes
 
         public bool CheckWorldIsCompleted(int worldIndex)
         {
-            return false;
+            return worldIndex < Game.coopWaves.GetNumWorlds() && Game.coopWaves.IsWorldCompleted(worldIndex);
         }
 
         public bool CheckLastLevelCompleted(int worldIndex)
         {
-            return false;
+            return worldIndex < Game.coopWaves.GetNumWorlds() &&
+                Game.coopWaves.IsLevelCompleted(worldIndex, Game.coopWaves.levelSchedulerListWorlds.GetNumLevelsInWorld(worldIndex) - 1);
         }
 
         public void SaveData()

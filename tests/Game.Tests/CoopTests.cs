@@ -104,7 +104,7 @@ public class CoopTests
 	}
 
 	[Fact]
-	public void TheBossLevelPlaysToTheDasherBossAndBeatingItCompletesTheWorld()
+	public void TheBossLevelPlaysToTheDasherBossAndBeatingItEarnsItsAchievementUnlocksThePaletteAndCompletesTheWorld()
 	{
 		GameRun.Boot("GameWaves");
 		GameRun.Seed(0);
@@ -112,9 +112,12 @@ public class CoopTests
 		TestSettings.Get().godMode = true;
 		bool beaten = false;
 		DasherBoss.onBeaten.Subscribe(e => beaten = true);
-		Assert.True(GameRun.WaitFor("World 1 complete", 2400));
+		Assert.True(GameRun.WaitFor("yumi", 2400));
 		Assert.True(beaten);
 		Assert.Equal(SaveGameManager.WavesLevelsState.CompletedSquare, SaveGameManager.Get().GetWavesLevelState("dasherBoss"));
+		Assert.Contains("Achievement Unlocked: Dash Crash", GameRun.log);
+		Assert.Equal(UnlockableManager.UnlockStatus.Unlocked, UnlockableManager.Get().GetUnlockStatus(UnlockableManager.UnlockItem.PaletteYumi));
+		Assert.True(GameRun.WaitFor("World 1 complete", 300));
 		Assert.True(GameRun.WaitFor("Continue", 300));
 		Assert.Empty(GameRun.Exceptions());
 	}
