@@ -61,6 +61,34 @@ public class VersusTests
 		Assert.Empty(GameRun.Exceptions());
 	}
 
+	[Fact]
+	public void ZonesIsWonByStayingInTheZoneForTheGoalAndShowsTheScores()
+	{
+		GameRun.Boot("GameZones");
+		GameRun.Seed(7);
+		GameRun.Do("wait 400");
+		ZonesVersus zones = (ZonesVersus)GameMode.current;
+		Assert.True(Steer(0, () => zones.zone.transform.position, 4500));
+		Assert.True(zones.winningTeam.Contains(PlayerManager.main.allPlayers[0]));
+		Assert.Equal(0f, zones.GetTeamOfPlayerScore(PlayerManager.main.allPlayers[0]));
+		Assert.True(GameRun.WaitFor("Match scores", 900));
+		Assert.Empty(GameRun.Exceptions());
+	}
+
+	[Fact]
+	public void CatchIsWonByCatchingTheBallForTheGoalAndShowsTheScores()
+	{
+		GameRun.Boot("GameCatch");
+		GameRun.Seed(1);
+		GameRun.Do("wait 400");
+		PickUp pickUp = Game.Get().GetPickUp();
+		Assert.True(Steer(0, () => pickUp.status == PickUp.Status.Active ? pickUp.currentPosition : new Vector3(0f, -3f, 0f), 1500));
+		Assert.True(((CatchVersus)GameMode.current).winningTeam.Contains(PlayerManager.main.allPlayers[0]));
+		Assert.Equal(((CatchVersus)GameMode.current).GetKillGoal(), PlayerManager.main.allPlayers[0].GetTotalKills());
+		Assert.True(GameRun.WaitFor("Match scores", 900));
+		Assert.Empty(GameRun.Exceptions());
+	}
+
 	/// <summary>Player a's pad steers at a moving target: the stick toward it, jumps (dashes and wall jumps in the
 	/// air) while it is above or far, attacks when near; until the match has a winner.</summary>
 	static bool Steer(int a, System.Func<Vector3> target, int frames)
