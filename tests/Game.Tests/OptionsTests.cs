@@ -62,6 +62,7 @@ public class OptionsTests
 		string before = GameRun.Do().Find(l => l.StartsWith("Palette: "));
 		string after = GameRun.Do("4 ChangePaletteRight", "wait 120").Find(l => l.StartsWith("Palette: "));
 		Assert.NotEqual(before, after);
+		Assert.Empty(GameRun.Exceptions());
 
 		GameRun.Boot(keepSaves: true);
 		Assert.True(GameRun.WaitFor("Palette: ", 400));
