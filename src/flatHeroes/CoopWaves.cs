@@ -248,8 +248,8 @@ namespace flatHeroes {
 			bool levelsCompleted = true;
 			int numLevels = levelSchedulerListWorlds.GetNumLevelsInWorld (worldIndex);
 			// Walks backwards and stops at the first level that is not CompletedSquare. Level 0 is
-			// included here, unlike the unlock scan.
-			for (int i = numLevels - 1; i >= 0 && levelsCompleted; --i) {
+			// left out, as in the unlock scans: no path plays it.
+			for (int i = numLevels - 1; i >= 1 && levelsCompleted; --i) {
 				levelsCompleted &= IsLevelCompleted (worldIndex, i);
 			}
 			return levelsCompleted;

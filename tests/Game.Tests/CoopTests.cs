@@ -104,19 +104,25 @@ public class CoopTests
 	}
 
 	[Fact]
-	public void TheBossLevelPlaysToTheDasherBossAndBeatingItEarnsItsAchievementUnlocksThePaletteAndCompletesTheWorld()
+	public void WorldOnePlaysToTheDasherBossAndBeatingItEarnsTheAchievementsUnlocksThePaletteAndRunnerAndCompletesTheWorld()
 	{
 		GameRun.Boot("GameWaves");
 		GameRun.Seed(0);
-		TestSettings.Get().levelIndex = 3;
 		TestSettings.Get().godMode = true;
 		bool beaten = false;
 		DasherBoss.onBeaten.Subscribe(e => beaten = true);
-		Assert.True(GameRun.WaitFor("yumi", 2400));
+		Assert.True(GameRun.WaitFor("Next", 4000));
+		GameRun.Do("wait 30", "0 Next hold", "wait 40", "0 Next release");
+		Assert.True(GameRun.WaitFor("Boss fight", 4000));
+		GameRun.Do("wait 60", "0 Next hold", "wait 80", "0 Next release");
+		Assert.True(GameRun.WaitFor("new mode unlocked", 3000));
+		Assert.True(GameRun.WaitFor("yumi", 600));
 		Assert.True(beaten);
 		Assert.Equal(SaveGameManager.WavesLevelsState.CompletedSquare, SaveGameManager.Get().GetWavesLevelState("dasherBoss"));
 		Assert.Contains("Achievement Unlocked: Dash Crash", GameRun.log);
+		Assert.Contains("Achievement Unlocked: World 1 Complete", GameRun.log);
 		Assert.Equal(UnlockableManager.UnlockStatus.Unlocked, UnlockableManager.Get().GetUnlockStatus(UnlockableManager.UnlockItem.PaletteYumi));
+		Assert.Contains("Unlocks_GameModeRunner=1", System.IO.File.ReadAllText(System.IO.Path.Combine(GameRun.saveDir, "saveGame.dat")));
 		Assert.True(GameRun.WaitFor("World 1 complete", 300));
 		Assert.True(GameRun.WaitFor("Continue", 300));
 		Assert.Empty(GameRun.Exceptions());

@@ -80,7 +80,7 @@ public class StatsTests
 		GameRun.Seed(0);
 		Assert.True(GameRun.WaitFor("Game: state InGame, mode Coop", 400));
 		Environment.SetEnvironmentVariable("RECORD_REPLAYS", null);
-		for (int i = Game.coopWaves.GetNumLevelsInWorld(0) - 1; i >= 0; i--) Game.coopWaves.SetLevelComplete(0, i);
+		for (int i = Game.coopWaves.GetNumLevelsInWorld(0) - 1; i >= 1; i--) Game.coopWaves.SetLevelComplete(0, i);
 
 		Assert.True(GameRun.WaitFor("World 1 Complete", 120));
 		Assert.Single(GameRun.log, l => l == "Achievement Unlocked: World 1 Complete");
