@@ -555,7 +555,7 @@ namespace flatHeroes
 				
 			if (currentLevel != m_lastLevelPlayed)
 			{
-				highScoreTimer = 1f;
+				LoadHighScore();
 				m_timerText.gameObject.SetActive(false);
 				m_goalBarNode.gameObject.SetActive(false);
 				m_lastLevelPlayed = currentLevel;
@@ -1113,8 +1113,7 @@ namespace flatHeroes
 			}
 			else
 			{
-				// Outside the demo, scores are stored by level name, but LoadHighScore reads only
-				// the demo key, so these values are not used for the record shown here.
+				// Outside the demo, scores are stored by level name, where LoadHighScore reads them.
 				string levelName = levelScheduler.currentlevelName;
 				SaveGameManager.Get().SetChallengeScore(levelName, highScoreTimer);
 				SaveGameManager.Get().SaveData();
@@ -1125,7 +1124,10 @@ namespace flatHeroes
 		void LoadHighScore()
 		{
 			// The default of 1 second means any run longer than one second beats a missing record.
-			highScoreTimer = UnityEngine.PlayerPrefs.GetFloat("demoHighScore", 1f);
+			if (Publishing.Get().content == Publishing.Content.Demo)
+				highScoreTimer = UnityEngine.PlayerPrefs.GetFloat("demoHighScore", 1f);
+			else
+				highScoreTimer = Mathf.Max(1f, SaveGameManager.Get().GetChallengeScore(levelScheduler.currentlevelName));
 		}
 
 		public CrowdSpawning GetCrowdSpawning()

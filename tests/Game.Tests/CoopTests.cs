@@ -52,6 +52,10 @@ public class CoopTests
 		Assert.True(GameRun.WaitFor("Ready", 300));
 		GameRun.Do("4 StartGame");
 		Assert.True(GameRun.WaitFor("Game: state InGame, mode Challenges", 600));
+		GameRun.Do("wait 150");
+		for (int i = 0; i < 4; i++)
+			GameRun.Do("4 MoveHorizontal 1", "4 Jump", "wait 30", "4 Jump", "wait 30", "4 MoveHorizontal -1", "4 Jump", "wait 30", "4 Jump", "wait 30");
+		GameRun.Do("4 MoveHorizontal 0");
 		Assert.True(GameRun.WaitFor("New high score!", 3000));
 		float best = Game.challengeMode.highScoreTimer;
 		Assert.True(best > 0);
@@ -63,6 +67,17 @@ public class CoopTests
 		Assert.Contains("Worldwide rank", GameRun.Do("wait 1"));
 		GameRun.Do("4 ShowLeaderboards hold", "wait 30", "4 ShowLeaderboards release", "wait 100", "4 Retry hold", "wait 50", "4 Retry release");
 		Assert.True(GameRun.WaitFor("Game: state InGame, mode Challenges", 300));
+		Assert.Empty(GameRun.Exceptions());
+		// A shorter run on the same save does not beat the saved record.
+		GameRun.Boot(null, keepSaves: true);
+		GameRun.Seed(0);
+		GameRun.Do("wait 700", "4 Select", "wait 200", "4 MoveHorizontal 1", "wait 3", "4 MoveHorizontal 0", "wait 60", "4 Select", "wait 120", "4 Select", "wait 120", "4 PlayerJoin");
+		Assert.True(GameRun.WaitFor("Ready", 300));
+		GameRun.Do("4 StartGame");
+		Assert.True(GameRun.WaitFor("Game: state Results, mode Challenges", 3000));
+		Assert.True(Game.challengeMode.currentLevelTime < best);
+		Assert.False(GameRun.WaitFor("New high score!", 300));
+		Assert.True(System.Math.Abs(SaveGameManager.Get().GetChallengeScore("challenges/easyChallenge") - best) < 0.01f);
 		Assert.Empty(GameRun.Exceptions());
 		LeaderboardsServer.Stop();
 	}
