@@ -75,10 +75,11 @@ public static class Commands
 }
 
 /// <summary>The screen in words: the logo and title when shown, the texts of the active TextMeshes from top to
-/// bottom, then Game's state and mode.</summary>
+/// bottom, then Game's state and mode, and the clipboard once it changed.</summary>
 public static class Words
 {
 	static List<string> ms_last = new List<string>();
+	static string ms_clipboard = GUIUtility.systemCopyBuffer;
 
 	public static List<string> Lines()
 	{
@@ -104,6 +105,7 @@ public static class Words
 		foreach (var t in texts.OrderByDescending(t => Mathf.Round(t.y)).ThenBy(t => t.x)) lines.Add(t.text);
 		Game game = Game.Get();
 		if (game != null && game) lines.Add("Game: state " + game.GetState() + ", mode " + game.mode);
+		if (GUIUtility.systemCopyBuffer != ms_clipboard) lines.Add("Clipboard: " + GUIUtility.systemCopyBuffer.Replace("\n", " / "));
 		return lines;
 	}
 
@@ -120,5 +122,5 @@ public static class Words
 		return shown;
 	}
 
-	public static void Reset() { ms_last = new List<string>(); }
+	public static void Reset() { ms_last = new List<string>(); ms_clipboard = GUIUtility.systemCopyBuffer; }
 }

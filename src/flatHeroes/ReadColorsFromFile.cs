@@ -37,6 +37,7 @@ public class ReadColorsFromFile : MonoBehaviour {
 	void Start ()
 	{
 		m_textEditor = new TextEditor();
+		m_texture = LoadImage(m_paletteName + ".png");
 		
         // Fixed at eight because GenerateCode maps exactly indices 0 to 7 to palette slots.
         m_mainColors = new ColorArea[8];
@@ -100,7 +101,7 @@ public class ReadColorsFromFile : MonoBehaviour {
     
     void RecheckColors()
     {
-        // m_texture is never assigned here, so it must be set elsewhere before pressing X.
+        // m_texture is the palette's picture read at Start; with no picture there it is null.
         List<ColorArea> result = ReadColors(m_texture, m_tolerance);
         result.Sort(CompareColorAreas);
         
@@ -128,6 +129,9 @@ public class ReadColorsFromFile : MonoBehaviour {
     {
         if (File.Exists(filePath))
         {
+            Texture2D texture = new Texture2D(2, 2);
+            texture.LoadImage(File.ReadAllBytes(filePath));
+            return texture;
         }
 
         return null;

@@ -1,6 +1,7 @@
-// Stand-in for the Unity engine's immediate-mode GUI and debug drawing: GUI, GUILayout and Gizmos
+// Stand-in for the Unity engine's immediate-mode GUI and debug drawing: GUI, GUILayout, GUIUtility and Gizmos
 // (UnityEngine). Plain: they keep their color/matrix values and draw nothing; the controls answer their
-// unchanged value. Each Gizmos draw is told to onDraw listeners (a line naming the shape, its color and points).
+// unchanged value; the clipboard (GUIUtility.systemCopyBuffer) is a string in memory. Each Gizmos draw is told
+// to onDraw listeners (a line naming the shape, its color and points).
 namespace UnityEngine
 {
 	public static class GUI
@@ -12,6 +13,11 @@ namespace UnityEngine
 	public static class GUILayout
 	{
 		public static float VerticalSlider(float value, float topValue, float bottomValue) { return value; }
+	}
+
+	public static class GUIUtility
+	{
+		public static string systemCopyBuffer { get; set; } = "";
 	}
 
 	public static class Gizmos

@@ -2,7 +2,7 @@
 // TextEditor (UnityEngine): plain. A TextMesh keeps its text exactly as set (the start prints it) and the
 // other values; its box (used by Renderer.bounds) is estimated from the lines' lengths at about half an
 // em per character, one em being fontSize (16 when 0) times characterSize over ten. TextEditor copies and
-// pastes through one clipboard string in memory.
+// pastes through GUIUtility.systemCopyBuffer, one clipboard string in memory.
 namespace UnityEngine
 {
 	public enum TextAnchor { UpperLeft, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
@@ -53,11 +53,9 @@ namespace UnityEngine
 
 	public class TextEditor
 	{
-		static string ms_clipboard = "";
-
 		public string text { get; set; } = "";
 		public void SelectAll() { }
-		public void Copy() { ms_clipboard = text; }
-		public void Paste() { text += ms_clipboard; }
+		public void Copy() { GUIUtility.systemCopyBuffer = text; }
+		public void Paste() { text += GUIUtility.systemCopyBuffer; }
 	}
 }

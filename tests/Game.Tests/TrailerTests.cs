@@ -78,6 +78,26 @@ public class TrailerTests
 	}
 
 	[Fact]
+	public void ReadColorsFromFileColoursItsBarsFromThePalettePictureAndCopiesThemAsCode()
+	{
+		Load("ReadColorsFromFile");
+		// A 4x2 PNG in the working folder: five pixels rgb(204, 51, 0), three rgb(0, 102, 255).
+		File.WriteAllBytes("Vellerix.png", System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAACCAIAAADwyuo0AAAAGklEQVR4nGM8Y8wABCbG/8+cZWSBUEAEZAAAcU4KBYr0vU0AAAAASUVORK5CYII="));
+		try
+		{
+			string copied = GameRun.Do("wait 2", "key X", "wait 1", "key LeftShift hold", "key C", "wait 1", "key LeftShift release").Find(l => l.StartsWith("Clipboard: "));
+			Assert.Equal(new Color(0.8f, 0.2f, 0f), GameObject.Find("colorBar0").GetComponent<Renderer>().material.color);
+			Assert.Contains("Vellerix.players[0] = new Color(0.8f, 0.2f,  0f, 1.0f)", copied);
+			Assert.Contains("Vellerix.players[1] = new Color(0f, 0.4f,  1f, 1.0f)", copied);
+			Assert.Empty(GameRun.Exceptions());
+		}
+		finally
+		{
+			File.Delete("Vellerix.png");
+		}
+	}
+
+	[Fact]
 	public void BiggerTrailerPlaysItsReplaysFromTheEditorProjectToTheCredits()
 	{
 		GameRun.Boot("TrailerBigger");
