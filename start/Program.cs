@@ -74,8 +74,8 @@ public static class Commands
 	}
 }
 
-/// <summary>The screen in words: the logo and title when shown, the texts of the active TextMeshes from top to
-/// bottom, then Game's state and mode, and the clipboard once it changed.</summary>
+/// <summary>The screen in words: the logo and title when shown, the texts of the active TextMeshes and GUITexts
+/// from top to bottom, then Game's state and mode, and the clipboard once it changed.</summary>
 public static class Words
 {
 	static List<string> ms_last = new List<string>();
@@ -100,6 +100,8 @@ public static class Words
 			if (seen != null && (p.z <= 0f || p.x < 0f || p.x > Screen.width || p.y < 0f || p.y > Screen.height)) continue;
 			texts.Add((p.y, p.x, t.text.Replace("\n", " / ")));
 		}
+		foreach (GUIText t in UnityEngine.Object.FindObjectsOfType<GUIText>())
+			if (t.isActiveAndEnabled && !string.IsNullOrWhiteSpace(t.text) && t.color.a > 0.01f) texts.Add((t.transform.position.y * Screen.height, t.transform.position.x * Screen.width, t.text.Replace("\n", " / ")));
 		texts.AddRange(Scenes.Widgets(camera));
 		texts.AddRange(Scenes.PartyWidgets(camera));
 		foreach (var t in texts.OrderByDescending(t => Mathf.Round(t.y)).ThenBy(t => t.x)) lines.Add(t.text);

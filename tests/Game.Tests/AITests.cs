@@ -76,9 +76,9 @@ public class AITests
 		Assert.True(GameRun.WaitFor("Game: state Menu"));
 		GameRun.Do("key Tab", "wait 30");
 		Assert.Equal(0.25f, Time.timeScale, 2);
-		GameRun.Do("key Tab", "wait 30");
+		Assert.Contains(GameRun.Do("key Tab", "wait 30"), l => l.StartsWith("FPS "));
 		Assert.Equal(1f, Time.timeScale, 2);
-		GameRun.Do("key F", "wait 1");
+		Assert.DoesNotContain(GameRun.Do("key F", "wait 1"), l => l.StartsWith("FPS "));
 		Assert.False(FPSCounter.Get().gameObject.activeSelf);
 		Vector3 gravity = Physics.gravity;
 		GameRun.Do("key G hold", "wait 2");
