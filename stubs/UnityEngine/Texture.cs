@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's Texture, Texture2D, RenderTexture, MovieTexture and their enums
 // (UnityEngine): plain. A Texture2D keeps its pixels (GetPixel/SetPixel, ReadPixels reads blank screen
-// pixels, LoadImage decodes an 8-bit RGB or RGBA PNG). A RenderTexture and a MovieTexture keep their values;
-// nothing is drawn or played.
+// pixels, LoadImage decodes a PNG or JPG through the StbImageSharp package). A RenderTexture and a
+// MovieTexture keep their values; nothing is drawn or played.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -46,33 +46,16 @@ namespace UnityEngine
 		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < m_width && y < m_height) m_pixels[y * m_width + x] = c; }
 		public void Apply() { }
 
-		// Decodes an 8-bit, non-interlaced RGB or RGBA PNG (Unity also reads JPG and more): the rows unfiltered, the
-		// first row of the file the top one. Other data leaves the texture as it was and answers false.
+		// Decodes a PNG or JPG through StbImageSharp, the first row of the file the top one; data it cannot read
+		// leaves the texture as it was and answers false.
 		public bool LoadImage(byte[] data)
 		{
-			if (data == null || data.Length < 33 || data[1] != 'P' || data[24] != 8 || (data[25] != 2 && data[25] != 6) || data[28] != 0) return false;
-			int Int(int at) { return data[at] << 24 | data[at + 1] << 16 | data[at + 2] << 8 | data[at + 3]; }
-			int w = Int(16), h = Int(20), n = data[25] == 6 ? 4 : 3, stride = w * n;
-			var packed = new MemoryStream();
-			for (int at = 8; at + 12 <= data.Length; at += 12 + Int(at))
-				if (Int(at + 4) == 0x49444154) packed.Write(data, at + 8, Int(at)); // IDAT
-			packed.Position = 0;
-			var raw = new MemoryStream();
-			using (var z = new ZLibStream(packed, CompressionMode.Decompress)) z.CopyTo(raw);
-			byte[] b = raw.ToArray();
-			if (b.Length < h * (stride + 1)) return false;
-			m_width = w; m_height = h; m_pixels = new Color[w * h];
-			for (int y = 0, row = 1; y < h; y++, row += stride + 1)
-			{
-				for (int i = 0; i < stride; i++)
-				{
-					int a = i >= n ? b[row + i - n] : 0, up = y > 0 ? b[row + i - stride - 1] : 0, c = y > 0 && i >= n ? b[row + i - n - stride - 1] : 0;
-					int pa = Math.Abs(up - c), pb = Math.Abs(a - c), pc = Math.Abs(a + up - 2 * c);
-					b[row + i] += (byte)(b[row - 1] == 1 ? a : b[row - 1] == 2 ? up : b[row - 1] == 3 ? (a + up) / 2 : b[row - 1] == 4 ? (pa <= pb && pa <= pc ? a : pb <= pc ? up : c) : 0);
-				}
-				for (int x = 0; x < w; x++)
-					m_pixels[(h - 1 - y) * w + x] = new Color(b[row + x * n] / 255f, b[row + x * n + 1] / 255f, b[row + x * n + 2] / 255f, n == 4 ? b[row + x * n + 3] / 255f : 1f);
-			}
+			StbImageSharp.ImageResult image;
+			try { image = StbImageSharp.ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha); }
+			catch (Exception) { return false; }
+			m_width = image.Width; m_height = image.Height; m_pixels = new Color[m_width * m_height];
+			for (int i = 0; i < m_pixels.Length; i++)
+				m_pixels[(m_height - 1 - i / m_width) * m_width + i % m_width] = new Color32(image.Data[i * 4], image.Data[i * 4 + 1], image.Data[i * 4 + 2], image.Data[i * 4 + 3]);
 			return true;
 		}
 
