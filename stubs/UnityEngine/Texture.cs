@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's Texture, Texture2D, RenderTexture, MovieTexture and their enums
 // (UnityEngine): plain. A Texture2D keeps its pixels (GetPixel/SetPixel, ReadPixels reads blank screen
-// pixels). A RenderTexture and a MovieTexture keep their values;
-// nothing is drawn or played.
+// pixels, LoadImage decodes a PNG or JPG through the StbImageSharp package). A RenderTexture and a
+// MovieTexture keep their values; nothing is drawn or played.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -45,6 +45,19 @@ namespace UnityEngine
 		}
 		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < m_width && y < m_height) m_pixels[y * m_width + x] = c; }
 		public void Apply() { }
+
+		// Decodes a PNG or JPG through StbImageSharp, the first row of the file the top one; data it cannot read
+		// leaves the texture as it was and answers false.
+		public bool LoadImage(byte[] data)
+		{
+			StbImageSharp.ImageResult image;
+			try { image = StbImageSharp.ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha); }
+			catch (Exception) { return false; }
+			m_width = image.Width; m_height = image.Height; m_pixels = new Color[m_width * m_height];
+			for (int i = 0; i < m_pixels.Length; i++)
+				m_pixels[(m_height - 1 - i / m_width) * m_width + i % m_width] = new Color32(image.Data[i * 4], image.Data[i * 4 + 1], image.Data[i * 4 + 2], image.Data[i * 4 + 3]);
+			return true;
+		}
 
 		public void ReadPixels(Rect source, int destX, int destY)
 		{
