@@ -23,7 +23,13 @@ public static partial class Scenes
 		Engine.RegisterScene("presentationOld", BuildPresentationOld);
 		Engine.RegisterScene("editor", BuildEditor);
 		Engine.RegisterScene("testScenes", BuildTestScenes);
-		Engine.RegisterScene("testEvent", () => WithGame(() => UnityEngine.Object.FindObjectOfType<Publishing>().content = Publishing.Content.TestEvent));
+		Engine.RegisterScene("testEvent", () => WithGame(() =>
+		{
+			// The teaser's content, with its expiry date, long past: the title shows its notice in place of the start button.
+			Publishing p = UnityEngine.Object.FindObjectOfType<Publishing>();
+			p.content = Publishing.Content.TestEvent;
+			p.expirationDate = new Publishing.PublishingDate { day = 30, month = 9, year = 2016 };
+		}));
 		if (initialState.ToString().Contains("Trailer")) TrailerProject();
 	}
 

@@ -17,4 +17,14 @@ public class BootTests
 		Assert.Equal(new[] { "Campaign", "Survival", "Versus", "Options" }, menu.FindAll(l => l == "Campaign" || l == "Survival" || l == "Versus" || l == "Options"));
 		Assert.Empty(GameRun.Exceptions());
 	}
+
+	[Fact]
+	public void TheTestEventsTitleShowsThatTheTeaserHasExpiredInPlaceOfItsStartButton()
+	{
+		GameRun.Boot();
+		UnityEngine.Engine.LoadScene("testEvent");
+		Assert.True(GameRun.WaitFor("Sorry, this was a temporary teaser and is no longer playable", 900));
+		Assert.DoesNotContain("Campaign", GameRun.Do("4 Select", "wait 200"));
+		Assert.Empty(GameRun.Exceptions());
+	}
 }
