@@ -93,6 +93,7 @@ public static partial class Scenes
 		Add<PostOnTwitter>(managers);
 		Add<SteamManager>(new GameObject("SteamManager"));
 		Add<PauseManager>(new GameObject("PauseManager"));
+		Add<ScreenshotUtils>(new GameObject("ScreenshotUtils"));
 		FPSCounter fps = Add<FPSCounter>(new GameObject("FPSCounter"));
 		Child(fps.gameObject, "fps text", false).AddComponent<GUIText>();
 

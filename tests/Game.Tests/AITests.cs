@@ -95,19 +95,17 @@ public class AITests
 	}
 
 	[Fact]
-	public void ScreenShotTakerWritesItsPngIntoTheSaveFolderOnTheNextFrame()
+	public void TheScreenshotCommandWritesThePngIntoTheSaveFolderOnTheNextFrame()
 	{
 		GameRun.Boot("Menu");
 		Assert.True(GameRun.WaitFor("Game: state Menu"));
-		ScreenShotTaker taker = Scenes.Add<flatHeroes.ScreenshotUtils>(new GameObject("ScreenshotUtils"));
-		taker.superSize = 2;
-		taker.TakeScreenShotPaused();
+		GameRun.Do("screenshot");
 		Assert.Empty(Directory.GetFiles(GameRun.saveDir, "screenshot *.png"));
 		GameRun.Do("wait 2");
 		string[] shots = Directory.GetFiles(GameRun.saveDir, "screenshot *.png");
 		Assert.Single(shots);
 		byte[] png = File.ReadAllBytes(shots[0]);
-		Assert.Equal(3840, (png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19]);
+		Assert.Equal(15360, (png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19]);
 		Assert.Equal(0f, Time.timeScale);
 	}
 
