@@ -198,7 +198,7 @@ namespace lemon
         /// </summary>
         IEnumerator GetTimeFromInternetCoroutine(ReceivedTimeFromInternet callback)
         {
-            var wwwTime = new WWW("http://free.timeanddate.com/clock/i530jhe7/n302/tluk/tt0/tw0/tm3/td2/th1/tb1");
+            var wwwTime = new WWW((System.Environment.GetEnvironmentVariable("TIME_SERVER_URL") ?? "http://127.0.0.1") + "/clock/i530jhe7/n302/tluk/tt0/tw0/tm3/td2/th1/tb1");
 
             yield return wwwTime;
             bool done = false;
