@@ -201,7 +201,7 @@ public class StatsBar :LemonObject
 
     /// <summary>
     /// Moves the sections to their new shares. values must have at least as many entries as the bar
-    /// has sections. The label text is not changed here.
+    /// has sections. The label shows the new total.
     /// </summary>
     public void UpdateValues(float[] values)
     {
@@ -210,6 +210,7 @@ public class StatsBar :LemonObject
         {
             totalValue += values[i];
         }
+        m_valueText.text = totalValue.ToString("0.##");
         float accumalationHeight = 0;       
         if (totalValue != 0)
         {

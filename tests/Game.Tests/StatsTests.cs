@@ -17,9 +17,11 @@ public class StatsTests
 		Engine.LoadScene("StatsTest");
 		Assert.Contains(GameRun.Do("wait 30"), l => l.StartsWith("Listening on port 29550") && l.Contains("Sessions kept: 0"));
 
+		GameStats.OnMatchStarted(1);
 		GameStats.SendTCP("127.0.0.1", 29550);
 
 		Assert.Contains(GameRun.Do("wait 5"), l => l.Contains("Connections: 1 / Sessions kept: 1"));
+		Assert.Contains("1", GameRun.Do("key RightArrow", "wait 240"));
 		StatsData kept = GameStats.LoadStats(Directory.GetFiles("stats", "*.xml")[0], GameStats.SerializationFormat.XML);
 		Assert.NotNull(kept.md5HashCode);
 		Assert.Empty(GameRun.Exceptions().FindAll(e => e.Contains("Stats")));
