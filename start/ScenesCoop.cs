@@ -80,6 +80,7 @@ public static partial class Scenes
 		go.layer = LayerMask.NameToLayer("Enemy");
 		go.AddComponent<SphereCollider>();
 		go.AddComponent<Rigidbody>().useGravity = false;
+		go.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY;
 		return go;
 	}
 
