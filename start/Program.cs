@@ -53,8 +53,8 @@ public static class Commands
 			((Action<KeyCode>)(w.Length == 2 ? Input.Press : w[2] == "hold" ? Input.Hold : Input.Release))(key);
 		else if (w[0] == "chat" && w.Length >= 3)
 			TwitchChatter.TwitchChatClient.singleton.Receive(w[1], string.Join(" ", w.Skip(2)));
-		else if (w[0] == "screenshot" && w.Length == 1 && UnityEngine.Object.FindObjectOfType<ScreenshotUtils>() != null)
-			UnityEngine.Object.FindObjectOfType<ScreenshotUtils>().TakeScreenShotPaused();
+		else if (w[0] == "screenshot" && w.Length == 1 && UnityEngine.Object.FindObjectOfType<ScreenshotUtils>() is ScreenshotUtils shots)
+			shots.TakeScreenShotPaused();
 		else if (w[0] == "input" && w.Length == 3) { if (w[2] == "hold") Input.HoldButton(w[1]); else Input.ReleaseButton(w[1]); }
 		else if (w.Length == 2 && int.TryParse(w[0], out player))
 			Rewired.ReInput.Simulate.Press(player, w[1]);
