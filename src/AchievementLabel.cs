@@ -60,11 +60,11 @@ public class AchievementLabel : LemonObject {
 	
 	public Vector3 labelPositionOffset {
 		set {
-			// Moves the label and text by the change from m_offset, but m_offset itself is never
-			// updated here.
+			// Moves the label and text by the change from m_offset, then stores the new offset.
 			Vector3 localDelta = value - m_offset;
 			m_labelContour.transform.localPosition += localDelta;
 			unlockedText.transform.localPosition += localDelta;
+			m_offset = value;
 		}
 		get {
 			return m_offset;
