@@ -90,8 +90,8 @@ public class AwesomeLight : MonoBehaviour
 	void OnTriggerEnter(Collider col)
 	{
 		// Colliders belonging to the owner or its direct children are skipped, so the character
-		// never shadows its own light. This assumes m_owner is set.
-		if (col.gameObject != m_owner && col.transform.parent != m_owner.transform)
+		// never shadows its own light. With no owner set, nothing is skipped.
+		if (!m_owner || (col.gameObject != m_owner && col.transform.parent != m_owner.transform))
 		{
 			BoxCollider boxCol = col as BoxCollider;
 			if (boxCol != null && !m_boxColliders.ContainsKey(boxCol))
