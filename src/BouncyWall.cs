@@ -30,10 +30,10 @@ public class BouncyWall : MonoBehaviour
             // Compared squared to avoid a square root: 14 becomes 196.
             if (direction.sqrMagnitude < m_madness * m_madness)
             {
-                // A near-zero velocity has no usable direction, so the wall normal is used.
+                // A near-zero velocity has no usable direction, so the reversed wall normal is used.
                 if (direction.sqrMagnitude < 0.0001f)
                 {
-                    direction = normal;
+                    direction = -normal;
                 }
 
                 // Example: relative velocity (3,4,0) has length 5, so it becomes (8.4,11.2,0),
