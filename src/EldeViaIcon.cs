@@ -59,7 +59,7 @@ public class EldeViaIcon : LemonObject
 				// below numMoles, so both must change together.
 				Vector3[] bitspositions = new Vector3[9];
 			bitspositions[0] = new Vector3(-0.02201945f,0.4152053f,-0.01f);
-			bitspositions[1] = new Vector3(0.08343548f,1.964756e+06f,-0.01f);
+			bitspositions[1] = new Vector3(0.08343548f,0.1964756f,-0.01f);
 			bitspositions[2] = new Vector3(-0.2643903f,0.1206179f,-0.01f);
 			bitspositions[3] = new Vector3(0.3208538f,0.04027898f,-0.01f);
 			bitspositions[4] = new Vector3(0.02095701f,0.07464209f,-0.01f);
