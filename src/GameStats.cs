@@ -228,7 +228,7 @@ public class GameStats
 			{
 				Dictionary<string, object> infoDictionary = new Dictionary<string, object>(4);
 				infoDictionary.Add("num players", PlayerManager.main.numActivePlayers);
-				infoDictionary.Add("time", m_levelTime);
+				infoDictionary.Add("time", totalMatchTime);
 				infoDictionary.Add("pickups used", m_matchNumPickUpsUsed);
 				infoDictionary.Add("scenario size", Game.Get().GetScenarioArea().GetWidth());
 				
@@ -358,6 +358,7 @@ public class GameStats
 				if(inGame)
 				{
 					StatsData.VersusModeStats versusStats = GetCurrentVersusMode();
+					versusStats.numRestarts++;
 					versusStats.restartAverageTime = StatisticsUtils.AddToAverage(versusStats.restartAverageTime, (int)versusStats.numRestarts, elapsedTime);
 					versusStats.restartMinTime = Mathf.Min(versusStats.restartMinTime, elapsedTime);
 					versusStats.restartMaxTime = Mathf.Max(versusStats.restartMaxTime, elapsedTime);
@@ -451,8 +452,6 @@ public class GameStats
 				// Forces the current style's session to be reported and reset, because leaving
 				// Coop ends that session.
 				CheckStyleChange(true);
-
-				m_levelTime += elapsedTime;
 
 				StatsData.LevelStats levelStats = GetCurrentLevel();
 				// Uses numInGameAborts as it stands before the increment below.
