@@ -120,8 +120,8 @@ public class GettingAwesomeParticle : Shape {
 
 		if(m_circleContourInA != null){
 			m_circleContourInA.transform.localScale = Vector3.zero;
-			m_circleContour.transform.Rotate(Vector3.forward * 45);
-			m_circleContour.SetNeedToUpdate(true);
+			m_circleContourInA.transform.Rotate(Vector3.forward * 45);
+			m_circleContourInA.SetNeedToUpdate(true);
 		}
 
 	}
