@@ -157,7 +157,7 @@ public class MainObjectBehavior : MonoBehaviour
 						float maxScale = 0.3f;
 						rotationGroup.Add (SandwitchAction (new ScaleInterpolation (c_cubeChild0.transform, Vector3.one * UnityEngine.Random.Range (minScale, maxScale), 0.7f, Ease.InOutQuad), 0, 0.7f, 0.9f));
 						rotationGroup.Add (SandwitchAction (new ScaleInterpolation (c_cubeChild1.transform, new Vector3 (UnityEngine.Random.Range (minScale, maxScale), UnityEngine.Random.Range (minScale, maxScale), UnityEngine.Random.Range (minScale, maxScale)), 0.7f, Ease.InOutQuad), 0.1f, 0.7f, 0.9f));
-						rotationGroup.Add (SandwitchAction (new ScaleInterpolation (c_cubeChild2.transform, new Vector3 (UnityEngine.Random.Range (minScale, maxScale), UnityEngine.Random.Range (minScale, maxScale)), 0.7f, Ease.InOutQuad), 0.2f, 0.7f, 0.9f));
+						rotationGroup.Add (SandwitchAction (new ScaleInterpolation (c_cubeChild2.transform, new Vector3 (UnityEngine.Random.Range (minScale, maxScale), UnityEngine.Random.Range (minScale, maxScale), UnityEngine.Random.Range (minScale, maxScale)), 0.7f, Ease.InOutQuad), 0.2f, 0.7f, 0.9f));
 					} else {
 						// The index table is left as the identity. The assignments below then pass
 						// each colour along: child0 takes child1's colour, child1 takes child2's,
