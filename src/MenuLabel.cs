@@ -50,11 +50,12 @@ public class MenuLabel : lemon.LemonObject
         get { return m_offset; }
         set 
         {
-            // Only the change is applied, but m_offset is never updated, so the getter keeps
-            // returning its original value.
+            // Only the change is applied, and m_offset is updated so the getter returns the
+            // new value.
             UnityEngine.Vector3 difference = (value - m_offset);
             m_labelContour.transform.localPosition += difference;
             text.transform.localPosition += difference;
+            m_offset = value;
         }
     }
 
