@@ -89,13 +89,12 @@ public class NeuralNet{
         }
 
         /// <summary>
-        /// Hyperbolic tangent written with exponentials, output in -1 to 1; large sums overflow Pow
-        /// to infinity and give NaN.
+        /// Hyperbolic tangent written with exponentials, output in -1 to 1; the exponent is kept
+        /// non-positive so large sums saturate at -1 or 1.
         /// </summary>
         static float TransferFunction(float sum) {
-            float e = Mathf.Pow(numE, sum);
-            float preE = Mathf.Pow(numE, -sum);
-            return (e - preE) / (e + preE);
+            float e = Mathf.Pow(numE, -2f * Mathf.Abs(sum));
+            return Mathf.Sign(sum) * (1f - e) / (1f + e);
         }
 
         /// <summary>
