@@ -55,6 +55,9 @@ public struct ProtectedFloat {
 
     public static ProtectedFloat operator +(ProtectedFloat a, ProtectedFloat b)
     {
-        return new ProtectedFloat(a.val + b.val);
+        float sum = a.val + b.val;
+        ProtectedFloat result = new ProtectedFloat(sum);
+        result.val = sum;
+        return result;
     }
 };
