@@ -280,8 +280,6 @@ namespace lemon .flat
 
                 Vector3 currentVertex = new Vector3(radius * sin, radius * cos, 0) + center;
 
-                currentVertex = transform.TransformPoint(currentVertex);
-
                 AddUniformSegment(previousVertex, currentVertex);
 
                 previousVertex = currentVertex;
@@ -496,7 +494,7 @@ namespace lemon .flat
             public QuadCircledContour target;
             public bool useCurrentValueAsStart;
             public Side side;
-            public SideRadiusInterpolation(QuadCircledContour target, Side side, float end, float time, Ease style) : base(target.topSideRadius, end, time, style)
+            public SideRadiusInterpolation(QuadCircledContour target, Side side, float end, float time, Ease style) : base(target.GetSideRadius(side), end, time, style)
             {
                 this.side = side;
                 this.target = target;
