@@ -179,9 +179,8 @@ public class ScoreRank : MonoBehaviour
 			EffectList effect = (EffectList)((int)EffectList.MenuGood0 + i);
 			afterHit.Add(new CallPlaySoundAction(effect));
 						
-			// Goal uses world position at init time, so the object must already be placed when
-			// Init runs.
-			Vector3 goalPos = m_squares[i].transform.position + Vector3.up * fourSquaresHeightOffset;
+			// Goal uses local position at init time, as set by Reset before InitAnimations runs.
+			Vector3 goalPos = m_squares[i].transform.localPosition + Vector3.up * fourSquaresHeightOffset;
 			m_fourSquaresAnimation.Add(new PositionInterpolation(m_squares[i].transform, goalPos, 0.3f, Ease.InQuad));
 			m_fourSquaresAnimation.Add(new PositionInterpolation(m_squareLines[i].transform, goalPos, 0.3f, Ease.InQuad));
 
