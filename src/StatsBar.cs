@@ -219,6 +219,10 @@ public class StatsBar :LemonObject
                 float sectionHeight = values[i] / totalValue;
 
                 Quadrilateral quadrilateral = m_quadrillaterals[i];
+                quadrilateral.vertices = new Vector3[] {    new Vector3(-0.5f,  sectionHeight * 0.5f, 0.0f),
+                                                            new Vector3(-0.5f, -sectionHeight * 0.5f, 0.0f),
+                                                            new Vector3( 0.5f,  sectionHeight * 0.5f, 0.0f),
+                                                            new Vector3( 0.5f, -sectionHeight * 0.5f, 0.0f) };
                 quadrilateral.transform.localPosition = new Vector3(0.0f, accumalationHeight + sectionHeight * 0.5f);
 
                 accumalationHeight += sectionHeight;
