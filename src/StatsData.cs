@@ -103,10 +103,10 @@ public class StatsData
 			return;
 		}
 
-		// Weight of the existing data in the running average. Lerp(a, b, w) gives a*(1-w) + b*w,
+		// Weight of other's data in the running average. Lerp(a, b, w) gives a*(1-w) + b*w,
 		// so the larger side keeps the larger share. Example: 3 merges here and 1 in other gives w
-		// = 0.75 and 1 + 3*0.75 = 3.25.
-		float mergeWeight = (float)m_numMerges/(float)(m_numMerges+other.m_numMerges);
+		// = 0.25, so this side keeps 0.75.
+		float mergeWeight = (float)other.m_numMerges/(float)(m_numMerges+other.m_numMerges);
 		// The count is bumped after the weight is taken, so the weight reflects the sizes before
 		// this merge.
 		m_numMerges += other.m_numMerges;
@@ -256,10 +256,10 @@ public class StatsData
                         }
                         if (wavesStats.worldsStats[worldIndex].levelStats1P[levelIndex] == null)
                         {
-                            // A new LevelStats keeps levelIndex at 0. Merge compares levelIndex,
-                            // so entries not at index 0 only match when both sides are still at
-                            // their default.
+                            // A new LevelStats records its levelIndex, which Copy and Merge use
+                            // to place and match entries.
                             wavesStats.worldsStats[worldIndex].levelStats1P[levelIndex] = new LevelStats();
+                            wavesStats.worldsStats[worldIndex].levelStats1P[levelIndex].levelIndex = levelIndex;
                         }
                         return wavesStats.worldsStats[worldIndex].levelStats1P[levelIndex];
                     case 2:
@@ -273,6 +273,7 @@ public class StatsData
                         if (wavesStats.worldsStats[worldIndex].levelStats2P[levelIndex] == null)
                         {
                             wavesStats.worldsStats[worldIndex].levelStats2P[levelIndex] = new LevelStats();
+                            wavesStats.worldsStats[worldIndex].levelStats2P[levelIndex].levelIndex = levelIndex;
                         }
                         return wavesStats.worldsStats[worldIndex].levelStats2P[levelIndex];
                     case 3:
@@ -286,6 +287,7 @@ public class StatsData
                         if (wavesStats.worldsStats[worldIndex].levelStats3P[levelIndex] == null)
                         {
                             wavesStats.worldsStats[worldIndex].levelStats3P[levelIndex] = new LevelStats();
+                            wavesStats.worldsStats[worldIndex].levelStats3P[levelIndex].levelIndex = levelIndex;
                         }
                         return wavesStats.worldsStats[worldIndex].levelStats3P[levelIndex];
                     case 4:
@@ -299,6 +301,7 @@ public class StatsData
                         if (wavesStats.worldsStats[worldIndex].levelStats4P[levelIndex] == null)
                         {
                             wavesStats.worldsStats[worldIndex].levelStats4P[levelIndex] = new LevelStats();
+                            wavesStats.worldsStats[worldIndex].levelStats4P[levelIndex].levelIndex = levelIndex;
                         }
                         return wavesStats.worldsStats[worldIndex].levelStats4P[levelIndex];
 
