@@ -71,7 +71,7 @@ public class TextObjectTransitioned : LemonObject
 	{
 		m_show.Add(textMeshMain.Show());
 		m_showImmediate.Add(textMeshMain.ShowInmediate());
-		m_hide.Add(textMeshMain.ShowInmediate());
+		m_hide.Add(textMeshMain.Hide());
 
         // Built once and reused; GetDefaultTransition only swaps its text, so running it twice at
         // once shares the same actions.
