@@ -107,7 +107,7 @@ public class ValrivelIcon : LemonObject
 			// their edges cover any seam.
 			m_show.AddWithDelay(new ScaleXInterpolation(down.transform, 1.02f, 0.2f, Ease.OutQuad), 0.1f);
 			m_show.AddWithDelay(new ScaleYInterpolation(down.transform, 1.02f, 0.6f, Ease.OutQuad), 0.2f);
-			m_show.AddWithDelay(new ScaleYInterpolation(down.transform, 1.02f, 0.6f, Ease.OutQuad), 0.2f);
+			m_show.AddWithDelay(new ScaleXInterpolation(left.transform, 1.02f, 0.6f, Ease.OutQuad), 0.2f);
 			m_show.AddWithDelay(new ScaleXInterpolation(right.transform, 1.02f, 0.6f, Ease.OutQuad), 0.4f);
 			m_show.AddWithDelay(new ScaleYInterpolation(up.transform, 1.02f, 0.6f, Ease.OutQuad), 0.6f);
 			
