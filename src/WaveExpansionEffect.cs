@@ -47,7 +47,7 @@ public class WaveExpansionEffect : MonoBehaviour {
 	/// Init must have run first, since the shape array and the shared action are created there.
 	/// </summary>
 	public Action Expand(Vector3 position) {
-		return Expand(position, expandTime, expandSize, initialSize, expandStyle, transparencyStyle);
+		return Expand(position, expandTime, initialSize, expandSize, expandStyle, transparencyStyle);
 	}
 	
 	public Action Expand(Vector3 position, float time, float startSize, float size, Ease style, Ease transparencyStyle) {
@@ -55,7 +55,7 @@ public class WaveExpansionEffect : MonoBehaviour {
 			// The small forward nudge keeps the shapes apart in depth from whatever sits at the
 			// given position.
 			m_expansionSquares[i].transform.position = position + Vector3.forward * .01f;
-			m_expansionSquares[i].Expand(expandTime, initialSize, expandSize, expandStyle, transparencyStyle);
+			m_expansionSquares[i].Expand(time, startSize, size, style, transparencyStyle);
 		}
 		// The same parallel action is returned every time, so callers that execute it replay the
 		// sequence built in Init.
