@@ -303,10 +303,10 @@ namespace flatHeroes
 
                 // Check if too close to scenario edge
                 if (
-                    (end.x > scenarioSize - dangerDist - dangerAreaLeft)
-                    || (end.x < -scenarioSize + dangerDist + dangerAreaRight)
-                    ||(end.y > scenarioSize - dangerDist - dangerAreaDown)
-                    || (end.y < -scenarioSize + dangerDist + dangerAreaUp))
+                    (end.x > scenarioSize - dangerDist - dangerAreaRight)
+                    || (end.x < -scenarioSize + dangerDist + dangerAreaLeft)
+                    ||(end.y > scenarioSize - dangerDist - dangerAreaUp)
+                    || (end.y < -scenarioSize + dangerDist + dangerAreaDown))
                 {
                     // Blocked is the stricter 0.6 margin, checked only inside the 0.9 danger band,
                     // so any Blocked end is also inside the danger band.
