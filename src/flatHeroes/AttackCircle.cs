@@ -554,7 +554,8 @@ public class AttackCircle : MonoBehaviour
                 // it only plays the refusal sound.
                 m_coolDownTimer -= Time.deltaTime;
                 if( m_playerController.GetAttackDown(this)){
-                    m_owner.playerManager.gameManagersSet.soundEffectPlayer.PlaySound( SoundLibrary.EffectList.CouldntAttackNow, m_owner.gameObject );
+                    var sfxPlayer = (m_owner.playerManager != null) ? m_owner.playerManager.gameManagersSet.soundEffectPlayer : SoundEffectPlayer.main ;
+                    sfxPlayer.PlaySound( SoundLibrary.EffectList.CouldntAttackNow, m_owner.gameObject );
                 }
             }
 		}
