@@ -171,9 +171,8 @@ namespace flatHeroes
 
 		public static IconInfo GetCurrentBossInfo()
 		{
-			// No fallback here: when the boss is unknown the index equals Count and is out of
-			// range.
-			return m_bossesIconInfo[GetCurrentBossIndex()];
+			// An unknown boss falls back to the Dasher icon, as in GetBossInfo.
+			return GetBossInfo(GetCurrentLevelBoss());
 		}
 
 		/// <summary>

@@ -280,7 +280,8 @@ public class PlayCountDown : LemonObject {
     void SetupBossIcon() {
 
         BossIconsInfo.IconInfo bossIconInfo = BossIconsInfo.GetCurrentBossInfo();
-        int index = BossIconsInfo.GetCurrentBossIndex();
+        // An unknown boss (Count) takes the Dasher's extras, as its icon falls back to the Dasher's.
+        int index = BossIconsInfo.GetCurrentBossIndex() % BossIconsInfo.numBosses;
         m_playIcon.SetOutContour(bossIconInfo.outContour);
         // Only bosses with an inner contour get a hole; the inner circle starts at radius 0 so
         // nothing is cut out yet.
