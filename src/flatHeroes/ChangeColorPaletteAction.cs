@@ -822,7 +822,9 @@ namespace flatHeroes
             centralPointViewport = new Vector3(centralPointViewport.x, centralPointViewport.y, 0);
             // The radius is measured to a point on the circle's right side in viewport space and
             // kept squared, so the test below needs no square root.
-            float circlePointSqrRadius = Vector3.SqrMagnitude(m_camera.WorldToViewportPoint(m_circleBackground.transform.position + Vector3.right * outRadius) - centralPointViewport);
+            Vector3 edgePointViewport = m_camera.WorldToViewportPoint(m_circleBackground.transform.position + Vector3.right * outRadius);
+            edgePointViewport = new Vector3(edgePointViewport.x, edgePointViewport.y, 0);
+            float circlePointSqrRadius = Vector3.SqrMagnitude(edgePointViewport - centralPointViewport);
 
             for (int i = 0; i < m_twoSidedArray.Count; i++)
             {
