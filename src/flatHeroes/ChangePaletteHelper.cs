@@ -152,8 +152,8 @@ namespace flatHeroes
 				else
 				{
 					// On release the hold time is scaled down each frame. At 60 fps the factor is
-					// 54/60 = 0.9.
-					previousPalleteTimePressed *= 54f * Time.deltaTime;					
+					// 0.9.
+					previousPalleteTimePressed *= Mathf.Pow(0.9f, 60f * Time.deltaTime);
 				}
 			
 				float palleteChangeLoadPercent = Easings.OutCubic(previousPalleteTimePressed/timeGoal);
@@ -174,7 +174,7 @@ namespace flatHeroes
 					allowInmediateChange = true;
 					if(Game.Get().GetMode() == Game.Mode.Coop)
 					{
-						GameMenu.GetMenuAction().lastSelectedPalette = StyleManager.Get().GetNextAvailablePalette();
+						GameMenu.GetMenuAction().lastSelectedPalette = StyleManager.Get().GetPreviousAvailablePalette();
 						GameMenu.GetMenuAction().changedPaletteInWavesWorld = true;
 					}
 					colorAction.AddChangeRequestPrevious();
@@ -194,7 +194,7 @@ namespace flatHeroes
 				}
 				else
 				{
-					nextPalleteTimePressed *= 54f * Time.deltaTime;
+					nextPalleteTimePressed *= Mathf.Pow(0.9f, 60f * Time.deltaTime);
 				}
 				
 				float palleteChangeLoadPercentNext = Easings.OutCubic(nextPalleteTimePressed/timeGoal);
@@ -211,7 +211,7 @@ namespace flatHeroes
 					allowInmediateChange = true;
 					if(Game.Get().GetMode() == Game.Mode.Coop)
 					{
-						GameMenu.GetMenuAction().lastSelectedPalette = StyleManager.Get().GetPreviousAvailablePalette();
+						GameMenu.GetMenuAction().lastSelectedPalette = StyleManager.Get().GetNextAvailablePalette();
 						GameMenu.GetMenuAction().changedPaletteInWavesWorld = true;
 					}
 					colorAction.AddChangeRequestNext();
@@ -221,10 +221,10 @@ namespace flatHeroes
 			else
 			{
 				// After a change, or in Direct mode, the loaders grow back. The radius is scaled
-				// by 84·deltaTime (1.4 at 60 fps) and capped at the default, and each loader is
+				// by a per-frame factor (1.4 at 60 fps) and capped at the default, and each loader is
 				// hidden once its radius equals the default exactly.
 				float prevScale = m_roundedQuadRight.leftSideRadius;
-				prevScale *= 84f * Time.deltaTime;
+				prevScale *= Mathf.Pow(1.4f, 60f * Time.deltaTime);
 				m_roundedQuadRight.leftSideRadius = Mathf.Min(prevScale, defaultLoaderRadius);
 				if (m_roundedQuadRight.leftSideRadius == defaultLoaderRadius)
 				{
@@ -232,7 +232,7 @@ namespace flatHeroes
 				}
 				
 				float nextScale = m_roundedQuadLeft.rightSideRadius;
-				nextScale *= 84f * Time.deltaTime;
+				nextScale *= Mathf.Pow(1.4f, 60f * Time.deltaTime);
 				m_roundedQuadLeft.rightSideRadius = Mathf.Min(nextScale, defaultLoaderRadius);
 				if (m_roundedQuadLeft.rightSideRadius == defaultLoaderRadius)
 				{
