@@ -358,6 +358,7 @@ namespace flatHeroes {
 					resetScoreOnRestart = true;
 					speedRunStartTime = Time.timeSinceLevelLoad;
 					m_speedRunTime = 0;
+					m_speedRunTimeWhenLevelStarted = 0;
 				}
 			} else {
 				resetScoreOnRestart = true;
