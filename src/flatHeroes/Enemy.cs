@@ -172,12 +172,12 @@ namespace flatHeroes
 				defaultParent = m_gameManagersSet.scenarioArea.transform;
 			}
 
-			initialized = true;
 			// Reset clears extraEnemy, but a flag set before Init must survive it, so it is saved
 			// and put back.
 			var extra = extraEnemy;
 			Reset();
 			extraEnemy = extra;
+			initialized = true;
 			
 			if( TestSettings.Get().allowChangePaletteOnGame ) {
 				RegisterToPalleteChange();
@@ -266,9 +266,10 @@ namespace flatHeroes
 				if ( replayableEnemy != null && replayableEnemy.IsReplaying() ) return;
 
 				if( !m_injectionTarget.IsAlive() || m_injectionTarget.c_attackCircle.IsAttacking()) {
+					var injectedPlayer = m_injectionTarget;
 					RestoreAfterInjection();
 					// Passing -1 as the attack ID skips the combo count.
-					Die(m_injectionTarget, -1, DieCause.PlayerAttack); // can do this because it will auto-remove at the end of injection, it should destroy itself too
+					Die(injectedPlayer, -1, DieCause.PlayerAttack); // can do this because it will auto-remove at the end of injection, it should destroy itself too
 					return;
 				}
 				m_injectionTimer -= myDeltaTime;
