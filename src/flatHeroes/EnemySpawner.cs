@@ -85,7 +85,7 @@ namespace flatHeroes
                     // due at interval*(k+1). With interval 2 and 3 points that is 2, 4, 6, then
                     // the pass restarts.
                     float nextSpawnTime = interval * (m_enemiesSpawned % pointsAlongSpline + 1);
-                    while(m_timer > nextSpawnTime)
+                    while(m_timer > nextSpawnTime && m_enemiesSpawned < GetEnemyUnitsToSpawn())
                     {
                         // The overshoot past the due time is passed on, so an enemy can make up
                         // for frame lag.
@@ -142,9 +142,9 @@ namespace flatHeroes
 
         void SpawnEnemyOnSpline(float spawnedWithDelay)
         {
-            // With pointsAlongSpline of 1 this divides 0 by 0 and gives NaN. Two or more points
-            // spread t evenly from 0 to 1.
-            float tValue = 1.0f * m_currentPointAlongSpline / (pointsAlongSpline - 1);
+            // With pointsAlongSpline of 1 the enemy spawns at the start of the spline. Two or more
+            // points spread t evenly from 0 to 1.
+            float tValue = pointsAlongSpline > 1 ? 1.0f * m_currentPointAlongSpline / (pointsAlongSpline - 1) : 0.0f;
             Vector3 spawnPosition = spawnSpline.GetPositionAt(tValue);
             TryToSpawnEnemy(spawnPosition, spawnedWithDelay);
         }
