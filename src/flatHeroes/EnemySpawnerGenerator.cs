@@ -749,13 +749,14 @@ namespace flatHeroes
                 float prevWaveStartTime = lastWaveStartTime + lastSubWaveDuration;
                 
                 // Easy rounds start near the end of everything so far plus up to 10 s of rest.
-                // Hard rounds start near the previous sub-wave and may pull up to 3 s earlier, so
-                // they overlap. Example: at difficulty 0 the lerps clamp to t >= 0.8, so the start
-                // is 7.4..10 s after currentGenerationTime. At difficulty 1 the start is
-                // prevWaveStartTime - 3.
+                // Hard rounds start near the previous sub-wave, never before it, so they overlap
+                // the previous round. Example: at difficulty 0 the lerps clamp to t >= 0.8, so the
+                // start is 7.4..10 s after currentGenerationTime. At difficulty 1 the start is
+                // prevWaveStartTime.
                 float waveStartTime = Mathf.Lerp(prevWaveStartTime, currentGenerationTime,
                     Random.Range(easeDifficulty * 0.8f, easeDifficulty * 1.2f));
                 waveStartTime += Mathf.Lerp(-3f, 10f, Random.Range(easeDifficulty * 0.8f, easeDifficulty * 1.2f));
+                waveStartTime = Mathf.Max(waveStartTime, prevWaveStartTime);
 
                 // The first round starts within 1.5 s, so the stage doesn't open with a long empty
                 // wait.
@@ -847,7 +848,7 @@ namespace flatHeroes
                         totalDistance = Random.Range(1f, 5f) * difficulty;
                     }
 
-                    var pointsAlongSpline = Mathf.RoundToInt(spawnRate.pointsAlongSplinePerUnit * totalDistance);
+                    var pointsAlongSpline = Mathf.Max(1, Mathf.RoundToInt(spawnRate.pointsAlongSplinePerUnit * totalDistance));
                     var wave = GenerateEnemyWave(spawnOption.enemyType, pointsAlongSpline, 1, layout.spawnUp, 
                         waveStartTime, spawnRate.interval, spawnRate.delayBetweenSubWaves, layout.spline);
                     enemiesWaves.Add(wave);
