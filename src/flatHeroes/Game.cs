@@ -274,12 +274,15 @@ namespace flatHeroes
             else if (Publishing.Get().distribution == Publishing.Distribution.SurvivalDemo)
             {
                 // The demo is fixed to the Challenges mode at level index 4 before the intro runs;
-                // SetMode here needs modes to be filled already.
-                matchSetup.metaMode = MetaMode.Transparent;
-                matchSetup.mode = Game.Mode.Challenges;
-                SetMode(Mode.Challenges);
-                matchSetup.mode = Mode.Challenges;
-                matchSetup.levelIndex = 4;
+                // when modes are not filled yet, the parallel load applies this once they are.
+                if (modes != null)
+                {
+                    matchSetup.metaMode = MetaMode.Transparent;
+                    matchSetup.mode = Game.Mode.Challenges;
+                    SetMode(Mode.Challenges);
+                    matchSetup.mode = Mode.Challenges;
+                    matchSetup.levelIndex = 4;
+                }
 
                 Intro.Get().Execute();
             }
@@ -442,6 +445,14 @@ namespace flatHeroes
             m_metaMode = Game.MetaMode.Count;
             SetMode(Game.Mode.Coop);
             SetMetaMode(Game.MetaMode.Transparent);
+            if (Publishing.Get().build != Publishing.Build.Development && Publishing.Get().distribution == Publishing.Distribution.SurvivalDemo)
+            {
+                matchSetup.metaMode = MetaMode.Transparent;
+                matchSetup.mode = Game.Mode.Challenges;
+                SetMode(Mode.Challenges);
+                matchSetup.mode = Mode.Challenges;
+                matchSetup.levelIndex = 4;
+            }
             m_playerManager.SetNumActivePlayers(TestSettings.Get().defaultNumberOfPlayers);
 
 			yield return null;
