@@ -344,6 +344,11 @@ public class GameHUD : MonoBehaviour {
 			m_isActive = active;
 		}
 
+		public void DestroyNodes(){
+			Destroy(m_mainNode);
+			Destroy(m_text.gameObject);
+		}
+
 		public void ResetColors(){
 			m_lastScoreColor =  StyleManager.Get().GetSpecialColor();
 		}
@@ -605,6 +610,9 @@ public class GameHUD : MonoBehaviour {
 		
 		m_deactiveAction = new ActionParallelList();
 		for(int i = 0 ; i < m_playerHuds.Length; ++i){
+			if(m_playerHuds[i] != null){
+				m_playerHuds[i].DestroyNodes();
+			}
 			m_playerHuds[i] = new TeamHUD(this,(TeamHUD.TeamHUDPosition)i);	
 			m_deactiveAction.Add(m_playerHuds[i].DeactiveAction());
 		}
