@@ -62,10 +62,13 @@ namespace flatHeroes
 
         public GameMetaMode()
         {
-            // The list is static, so every new meta mode replaces the one shared list and drops
+            // The list is static, so it is created once and shared by every meta mode, keeping
             // any earlier override.
             m_setupMatchAction = new DelegateAction(SetupMatch);
-            m_overrideActivePlayers = new List<PlayerStats>(PlayerManager.main.numPlayers2);
+            if (m_overrideActivePlayers == null)
+            {
+                m_overrideActivePlayers = new List<PlayerStats>(PlayerManager.main.numPlayers2);
+            }
         }
     
 		public bool allowsAI
