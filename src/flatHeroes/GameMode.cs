@@ -342,7 +342,12 @@ namespace flatHeroes
         public void ResetTeams()
         {
             // SetNoTeam runs before GetTeam, so each player is added to whatever team SetNoTeam
-            // assigns. The teams are not cleared first, so calling this twice adds players twice.
+            // assigns. The teams are cleared first, so calling this again does not add players twice.
+            for (int i = 0; i < maxNumTeams; ++i)
+            {
+                teams[i].Clear();
+            }
+
             int numActivePlayers = PlayerManager.main.activePlayers.Count;
             for (int p = 0; p < numActivePlayers; ++p)
             {
