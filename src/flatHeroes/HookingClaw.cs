@@ -133,10 +133,11 @@ namespace flatHeroes
 							}
 						}
 
+						PlayerStats killer = m_connectedPlayer;
 						ResetJoint();
 						// base.Die is called directly because this class overrides Die to do
 						// nothing, so outside calls cannot kill the claw.
-						base.Die(m_connectedPlayer, -1, DieCause.Unknown);
+						base.Die(killer, -1, DieCause.Unknown);
 
 						m_dyingAnimation.Clear();
 						m_dyingAnimation.Add(c_circle.Expand(0, m_defaultScale, m_defaultScale*1.5f, m_defaultScale*1.5f, 0.7f, 0.5f, 0.2f, Ease.InSin));
