@@ -109,6 +109,7 @@ namespace flatHeroes {
 			m_messageList = new Queue<Message>(maxMessages);
 			m_messageQueue = new Queue<string>();
 			m_moveTopInterpolation = new PositionInterpolation(transform, Vector3.zero, m_moveTopTime, Ease.OutBackLight);
+			m_moveTopInterpolation.timeMode = timeMode;
 			m_moveTopAction = new ActionList();
 			m_moveTopAction.Add(m_moveTopInterpolation);
 			m_moveTopAction.Add(new WaitAction(0.5f));
@@ -189,7 +190,7 @@ namespace flatHeroes {
 			// whole stack follows when the top moves.
 			if (m_messageList.Count > 0 || anchorTransform != null) {
 				Vector3 offset = m_offsetBetweenMessages;
-				if (m_lastMessage != null) {
+				if (m_lastMessage != null && m_messageList.Count > 0) {
 					// A wrapped previous message pushes this one further down, e.g. 3 lines gives
 					// -6.5 + -7*2 = -20.5 in y.
 					offset += m_offsetExtraPerNewLine * (m_lastMessage.numLines-1);
