@@ -369,7 +369,7 @@ namespace flatHeroes
 				{
 					float scale;
 					// An entry that doesn't parse is left null for that language.
-					if(float.TryParse(innerSplits[1],out scale))
+					if(float.TryParse(innerSplits[1],System.Globalization.NumberStyles.Float,System.Globalization.CultureInfo.InvariantCulture,out scale))
 						gameText.SetTranslation((Language)i, new TranslatedText(innerSplits[0],scale,0));
 				}
 				else if(innerSplits.Length == 3)
@@ -377,7 +377,7 @@ namespace flatHeroes
 					float scale;
 					float offset;
 
-					if(float.TryParse(innerSplits[1],out scale) && float.TryParse(innerSplits[2],out offset))
+					if(float.TryParse(innerSplits[1],System.Globalization.NumberStyles.Float,System.Globalization.CultureInfo.InvariantCulture,out scale) && float.TryParse(innerSplits[2],System.Globalization.NumberStyles.Float,System.Globalization.CultureInfo.InvariantCulture,out offset))
 						gameText.SetTranslation((Language)i, new TranslatedText(innerSplits[0],scale,offset));
 				}
 			}
