@@ -290,6 +290,21 @@ public class LogoEffect : ActionParallelList {
         m_discountText.Show().timeOptionsCanBeOverriden = false;
         m_discountText.Show().timeMode = TimeMode.Real;
 
+		if(showLabel && m_textLabel == null)
+		{
+            m_textLabel = MenuLabel.GenerateGameObject(labelText, FontType.OpenSansRegular);
+			m_textLabel.name = "title text label";
+            m_textLabel.transform.localScale = Vector3.one*0.2f;
+			m_textLabel.transform.parent = m_titleLogo.transform;
+			m_textLabel.labelScale = Vector3.one*1.9f;
+			m_textLabel.labelPositionOffset =  Vector3.left*2.9f;
+			m_textLabel.textLocalPosition = new Vector3(-5.88f,1.16f,0);
+
+            m_textLabel.gameObject.SetActive(false);
+            m_textLabel.Show().Execute();
+            m_convertedToLabel = false;
+		}
+
 		if(showLabel)
 		{
 			m_textLabel.color = newColor;
