@@ -71,8 +71,7 @@ namespace flatHeroes
 			}
 			if(metaMode==Game.MetaMode.Count)
 			{
-				// The meta mode is set to Transparent first, but the line after still applies
-				// metaMode, which is Count.
+				// The meta mode falls back to Transparent when none was set.
 				Game.Get().SetMetaMode(Game.MetaMode.Transparent);
 			}
 			if(mode==Game.Mode.Count&&metaMode==Game.MetaMode.Count)
@@ -80,7 +79,10 @@ namespace flatHeroes
 				Debug.LogError("Mode not set correctly before math start");
 			}
 						
-			Game.Get().SetMetaMode(metaMode);
+			if(metaMode!=Game.MetaMode.Count)
+			{
+				Game.Get().SetMetaMode(metaMode);
+			}
 			GameMetaMode.startMode=GameMetaMode.Startmode.StartSession;
 			GameMetaMode.current.SetupMatch();
 			
