@@ -203,6 +203,14 @@ public class MenuToPlayersTransitionAction : lemon.ActionList
 			this.m_previousPositions = null;
 			this.m_activeDeactiveTitle.active = true;
 		}
+		else
+		{
+			for(int i =0;i<4;i++)
+			{
+				playerSources[i] = this.m_playerSquares[i].transform.position;
+				playerDestinations[i] = playerSources[i];
+			}
+		}
 
 		Vector3 startPosition,endPosition,tweenScale;
 
