@@ -225,6 +225,8 @@ namespace flatHeroes
 				}
 				return;
 			}
+			if(GetComponent<Collider>().isTrigger)
+				GetComponent<Collider>().isTrigger			= false;
 			
 			m_dynamicTargettingTimer	+= myDeltaTime;
 
@@ -419,7 +421,7 @@ namespace flatHeroes
 		
 		private void OnCollisionEnter(Collision collision)
 		{
-			if(m_owner.IsReplaying())
+			if(m_owner != null && m_owner.IsReplaying())
 				return;
 			if(m_state != eMissileState.Seeking)
 				return;
