@@ -107,7 +107,7 @@ namespace flatHeroes
 		public float RemainingModifierTime() {
 			if( currentModifier != null ) {
 				if( m_currentCountDownAction.isActive ) {
-					return m_currentCountDownAction.val;
+					return (1f - m_currentCountDownAction.val / (Mathf.PI*2f)) * m_currentCountDownAction.time;
 				}
 				return currentModifier.totalTime;
 			}
