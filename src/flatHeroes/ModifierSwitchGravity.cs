@@ -122,7 +122,7 @@ namespace flatHeroes{
 			} else {
 				// Reuses the two tweens on later calls instead of building new ones.
 				m_firstRotation.Set (pickup.transform.position, pickupRotation, pickupAnimationTime, Ease.InQuad); 
-				m_secondRotation.Set (pickupRotation, pickupRotation, pickupAnimationTime, Ease.InQuad); 
+				m_secondRotation.Set (pickupRotation, currentPickupPosition, pickupAnimationTime, Ease.InQuad); 
 			}
 			return m_pickupAction; 
 		}
