@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using lemon;
 using flatHeroes;
 
@@ -34,7 +35,7 @@ namespace flatHeroes
 				this.name = name;
 				this.id = id;
 				int.TryParse(numPlayers, out this.numPlayers);
-				float.TryParse(score, out this.scoreFloat);
+				float.TryParse(score, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out this.scoreFloat);
 			}
 
 			public LeaderboardEntry(int globalRank, string id, string name, float score, int numPlayers)
