@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
+using System.Globalization;
 using UnityEngine;
 using lemon;
 using flatHeroes;
@@ -62,7 +63,7 @@ public class OnlineLeaderboardsRequester : MonoBehaviour
 		
 		string escapedName = playerID.GetNameToUse();
 		string tableName = leaderboardName;
-		string scoreString = score.ToString("F2");
+		string scoreString = score.ToString("F2", CultureInfo.InvariantCulture);
 		string hash = Utils.Md5Sum(pcId + escapedName + scoreString + numPlayers + tableName + m_secretKey + m_latestRequestedDate);
 		
 
@@ -178,10 +179,10 @@ public class OnlineLeaderboardsRequester : MonoBehaviour
 		petitionChecker.state = PetitionChecker<List<OnlineLeaderboards.LeaderboardEntry>>.State.Processing;
 		
 		string tableName = leaderboardName;
-		string hash = Utils.Md5Sum(centralScore + tableName + m_secretKey);
+		string hash = Utils.Md5Sum(centralScore.ToString(CultureInfo.InvariantCulture) + tableName + m_secretKey);
 		
 		WWWForm form = new WWWForm();
-		form.AddField ("centralScore", centralScore.ToString());
+		form.AddField ("centralScore", centralScore.ToString(CultureInfo.InvariantCulture));
 		form.AddField ("table", tableName);
 		form.AddField ("hash", hash);
 		
@@ -274,7 +275,7 @@ public class OnlineLeaderboardsRequester : MonoBehaviour
 
 			if (response.Length == 2)
 			{
-				float.TryParse(UndoHtmlSpecialChars(response[0]), out petitionChecker.result);
+				float.TryParse(UndoHtmlSpecialChars(response[0]), NumberStyles.Float, CultureInfo.InvariantCulture, out petitionChecker.result);
 				m_latestRequestedDate = response[1];
 				m_latestRequestedDateTime = Time.realtimeSinceStartup;
 				petitionChecker.state = PetitionChecker<float>.State.Succeeded;
