@@ -105,6 +105,8 @@ namespace flatHeroes
                     return m_matchesArray[m_currentMatch++];
 
                 case Startmode.RestartFromPause:
+                    if (m_suddenDeathStarted)
+                        return m_suddenDeathMatches[m_previousSuddenMatchIndex];
                     // m_currentMatch already points past the match in play, so stepping back one
                     // replays it. Max keeps the index at 0 if nothing has been handed out yet.
                     return m_matchesArray[Mathf.Max(0, m_currentMatch - 1)];
@@ -339,8 +341,8 @@ namespace flatHeroes
             // may start the sudden death depending on the score
             List<PlayerStats> activePlayersList = useOverridedPlayers ? m_overrideActivePlayers : PlayerManager.main.GenerateActivePlayersList();
             Leaderboard l = Game.Get().GetLeaderboard();
-            int firstPlayerScore = l.GetPlayerScore(0);
-            int secondPlayerScore = l.GetPlayerScore(1);
+            int firstPlayerScore = int.MinValue;
+            int secondPlayerScore = int.MinValue;
 
             for (int i = 0; i < activePlayersList.Count; i++)
             {
@@ -351,11 +353,15 @@ namespace flatHeroes
                     secondPlayerScore = firstPlayerScore;
                     firstPlayerScore = score;
                 }
+                else if (score > secondPlayerScore)
+                {
+                    secondPlayerScore = score;
+                }
             }
 
             // Sudden death starts when the leader is at most 2 points ahead. For example, 3
             // against 1 triggers it; 4 against 1 does not.
-            return firstPlayerScore - secondPlayerScore <= 2;
+            return firstPlayerScore <= secondPlayerScore + 2;
         }
 
 
