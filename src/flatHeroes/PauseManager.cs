@@ -532,7 +532,7 @@ namespace flatHeroes
                 //if game is paused permanently, can not be vibrating!
                 CameraManager.freezeThisFrame = true;
 
-                if (m_pausedUser != -1)
+                if (m_pausedUser != -1 && m_pauseInput[m_pausedUser].player != null)
                 {
                     //detect if any other player tries to unpause
                     int playerPausedWithButton = MenuInput.GetButtonDown("Pause");
