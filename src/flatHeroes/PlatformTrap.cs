@@ -13,12 +13,13 @@ namespace flatHeroes
         PositionInterpolation m_swapSideAction;
         public float distanceFromPlatform = 0.5f;
         int m_currentSide = 1;
+        bool m_isSpawned = false;
 
         public override void Init()
         {
             base.Init();
-            // This subscription is made in Init and never removed. Every pooled trap keeps
-            // reacting, even while not spawned.
+            // This subscription is made in Init and never removed. Every pooled trap stays
+            // subscribed, even while not spawned.
             AttackCircle.onTrigger.Subscribe(SwapSide);
             m_swapSideAction = new PositionInterpolation(transform, Vector3.zero, 0, Ease.Linear);
         }
@@ -38,6 +39,7 @@ namespace flatHeroes
                 transform.position = m_myPlatform.transform.position + m_myPlatform.transform.up * distanceFromPlatform * m_currentSide;
                 transform.rotation = m_myPlatform.transform.rotation;
                 transform.localScale = m_myPlatform.transform.localScale;
+                m_isSpawned = true;
                 return true;
             }
             return false;
@@ -59,6 +61,7 @@ namespace flatHeroes
 
         private void SwapSide(lemon.Event caller)
         {
+            if (!m_isSpawned) return;
             m_swapSideAction.Stop();
             m_currentSide = -m_currentSide;
             Vector3 target = m_myPlatform.transform.position + m_myPlatform.transform.up * distanceFromPlatform * m_currentSide;
@@ -80,6 +83,7 @@ namespace flatHeroes
         /// </summary>
         public override void Remove()
         {
+            m_isSpawned = false;
             if(m_swapSideAction != null) m_swapSideAction.Stop();
             InstancePoolManager<PlatformTrap>.Get().AddInstanceToPool(this);
         }
