@@ -207,11 +207,10 @@ namespace flatHeroes {
 					playerTotalAvg += GameMode.current.GetInitialScore(p) - GameMode.current.GetPlayerIndividualScore(p);
 				}
 			}
-			// Divides by the count of human players; with no human (or no AI) in the match this is
-			// 0/0 and the average becomes NaN, which then spreads into the acceleration and the
-			// noob level.
-			playerTotalAvg /= playerTotal;
-			aiTotalAvg /= aiTotal;
+			// Divides by the count of human players and of AI players; a group with no members
+			// keeps an average of 0.
+			if (playerTotal > 0) playerTotalAvg /= playerTotal;
+			if (aiTotal > 0) aiTotalAvg /= aiTotal;
 			// Human players weigh 70% and AI players 30%. Example: human average 4, AI average 2
 			// gives 4*0.7 + 2*0.3 = 3.4.
 			float avarageScore = playerTotalAvg*0.7f + aiTotalAvg*0.3f;
@@ -363,9 +362,9 @@ namespace flatHeroes {
 					return false;
 				}
 				Vector3 gravityNormal = Physics.gravity.normalized;
-				// This is the target's height along gravity, in world space, not relative to this
-				// player.
-				float jumpStrength = Vector3.Dot(targetPosition, gravityNormal);
+				// This is the target's height along the up axis, in world space, not relative to
+				// this player.
+				float jumpStrength = Vector3.Dot(targetPosition, -gravityNormal);
 				// While touching something the bot jumps first and dashes 0.2 seconds later; in
 				// the air it dashes straight, but only if the dash is still unused.
 				if (player.c_playerMovement.IsColliding()) {
