@@ -126,7 +126,8 @@ namespace flatHeroes
 					}
 				}
 				
-				pathNodes.Add(new PlayerPathNode(toNode.platform.position, toNode.platform.isVertical));
+				if (toNode != null)
+					pathNodes.Add(new PlayerPathNode(toNode.platform.position, toNode.platform.isVertical));
 			}
 		}
 
