@@ -78,11 +78,11 @@ namespace flatHeroes{
 					continue;
 				}
 				
-				Vector3 dirOriginToPos = deltaOriginToPos/chunkMagnitudeToOrigin;
+				Vector3 dirOriginToPos = deltaOriginToPos.normalized;
 				// Linear falloff divides the force by the distance ratio, so nearer chunks are
 				// pushed harder. With force 10 and max 4, a chunk at 2 gets 20 and one at 4 gets
-				// 10.
-				float forceMultiplier = explosionFallOff == ExplosionFallOff.Linear? (m_force/(chunkMagnitudeToOrigin / m_maxDistance)) : m_force;
+				// 10; a chunk within one unit gets the push of one unit away, 40.
+				float forceMultiplier = explosionFallOff == ExplosionFallOff.Linear? (m_force/(Mathf.Max(chunkMagnitudeToOrigin, 1f) / m_maxDistance)) : m_force;
 				rb.velocity += dirOriginToPos * forceMultiplier;
 			}
 		}
