@@ -289,6 +289,7 @@ namespace flatHeroes
             // The light fades from black to the player's palette colour.
             m_gamepadAssignedColorLight.end = StyleManager.currentPalette.players[m_owner.GetPlayerIndex()];
             m_gamepadAssignedIntensityLightIn.controllerIndex = controllerIndex;
+            m_gamepadAssignedIntensityLightOut.controllerIndex = controllerIndex;
 
             m_onControllerAssigned.Execute();
         }
