@@ -529,7 +529,11 @@ namespace flatHeroes {
           }
         } else {
           if(IsModeOrHigher(Mode.PresentationSoundEffects) || (int)mode == (int)Mode.Player || s_unlockAnimation) {
-            m_owner.playerManager.gameManagersSet.soundEffectPlayer.PlaySound(SoundLibrary.EffectList.DangerWallKill, col.transform.position);
+            if(m_owner.playerManager != null) {
+              m_owner.playerManager.gameManagersSet.soundEffectPlayer.PlaySound(SoundLibrary.EffectList.DangerWallKill, col.transform.position);
+            } else {
+              SoundEffectPlayer.main.PlaySound(SoundLibrary.EffectList.DangerWallKill, col.transform.position);
+            }
           }
         }
       }
