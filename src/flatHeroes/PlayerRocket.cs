@@ -24,6 +24,7 @@ public class PlayerRocket:MonoBehaviour {
 		m_owner = player;
 		m_quad = GameObject.CreatePrimitive (PrimitiveType.Quad);
 		GameObject.Destroy (m_quad.GetComponent<Collider> ());
+		m_quad.transform.SetParent (transform, false);
 		m_quad.transform.ResetLocal ();
 		m_quad.transform.localScale = new Vector3 (0.8f, 0.16f, 1f);
 		// Places the flame quad just below the player's bottom edge: -0.5 minus half its 0.16
@@ -59,6 +60,7 @@ public class PlayerRocket:MonoBehaviour {
 		if (!m_active) {
 			m_owner.AllowVerticalControl (true);
 		}
+		m_quad.SetActive (true);
 		m_active = true;
 	}
 
@@ -66,6 +68,7 @@ public class PlayerRocket:MonoBehaviour {
 		if (m_active) {
 			m_owner.AllowVerticalControl (false);
 		}
+		m_quad.SetActive (false);
 		m_active = false;
 	}
 
