@@ -383,7 +383,7 @@ namespace flatHeroes {
 			if(index != m_controllerIndex) {
 				// Leaving index 0 re-adds the pause button that was removed when the controller
 				// was cleared.
-				if(m_controllerIndex==0) {
+				if(m_controllerIndex==0 || (m_controllerIndex<=-2 && index!=0)) {
 					PauseManager.Get().AddPauseButton(m_pause);
 				} else if(index==0) {
 					PauseManager.Get().RemovePauseButton(m_pause);
