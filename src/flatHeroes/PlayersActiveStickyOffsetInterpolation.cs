@@ -65,7 +65,7 @@ namespace flatHeroes
 		protected override void OnStart() {
 			if (useCurrentValueAsStart) {
 				// Captures the live offset as the start so the tween begins without a jump.
-				m_start = target.stickyOffset = val;
+				m_start = target.stickyOffset;
 			}
 		}
 
