@@ -603,7 +603,7 @@ namespace flatHeroes
                 // The player's score is below every shown entry, so the "YOU" row was not inserted
                 // in the loop and goes after the last one. Its rank is one past that entry, or 1
                 // when the list was empty.
-                if (m_lastHighScore < prevValue)
+                if (m_lastHighScore < prevValue && i >= entries.Count && index < lastIndex)
                 {
                     // We never assigned the NOT LOGGED in so is this case is in last query item.
 
