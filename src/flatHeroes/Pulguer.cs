@@ -93,6 +93,7 @@ namespace flatHeroes
                     if (!m_currentTarget.IsAlive() || m_currentTarget.c_attackCircle.IsAttacking() )
                     {
                         Vector3 bulletForm = transform.position - m_currentTarget.transform.position;
+                        transform.parent = null;
                         m_currentState = ePulguerState.BulletForm;
                         GetComponent<Collider>().enabled = true;
                         GetComponent<Rigidbody>().isKinematic = false;
