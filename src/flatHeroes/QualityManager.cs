@@ -97,14 +97,14 @@ namespace flatHeroes
             else if(avgFrames < 50)
             {
                 targetTime = targetTime + 0.002f;
-                antialiasing = 8;
+                antialiasing = Mathf.Min(antialiasing, 8);
                 Debug.Log("Esto te lo apanyo yo "+targetTime);
             }
             else if(avgFrames < 55)
             {
                 targetTime = targetTime + 0.001f;
                 Debug.Log("Casi da el pego "+targetTime);
-                antialiasing = 8;
+                antialiasing = Mathf.Min(antialiasing, 8);
             }
             else if(avgFrames >= 58)
             {
