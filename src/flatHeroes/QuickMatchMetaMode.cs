@@ -221,6 +221,7 @@ namespace flatHeroes
 							if (teamsIndices.array[j] == thisColorIndex)
 							{
 								teamsColors[i] = StyleManager.currentPalette.special;
+								teamsColors[j] = StyleManager.currentPalette.special;
 								continue;
 							}
 						}
