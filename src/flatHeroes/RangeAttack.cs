@@ -719,8 +719,9 @@ namespace flatHeroes
 				}
 				break;
 			case State.QuickHidding:
-				// Time keeps running while the owner is dead, so dying does not extend the effect.
-				m_totalTime += Time.deltaTime;
+				// In Fixed mode, time keeps running while the owner is dead, so dying does not extend the effect.
+				if(timeMode == TimeMode.Fixed)
+					m_totalTime += Time.deltaTime;
 
 				if(!m_quickDissapearAction.IsActive() && m_deactivateAfterHide){
 					SetState(State.Deactive);
