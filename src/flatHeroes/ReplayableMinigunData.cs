@@ -97,23 +97,24 @@ namespace flatHeroes
 				{
 					int targetSize = keyFrameProgress.keyframeFrom.m_positions.Length;
 					MinigunSubSquare[] subSquares = target.GetSubSquares();
-					// Indexes the stored arrays by the current sub square count, so frames must
-					// hold at least as many entries as there are sub squares now.
-					for (int i = 0; i < subSquares.Length; ++i)
+					SubEnemiesTransformKeyFrame toFrame = keyFrameProgress.keyframeTo.m_positions != null ? keyFrameProgress.keyframeTo : keyFrameProgress.keyframeFrom;
+					targetSize = Mathf.Min(targetSize, toFrame.m_positions.Length);
+					// Only indexes shared by the current sub squares and both stored frames are applied.
+					for (int i = 0; i < subSquares.Length && i < targetSize; ++i)
 					{
 						Transform currTarget = subSquares[i].transform;
 						Vector3 currentPos = keyFrameProgress.keyframeFrom.m_positions[i];
-						Vector3 nextPos = keyFrameProgress.keyframeTo.m_positions[i];
+						Vector3 nextPos = toFrame.m_positions[i];
 						// At progress 0.5 between x 2 and x 4 the sub square is placed at x 3.
 						currTarget.localPosition = Vector3.Lerp(currentPos, nextPos, keyFrameProgress.progress);
 
 						currTarget.rotation = Quaternion.Lerp(
 							Quaternion.Euler(Vector3.forward * keyFrameProgress.keyframeFrom.m_rotationsZ[i]),
-							Quaternion.Euler(Vector3.forward * keyFrameProgress.keyframeTo.m_rotationsZ[i]),
+							Quaternion.Euler(Vector3.forward * toFrame.m_rotationsZ[i]),
 							keyFrameProgress.progress	);
 
 						Vector3 currentVelocity = keyFrameProgress.keyframeFrom.m_velocities[i];
-						Vector3 nextVelocity = keyFrameProgress.keyframeTo.m_velocities[i];
+						Vector3 nextVelocity = toFrame.m_velocities[i];
 						// Velocity is interpolated too, so physics keeps moving between frames in
 						// the same direction.
 						subSquares[i].GetComponent<Rigidbody>().velocity = Vector3.Lerp(currentVelocity, nextVelocity, keyFrameProgress.progress);
