@@ -559,9 +559,8 @@ namespace flatHeroes
                 case ShowMode.Cards:
                     break;
                 case ShowMode.JustPlace:
-                    // In JustPlace mode, the closest scenario is tracked every frame. Volume is
-                    // distance / 15, so a replay 15 units away plays at 1, and the closest one is
-                    // muted when it changes.
+                    // In JustPlace mode, the closest scenario is tracked every frame. Volume falls
+                    // from 1 at the camera to 0 at 15 units away, for the closest one as well.
                     ReplayScenario closestScenarioToCamera = m_replayScenarios[0];
 
                     Vector3 cameraPosition = Camera.main.transform.position;
@@ -574,7 +573,7 @@ namespace flatHeroes
                             m_replayScenarios[i].transform.position - 
                                 cameraPosition);
 
-                        float finalVolume = secondDistance / 15;
+                        float finalVolume = Mathf.Clamp01(1 - secondDistance / 15);
 
                         m_replayScenarios[i].replayGameSet.soundEffectPlayer.volume = finalVolume;
 
@@ -587,7 +586,7 @@ namespace flatHeroes
 
                     if (m_previousClosestScenarioToCamera != closestScenarioToCamera)
                     {
-                        float soundVolume = 0;
+                        float soundVolume = Mathf.Clamp01(1 - distance / 15);
                         closestScenarioToCamera.replayGameSet.soundEffectPlayer.volume = soundVolume;
 
                         m_previousClosestScenarioToCamera = closestScenarioToCamera;
