@@ -158,7 +158,7 @@ namespace flatHeroes
 				return Direction.North;
 			if (transform.up.y < -angle)
 				return Direction.South;
-			if (transform.up.x > angle)
+			if (transform.up.x < -angle)
 				return Direction.West;
 			return Direction.East;
 		}
