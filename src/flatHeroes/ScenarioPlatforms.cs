@@ -928,7 +928,7 @@ namespace flatHeroes
 			{
 				Platform platform = m_platformListHorizontal[i];
 				Vector3 posInsidePlat = platform.transform.InverseTransformPoint( pos );
-				if ( Mathf.Abs( posInsidePlat.x ) < platform.transform.localScale.x * 0.5f || Mathf.Abs( posInsidePlat.y ) < platform.transform.localScale.y * 0.5f )
+				if ( Mathf.Abs( posInsidePlat.x ) < 0.5f && Mathf.Abs( posInsidePlat.y ) < 0.5f )
 					return true;
 			}
 
@@ -936,7 +936,7 @@ namespace flatHeroes
 			{
 				Platform platform = m_platformListVertical[i];
 				Vector3 posInsidePlat = platform.transform.InverseTransformPoint( pos );
-				if ( Mathf.Abs( posInsidePlat.x ) < platform.transform.localScale.x * 0.5f || Mathf.Abs( posInsidePlat.y ) < platform.transform.localScale.y * 0.5f )
+				if ( Mathf.Abs( posInsidePlat.x ) < 0.5f && Mathf.Abs( posInsidePlat.y ) < 0.5f )
 					return true;
 			}
 
@@ -1259,6 +1259,7 @@ namespace flatHeroes
 
 			m_rotatePlatformToTransparent.Stop();
 			m_rotatePlatformToTransparent.Clear();
+			m_rotatePlatformToTransparent.Add( new lemon.StopAction( m_rotateAllPlatformToColor ) );
 			
 			for ( int i = 0; i < 4; ++i )
 			{
@@ -1267,6 +1268,8 @@ namespace flatHeroes
 
 				m_setAllPlatformToColorDirection[i].Stop();
 				m_setAllPlatformToColorDirection[i].Clear();
+
+				m_rotatePlatformToTransparent.Add( new lemon.StopAction( m_rotateAllPlatformToColorDirection[i] ) );
 			}
 		}
 
