@@ -89,7 +89,7 @@ namespace flatHeroes
 			
 			// Relative speed, so a still object hit by a fast one shatters too.
 			float velocity = collision.relativeVelocity.magnitude;
-			if(velocity > m_minVelocityToShatter)
+			if(m_triangleSplitter != null && velocity > m_minVelocityToShatter)
 			{
 				ChunksExplodeOriginAction chunksExplode = new ChunksExplodeOriginAction(m_triangleSplitter, collision.contacts[0].point, velocity);
 				
