@@ -135,10 +135,10 @@ namespace flatHeroes
 		{
 			if(m_state == eState.Exploding && m_playerTriggerer != null)
 			{
-				Vector3 vectorToTarget = collider.transform.position - transform.position;
+				Vector3 vectorToTarget = (collider.transform.position - transform.position).normalized;
 									
 				// Cone test on the dot product: 45 degrees gives a threshold of 0.5 and 90 degrees
-				// gives 0. The target vector is not normalized, so distance affects the result.
+				// gives 0. The target vector is normalized, so distance does not affect the result.
 				if(Vector3.Dot(vectorToTarget, m_explosionDirection) >= (-explosionAngle + 90)/ 90)
 				{
 					if(collider.CompareTag("Enemy"))
