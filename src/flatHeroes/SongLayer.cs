@@ -228,6 +228,7 @@ namespace flatHeroes
 			{
 				// The mute runs after the parallel fades end; when no fade was set up the source
 				// is muted at once.
+				m_muteAction.source = audioSource;
 				fadeActionAndMute.Execute();
 			}
 			else
