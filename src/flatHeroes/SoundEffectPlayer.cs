@@ -133,8 +133,8 @@ namespace flatHeroes
 
 			source.clip = soundEffect.GetClip();
 			source.volume = thisVolume * volume * mainVolume;
-			// Pitch follows time scale, so slow motion also lowers the sound.
-			source.pitch = thisPitch * Time.timeScale;
+			// Pitch follows time scale for affected effects, so slow motion also lowers the sound.
+			source.pitch = soundEffect.affectedByTimeScale ? thisPitch * Time.timeScale : thisPitch;
 			source.loop = looped;
 			source.priority = soundEffect.priority;
 			source.panStereo = soundEffect.pan;
