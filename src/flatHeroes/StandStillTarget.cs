@@ -207,7 +207,7 @@ namespace flatHeroes
                     float size = (0.5f - m_timeInside / m_timeInsideNeeded) * m_quadHalfSize * 2.0f;
 
                     m_quad.SetVertex(Horizontal.Left, Vertical.Top, new Vector3(-size, m_quadHalfSize, 0));
-                    m_quad.SetVertex(Horizontal.Right, Vertical.Top, new Vector3(-size, -m_quadHalfSize, 0));
+                    m_quad.SetVertex(Horizontal.Left, Vertical.Down, new Vector3(-size, -m_quadHalfSize, 0));
 
                     if (m_playerTriggerer != null)
                     {
