@@ -57,6 +57,7 @@ namespace flatHeroes
             
 			m_iconParent = new GameObject("mode icon parent");
             m_iconParent.transform.parent = Camera.main.transform;
+            m_iconParent.transform.localPosition = m_defaultIconPos;
 
 			m_icon = null;
             m_resetModeIconPosition = new SetPositionAction(null, Vector3.zero, true);
