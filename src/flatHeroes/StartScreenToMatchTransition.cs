@@ -66,9 +66,9 @@ namespace flatHeroes
 			for (int p=0;p<PlayerManager.numPlayers-1;p++) {
 				PositionInterpolationRelative squareInterpolation = new PositionInterpolationRelative (m_playerSquares [PlayerManager.numPlayers-p-1].transform, Vector3.up*2, moveSquaresTime, Ease.InSin);
 				bringDownPlayerSquares.Add (new DelayedAction (squareInterpolation,delay));
-				// Movement is turned off for squares 0..numPlayers-2 while the squares moved are
-				// numPlayers-1..1, so the two index ranges differ.
-				m_playerSquares [p].c_playerMovement.mode = PlayerMovement.Mode.Off;
+				// Movement is turned off for the same square that is moved, so squares
+				// numPlayers-1..1 are switched off and square 0 keeps movement.
+				m_playerSquares [PlayerManager.numPlayers-p-1].c_playerMovement.mode = PlayerMovement.Mode.Off;
 				delay += delayDiff;
 			}
 
