@@ -377,7 +377,7 @@ namespace flatHeroes
                 ++m_currentIndex;
             }
 
-            m_currentIndex = (int)Mathf.Clamp(m_currentIndex, 0, m_movableElements.Length - 1);
+            m_currentIndex = (int)Mathf.Clamp(m_currentIndex, 0, m_elementCount - 1);
 
             // Change camera to NExt
             Vector3 cameraPos = Camera.main.transform.position;
