@@ -896,7 +896,7 @@ namespace flatHeroes
         /// </summary>
         public PaletteName GetPaletteName(Palette palette)
         {
-            for (int i = 0; i < 31; i++)
+            for (int i = 0; i < m_palettesList.Count; i++)
             {
                 if ((object)m_palettesList[i] == (object)palette)
                 {
@@ -1124,7 +1124,7 @@ namespace flatHeroes
                 if (changeColorPaletteAction.isActive)
                 {
                     Color previusEnd = changeColorPaletteAction.previusPalette.GetColor(colorTypeEnd);
-                    Color start = changeColorPaletteAction.previusPalette.GetColor(colorTypeEnd);
+                    Color start = StyleManager.currentPalette.GetColor(colorTypeEnd);
                     float percent = changeColorPaletteAction.accumTime / changeColorPaletteAction.transitionTime;
 
                     end = Color.Lerp(previusEnd, start, percent);
