@@ -188,7 +188,7 @@ namespace flatHeroes
             // The bomb body hides halfway through the blast, so only the expanding ring stays on
             // screen.
             m_explosionAnimation.Add(new DelayedAction(new ActivateRenderer(GetComponent<Renderer>(), false), explosionTime * 0.5f));
-            m_explosionAnimation.Add(m_explosionCircle.Expand(m_explosionSize * transform.localScale.x, explosionTime, 1.5f, 0.15f, Ease.Explosion));
+            m_explosionAnimation.Add(m_explosionCircle.Expand(m_explosionSize / m_explosionCircle.transform.localScale.x, explosionTime, 1.5f, 0.15f, Ease.Explosion));
             m_explosionAnimation.Add(m_explosionScaleInterpolation);
             m_explosionAnimation.Add(m_damageWindow);
             // The radius is divided by the circle's local scale of 5 so it matches the circle's
