@@ -767,6 +767,11 @@ namespace flatHeroes
 		
 		void Kill(PlayerStats playerKiller)
 		{
+			if (playerKiller == null)
+			{
+				playerKiller = FindClosestPlayer();
+			}
+
 			Vector3 playerDirection = playerKiller.transform.position - this.transform.position;
 			this.transform.rotation = Quaternion.LookRotation(Vector3.forward, playerDirection.normalized);
 			
