@@ -85,8 +85,8 @@ namespace flatHeroes
 				quad.transform.rotation = Quaternion.LookRotation(Vector3.forward,new Vector3(dirX,dirY,zPos));
 				
 				BoxCollider collider = quad.gameObject.AddComponent<BoxCollider>();
-				// The trigger box takes the piece's local scale at creation time.
-				collider.size = quad.transform.localScale;
+				// The trigger box covers the piece's unit quad, so it follows the piece's scale.
+				collider.size = Vector3.one;
 				collider.isTrigger = true;
 				
 				
