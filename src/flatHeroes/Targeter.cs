@@ -471,7 +471,7 @@ namespace flatHeroes
 			// Quads left over from a longer line last frame are hidden.
 			if (m_usedPrevQuads > Mathf.CeilToInt (numPrevQuadNeed))
 			{
-				for (int i = Mathf.CeilToInt (numPrevQuadNeed); i < m_usedPrevQuads;++i)
+				for (int i = Mathf.CeilToInt (numPrevQuadNeed); i < m_usedPrevQuads && i < m_maxPrevQuads;++i)
 				{
 					m_previewQuads[i].gameObject.SetActive (false);
 				}
