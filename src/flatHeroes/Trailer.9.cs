@@ -52,6 +52,7 @@ namespace flatHeroes {
 			text.SetOpaqueColor(StyleManager.currentPalette.special);
 			text.transform.localScale = Vector3.one * 0.12f;
 			text.transform.position = Vector3.zero;
+			m_textObjects[key] = text;
 
 			return text;
 		}
