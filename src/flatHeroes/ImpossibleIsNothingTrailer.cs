@@ -2441,7 +2441,7 @@ namespace flatHeroes
             Game.Get().showHud = false;
             Game.Get().startMode = Game.StartMode.Restart;
             Game.Get().SetMode(Game.Mode.Coop);
-            Game.versusBattles.shieldMode = Shield.Mode.NoShield;
+            Game.coopWaves.shieldMode = Shield.Mode.NoShield;
             Camera.main.clearFlags = CameraClearFlags.SolidColor;
 
             // Large quad 45 units in front of the camera, drawn as the solid background.

@@ -796,7 +796,7 @@ namespace flatHeroes
 
 				Game.Get ().SetMode (Game.Mode.Coop);
 
-				Game.versusBattles.shieldMode = Shield.Mode.NoShield;
+				Game.coopWaves.shieldMode = Shield.Mode.NoShield;
 
 				base.OnStart ();
 			}

@@ -39,7 +39,7 @@ namespace flatHeroes
                 Game.Get().showHud = false;
                 Game.Get().startMode = Game.StartMode.Restart;
                 Game.Get().SetMode (Game.Mode.Coop);
-                Game.versusBattles.shieldMode = Shield.Mode.NoShield;
+                Game.coopWaves.shieldMode = Shield.Mode.NoShield;
 
                 base.OnStart ();
             }
