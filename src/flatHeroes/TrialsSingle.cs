@@ -115,9 +115,9 @@ namespace flatHeroes
 		/// </summary>
 		public bool IsNextLevelUnlocked()
 		{
-			// Needs a loaded level; the next level counts as unlocked while the current index is
+			// Needs a loaded level; the next level counts as unlocked while the next index is
 			// still below the unlocked count.
-			return LevelManager.current != null && levelScheduler.levelIndex < m_unlockedLevels;
+			return LevelManager.current != null && levelScheduler.levelIndex + 1 < m_unlockedLevels;
 		}
 		public bool IsLevelCompleted(int index)
 		{
