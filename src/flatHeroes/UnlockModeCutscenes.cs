@@ -204,7 +204,7 @@ namespace flatHeroes{
         if(UnlockableManager.IsPalette(itemToUnlock)){
           return StepPaletteCutscene();
         }else if(UnlockableManager.IsSpeedRun(itemToUnlock)){
-          return StepRunnerCutscene();
+          return StepSpeedrunCutscene();
         }else{
           Debug.LogError("Undefined item");
         }
