@@ -209,7 +209,7 @@ namespace lemon
                         break;
                     }
 
-                    ActionStatus seekStatus = currentAction.Seek(time + accumTime, out actionTimeTaken);
+                    ActionStatus seekStatus = currentAction.Seek(time, out actionTimeTaken);
                     if (seekStatus != ActionStatus.Stopped)
                     {
                         timeTaken += actionTimeTaken;
