@@ -159,6 +159,7 @@ namespace lemon
 
 			if( time > GetDelay())
 			{
+				time -= GetDelay();
 				for (int indx = 0; indx < sizeActions; indx++)
 				{
 					float auxTimeTaken = 0 ;
