@@ -132,7 +132,7 @@ namespace lemon
                 int segmentId = 0;
                 // Walks whole segments until the running length passes the target; segmentId ends
                 // one past the segment that contains it, hence the decrement below.
-                while (position < distance)
+                while (position < distance && segmentId < m_points.Count)
                 {
                     position += m_points[segmentId++].segmentDistance;
                 }
