@@ -32,6 +32,7 @@ namespace lemon
 
 			public void Set(BoxCollider target, Vector3 end, float time, Ease style)
 			{
+				this.target = target;
 				base.Set(target.size, end, time, style);
 			}
 
@@ -57,6 +58,7 @@ namespace lemon
 				// motion backwards over the same time.
 				var inv = new BoxColliderSizeInterpolation(target, m_end, m_start, GetTime(), opposite);
 				inv.useCurrentValueAsStart = useCurrentValueAsStart;
+				inv.scalePivot = scalePivot;
 				inv.CopyAttributes(this);
 				return inv;
 			}
