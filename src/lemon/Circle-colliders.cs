@@ -115,12 +115,16 @@ namespace lemon
 		{
 			m_layerName = name;
 
-			gameObject.layer = LayerMask.NameToLayer (m_layerName);
+			int layer = string.IsNullOrEmpty (m_layerName) ? -1 : LayerMask.NameToLayer (m_layerName);
+			if (layer < 0)
+				return;
+
+			gameObject.layer = layer;
 			if (m_circleColliders == null)
 				return;
 
 			for (int i = 0; i < m_circleColliders.Count; i++) {
-				m_circleColliders [i].gameObject.layer = LayerMask.NameToLayer (m_layerName);
+				m_circleColliders [i].gameObject.layer = layer;
 			}
 		}
 
@@ -200,7 +204,7 @@ namespace lemon
 			GameObject gameObject = new GameObject (name);
 
 			//If the layer is different from the default empty string then set it 
-			if (m_layerName != string.Empty) {
+			if (!string.IsNullOrEmpty (m_layerName) && LayerMask.NameToLayer (m_layerName) >= 0) {
 				gameObject.layer = LayerMask.NameToLayer (m_layerName);
 			}
 
@@ -253,7 +257,7 @@ namespace lemon
 				) + m_meshOffset;
 
 				//nice and sufficient
-				m_circleColliders[i].transform.rotation = Quaternion.LookRotation(Vector3.forward, new Vector3(currentAngleSin, currentAngleCos, 0));
+				m_circleColliders[i].transform.localRotation = Quaternion.LookRotation(Vector3.forward, new Vector3(currentAngleSin, currentAngleCos, 0));
 				
 				//which size?
 				m_circleColliders[i].size = new Vector3(segmentAngle*offsetRadious*m_colliderScale, height*m_colliderScale, 1);

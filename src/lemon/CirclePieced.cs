@@ -371,7 +371,11 @@ namespace lemon
 
 		public void SetLayerName(string name)
 		{
-			gameObject.layer = LayerMask.NameToLayer(name);
+			int layer = LayerMask.NameToLayer(name);
+			if (layer < 0)
+				return;
+
+			gameObject.layer = layer;
 			for (int r = 0; r < numRings; r++)
 				for (int i = 0; i < m_pieces[r].Count; i++)
 					m_pieces[r][i].circle.SetLayerName(name);

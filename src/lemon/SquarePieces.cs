@@ -507,7 +507,11 @@ namespace lemon
 
         public void SetLayerName(string name)
         {
-            gameObject.layer = LayerMask.NameToLayer(name);
+            int layer = LayerMask.NameToLayer(name);
+            if (layer < 0)
+                return;
+
+            gameObject.layer = layer;
             for (int i = 0; i < numRows; i++)
             {
                 for (int j = 0; j < m_pieces[i].Count; j++)
