@@ -886,8 +886,8 @@ namespace lemon
 			{
 				m_circle = circle;
 
-				// Uses the same 2π to 0 range as the clockwise case of FillCircleAction.
-				Set(time, 6.28318530718f, 0);
+				// Uses the same -2π to 0 range as the counter-clockwise case of FillCircleAction.
+				Set(time, -6.28318530718f, 0);
 			}
 
 			public FillCircleActionCCW(Circle circle, float time, float fromSpace, float toSpace)
