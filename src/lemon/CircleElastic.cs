@@ -104,7 +104,7 @@ namespace lemon
 			    initialAngleFactor = 0;
 
             int verticesPos = 0;
-            Vector3 diff = m_tailRefenreceTranform.position - transform.position;
+            Vector3 diff = Quaternion.Inverse(transform.rotation) * (m_tailRefenreceTranform.position - transform.position);
             Vector3 scale = transform.lossyScale;
             // Scale is clamped to 1e-6 so the inverse scale below never divides by zero.
             scale = new Vector3(Mathf.Max(scale.x,0.000001f), Mathf.Max(scale.y,0.000001f), Mathf.Max(scale.z,0.000001f));
