@@ -27,6 +27,7 @@ namespace lemon
 			
 			public void Set(Material target, float end, float time, Ease style)
 			{
+				this.target = target;
 				base.Set(target.color.a, end, time, style);
 			}	
 			
