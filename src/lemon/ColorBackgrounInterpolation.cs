@@ -29,6 +29,7 @@ namespace lemon
 		/// </summary>
 		public void Set ( Camera target,  Color end, float time, Ease style ) 
 		{
+			this.m_tarjet = target;
 			base.Set ( target.backgroundColor, end, time, style );
 		}
 
