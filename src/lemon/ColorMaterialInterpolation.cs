@@ -26,6 +26,7 @@ namespace lemon
 			/* --------------------------------------------------------------------------------- */
 			public void Set(Material target, Color end, float time, Ease style)
 			{
+				m_tarjet = target;
 				base.Set(target.color, end, time, style);
 			}						
 			
