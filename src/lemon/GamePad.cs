@@ -93,18 +93,19 @@ namespace lemon
         Rewired.ReInput.ControllerConnectedEvent += OnControllerConnected;
         Rewired.ReInput.ControllerDisconnectedEvent += OnControllerDisconnected;
 
-        // Arrays are sized by the player count, but the loops below run to four, so fewer than
-        // four players would go out of range.
+        // Arrays hold at least four slots; the loops below run only over existing players.
         int numPlayers = Rewired.ReInput.players.playerCount;
+        int arraySize = Math.Max(numPlayers, GamePad.Count);
+        m_maxNumGamepads = Math.Min(numPlayers, m_maxNumGamepads);
 
         // Create the arrays
-        m_controllerModel = new GamePad.Model[numPlayers];
-        m_vibrateIntensitiesValue = new float[numPlayers];
-        m_vibrateValuesStrong = new float[numPlayers];
-        m_vibrateValuesWeak = new float[numPlayers];
-        m_lightIntensitiesValue = new float[numPlayers];
-        m_lightColors = new Color[numPlayers];
-        m_updateLights = new bool[numPlayers];
+        m_controllerModel = new GamePad.Model[arraySize];
+        m_vibrateIntensitiesValue = new float[arraySize];
+        m_vibrateValuesStrong = new float[arraySize];
+        m_vibrateValuesWeak = new float[arraySize];
+        m_lightIntensitiesValue = new float[arraySize];
+        m_lightColors = new Color[arraySize];
+        m_updateLights = new bool[arraySize];
 
         // Init the arrays with default values
         for (int i = 0; i < m_maxNumGamepads; ++i)
@@ -166,16 +167,15 @@ namespace lemon
     }
 
     /// <summary>
-    /// Turning off zeros the stored values; with vibration disabled, Vibrate returns early, so the
-    /// motors keep whatever they last received.
+    /// Turning off zeros the stored values and the motors before vibration is disabled.
     /// </summary>
     public static void AllowVibrate(bool allow)
     {
+      if (!allow)
+        StopVibrate();
+
       m_allowVibrate = allow;
       vibrationEnabled = allow;
-
-      if (!m_allowVibrate)
-        StopVibrate();
     }
 
     public static void StopVibrate()
