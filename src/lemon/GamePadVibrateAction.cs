@@ -76,8 +76,8 @@ namespace lemon
 
 			float actionTime = GetTime ();
 
-			// The seek time is never below the action's own time, so any positive seek ends it.
-			timeTaken = Mathf.Max(seekTime, actionTime);
+			// The time taken never exceeds the action's own time.
+			timeTaken = Mathf.Min(seekTime, actionTime);
 
 			m_acccumTime = timeTaken;
 
