@@ -130,7 +130,7 @@ namespace lemon
             float interpolationTime = GetTime();
             float delay = GetDelay();
             seekTime -= delay;
-            bool beforeStart = (seekTime < delay);
+            bool beforeStart = (seekTime < 0);
             //save if is paused
             bool wasPaused = (Status() == ActionStatus.Paused);
 
