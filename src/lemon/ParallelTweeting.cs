@@ -16,10 +16,12 @@ namespace lemon
 		ActionParallelList m_moveToPlaceAction;
 		ActionParallelList m_hide;
 		PositionInterpolation m_positionInterpolation;
+		System.Threading.SynchronizationContext m_mainThreadContext;
 
 		public ParallelTweeting(PetitionChecker<int> tweetPetitionChecker, Vector3 initPosition, Color color)
 		{
 			timeMode = TimeMode.Real;
+			m_mainThreadContext = System.Threading.SynchronizationContext.Current ?? new System.Threading.SynchronizationContext();
 
 			Texture2D texture = Resources.Load("twitterLogo") as Texture2D;
 
@@ -57,7 +59,8 @@ namespace lemon
 
 		~ParallelTweeting()
 		{
-			GameObject.Destroy(m_twitterLogo.gameObject);
+			ImageObject3DQuad logo = m_twitterLogo;
+			m_mainThreadContext.Post(_ => GameObject.Destroy(logo.gameObject), null);
 		}
 
 		public void Set(PetitionChecker<int> tweetPetitionChecker, Vector3 initPosition, Color color)
