@@ -186,11 +186,11 @@ namespace lemon
         }
 
         /// <summary>
-        /// Restarts from the current radius; the target argument is used only to read it and is not
-        /// stored.
+        /// Restarts from the current radius of the given target, which replaces the stored one.
         /// </summary>
         public void Set(SphereCollider target, float end, float time, Ease style)
         {
+            this.target = target;
             base.Set(target.radius, end, time, style);
         }
 
@@ -254,11 +254,11 @@ namespace lemon
         }
 
         /// <summary>
-        /// Restarts from the current height; the target argument is used only to read it and is not
-        /// stored.
+        /// Restarts from the current height of the given target, which replaces the stored one.
         /// </summary>
         public void Set(CapsuleCollider target, float end, float time, Ease style)
         {
+            this.target = target;
             base.Set(target.height, end, time, style);
         }
 
@@ -278,15 +278,15 @@ namespace lemon
         {
             ActionStatus state = base.Step();
             target.height = val;
-            // Shifting the centre by the height change keeps one end fixed; from height 2 to 1
-            // with Bot the centre moves by -1 along y.
+            // Shifting the centre by half the height change keeps one end fixed; from height 2 to 1
+            // with Bot the centre moves by -0.5 along y.
             switch (scalePivot)
             {
                 case ScalePivot.Bot:
-                    target.center = Vector3.up * -(start - target.height);
+                    target.center = Vector3.up * -(start - target.height) * 0.5f;
                     break;
                 case ScalePivot.Top:
-                    target.center = Vector3.up * (start - target.height);
+                    target.center = Vector3.up * (start - target.height) * 0.5f;
                     break;
                 case ScalePivot.Center:
                     // With a Center pivot the centre is reset to zero, replacing any previous
