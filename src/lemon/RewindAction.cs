@@ -45,6 +45,7 @@ namespace lemon
             {
                 float time = 0f;
                 action.Seek(startTime, out time);
+                m_acccumTime = action.GetAccumTime();
             }
 
 
