@@ -35,6 +35,7 @@ namespace lemon
 			
 			public void Set(Rigidbody target, Vector3 end, float time, Ease style)
 			{
+				m_target = target;
 				base.Set(target.transform.localRotation, Quaternion.Euler(end), time, style);
 			}
 			
