@@ -260,12 +260,15 @@ namespace lemon
             }
             else // If only one, there are no subdivisions
             {
-                // Original position and scale are not recorded on this path, so Reset on a row
-                // with a single piece restores zero vectors.
+                // Original position and scale are recorded on this path too, so Reset on a row
+                // with a single piece restores this layout.
                 GameObject part = m_pieces[rowIndex][0].pieceObject;
 
                 part.transform.localScale = new Vector3(scaledMinX, rowHeight, 1);
                 part.transform.localPosition = new Vector3(0, 0, 0);
+
+                m_pieces[rowIndex][0].originalPosition = part.transform.localPosition;
+                m_pieces[rowIndex][0].originalScale = part.transform.localScale;
             }
         }
 
