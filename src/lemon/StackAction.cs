@@ -15,9 +15,9 @@ namespace lemon
 			protected override void OnFinish ()
 			{
 				base.OnFinish ();				
-				// There is no count check here, so Get is called with every index below
-				// persitenceActions.
-				if (persitenceActions > 0)
+				// Trims only when the list holds at least persitenceActions entries, so Get
+				// is called only with indexes below Count().
+				if (persitenceActions > 0 && persitenceActions <= Count())
 				{
 					Action[] preserved = new Action[persitenceActions];
 					for (int i = 0; i < persitenceActions; ++i)
