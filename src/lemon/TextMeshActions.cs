@@ -130,6 +130,7 @@ namespace lemon
 			
 			public void Set(TextMesh target, float end, float time, Ease style)
 			{
+				this.target = target;
 				base.Set(target.color.a, end, time, style);
 			}	
 			
