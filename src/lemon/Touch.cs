@@ -10,6 +10,7 @@ public class Touch : MonoBehaviour
 	/// </summary>
 	static float doubleClickWindow = 0.2f;
 	static float doubleStartTime = 0.0f;
+	static float touchStartTime = 0.0f;
 	static Vector3 touchStartPos = Vector3.zero;
 	static Vector3 dirMask = Vector3.zero;
 	static Vector3 lastFrameMousePos = Vector3.zero;
@@ -82,6 +83,7 @@ public class Touch : MonoBehaviour
 		clampedDragInCM = Vector3.zero;
 		clampedFrameDragInCM = Vector3.zero;
 		touchTime = 0.0f;
+		float lastStopedTime = stopedTime;
 		stopedTime = 0.0f;
 		
 		if(Input.GetMouseButtonDown(0))
@@ -90,6 +92,7 @@ public class Touch : MonoBehaviour
 			touchStartPos = Input.mousePosition;
 			lastFrameMousePos = Input.mousePosition;
 			dirMask = Vector3.zero;
+			touchStartTime = Time.realtimeSinceStartup;
 			if(Time.realtimeSinceStartup - doubleStartTime <= doubleClickWindow)
 			{
 				doubleClick = true;
@@ -99,21 +102,22 @@ public class Touch : MonoBehaviour
 			}
 			else
 			{
+				doubleClick = false;
 				doubleStartTime = Time.realtimeSinceStartup;	
 			}
 		}
 
 		if (Input.GetMouseButton (0)) {
 
-			touchTime = Time.realtimeSinceStartup - doubleStartTime;
+			touchTime = Time.realtimeSinceStartup - touchStartTime;
 			dragVector = Input.mousePosition - touchStartPos;
 			frameDragVector = Input.mousePosition - lastFrameMousePos;
 			lastFrameMousePos = Input.mousePosition;
 			Vector3 dirNormalized = dragVector.normalized;
-			// Pixels to centimetres: dpi gives inches, and 0.03937 is inches per millimetre-tenth
-			// scale used here; the same factor appears below. Screen.dpi of zero makes these
+			// Pixels to centimetres: dpi gives inches, and 0.3937 is inches per centimetre;
+			// the same factor appears below. Screen.dpi of zero makes these
 			// infinite.
-			float mouseDistCM = dragVector.magnitude / Screen.dpi / 0.03937f;
+			float mouseDistCM = dragVector.magnitude / Screen.dpi / 0.3937f;
 			
 			// The drag axis is chosen once, after the drag passes 0.6 cm; clamped values stay zero
 			// until then.
@@ -132,17 +136,17 @@ public class Touch : MonoBehaviour
 				dirNormalized = dirMask;
 				clampedDragVector = new Vector3(dirMask.x*dragVector.x, dirMask.y*dragVector.y, dirMask.z*dragVector.z);
 
-				clampedFrameDrag = new Vector3(lastFrameMousePos.x*lastFrameMousePos.x, dirMask.y*lastFrameMousePos.y, dirMask.z*lastFrameMousePos.z);
+				clampedFrameDrag = new Vector3(dirMask.x*frameDragVector.x, dirMask.y*frameDragVector.y, dirMask.z*frameDragVector.z);
 			}
 
-			dragVectorInCm = dragVector / (Screen.dpi * 0.03937f);
-			frameDragVectorInCM = frameDragVector / (Screen.dpi * 0.03937f);
-			clampedDragInCM = clampedDragVector / (Screen.dpi * 0.03937f);
-			clampedFrameDragInCM = clampedFrameDrag / (Screen.dpi * 0.03937f);
+			dragVectorInCm = dragVector / (Screen.dpi * 0.3937f);
+			frameDragVectorInCM = frameDragVector / (Screen.dpi * 0.3937f);
+			clampedDragInCM = clampedDragVector / (Screen.dpi * 0.3937f);
+			clampedFrameDragInCM = clampedFrameDrag / (Screen.dpi * 0.3937f);
 
 			if(frameDragVector.sqrMagnitude < 0.5f)
 			{
-				stopedTime += Time.unscaledTime;
+				stopedTime = lastStopedTime + Time.unscaledDeltaTime;
 			}
 			else
 			{
