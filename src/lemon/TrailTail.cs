@@ -135,6 +135,7 @@ namespace lemon
 				m_isOn = startOn;
 				m_dontAddAnyMoreRows = false;
 
+				m_currentRowPosition = transform.position;
 				m_rows.Add(NeedTrailRow(m_currentRowPosition, 0));
 				// The previous row sits 0.01 ahead along the trail direction so the first triangle
 				// area and segment have a nonzero size.
@@ -481,15 +482,20 @@ namespace lemon
 		/// </summary>
 		private TrailTail Split(int rowIndex)
 		{
-			// The new trail keeps the same material instance, and trailWidths is the same array,
-			// so the inverse hide's in-place reversal also affects this trail.
+			// The new trail keeps the same material instance, and gets its own copy of trailWidths,
+			// so the inverse hide's in-place reversal leaves this trail's widths alone.
 			TrailTail newTrail = NeedTrailTail();
 			newTrail.m_trailTailManager = m_trailTailManager;
 			newTrail.SetMaterial(m_trailRenderer.material);
 			newTrail.trailDirection = trailDirection;
 			newTrail.minimumAccumArea = minimumAccumArea;
 			newTrail.maxDistanceSqr = maxDistanceSqr;
-			newTrail.trailWidths = trailWidths;
+			newTrail.trailWidths = (float[])trailWidths.Clone();
+			if(newTrail.updateRate != updateRate)
+			{
+				newTrail.m_trailTailManager.TrailDisabled(newTrail, newTrail.updateRate);
+				newTrail.m_trailTailManager.TrailEnabled(newTrail, updateRate);
+			}
 			newTrail.updateRate = updateRate;
 
 			newTrail.lifeTime = lifeTime;
@@ -749,8 +755,8 @@ namespace lemon
 			trailProgress = 1 - trailProgress;
 			// interpolate the width of the trail if we have more than one width specified
 			float width;
-			// With no widths a default of 0.1 is used. With three or more, progress 1 makes
-			// iTotalIndex reach the last index, and then the +1 lookup runs past the array.
+			// With no widths a default of 0.1 is used. With three or more, iTotalIndex is kept
+			// below the last index so the +1 lookup stays inside the array.
 			if (trailWidths.Length == 0)
 			{
 				width = 0.1f; 
@@ -766,7 +772,7 @@ namespace lemon
 			else // use the width lookup table
 			{
 				float fTotalIndex = trailProgress * (float)(trailWidths.Length - 1);
-				int iTotalIndex = Mathf.FloorToInt(fTotalIndex);
+				int iTotalIndex = Mathf.Min(Mathf.FloorToInt(fTotalIndex), trailWidths.Length - 2);
 				float intraIndexProgress = Mathf.InverseLerp((float)iTotalIndex, (float)(iTotalIndex + 1), fTotalIndex);
 				width = Mathf.Lerp(trailWidths[iTotalIndex], trailWidths[iTotalIndex + 1], intraIndexProgress);
 			}
@@ -787,10 +793,9 @@ namespace lemon
 			colors[rowIndex*2] = color;
 			colors[rowIndex*2+1] = color;
 			
-			// UVs are indexed by row rather than by vertex, so neighbouring rows overwrite each
-			// other's second UV.
-			uvs[rowIndex] = new Vector2(trailProgress, 0);
-			uvs[rowIndex+1] = new Vector2(trailProgress, 1);
+			// UVs are indexed by vertex, two per row.
+			uvs[rowIndex*2] = new Vector2(trailProgress, 0);
+			uvs[rowIndex*2+1] = new Vector2(trailProgress, 1);
 			
 			if(rowIndex > 0)
 			{
