@@ -91,6 +91,7 @@ namespace lemon
 
         public void Set(Transform target, Vector3 end, float time, Ease style)
         {
+            this.target = target;
             base.Set(target.localScale, end, time, style);
         }
 
@@ -361,6 +362,7 @@ namespace lemon
 
         public void Set(Transform target, Vector3 end, float time, Ease style)
         {
+            m_target = target;
             base.Set(target.rotation.eulerAngles, end, time, style);
         }
 
@@ -415,6 +417,7 @@ namespace lemon
             
             RotationInterpolationEuler action = new RotationInterpolationEuler(m_target, m_end, m_start, GetTime(), ease);
             action.CopyAttributes(this);
+            action.isLocal = this.isLocal;
             
             return action;
         }
@@ -500,6 +503,7 @@ namespace lemon
             if( target == null ) {
                 Debug.Break();
             }
+            m_target = target;
             base.Set( target.localRotation, Quaternion.Euler(end), time, style );
         }
 
@@ -1244,7 +1248,9 @@ namespace lemon
         protected override void OnFinish() {
             base.OnFinish();
             
-            target.volume = end;
+            if (target != null) {
+                target.volume = end;
+            }
         }
         
         protected override ActionStatus Step() {
