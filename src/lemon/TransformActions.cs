@@ -185,12 +185,12 @@ namespace lemon
 			}
 
 			/// <summary>
-			/// The inverse adds the same offset again rather than its negative, so it does not undo
+			/// The inverse adds the negative of the offset, so it undoes
 			/// this move.
 			/// </summary>
 			public override Action GenerateInverse ()
 			{
-				var inv = new SetPositionRelativeAction(target, position);
+				var inv = new SetPositionRelativeAction(target, -position);
 				inv.CopyAttributes(this);
 				return inv;
 			}
