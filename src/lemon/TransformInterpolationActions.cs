@@ -18,11 +18,11 @@ namespace lemon
 			}
 			
 			/// <summary>
-			/// The start is the world position, but useLocalValues defaults to true, so the first
-			/// step writes that world value into localPosition.
+			/// The start is the local position, matching useLocalValues, which defaults to true,
+			/// so the first step writes a local value into localPosition.
 			/// </summary>
 			public PositionInterpolation(Transform target, Vector3 end, float time, Ease style) 
-				:base(target.position, end, time, style)
+				:base(target.localPosition, end, time, style)
 			{
 				useCurrentValueAsStart = false;
 				useLocalValues = true;
