@@ -100,9 +100,9 @@ namespace lemon
 
         public void UpdateVertices()
         {
-            // overture is passed to Atan as a raw number, not as an angle; e.g. the default 90
-            // gives about 1.55 times the height as half-width.
-            float edge = Mathf.Atan(this.overture * 0.5f) * (this.topPos - this.downPos);
+            // overture is the opening angle in radians, as callers set it; e.g. PI/2
+            // gives the height as half-width.
+            float edge = Mathf.Tan(this.overture * 0.5f) * (this.topPos - this.downPos);
 
             this.m_vertices[0] = new Vector3(0, this.topPos, 0);
             this.m_vertices[1] = new Vector3(-edge, this.downPos, 0);
