@@ -666,6 +666,7 @@ namespace lemon.flat
                 if (Hide().isActive || Show().isActive)
                 {
                     currentSymbolIndex = toIndex;
+                    SetupSymbolActions();
                 }
                 else
                 {
@@ -1287,6 +1288,7 @@ namespace lemon.flat
             m_interpolateOutSideTextColor.Stop();
             m_pressReactIn.Stop();
             m_pressReactOut.Stop();
+            m_pulseAction.Stop();
         }
 
 
@@ -1555,7 +1557,7 @@ namespace lemon.flat
 
         public static ButtonIcon Get(GamePad.XboxButton button, string inputAction, Player rewiredPlayer)
         {
-            return Get(button, inputAction, "*", rewiredPlayer);
+            return Get(button, "*", inputAction, rewiredPlayer);
         }
 
         public Symbol AddSymbol(GamePad.XboxButton button)
@@ -1799,7 +1801,7 @@ namespace lemon.flat
         public static ButtonIcon Get(GamePad.XboxButton button, string keyLetter, string inputAction, Player rewiredPlayer)
         {
             ButtonIcon buttonIcon = null;
-            buttonIcon = ButtonIcon.GenerateGameObject(inputAction);
+            buttonIcon = ButtonIcon.GenerateGameObject(inputAction, rewiredPlayer);
             buttonIcon.AddSymbol(button);
             buttonIcon.AddSymbol(GamePad.GetPS4Button(button));
             buttonIcon.AddKeySymbol(keyLetter);
