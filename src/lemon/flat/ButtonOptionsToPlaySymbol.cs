@@ -107,13 +107,13 @@ namespace lemon.flat
             GeneratePositionInterpolationAndRotate( m_transformToPlayIcon, m_lineB.transform, new Vector3(-0.5f, 0 ,0), Quaternion.identity, 0.2f);
             GeneratePositionInterpolationAndRotate( m_transformToPlayIcon, m_lineC.transform, new Vector3(0, 0.2f, 0 ), Quaternion.identity, 0.2f);
 
-            m_transformToPlayIcon.Add(new StopAction(m_transformToOptionsIcon));
+            m_transformToOptionsIcon.Add(new StopAction(m_transformToPlayIcon));
 
             // These entries capture the current layout values when Init runs, as targets of 0.2 s
             // interpolations.
-            GeneratePositionInterpolationAndRotate( m_transformToPlayIcon, m_lineA.transform, m_lineA.transform.localPosition, m_lineA.transform.localRotation, 0.2f);
-            GeneratePositionInterpolationAndRotate( m_transformToPlayIcon, m_lineB.transform, m_lineB.transform.localPosition, m_lineB.transform.localRotation, 0.2f);
-            GeneratePositionInterpolationAndRotate( m_transformToPlayIcon, m_lineC.transform, m_lineB.transform.localPosition, m_lineC.transform.localRotation, 0.2f);
+            GeneratePositionInterpolationAndRotate( m_transformToOptionsIcon, m_lineA.transform, m_lineA.transform.localPosition, m_lineA.transform.localRotation, 0.2f);
+            GeneratePositionInterpolationAndRotate( m_transformToOptionsIcon, m_lineB.transform, m_lineB.transform.localPosition, m_lineB.transform.localRotation, 0.2f);
+            GeneratePositionInterpolationAndRotate( m_transformToOptionsIcon, m_lineC.transform, m_lineC.transform.localPosition, m_lineC.transform.localRotation, 0.2f);
             
         }
 
@@ -123,7 +123,7 @@ namespace lemon.flat
         /// </summary>
         void GeneratePositionInterpolationAndRotate( ActionParallelList listToAdd, Transform targetTrasnform, Vector3 finalLocalPosition, Quaternion finalRotation, float time)
         {
-            var positionAction = new ScaleInterpolation( targetTrasnform, finalLocalPosition, time, Ease.OutQuad );
+            var positionAction = new PositionInterpolation( targetTrasnform, finalLocalPosition, time, Ease.OutQuad );
             positionAction.useCurrentValueAsStart = true;
             listToAdd.Add(positionAction);
 
@@ -137,6 +137,7 @@ namespace lemon.flat
         {
             m_lineA.color = color;
             m_lineB.color = color;
+            m_lineC.color = color;
 
             base.SetColor(color);
         }
