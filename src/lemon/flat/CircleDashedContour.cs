@@ -69,10 +69,10 @@ namespace lemon.flat
 
 		public override void GenerateVertices (int numVertices)
 		{
-			// Unlike CircleContour, transform.hasChanged is not checked here, so moving the object
-			// alone does not regenerate the points.
+			// As in CircleContour, transform.hasChanged is checked here, so moving the object
+			// alone regenerates the points.
 			if (numRequestedVertices == numVertices) {
-				if (!m_needToUpdate)
+				if (!m_needToUpdate && !transform.hasChanged)
 					return;
 			} else {
 				numRequestedVertices = numVertices;
