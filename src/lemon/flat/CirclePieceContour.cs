@@ -98,7 +98,7 @@ namespace lemon.flat
 
 			base.GenerateVertices (numVertices);
 			//El que volem es fer numero de vertices menys uns.	
-			float increment = (2f* Mathf.PI-Mathf.Abs(space)) / (numSegments);
+			float increment = (2f* Mathf.PI-Mathf.Abs(space)) / (numSegments - 1);
 			float initialAngleFactor = space;
 			if (space < 0)
 				initialAngleFactor = 0;
