@@ -159,7 +159,7 @@ namespace lemon.flat
 	                // Sine goes to x and cosine to y, so angle 0 points up (+Y) and increasing
 	                // angles run clockwise.
 	                piece.shape.transform.localPosition = new Vector3(heigth * sinAngle, heigth * cosAngle, 0);
-	                piece.shape.transform.SetParent(m_piecesNode.transform);
+	                piece.shape.transform.SetParent(m_piecesNode.transform, false);
 	                piece.shape.transform.rotation = Quaternion.LookRotation(Vector3.forward, new Vector3(sinAngle, cosAngle, 0));
 	                	
 					if (m_circle.THISISFUCKINGJOSE2)
