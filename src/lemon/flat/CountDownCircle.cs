@@ -155,7 +155,7 @@ namespace lemon.flat
 
 			// Which text fades in on show depends on condition. The toggles in UpdateCountDown
 			// keep it pointed at whichever text is the current foreground.
-			m_showForegroundText = new GenericConditinalAction(new TextMeshColorAlphaInterpolation(m_textB,1,0.2F,Ease.InQuad),new TextMeshColorAlphaInterpolation(m_textA,1,0.2F,Ease.InQuad));
+			m_showForegroundText = new GenericConditinalAction(new TextMeshColorAlphaInterpolation(m_textA,1,0.2F,Ease.InQuad),new TextMeshColorAlphaInterpolation(m_textB,1,0.2F,Ease.InQuad));
 			m_showForegroundText.condition = true;
 
 			m_show.Add(m_borderAction);
