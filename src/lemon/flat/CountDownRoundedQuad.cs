@@ -155,7 +155,7 @@ namespace lemon.flat
 			m_hide.Add(new TextMeshColorAlphaInterpolation(m_textA,0,0.2F,Ease.InQuad));
 			m_hide.Add(new TextMeshColorAlphaInterpolation(m_textB,0,0.2F,Ease.InQuad));
 
-			m_showForegroundText = new GenericConditinalAction(new TextMeshColorAlphaInterpolation(m_textB,1,0.2F,Ease.InQuad),new TextMeshColorAlphaInterpolation(m_textA,1,0.2F,Ease.InQuad));
+			m_showForegroundText = new GenericConditinalAction(new TextMeshColorAlphaInterpolation(m_textA,1,0.2F,Ease.InQuad),new TextMeshColorAlphaInterpolation(m_textB,1,0.2F,Ease.InQuad));
 			m_showForegroundText.condition = true;
 			
 			m_show.Add(m_borderAction);
