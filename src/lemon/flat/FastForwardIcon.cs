@@ -193,7 +193,7 @@ namespace lemon.flat
 					ScaleInterpolation unload = new ScaleInterpolation(transform,Vector3.zero,hideTime,Ease.InBack);
 					unload.useCurrentValueAsStart = true;
 					m_show.Add(load);
-					m_showImmediate.Add(new SetScaleAction(transform,Vector3.one));
+					m_showImmediate.Add(new SetScaleAction(transform,Vector3.one*scaleTo));
 					m_hide.Add(unload);
 
 
