@@ -162,6 +162,8 @@ namespace lemon.flat
             m_pos[2] = new Vector3(wHalf, -hHalf);
             //down-left
             m_pos[3] = new Vector3(-wHalf, -hHalf);
+
+            SetNeedToUpdate(true);
         }
 
         public void SetQuad(float width, float height, float cornerRadius)
@@ -193,6 +195,7 @@ namespace lemon.flat
             m_pos[5] = new Vector3(-wHalf, -hHalf);
 
             this.cornerRadius = cornerRadius;
+            SetNeedToUpdate(true);
         }
 
         public void SetNumShapePoints(int numPoints)
