@@ -49,6 +49,7 @@ namespace lemon.flat
             var inverseStyle = Easings.GetOpposite(m_ease);
             var newAction = new IconColorInterpolationAction(m_target, m_start, GetTime(), inverseStyle);
             newAction.CopyAttributes(this);
+            newAction.m_start = m_end;
             return newAction;
         }
 
