@@ -75,6 +75,7 @@ namespace lemon.flat
 
             float val = (EvaluateValue(alphaToVal) + hThickness);
             Vector3 prevUp = up1;
+            Vector3 prevV = v1;
             
             for (int i = 0; i < numSegments - 1; ++i)
             {
@@ -83,7 +84,7 @@ namespace lemon.flat
                 Vector3 up = new Vector3(alphaToVal - hw, val);
                 Vector3 v = transform.TransformPoint(up);
 
-                AddUniformSegment(prevUp, v);
+                AddUniformSegment(prevV, v);
 
                 Vector3 normalUp = Vector3.Cross((up - prevUp).normalized, zAxis);
                 normalUp.Normalize();
@@ -97,6 +98,7 @@ namespace lemon.flat
                 downLineC[i] = transform.TransformPoint(downVexFin);
 
                 prevUp = up;
+                prevV = v;
                 normalDown = normalUp;
                 alphaToVal += alpha;
             }
