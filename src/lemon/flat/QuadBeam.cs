@@ -302,7 +302,7 @@ namespace lemon.flat
 			{
 				if (m_addNoise)
 				{
-					m_target.SetSineFrameWithNoise(Time.time * this.m_speed, m_amplitude, m_frequency, m_noiseSpeed, m_noiseStrength, m_noiseSize);
+					m_target.SetSineFrameWithNoise(Time.time * this.m_speed, m_amplitude, m_frequency, Time.time * m_noiseSpeed, m_noiseStrength, m_noiseSize);
 				}
 				else
 				{
@@ -340,7 +340,9 @@ namespace lemon.flat
 
 			protected override ActionStatus Step ()
 			{
-				return base.Step ();
+				ActionStatus status = base.Step ();
+				m_target.sparkDistance = val;
+				return status;
 			}
 			
 			protected override void OnFinish ()
