@@ -51,12 +51,11 @@ namespace lemon.flat
             float hw = 0.5f * width;
             float hh = 0.5f * height;
 
-            // Points stored here are already transformed, and GenerateVertices transforms them
-            // again.
-            m_quadVertices[0] = transform.TransformPoint(new Vector3(-hw, hh));
-            m_quadVertices[1] = transform.TransformPoint(new Vector3(hw, hh));
-            m_quadVertices[2] = transform.TransformPoint(new Vector3(-hw, -hh));
-            m_quadVertices[3] = transform.TransformPoint(new Vector3(hw, -hh));
+            // Points stored here are local, and GenerateVertices transforms them.
+            m_quadVertices[0] = new Vector3(-hw, hh);
+            m_quadVertices[1] = new Vector3(hw, hh);
+            m_quadVertices[2] = new Vector3(-hw, -hh);
+            m_quadVertices[3] = new Vector3(hw, -hh);
         }
 
         public override void GenerateVertices(int numVertices)
