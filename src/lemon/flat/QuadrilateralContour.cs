@@ -61,14 +61,15 @@ namespace lemon.flat
 			}
 			base.GenerateVertices(numVertices);
 			float num = this.size * 0.5f;
+			float num2 = num * this.rectangleFactor;
 
-			Vector3 vector = base.transform.TransformPoint(new Vector3(0f - num, num, 0f));
-			Vector3 vector2 = base.transform.TransformPoint(new Vector3(num, num, 0f));
-			Vector3 vector3 = base.transform.TransformPoint(new Vector3(0f - num, 0f - num, 0f));
-			Vector3 vector4 = base.transform.TransformPoint(new Vector3(num, 0f - num, 0f));
+			Vector3 vector = base.transform.TransformPoint(new Vector3(0f - num2, num, 0f));
+			Vector3 vector2 = base.transform.TransformPoint(new Vector3(num2, num, 0f));
+			Vector3 vector3 = base.transform.TransformPoint(new Vector3(0f - num2, 0f - num, 0f));
+			Vector3 vector4 = base.transform.TransformPoint(new Vector3(num2, 0f - num, 0f));
 
-			// Clockwise order TL, TR, BR, BL. rectangleFactor only marks the contour dirty and
-			// does not affect the vertices produced.
+			// Clockwise order TL, TR, BR, BL. rectangleFactor scales the horizontal extent
+			// relative to size.
 			this.SetFirstVertex(vector);
 			this.AddUniformSegment(vector, vector2);
 			this.AddUniformSegment(vector2, vector4);
