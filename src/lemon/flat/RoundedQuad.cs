@@ -554,15 +554,15 @@ namespace lemon.flat
                 bool prevUpdateFlag = target.updateVerticesOnPreopertyChange;
                 target.updateVerticesOnPreopertyChange = false;
                 base.OnFinish();
-                // The radii are rescaled from the interpolated widths. For example, a factor of
+                // The radii are rescaled from the current reference sizes. For example, a factor of
                 // 0.2 with a width of 2 gives 0.4. The arrays are written directly, so no rebuild
                 // happens until UpdateVertices below.
                 if(preserveCornerRadius)
                 {
                     for (int i = 0; i < 4; i++)
                     {
-                        target.m_outCornerRadius[i] = outWidthInterpolation.val * cornerRadiusOutFactor[i];
-                        target.m_inCornerRadius[i] = inWidthInterpolation.val * cornerRadiusInFactor[i];
+                        target.m_outCornerRadius[i] = GetReference(outCornersReference) * cornerRadiusOutFactor[i];
+                        target.m_inCornerRadius[i] = GetReference(inCornersReference) * cornerRadiusInFactor[i];
                     }
                 }
                 target.UpdateVertices();
@@ -579,8 +579,8 @@ namespace lemon.flat
                 {
                     for (int i = 0; i < 4; i++)
                     {
-                        target.m_outCornerRadius[i] = outWidthInterpolation.val * cornerRadiusOutFactor[i];
-                        target.m_inCornerRadius[i] = inWidthInterpolation.val * cornerRadiusInFactor[i];
+                        target.m_outCornerRadius[i] = GetReference(outCornersReference) * cornerRadiusOutFactor[i];
+                        target.m_inCornerRadius[i] = GetReference(inCornersReference) * cornerRadiusInFactor[i];
                     }
                 }
                 target.UpdateVertices();
