@@ -286,6 +286,8 @@ public class RoundedTriangle : LemonObject
 		// Vertices are assigned before triangles. Unity checks the triangle indices against the
 		// current vertex count, so a larger vertex count must already be set when a larger index
 		// list arrives.
+		if (m_mesh.vertexCount > m_vertices.Length)
+			m_mesh.triangles = new int[0];
 		m_mesh.vertices = m_vertices;
 		m_mesh.normals = m_normals;
 		m_mesh.triangles = m_triangles;
