@@ -421,14 +421,14 @@ namespace lemon.flat {
 				}
             }
 
-			if( useContoursColor )
+			if( useContoursColor && HasHole() )
 			{
 				m_mesh.colors = m_verticesColor;
 				SetMaterial( MaterialType.VertexColorBlended );
 			}
 			else
 			{
-				SetMaterial( MaterialType.VertexColorBlended );
+				SetMaterial( MaterialType.ObjectColor );
 			}
 
 			// UVs and normals are refilled only when the vertex count changes; all UVs are (1,1)
