@@ -90,7 +90,7 @@ namespace lemon.flat
         {
             // Assumes all three corners rounded; UpdateNumVertices gives 3 plus numSegments per
             // rounded corner, e.g. 8 segments on three corners make 27.
-            this.numShapeVertices = numSegmentsPerCorner * 4 + 3;
+            this.numShapeVertices = numSegmentsPerCorner * 3 + 3;
         }
 
         public override void GenerateVertices(int numVertices)
