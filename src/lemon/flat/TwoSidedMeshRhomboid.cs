@@ -38,9 +38,9 @@ namespace lemon.flat
             quadB.AddOffset(Vector3.zero);
             quadB.transform.parent = result.transform;
             quadB.transform.ResetLocal();
-            // Turning 180 on Y and Z flips the face to the back while keeping the outline in
+            // Turning 180 on Y flips the face to the back while keeping the outline in
             // place.
-            quadB.transform.Rotate(new Vector3(0, -180, -180));
+            quadB.transform.Rotate(new Vector3(0, -180, 0));
 
 
             TwoSidedMeshRhomboid res = result.AddComponent<TwoSidedMeshRhomboid>();
