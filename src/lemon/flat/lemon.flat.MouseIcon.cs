@@ -43,10 +43,9 @@ namespace lemon.flat
         {
             name = "Mouse Icon";
 
-            // Four slots, but the left button and its wave both write slot 2, so the button
-            // renderer ends up outside this array and SetColor and ActivateRenderer reach only
-            // border, wheel, wave and right button.
-            m_renderers = new Renderer[4];
+            // Five slots: border, wheel, left button, right button and the left button wave, so
+            // SetColor and ActivateRenderer reach every part.
+            m_renderers = new Renderer[5];
 
             float lcr = width * 0.5f;
             float rcr = width * 0.5f;
@@ -135,8 +134,8 @@ namespace lemon.flat
                 m_leftButtonWave.inDownLeftCornerRadius = 0.02f;
                 m_leftButtonWave.inDownRightCornerRadius = 0.02f;
                 m_leftButtonWave.Init();
-                m_renderers[2] = m_leftButtonWave.GetComponent<Renderer>();
-                m_renderers[2].material.shader = ShaderUtils.transparentDiffuse;
+                m_renderers[4] = m_leftButtonWave.GetComponent<Renderer>();
+                m_renderers[4].material.shader = ShaderUtils.transparentDiffuse;
 
                 m_leftButtonWave.transform.SetParentAndReset(transform);
                 m_leftButtonWave.transform.localPosition = m_leftButton.transform.localPosition;
