@@ -71,9 +71,9 @@ namespace lemon.flat.ui
 
             for (var i = 0; i < maxValue; ++i)
             {
-                // Heights rise linearly from 0.25 to 1; with maxValue 1 the division is 0/0, so a
-                // single square needs care.
-                float squareHeight = 0.25f + (float)i / (maxValue - 1) * 0.75f;
+                // Heights rise linearly from 0.25 to 1; a single square takes the full height and
+                // sits at the centre.
+                float squareHeight = maxValue > 1 ? 0.25f + (float)i / (maxValue - 1) * 0.75f : 1f;
 
                 var outerSquare = SquareLines.GenerateGameObject();
                 outerSquare.name = "squareLine" + i;
@@ -82,7 +82,7 @@ namespace lemon.flat.ui
                 outerSquare.transform.SetParentAndReset(transform);
                 // Squares are centred on the row and bottom-aligned at -0.5: with 4 squares of
                 // slot 0.25, X runs -0.5, -0.1667, 0.1667, 0.5.
-                outerSquare.transform.localPosition = Vector3.right * ((float)i / (maxValue - 1) - 0.5f) * maxSquareSize * m_maxValue + Vector3.up * (squareHeight * 0.5f - 0.5f);
+                outerSquare.transform.localPosition = Vector3.right * ((maxValue > 1 ? (float)i / (maxValue - 1) : 0.5f) - 0.5f) * maxSquareSize * m_maxValue + Vector3.up * (squareHeight * 0.5f - 0.5f);
                 outerSquare.sideLengthVertical = squareHeight;
                 outerSquare.sideLengthHorizontal = squareWidth;
                 outerSquare.Init();
