@@ -41,6 +41,9 @@ public class VersusTests
 		Assert.Contains("4", scores);
 		GameRun.Do("0 Retry hold", "wait 40", "0 Retry release");
 		Assert.True(GameRun.WaitFor("Game: state InGame, mode DeathMatch", 300));
+		// A retry from the pause menu counts as a restart of the battle.
+		GameRun.Do("wait 120", "0 Pause", "wait 60", "0 Retry hold", "wait 60", "0 Retry release", "wait 60");
+		Assert.Equal(1, GameStats.GetCurrentVersusMode().numRestarts);
 		Assert.Empty(GameRun.Exceptions());
 	}
 
