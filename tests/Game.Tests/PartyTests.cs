@@ -33,6 +33,8 @@ public class PartyTests
 		Assert.Contains("Modifier: Freeze", GameRun.Do("wait 1"));
 		Assert.False(other.GetComponent<Rigidbody>().useGravity);
 		Assert.True(grabber.GetComponent<Rigidbody>().useGravity);
+		GameRun.Do("wait 60");
+		Assert.InRange(ModifierManager.Get().RemainingModifierTime(), 2.5f, 3.3f);
 		Assert.True(WaitUntilGone("Modifier: Freeze", 400));
 		Assert.True(other.GetComponent<Rigidbody>().useGravity);
 		Assert.Empty(GameRun.Exceptions());
