@@ -20,6 +20,8 @@ public class VersusTests
 		Assert.True(GameRun.WaitFor("Add AI", 300));
 		GameRun.Do("4 AddAI");
 		Assert.True(WaitForLine("AI", 300));
+		GameRun.Do("1 PlayerJoin", "wait 60");
+		Assert.Equal(0.2f, GamePad.GetLightIntensity(1), 3);
 		Assert.True(GameRun.WaitFor("Ready", 300));
 		GameRun.Do("wait 60", "4 StartGame");
 		Assert.True(GameRun.WaitFor("Game: state InGame, mode DeathMatch", 600));
