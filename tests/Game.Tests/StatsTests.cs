@@ -28,6 +28,17 @@ public class StatsTests
 	}
 
 	[Fact]
+	public void StatsTestScreenWithoutAServerStopsAtItsLastPage()
+	{
+		GameRun.Boot();
+		Directory.SetCurrentDirectory(GameRun.saveDir);
+		Engine.LoadScene("StatsTest");
+		UnityEngine.Object.FindObjectOfType<FHStatisticsClient.StatsServer>().enabled = false;
+		GameRun.Do("wait 30", "key RightArrow", "wait 30", "key RightArrow", "wait 30", "key RightArrow", "wait 30");
+		Assert.Empty(GameRun.Exceptions().FindAll(e => e.Contains("Stats")));
+	}
+
+	[Fact]
 	public void SteamGameStatsReadThePriceTheStoreAnswers()
 	{
 		LeaderboardsServer.Start();
