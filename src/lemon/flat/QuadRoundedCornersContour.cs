@@ -570,76 +570,76 @@ namespace lemon.flat
 			// requested radii, then capped by the request. Example: width 1, top-left 0.8 and
 			// top-right 0.4 give shares 2/3 and 1/3, so top-left becomes min(0.8, 0.667) = 0.667
 			// and top-right min(0.4, 0.333) = 0.333.
-			float num = this.m_cornersRadius[0];
-			float num2 = this.m_cornersRadius[3];
-			float num3 = num + this.cornerTopRightRadius;
-			float num4 = num + this.cornerDownLeftRadius;
-			float num5 = num2 + this.cornerDownLeftRadius;
-			float num6 = num2 + this.cornerTopRightRadius;
+			float topLeftRadius = this.m_cornersRadius[0];
+			float downRightRadius = this.m_cornersRadius[3];
+			float topRadiiSum = topLeftRadius + this.cornerTopRightRadius;
+			float leftRadiiSum = topLeftRadius + this.cornerDownLeftRadius;
+			float downRadiiSum = downRightRadius + this.cornerDownLeftRadius;
+			float rightRadiiSum = downRightRadius + this.cornerTopRightRadius;
 			// A zero sum means both radii are zero; the share is forced to 0 to avoid dividing by
 			// zero.
-			float num7 = ((num3 == 0f) ? 0f : (num / num3));
-			float num8 = ((num4 == 0f) ? 0f : (num / num4));
-			num = Mathf.Min(num, Mathf.Min(this.width * num7, this.height * num8));
-			float num9 = ((num5 == 0f) ? 0f : (num2 / num5));
-			float num10 = ((num6 == 0f) ? 0f : (num2 / num6));
-			num2 = Mathf.Min(num2, Mathf.Min(this.width * num9, this.height * num10));
+			float topLeftWidthShare = ((topRadiiSum == 0f) ? 0f : (topLeftRadius / topRadiiSum));
+			float topLeftHeightShare = ((leftRadiiSum == 0f) ? 0f : (topLeftRadius / leftRadiiSum));
+			topLeftRadius = Mathf.Min(topLeftRadius, Mathf.Min(this.width * topLeftWidthShare, this.height * topLeftHeightShare));
+			float downRightWidthShare = ((downRadiiSum == 0f) ? 0f : (downRightRadius / downRadiiSum));
+			float downRightHeightShare = ((rightRadiiSum == 0f) ? 0f : (downRightRadius / rightRadiiSum));
+			downRightRadius = Mathf.Min(downRightRadius, Mathf.Min(this.width * downRightWidthShare, this.height * downRightHeightShare));
 			// The remaining corners take whatever share their neighbours left, so each side's two
 			// radii together never exceed that side's length.
-			float num11 = 1f - num9;
-			float num12 = 1f - num8;
-			float num13 = Mathf.Min(this.m_cornersRadius[2], Mathf.Min(this.width * num11, this.height * num12));
-			float num14 = 1f - num7;
-			float num15 = 1f - num10;
-			float num16 = Mathf.Min(this.m_cornersRadius[1], Mathf.Min(this.width * num14, this.height * num15));
-			float num17 = this.width * 0.5f;
-			float num18 = this.height * 0.5f;
+			float downLeftWidthShare = 1f - downRightWidthShare;
+			float downLeftHeightShare = 1f - topLeftHeightShare;
+			float downLeftRadius = Mathf.Min(this.m_cornersRadius[2], Mathf.Min(this.width * downLeftWidthShare, this.height * downLeftHeightShare));
+			float topRightWidthShare = 1f - topLeftWidthShare;
+			float topRightHeightShare = 1f - downRightHeightShare;
+			float topRightRadius = Mathf.Min(this.m_cornersRadius[1], Mathf.Min(this.width * topRightWidthShare, this.height * topRightHeightShare));
+			float halfWidth = this.width * 0.5f;
+			float halfHeight = this.height * 0.5f;
 
 			// Points 1 to 8 are where each straight edge meets a corner, in world space, walking
 			// clockwise from the left end of the top-left arc.
-			Vector3 vector = base.transform.TransformPoint(new Vector3(0f - num17, num18 - num));
-			Vector3 vector2 = base.transform.TransformPoint(new Vector3(0f - num17 + num, num18));
-			Vector3 vector3 = base.transform.TransformPoint(new Vector3(num17 - num16, num18));
-			Vector3 vector4 = base.transform.TransformPoint(new Vector3(num17, num18 - num16));
-			Vector3 vector5 = base.transform.TransformPoint(new Vector3(num17, 0f - num18 + num2));
-			Vector3 vector6 = base.transform.TransformPoint(new Vector3(num17 - num2, 0f - num18));
-			Vector3 vector7 = base.transform.TransformPoint(new Vector3(0f - num17 + num13, 0f - num18));
-			Vector3 vector8 = base.transform.TransformPoint(new Vector3(0f - num17, 0f - num18 + num13));
+			Vector3 leftEdgeTop = base.transform.TransformPoint(new Vector3(0f - halfWidth, halfHeight - topLeftRadius));
+			Vector3 topEdgeLeft = base.transform.TransformPoint(new Vector3(0f - halfWidth + topLeftRadius, halfHeight));
+			Vector3 topEdgeRight = base.transform.TransformPoint(new Vector3(halfWidth - topRightRadius, halfHeight));
+			Vector3 rightEdgeTop = base.transform.TransformPoint(new Vector3(halfWidth, halfHeight - topRightRadius));
+			Vector3 rightEdgeDown = base.transform.TransformPoint(new Vector3(halfWidth, 0f - halfHeight + downRightRadius));
+			Vector3 downEdgeRight = base.transform.TransformPoint(new Vector3(halfWidth - downRightRadius, 0f - halfHeight));
+			Vector3 downEdgeLeft = base.transform.TransformPoint(new Vector3(0f - halfWidth + downLeftRadius, 0f - halfHeight));
+			Vector3 leftEdgeDown = base.transform.TransformPoint(new Vector3(0f - halfWidth, 0f - halfHeight + downLeftRadius));
 			// Arc centres stay in local space because GenerateCorner transforms each arc point
 			// itself.
-			Vector3 vector9 = new Vector3(0f - num17 + num, num18 - num);
-			Vector3 vector10 = new Vector3(num17 - num16, num18 - num16);
-			Vector3 vector11 = new Vector3(0f - num17 + num13, 0f - num18 + num13);
-			Vector3 vector12 = new Vector3(num17 - num2, 0f - num18 + num2);
+			Vector3 topLeftArcCenter = new Vector3(0f - halfWidth + topLeftRadius, halfHeight - topLeftRadius);
+			Vector3 topRightArcCenter = new Vector3(halfWidth - topRightRadius, halfHeight - topRightRadius);
+			Vector3 downLeftArcCenter = new Vector3(0f - halfWidth + downLeftRadius, 0f - halfHeight + downLeftRadius);
+			Vector3 downRightArcCenter = new Vector3(halfWidth - downRightRadius, 0f - halfHeight + downRightRadius);
 
 			// Edges are appended in outline order: top-left arc, top, top-right arc, right,
 			// bottom-right arc, bottom, bottom-left arc, left. Reordering would produce a crossed
 			// outline.
-			this.SetFirstVertex(vector);
+			this.SetFirstVertex(leftEdgeTop);
 			// A zero radius skips the arc, matching UpdateNumVertices, which counts no segments
 			// for that corner.
 			if (this.cornerTopLeftRadius > 0f)
 			{
 				// Start angles are measured with sin for x and cos for y, so 4.712389 (3π/2)
 				// points left of the centre and the arc sweeps clockwise by π/2.
-				this.GenerateCorner(num, 4.712389f, vector9, vector, vector2);
+				this.GenerateCorner(topLeftRadius, 4.712389f, topLeftArcCenter, leftEdgeTop, topEdgeLeft);
 			}
-			this.AddUniformSegment(vector2, vector3);
+			this.AddUniformSegment(topEdgeLeft, topEdgeRight);
 			if (this.cornerTopRightRadius > 0f)
 			{
-				this.GenerateCorner(num16, 0f, vector10, vector3, vector4);
+				this.GenerateCorner(topRightRadius, 0f, topRightArcCenter, topEdgeRight, rightEdgeTop);
 			}
-			this.AddUniformSegment(vector4, vector5);
+			this.AddUniformSegment(rightEdgeTop, rightEdgeDown);
 			if (this.cornerDownRightRadius > 0f)
 			{
-				this.GenerateCorner(num2, 1.5707964f, vector12, vector5, vector6);
+				this.GenerateCorner(downRightRadius, 1.5707964f, downRightArcCenter, rightEdgeDown, downEdgeRight);
 			}
-			this.AddUniformSegment(vector6, vector7);
+			this.AddUniformSegment(downEdgeRight, downEdgeLeft);
 			if (this.cornerDownLeftRadius > 0f)
 			{
-				this.GenerateCorner(num13, (float)Math.PI, vector11, vector7, vector8);
+				this.GenerateCorner(downLeftRadius, (float)Math.PI, downLeftArcCenter, downEdgeLeft, leftEdgeDown);
 			}
-			this.AddLastUniformSegment(vector8);
+			this.AddLastUniformSegment(leftEdgeDown);
 		}
 
 		/// <summary>
@@ -649,17 +649,17 @@ namespace lemon.flat
 		/// </summary>
 		private void GenerateCorner(float radius, float angleOffset, Vector3 cornerPos, Vector3 previousVertex, Vector3 lastVertex)
 		{
-			float num = 1.5707964f / (float)this.numSegmentsPerCorner;
-			float num2 = angleOffset;
+			float segmentAngle = 1.5707964f / (float)this.numSegmentsPerCorner;
+			float angle = angleOffset;
 			for (int i = 1; i < this.numSegmentsPerCorner; i++)
 			{
-				num2 += num;
-				float f = Mathf.Sin(num2);
-				float f2 = Mathf.Cos(num2);
-				Vector3 vector = new Vector3(radius * f, radius * f2, 0f) + cornerPos;
-				vector = base.transform.TransformPoint(vector);
-				this.AddUniformSegment(previousVertex, vector);
-				previousVertex = vector;
+				angle += segmentAngle;
+				float sin = Mathf.Sin(angle);
+				float cos = Mathf.Cos(angle);
+				Vector3 arcPoint = new Vector3(radius * sin, radius * cos, 0f) + cornerPos;
+				arcPoint = base.transform.TransformPoint(arcPoint);
+				this.AddUniformSegment(previousVertex, arcPoint);
+				previousVertex = arcPoint;
 			}
 			// Ending on the precomputed lastVertex avoids a gap from float drift along the arc.
 			this.AddUniformSegment(previousVertex, lastVertex);
@@ -690,36 +690,36 @@ namespace lemon.flat
 		/// </summary>
 		private void UpdateConerLimits(Corner corner)
 		{
-			int num = (int)corner;
-			float num2 = this.m_cornersRadius[num];
+			int cornerIndex = (int)corner;
+			float radius = this.m_cornersRadius[cornerIndex];
 			Vector3 lhs;
 			Vector3 rhs;
 			Vector3 up = Vector3.up;
-			float num3 = this.m_width * 0.5f;
-			float num4 = this.m_height * 0.5f;
+			float halfWidth = this.m_width * 0.5f;
+			float halfHeight = this.m_height * 0.5f;
 			switch (corner)
 			{
 			case Corner.TopLeft:
-				lhs = new Vector3(0f - num3 + num2, num4, 0f);
-				rhs = new Vector3(0f - num3, num4 - num2, 0f);
+				lhs = new Vector3(0f - halfWidth + radius, halfHeight, 0f);
+				rhs = new Vector3(0f - halfWidth, halfHeight - radius, 0f);
 				this.UpdateLineLimits(Line.Top);
 				this.UpdateLineLimits(Line.Left);
 				break;
 			case Corner.TopRight:
-				lhs = new Vector3(num3 - num2, num4, 0f);
-				rhs = new Vector3(num3, num4 - num2, 0f);
+				lhs = new Vector3(halfWidth - radius, halfHeight, 0f);
+				rhs = new Vector3(halfWidth, halfHeight - radius, 0f);
 				this.UpdateLineLimits(Line.Top);
 				this.UpdateLineLimits(Line.Right);
 				break;
 			case Corner.DownLeft:
-				lhs = new Vector3(0f - num3 + num2, 0f - num4, 0f);
-				rhs = new Vector3(0f - num3, 0f - num4 + num2, 0f);
+				lhs = new Vector3(0f - halfWidth + radius, 0f - halfHeight, 0f);
+				rhs = new Vector3(0f - halfWidth, 0f - halfHeight + radius, 0f);
 				this.UpdateLineLimits(Line.Down);
 				this.UpdateLineLimits(Line.Left);
 				break;
 			default:
-				lhs = new Vector3(num3 - num2, 0f - num4, 0f);
-				rhs = new Vector3(num3, 0f - num4 + num2, 0f);
+				lhs = new Vector3(halfWidth - radius, 0f - halfHeight, 0f);
+				rhs = new Vector3(halfWidth, 0f - halfHeight + radius, 0f);
 				this.UpdateLineLimits(Line.Down);
 				this.UpdateLineLimits(Line.Right);
 				break;
@@ -728,10 +728,10 @@ namespace lemon.flat
 			// zero, and Acos of 0 is π/2.
 			lhs.Normalize();
 			rhs.Normalize();
-			ElementAngleLimits elementAngleLimits = this.m_cornerLimits[num];
+			ElementAngleLimits elementAngleLimits = this.m_cornerLimits[cornerIndex];
 			elementAngleLimits.min = Mathf.Acos(Vector3.Dot(up, lhs));
 			elementAngleLimits.max = Mathf.Acos(Vector3.Dot(up, rhs));
-			this.m_cornersHiddenStatus[num] = this.CheckHiddenElement(elementAngleLimits);
+			this.m_cornersHiddenStatus[cornerIndex] = this.CheckHiddenElement(elementAngleLimits);
 		}
 
 		/// <summary>
@@ -740,25 +740,25 @@ namespace lemon.flat
 		/// </summary>
 		private HiddenStatus CheckHiddenElement(ElementAngleLimits elementAngleLimit)
 		{
-			float num = this.m_spaceOffset;
-			float num2 = this.m_spaceOffset + this.space;
-			if (elementAngleLimit.min >= num)
+			float spaceStart = this.m_spaceOffset;
+			float spaceEnd = this.m_spaceOffset + this.space;
+			if (elementAngleLimit.min >= spaceStart)
 			{
-				if (elementAngleLimit.min >= num2)
+				if (elementAngleLimit.min >= spaceEnd)
 				{
 					return HiddenStatus.None;
 				}
-				if (elementAngleLimit.max < num2)
+				if (elementAngleLimit.max < spaceEnd)
 				{
 					return HiddenStatus.Complete;
 				}
 				return HiddenStatus.Partially;
 			}
-			if (elementAngleLimit.max <= num)
+			if (elementAngleLimit.max <= spaceStart)
 			{
 				return HiddenStatus.None;
 			}
-			if (elementAngleLimit.max > num2)
+			if (elementAngleLimit.max > spaceEnd)
 			{
 				return HiddenStatus.Partially;
 			}
@@ -786,35 +786,35 @@ namespace lemon.flat
 			Vector3 lhs;
 			Vector3 rhs;
 			Vector3 up = Vector3.up;
-			float num = this.m_width * 0.5f;
-			float num2 = this.m_height * 0.5f;
-			float num3;
-			float num4;
+			float halfWidth = this.m_width * 0.5f;
+			float halfHeight = this.m_height * 0.5f;
+			float startRadius;
+			float endRadius;
 			switch (line)
 			{
 			case Line.Top:
-				num3 = this.m_cornersRadius[0];
-				num4 = this.m_cornersRadius[1];
-				lhs = new Vector3(0f - num + num3, num2, 0f);
-				rhs = new Vector3(num - num4, num2, 0f);
+				startRadius = this.m_cornersRadius[0];
+				endRadius = this.m_cornersRadius[1];
+				lhs = new Vector3(0f - halfWidth + startRadius, halfHeight, 0f);
+				rhs = new Vector3(halfWidth - endRadius, halfHeight, 0f);
 				break;
 			case Line.Right:
-				num3 = this.m_cornersRadius[1];
-				num4 = this.m_cornersRadius[3];
-				lhs = new Vector3(num, num2 - num3, 0f);
-				rhs = new Vector3(num, 0f - num2 + num4, 0f);
+				startRadius = this.m_cornersRadius[1];
+				endRadius = this.m_cornersRadius[3];
+				lhs = new Vector3(halfWidth, halfHeight - startRadius, 0f);
+				rhs = new Vector3(halfWidth, 0f - halfHeight + endRadius, 0f);
 				break;
 			case Line.Down:
-				num3 = this.m_cornersRadius[3];
-				num4 = this.m_cornersRadius[2];
-				lhs = new Vector3(num - num3, 0f - num2, 0f);
-				rhs = new Vector3(0f - num + num4, 0f - num2, 0f);
+				startRadius = this.m_cornersRadius[3];
+				endRadius = this.m_cornersRadius[2];
+				lhs = new Vector3(halfWidth - startRadius, 0f - halfHeight, 0f);
+				rhs = new Vector3(0f - halfWidth + endRadius, 0f - halfHeight, 0f);
 				break;
 			default:
-				num3 = this.m_cornersRadius[2];
-				num4 = this.m_cornersRadius[0];
-				lhs = new Vector3(0f - num, 0f - num2 + num3, 0f);
-				rhs = new Vector3(0f - num, num2 - num4, 0f);
+				startRadius = this.m_cornersRadius[2];
+				endRadius = this.m_cornersRadius[0];
+				lhs = new Vector3(0f - halfWidth, 0f - halfHeight + startRadius, 0f);
+				rhs = new Vector3(0f - halfWidth, halfHeight - endRadius, 0f);
 				break;
 			}
 			lhs.Normalize();
