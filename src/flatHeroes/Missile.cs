@@ -202,72 +202,72 @@ namespace flatHeroes
 			m_lastCanISeePlayer = false;
 			if (m_lifeTime > m_prepareTime && m_currentTarget != null)
 			{
-				Vector3 vector = m_currentTarget.transform.position - base.transform.position;
-				m_lastDistanceToTargetSqr = vector.sqrMagnitude;
-				vector.Normalize();
-				float num = Vector3.Dot(base.transform.up, vector);
+				Vector3 toTarget = m_currentTarget.transform.position - base.transform.position;
+				m_lastDistanceToTargetSqr = toTarget.sqrMagnitude;
+				toTarget.Normalize();
+				float targetAlignment = Vector3.Dot(base.transform.up, toTarget);
 				// Line of sight is only tested when the target is within 60 degrees of the nose
 				// (dot > 0.5). The cast starts 0.1 ahead so it does not hit the missile's own
 				// position, and the first hit must be a player rather than a wall or platform.
-				if (num > 0.5f && Physics.SphereCast(base.transform.position + vector * 0.1f, 0.1f, vector, out RaycastHit hitInfo, float.PositiveInfinity, m_playerLayer | m_wallLayer | m_platformLayer))
+				if (targetAlignment > 0.5f && Physics.SphereCast(base.transform.position + toTarget * 0.1f, 0.1f, toTarget, out RaycastHit sightHit, float.PositiveInfinity, m_playerLayer | m_wallLayer | m_platformLayer))
 				{
-					m_lastCanISeePlayer |= hitInfo.collider.CompareTag(PlayerStats.playerTag);
+					m_lastCanISeePlayer |= sightHit.collider.CompareTag(PlayerStats.playerTag);
 				}
 			}
 
-			RaycastHit hitInfo2;
+			RaycastHit obstacleHit;
 			// Avoidance only runs when no player is in clear view, so a missile with a clear shot
 			// keeps its line even near scenery.
-			if (!m_lastCanISeePlayer && Physics.SphereCast(base.transform.position, 0.3f, base.transform.up, out hitInfo2, float.PositiveInfinity, m_wallLayer | m_platformLayer))
+			if (!m_lastCanISeePlayer && Physics.SphereCast(base.transform.position, 0.3f, base.transform.up, out obstacleHit, float.PositiveInfinity, m_wallLayer | m_platformLayer))
 			{
-				float sqrMagnitude = (hitInfo2.point - base.transform.position).sqrMagnitude;
+				float sqrMagnitude = (obstacleHit.point - base.transform.position).sqrMagnitude;
 				// Avoidance strength grows with the inverse square of the distance. The 0.001
 				// floor stops a zero-distance hit from dividing by zero.
-				float num2 = 1f / UnityEngine.Mathf.Max(0.001f, sqrMagnitude);
+				float avoidanceStrength = 1f / UnityEngine.Mathf.Max(0.001f, sqrMagnitude);
 				float rotDir = 1f;
-				if (hitInfo2.collider.CompareTag("Platform"))
+				if (obstacleHit.collider.CompareTag("Platform"))
 				{
-					Vector3 vector2 = hitInfo2.point - hitInfo2.collider.transform.position;
-					Transform transform = hitInfo2.collider.transform;
-					float num3 = Game.Get().GetScenarioArea().GetWidth() * 0.5f;
-					Vector3 vector3 = transform.position + transform.right * transform.localScale.x * 0.5f;
-					Vector3 vector4 = transform.position - transform.right * transform.localScale.x * 0.5f;
+					Vector3 platformOffset = obstacleHit.point - obstacleHit.collider.transform.position;
+					Transform platform = obstacleHit.collider.transform;
+					float halfScenarioWidth = Game.Get().GetScenarioArea().GetWidth() * 0.5f;
+					Vector3 platformRightEnd = platform.position + platform.right * platform.localScale.x * 0.5f;
+					Vector3 platformLeftEnd = platform.position - platform.right * platform.localScale.x * 0.5f;
 					// If one end of the platform is within 0.2 of the scenario bounds, there is no
 					// gap on that side, so the missile steers toward the other end. The clamp
 					// keeps that turn factor between 0.1 and 10.
-					if (vector3.x + 0.2f > num3 || vector3.y + 0.2f > num3 || vector3.x - 0.2f < 0f - num3 || vector3.y - 0.2f < 0f - num3)
+					if (platformRightEnd.x + 0.2f > halfScenarioWidth || platformRightEnd.y + 0.2f > halfScenarioWidth || platformRightEnd.x - 0.2f < 0f - halfScenarioWidth || platformRightEnd.y - 0.2f < 0f - halfScenarioWidth)
 					{
-						vector2 = vector4 - hitInfo2.collider.transform.position;
-						Vector3 normalized = vector2.normalized;
+						platformOffset = platformLeftEnd - obstacleHit.collider.transform.position;
+						Vector3 normalized = platformOffset.normalized;
 						rotDir = GetRotDir(base.transform.up, normalized) * UnityEngine.Mathf.Clamp(sqrMagnitude + Vector3.Dot(base.transform.up, normalized), 0.1f, 10f);
 					}
-					else if (vector4.x + 0.2f > num3 || vector4.y + 0.2f > num3 || vector4.x - 0.2f < 0f - num3 || vector4.y - 0.2f < 0f - num3)
+					else if (platformLeftEnd.x + 0.2f > halfScenarioWidth || platformLeftEnd.y + 0.2f > halfScenarioWidth || platformLeftEnd.x - 0.2f < 0f - halfScenarioWidth || platformLeftEnd.y - 0.2f < 0f - halfScenarioWidth)
 					{
-						vector2 = vector3 - hitInfo2.collider.transform.position;
-						Vector3 normalized2 = vector2.normalized;
+						platformOffset = platformRightEnd - obstacleHit.collider.transform.position;
+						Vector3 normalized2 = platformOffset.normalized;
 						rotDir = GetRotDir(base.transform.up, normalized2) * UnityEngine.Mathf.Clamp(sqrMagnitude + Vector3.Dot(base.transform.up, normalized2), 0.1f, 10f);
 					}
 					else
 					{
-						rotDir = GetRotDir(base.transform.up, vector2.normalized);
+						rotDir = GetRotDir(base.transform.up, platformOffset.normalized);
 					}
 				}
-				else if (hitInfo2.collider.CompareTag("Wall") && sqrMagnitude < 2f)
+				else if (obstacleHit.collider.CompareTag("Wall") && sqrMagnitude < 2f)
 				{
 					Vector3 right = base.transform.right;
-					Vector3 a = -base.transform.right;
-					float num4 = float.PositiveInfinity;
-					float num5 = float.PositiveInfinity;
-					RaycastHit hitInfo3;
-					if (Physics.Raycast(base.transform.position, a, out hitInfo3, float.PositiveInfinity, m_wallLayer))
+					Vector3 left = -base.transform.right;
+					float leftWallDistanceSqr = float.PositiveInfinity;
+					float rightWallDistanceSqr = float.PositiveInfinity;
+					RaycastHit wallHit;
+					if (Physics.Raycast(base.transform.position, left, out wallHit, float.PositiveInfinity, m_wallLayer))
 					{
-						num4 = (base.transform.position - hitInfo3.point).sqrMagnitude;
+						leftWallDistanceSqr = (base.transform.position - wallHit.point).sqrMagnitude;
 					}
-					if (Physics.Raycast(base.transform.position, right, out hitInfo3, float.PositiveInfinity, m_wallLayer))
+					if (Physics.Raycast(base.transform.position, right, out wallHit, float.PositiveInfinity, m_wallLayer))
 					{
-						num5 = (base.transform.position - hitInfo3.point).sqrMagnitude;
+						rightWallDistanceSqr = (base.transform.position - wallHit.point).sqrMagnitude;
 					}
-					rotDir = ((!(num4 > num5)) ? (-100f) : 100f);
+					rotDir = ((!(leftWallDistanceSqr > rightWallDistanceSqr)) ? (-100f) : 100f);
 				}
 				if (m_lifeTime < m_prepareTime)
 				{
@@ -275,20 +275,20 @@ namespace flatHeroes
 					// always turns the same way, with a stronger push.
 					rotDir *= rotDir;
 				}
-				m_myRigidbody.angularVelocity += Vector3.forward * Time.deltaTime * num2 * angularAccelerationAvoidance * rotDir;
+				m_myRigidbody.angularVelocity += Vector3.forward * Time.deltaTime * avoidanceStrength * angularAccelerationAvoidance * rotDir;
 			}
 			if (m_currentTarget != null)
 			{
-				Vector3 vector5 = m_currentTarget.transform.position - base.transform.position;
+				Vector3 toCurrentTarget = m_currentTarget.transform.position - base.transform.position;
 				// Pull toward the target grows with how far ahead of the nose it lies and is zero
 				// when the target is behind. It is cut to 40% when the target is not visible, so
 				// avoidance can win.
-				float num6 = UnityEngine.Mathf.Max(0f, Vector3.Dot(base.transform.up, vector5));
+				float targetPull = UnityEngine.Mathf.Max(0f, Vector3.Dot(base.transform.up, toCurrentTarget));
 				if (!m_lastCanISeePlayer)
 				{
-					num6 *= 0.4f;
+					targetPull *= 0.4f;
 				}
-				m_myRigidbody.angularVelocity += Vector3.forward * GetRotDir(base.transform.up, vector5.normalized) * Time.deltaTime * angularAcceleration * num6;
+				m_myRigidbody.angularVelocity += Vector3.forward * GetRotDir(base.transform.up, toCurrentTarget.normalized) * Time.deltaTime * angularAcceleration * targetPull;
 			}
 			m_myRigidbody.velocity += base.transform.up * Time.deltaTime * acceleration;
 			m_myRigidbody.angularVelocity = Vector3.ClampMagnitude(m_myRigidbody.angularVelocity, angularMaxSpeed);
@@ -314,8 +314,8 @@ namespace flatHeroes
 				// of killing it. This stops it exploding on scenery it spawned against.
 				if (m_lifeTime < m_prepareTime * 1.5f)
 				{
-					Vector3 vector = base.transform.position - collision.collider.transform.position;
-					m_myRigidbody.velocity += vector.normalized * Time.fixedDeltaTime * repellingForce;
+					Vector3 awayFromCollider = base.transform.position - collision.collider.transform.position;
+					m_myRigidbody.velocity += awayFromCollider.normalized * Time.fixedDeltaTime * repellingForce;
 					return;
 				}
 				if (collision.contacts.Length > 0)
@@ -328,37 +328,37 @@ namespace flatHeroes
 				{
 					dyingOrigin = base.transform.position + base.transform.up * 0.2f;
 				}
-				bool flag = collision.collider.CompareTag("Wall");
-				bool flag2 = collision.collider.CompareTag("Platform");
-				if (flag || flag2)
+				bool hitWall = collision.collider.CompareTag("Wall");
+				bool hitPlatform = collision.collider.CompareTag("Platform");
+				if (hitWall || hitPlatform)
 				{
 					if (collision.contacts.Length > 0)
 					{
-						Color white = Color.white;
+						Color contactColor = Color.white;
 						if (collision.gameObject.GetComponentInChildren(typeof(TwoSidedMeshControl)) is TwoSidedMeshControl twoSidedMeshControl)
 						{
-							white = twoSidedMeshControl.GetFrontColor();
+							contactColor = twoSidedMeshControl.GetFrontColor();
 						}
 						else if (collision.gameObject.GetComponentInChildren(typeof(Renderer)) is Renderer renderer)
 						{
-							white = renderer.material.color;
+							contactColor = renderer.material.color;
 						}
 						Vector3 point = collision.contacts[0].point;
 						Vector3 normal = collision.contacts[0].normal;
 						CollisionParticles instance = InstancePoolManager<CollisionParticles>.Get().GetInstance();
-						instance.Setup(point + normal * 0.05f, normal, white);
+						instance.Setup(point + normal * 0.05f, normal, contactColor);
 						// The reflected half-velocity becomes the explosion impulse, which Die
 						// uses when no player is involved.
 						dieImpact = Vector3.Reflect(m_myRigidbody.velocity, normal) * 0.5f;
 						dieImpactOrigin = point - normal * 0.2f;
 						dieImpactPower = 3f;
 					}
-					if (flag2)
+					if (hitPlatform)
 					{
-						Vector3 vector2 = collision.collider.transform.position - base.transform.position;
+						Vector3 awayFromMissile = collision.collider.transform.position - base.transform.position;
 						// The hit platform gets a 3-unit push away from the missile. The platform
 						// is expected to have a Rigidbody.
-						collision.collider.GetComponent<Rigidbody>().velocity += vector2.normalized * 3f;
+						collision.collider.GetComponent<Rigidbody>().velocity += awayFromMissile.normalized * 3f;
 					}
 				}
 				Die(null, -1, DieCause.Unknown);
@@ -429,10 +429,10 @@ namespace flatHeroes
 			// counter-clockwise toward the target. When the target is almost straight ahead (|z| ≤
 			// 0.1) the result is 0. When it is almost straight behind, the result is forced to 1
 			// so the missile does not stall facing away.
-			float num = Vector3.Dot(Vector3.Cross(currentDir, targetDir), Vector3.forward);
-			if (Mathf.Abs(num) > 0.1f)
+			float turn = Vector3.Dot(Vector3.Cross(currentDir, targetDir), Vector3.forward);
+			if (Mathf.Abs(turn) > 0.1f)
 			{
-				return num;
+				return turn;
 			}
 			if (Vector3.Dot(currentDir, targetDir) < 0f)
 			{
@@ -519,12 +519,12 @@ namespace flatHeroes
 			{
 				return 0f;
 			}
-			float num = Mathf.Max(0.5f, 3f - m_lastDistanceToTargetSqr);
+			float score = Mathf.Max(0.5f, 3f - m_lastDistanceToTargetSqr);
 			if (m_lastCanISeePlayer)
 			{
-				num *= 1.3f;
+				score *= 1.3f;
 			}
-			return num;
+			return score;
 		}
 
 		private void StopChaseSoundLoop()
