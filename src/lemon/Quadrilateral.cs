@@ -75,12 +75,12 @@ namespace lemon
 			// UVs shift x by 0.5 so the default square maps onto u from 0 to 1. y is left
 			// unshifted, so v runs from -0.5 to 0.5.
 			this.m_mesh.triangles = new int[6] { 2, 1, 0, 2, 3, 1 };
-			Vector2[] array = new Vector2[this.m_mesh.vertices.Length];
-			for (int i = 0; i < array.Length; i++)
+			Vector2[] uvs = new Vector2[this.m_mesh.vertices.Length];
+			for (int i = 0; i < uvs.Length; i++)
 			{
-				array[i] = new Vector2(this.m_vertices[i].x + 0.5f, this.m_vertices[i].y + 0f);
+				uvs[i] = new Vector2(this.m_vertices[i].x + 0.5f, this.m_vertices[i].y + 0f);
 			}
-			this.m_mesh.uv = array;
+			this.m_mesh.uv = uvs;
 			this.m_mesh.RecalculateBounds();
 			this.m_mesh.RecalculateNormals();
 		}
@@ -102,15 +102,15 @@ namespace lemon
 		/// </summary>
 		public void SetShapeTriangle(float overture, float topPos, float downPos, float limit)
 		{
-			float num = Mathf.Atan(overture * 0.5f) * (topPos - downPos);
-			this.m_vertices[1] = new Vector3(0f - num, downPos, 0f);
-			this.m_vertices[3] = new Vector3(num, downPos, 0f);
+			float baseHalfWidth = Mathf.Atan(overture * 0.5f) * (topPos - downPos);
+			this.m_vertices[1] = new Vector3(0f - baseHalfWidth, downPos, 0f);
+			this.m_vertices[3] = new Vector3(baseHalfWidth, downPos, 0f);
 
 			if (topPos > limit)
 			{
-				float num2 = Mathf.Atan(overture * 0.5f) * (topPos - limit);
-				this.m_vertices[0] = new Vector3(0f - num2, limit, 0f);
-				this.m_vertices[2] = new Vector3(num2, limit, 0f);
+				float limitHalfWidth = Mathf.Atan(overture * 0.5f) * (topPos - limit);
+				this.m_vertices[0] = new Vector3(0f - limitHalfWidth, limit, 0f);
+				this.m_vertices[2] = new Vector3(limitHalfWidth, limit, 0f);
 			}
 			else
 			{
@@ -139,9 +139,9 @@ namespace lemon
 
 		public void AddOffset(Vector3 offset)
 		{
-			for (uint num = 0u; num < 4; num++)
+			for (uint i = 0u; i < 4; i++)
 			{
-				m_vertices[num] += offset;
+				m_vertices[i] += offset;
 			}
 			m_mesh.vertices = m_vertices;
 			m_mesh.RecalculateBounds();
