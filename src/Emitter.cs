@@ -170,7 +170,7 @@ public class Emitter : MonoBehaviour
         }
 
         // Velocity
-        particle.velocity = (Vector3)Vector3.Lerp(minVelocity, maxVelocity, Random.value);
+        particle.velocity = Vector3.Lerp(minVelocity, maxVelocity, Random.value);
         particle.velocityDrag = velocityDrag;
 
         // Scale

@@ -76,7 +76,7 @@ public class InstancePoolManager<T> : InstancePoolManagerBase where T : Componen
 	void CreateNewInstances(int numInstances){
 		
 		for(int i=0; i<numInstances; i++){
-			T newObject = Instantiate(m_prefab) as T;
+			T newObject = Instantiate(m_prefab);
 			// New instances are parented under the pool and deactivated immediately, so they sit
 			// inactive until handed out.
 			newObject.transform.parent= transform;

@@ -191,7 +191,7 @@ public class MosaicImage : MonoBehaviour {
         {
             case 0:
                 lemon.Circle circle = Object.Instantiate(
-                GamePrefabs.Get().circlePrefab) as lemon.Circle;
+                GamePrefabs.Get().circlePrefab);
                 circle.outRadius = 0.5f;
                 circle.inRadius = 0.0f;
                 circle.numSegments = 32;
@@ -203,7 +203,7 @@ public class MosaicImage : MonoBehaviour {
                 return circle;
             case 1:              
                 lemon.Circle circle1 = Object.Instantiate(
-                GamePrefabs.Get().circlePrefab) as lemon.Circle;
+                GamePrefabs.Get().circlePrefab);
                 circle1.outRadius = 0.5f;
                 circle1.inRadius = 0.2f;
                 circle1.numSegments = 32;
@@ -215,7 +215,7 @@ public class MosaicImage : MonoBehaviour {
                 return circle1;
             case 2:
                 lemon.Circle circle2 = Object.Instantiate(
-                 GamePrefabs.Get().circlePrefab) as lemon.Circle;
+                 GamePrefabs.Get().circlePrefab);
                 circle2.outRadius = 0.5f;
                 circle2.inRadius = 0.0f;
                 circle2.numSegments = 6;

@@ -93,7 +93,7 @@ public class PieSegment : LemonObject
 
 
         Circle go = Resources.Load("circle", typeof(Circle)) as Circle; ;
-        m_circle = (Circle)GameObject.Instantiate(go);
+        m_circle = GameObject.Instantiate(go);
         m_circle.name = "segment";
         m_circle.transform.Reset();
         m_circle.transform.localScale = Vector3.one;

@@ -55,7 +55,7 @@ public class SquareLines : lemon.LemonObject
 			m_sideRenderers = new Renderer[4];
 			for(int i = 0; i < 4; ++i)
 			{
-				m_sides[i] = Object.Instantiate(m_quadPrefab) as GameObject;
+				m_sides[i] = Object.Instantiate(m_quadPrefab);
 				m_sides[i].transform.parent = transform;
 				m_sideRenderers[i] = m_sides[i].GetComponentInChildren<Renderer>();
 			}

@@ -42,7 +42,7 @@ public class TestSpawner : MonoBehaviour
 				// bounds, so scaling changes the spread.
 				Vector3 center = transform.TransformPoint(spawnArea.center + new Vector3(Random.Range(-1f,1f)*halfSize.x, Random.Range(-1f,1f)*halfSize.y, Random.Range(-1f,1f)*halfSize.z) );
 
-				GameObject go = Instantiate(prefab, center, transform.rotation) as GameObject;
+				GameObject go = Instantiate(prefab, center, transform.rotation);
 				go.transform.localScale = Vector3.one * Random.Range(minScale, maxScale);
 
 				m_lastSpawnTime = Time.time;

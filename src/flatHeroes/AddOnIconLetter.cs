@@ -26,7 +26,7 @@ namespace flatHeroes{
 		/// </summary>
 		public virtual void Init(string letter){
 			TextMesh prefab = StyleManager.useComicSansWithoutControl ? GamePrefabs.Get().textMeshComicSans : GamePrefabs.Get().textMeshCorbetRegular;
-			m_text = Object.Instantiate(prefab) as TextMesh;
+			m_text = Object.Instantiate(prefab);
 			m_text.transform.parent = transform;
 			m_text.transform.localPosition = Vector3.zero;
 			m_text.transform.localScale = Vector3.one*0.04f;

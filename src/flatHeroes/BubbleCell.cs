@@ -233,11 +233,11 @@ namespace flatHeroes {
                     hitObject.GetComponent<Rigidbody>().velocity += explosionForceDir.normalized * 3;
                   }
                   Color prefabColor = Color.white;
-                  TwoSidedMeshControl meshControl = hitObject.GetComponentInChildren<TwoSidedMeshControl>() as TwoSidedMeshControl;
+                  TwoSidedMeshControl meshControl = hitObject.GetComponentInChildren<TwoSidedMeshControl>();
                   if (meshControl) {
                     prefabColor = meshControl.GetFrontColor();
                   } else {
-                    Renderer meshColor = hitObject.GetComponentInChildren<Renderer>() as Renderer;
+                    Renderer meshColor = hitObject.GetComponentInChildren<Renderer>();
                     if (meshColor) {
                       prefabColor = meshColor.material.color;
                     }

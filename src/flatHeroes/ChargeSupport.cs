@@ -34,7 +34,7 @@ namespace flatHeroes {
 			// Larger main charge scale means a longer return: scale 3 gives 1.5 s.
 			float duration = m_mainCharge.transform.localScale.x * 0.5f;
 
-			((Interpolation<Vector3>)m_scaleInterpolation).Set(m_mainCharge.transform.localScale, Vector3.one, duration, Ease.InCirc);
+			m_scaleInterpolation.Set(m_mainCharge.transform.localScale, Vector3.one, duration, Ease.InCirc);
 			m_rotateInterpolation.Set(m_mainCharge.transform.localRotation.eulerAngles, Vector3.zero, duration, Ease.InCirc);
 			m_scaleInterpolation.Start();
 			m_rotateInterpolation.Start();

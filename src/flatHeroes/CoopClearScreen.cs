@@ -213,7 +213,7 @@ public class CoopClearScreen : lemon.ActionList {
 		yield return null;
 
 		ScoreRank scoreRank = Resources.Load("scoreRank", typeof(ScoreRank)) as ScoreRank;
-		m_scoreRank = GameObject.Instantiate(scoreRank, Vector3.zero, Quaternion.identity) as ScoreRank;
+		m_scoreRank = GameObject.Instantiate(scoreRank, Vector3.zero, Quaternion.identity);
 		m_scoreRank.Init();
 		m_scoreRank.SetColor(StyleManager.Get().GetSpecialColor());
 		m_scoreRank.show.Execute();
@@ -359,7 +359,7 @@ public class CoopClearScreen : lemon.ActionList {
 			actionsForWorldComplete.Add(m_stageButtons.Show());
 
 			ActionList actionsForSpeedRunAreaComplete = new ActionList();
-			actionsForSpeedRunAreaComplete.Add(new IsNextLevelBossConditionAction(((Action)m_skullIcon.Show()), null));
+			actionsForSpeedRunAreaComplete.Add(new IsNextLevelBossConditionAction(m_skullIcon.Show(), null));
 			actionsForSpeedRunAreaComplete.Add(m_stageButtons.Show());
 
 			// In speedrun mode even a finished world skips the world-complete screen and uses the

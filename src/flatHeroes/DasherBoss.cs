@@ -226,7 +226,7 @@ namespace flatHeroes
             Circle circlePrefab = GamePrefabs.Get().circlePrefab;
             for (int i = 0; i < numCircles; i++)
             {
-                Circle circle = Instantiate(circlePrefab) as Circle;
+                Circle circle = Instantiate(circlePrefab);
                 circle.numSegments = 16;
                 circle.outRadius = 1.0f;
                 circle.inRadius = 0.0f;

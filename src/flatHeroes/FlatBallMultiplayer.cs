@@ -37,7 +37,7 @@ namespace flatHeroes
             {
                 // Goals are parked far off screen and kept inactive until OnStart places them for
                 // the loaded level.
-                GameObject flatBallGoalGO = Object.Instantiate(flatBallGoalPrefab, Vector3.one * 1000.0f, Quaternion.identity) as GameObject;
+                GameObject flatBallGoalGO = Object.Instantiate(flatBallGoalPrefab, Vector3.one * 1000.0f, Quaternion.identity);
                 m_flatBallGoals[i] = flatBallGoalGO.GetComponent<FlatBallGoal>();
                 flatBallGoalGO.SetActive(false);
             }

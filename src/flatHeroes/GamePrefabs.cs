@@ -50,13 +50,13 @@ namespace flatHeroes
             // The Comic Sans setting replaces the chosen font. The text is spawned far off screen
             // at x = 1000, while the Open Sans version below spawns at the origin.
             TextMesh textMeshRefab = StyleManager.useComicSansWithoutControl ? textMeshComicSans : textMeshCorbetRegular;
-            return Object.Instantiate(textMeshRefab, Vector3.right * 1000.0f, Quaternion.identity) as TextMesh;
+            return Object.Instantiate(textMeshRefab, Vector3.right * 1000.0f, Quaternion.identity);
         }
 
         public TextMesh GenerateTextMeshOpenSans()
         {
             TextMesh textMeshRefab = StyleManager.useComicSansWithoutControl ? textMeshComicSans : textOpenSansLight;
-            return Object.Instantiate(textMeshRefab) as TextMesh;
+            return Object.Instantiate(textMeshRefab);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace flatHeroes
             m_bulletCollisionableLayer = ~(1 << m_layerIgnoreBullets) & ~m_bulletDeflectorLayer & ~(1 << m_layerBullets);
 
             GetComponent<Renderer>().material.color = StyleManager.Get().GetSpecialColor();
-            this.collisionParticles = (ParticleEmitter)Instantiate(this.collisionParticlesPrefab, this.transform.position, Quaternion.identity);
+            this.collisionParticles = Instantiate(this.collisionParticlesPrefab, this.transform.position, Quaternion.identity);
             this.collisionParticles.transform.parent = this.transform.parent;
         }
         
@@ -84,7 +84,7 @@ namespace flatHeroes
             {
                 // The deflector collider sits on a child of the player object, so the player is
                 // looked up on its parent.
-                PlayerStats player = ((GameObject)hit.collider.transform.parent.gameObject).GetComponent(typeof(PlayerStats)) as PlayerStats;
+                PlayerStats player = hit.collider.transform.parent.gameObject.GetComponent(typeof(PlayerStats)) as PlayerStats;
                 // A successful deflect skips the normal collision check this step.
                 if (player != null && Deflect(hit.collider.transform.position, player))
                 {

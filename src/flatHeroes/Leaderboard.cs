@@ -179,7 +179,7 @@ namespace flatHeroes
 
 				ChangeColorPaletteAction.Get().AddTwoSided(m_squares[i],i);
 
-				m_scoreText[i] = (TextMesh)Object.Instantiate(baseText);
+				m_scoreText[i] = Object.Instantiate(baseText);
 				m_scoreText[i].name="leaderboardText"+i;
 				m_scoreText[i].color = new Color(0,0,0,0);
 				m_scoreText[i].text = "";

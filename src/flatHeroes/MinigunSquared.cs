@@ -54,7 +54,7 @@ namespace flatHeroes
 					// Offsets are centered on the parent. For 4 per side they are -1.5, -0.5, 0.5
 					// and 1.5 times 0.1.
 					Vector3 pos						= new Vector3(-(m_numSquaresPerSide-1)*0.5f+i, -(m_numSquaresPerSide-1)*0.5f+j, 0.0f)*m_squareSize;
-					m_squares[squareIdx]			= GameObject.Instantiate(minigunSubSquarePrefab, transform.position+pos, transform.rotation) as MinigunSubSquare;
+					m_squares[squareIdx]			= GameObject.Instantiate(minigunSubSquarePrefab, transform.position+pos, transform.rotation);
 					m_squares[squareIdx].transform.parent	= transform;
 					m_squares[squareIdx].transform.localScale	= Vector3.one*m_squareSize;
 					m_squares[squareIdx].Init();

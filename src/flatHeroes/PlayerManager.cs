@@ -53,7 +53,7 @@ namespace flatHeroes
             allPlayers = new PlayerStats[numPlayers];
             for (int i = 0; i < numPlayers; i++)
             {
-                PlayerStats player = Object.Instantiate(GamePrefabs.Get().playerPrefab) as PlayerStats;
+                PlayerStats player = Object.Instantiate(GamePrefabs.Get().playerPrefab);
                 player.name = "Player " + i;
                 allPlayers[i] = player;
                 player.Init(i, this);

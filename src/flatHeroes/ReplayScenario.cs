@@ -67,7 +67,7 @@ namespace flatHeroes
 			
 			
 			//environment
-			scenarioArea = GameObject.Instantiate(GamePrefabs.Get().scenarioPrefab) as ScenarioArea;
+			scenarioArea = GameObject.Instantiate(GamePrefabs.Get().scenarioPrefab);
 			scenarioArea.Init();
 			// The replay scenario must not move the main camera.
 			scenarioArea.fitCamera = false;

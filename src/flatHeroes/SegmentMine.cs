@@ -48,7 +48,7 @@ namespace flatHeroes
 			m_sideMines = new lemon.Circle[2];
 			for (int idx = 0; idx < m_sideMines.Length; idx++) 
 			{
-				m_sideMines[idx] = Instantiate(circlePrefab) as lemon.Circle;
+				m_sideMines[idx] = Instantiate(circlePrefab);
 				m_sideMines[idx].transform.parent = transform;
 				m_sideMines[idx].inRadius = 0;
 				m_sideMines[idx].outRadius = m_mineInitRadius;
@@ -58,7 +58,7 @@ namespace flatHeroes
 				m_sideMines[idx].GetComponent<Renderer>().material = enemyMaterial;
 			}
 			
-			m_explosionCircle = Instantiate(circlePrefab) as lemon.Circle;
+			m_explosionCircle = Instantiate(circlePrefab);
 			m_explosionCircle.transform.parent = transform;
 			m_explosionCircle.numSegments = 64;
 			m_explosionCircle.inRadius = 0;

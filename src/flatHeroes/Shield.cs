@@ -87,7 +87,7 @@ namespace flatHeroes
 		            m_colorCalmDown = new ColorMaterialInterpolation[4];
 		            
 		            for (int i = 0; i < 4; i++) {
-						m_sides [i] = GameObject.Instantiate (m_quadPrefab) as GameObject;
+						m_sides [i] = GameObject.Instantiate (m_quadPrefab);
 						m_renderers [i] = m_sides [i].GetComponentInChildren<Renderer> ();
 						m_sides [i].transform.parent = m_mainNode.transform;
 					}

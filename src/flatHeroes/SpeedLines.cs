@@ -53,7 +53,7 @@ namespace flatHeroes
 			float offset = -offsetSize * 0.5f + 0.5f * thickness;
 			for (int i = 0; i < m_numLines; i ++)
 			{
-				m_trails [i] = GameObject.Instantiate(m_trailPrefab) as TrailTail;
+				m_trails [i] = GameObject.Instantiate(m_trailPrefab);
 				m_trails [i].transform.parent = m_mainNode.transform;
 				m_trails [i].transform.rotation = Quaternion.identity;
 				m_trails [i].transform.localScale = Vector3.one;

@@ -59,7 +59,7 @@ namespace flatHeroes
 				m_pieces = new GameObject[m_numPieces];
 				for (int i = 0; i < m_numPieces; i++)
 				{
-					m_pieces[i] = Object.Instantiate(m_planePrefab) as GameObject;
+					m_pieces[i] = Object.Instantiate(m_planePrefab);
 					m_pieces[i].gameObject.SetActive(false);
 				}
 			}

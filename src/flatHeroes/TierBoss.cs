@@ -620,14 +620,14 @@ namespace flatHeroes
 				explosionAction.Execute();
 				
 				ActionParallelList animationAction = new ActionParallelList();
-				animationAction.Add(new LemonObject.ColorObjectInterpolation((LemonObject)m_circle,
+				animationAction.Add(new LemonObject.ColorObjectInterpolation(m_circle,
 					StyleManager.currentPalette.enemy, 0.3f, Ease.Explosion));
 				
 				m_actionAnimation.Stop();
 				m_actionAnimation.Clear();
 				m_actionAnimation.Add(animationAction);
 				m_actionAnimation.Add(new WaitAction(0.2f));
-				m_actionAnimation.Add(new LemonObject.ColorObjectInterpolation((LemonObject)m_circle,
+				m_actionAnimation.Add(new LemonObject.ColorObjectInterpolation(m_circle,
 					StyleManager.currentPalette.attack, 0.4f, Ease.OutCirc));
 				m_actionAnimation.Add(new WaitAction(1.5f));
 				m_actionAnimation.Execute();

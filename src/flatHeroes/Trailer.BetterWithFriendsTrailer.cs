@@ -379,7 +379,7 @@ namespace flatHeroes
 
 				//Show biig arrow
 				Triangle arrow = Resources.Load("triangle", typeof(Triangle)) as Triangle;
-				Triangle arrowObject = UnityEngine.Object.Instantiate(arrow) as Triangle;
+				Triangle arrowObject = UnityEngine.Object.Instantiate(arrow);
 				arrowObject.Init();
 
 				arrowObject.transform.position = new Vector3(-1.309f, -0.742f, 0f);

@@ -609,7 +609,7 @@ namespace flatHeroes
 
                 TextMesh[] textMess = new TextMesh[numCharacters];
 
-                textMess [0] = Object.Instantiate (textDummy, destinyTextPos, Quaternion.identity) as TextMesh;
+                textMess [0] = Object.Instantiate (textDummy, destinyTextPos, Quaternion.identity);
                 textMess [0].text = "@RalneVio";
                 // The texts start fully transparent in the accent colour. The colour interpolation
                 // later raises alpha to 1.
@@ -617,13 +617,13 @@ namespace flatHeroes
                 textMess [0].transform.localScale = Vector3.one * 0.016f;
                 textMess [0].transform.parent = iconsParent;
 
-                textMess [1] = Object.Instantiate (textDummy, destinyTextPos, Quaternion.identity) as TextMesh;
+                textMess [1] = Object.Instantiate (textDummy, destinyTextPos, Quaternion.identity);
                 textMess [1].text = "@EldeVia";
                 textMess [1].color = transparentAccentColor;
                 textMess [1].transform.localScale = Vector3.one * 0.016f;
                 textMess [1].transform.parent = iconsParent;
 
-                textMess [2] = Object.Instantiate (textDummy, destinyTextPos, Quaternion.identity) as TextMesh;
+                textMess [2] = Object.Instantiate (textDummy, destinyTextPos, Quaternion.identity);
                 textMess [2].text = "@Valrivel";
                 textMess [2].color = transparentAccentColor;
                 textMess [2].transform.localScale = Vector3.one * 0.016f;

@@ -29,7 +29,7 @@ namespace flatHeroes{
 			Circle m_circlePrefab = Resources.Load("circle", typeof(Circle)) as Circle;
 			
 			for(int i = 0;i < m_numCircles;++i){
-				m_circles[i] = Object.Instantiate(m_circlePrefab, transform.position, Quaternion.identity) as Circle;
+				m_circles[i] = Object.Instantiate(m_circlePrefab, transform.position, Quaternion.identity);
 				m_circles[i].transform.parent = transform;
 				m_circles[i].GetComponent<Renderer>().material = circleMaterial;
 				m_circles[i].numSegments = 24 * (i+1);

@@ -42,7 +42,7 @@ namespace flatHeroes {
 			TextMesh textDe = StyleManager.useComicSansWithoutControl ? GamePrefabs.Get().textMeshComicSans : GamePrefabs.Get().textMeshCorbetRegular;
 			
 			m_currentVersion = "v" + currentVersion;
-			m_versionLabel = Instantiate(textDe, transform.position, Quaternion.identity) as TextMesh;
+			m_versionLabel = Instantiate(textDe, transform.position, Quaternion.identity);
 			m_versionLabel.fontSize = 40;
 			m_versionLabel.anchor = TextAnchor.MiddleRight;
 			m_versionLabel.text = m_currentVersion;

@@ -107,12 +107,12 @@ public class TriangleSplitter : MeshSplitter {
 
             // Physics
             if ((componentBits & (int)MeshSplitter.ComponentBits.BOX_COLLIDER) != 0) {
-                BoxCollider col = go.AddComponent<BoxCollider>() as BoxCollider;
+                BoxCollider col = go.AddComponent<BoxCollider>();
                 // Depth is forced to 1 because a flat triangle gives a collider with zero depth.
                 col.size = new Vector3(col.size.x, col.size.y, 1);
             }
             if ((componentBits & (int)MeshSplitter.ComponentBits.RIGIDBODY) != 0) {
-                Rigidbody rigidbody = go.AddComponent<Rigidbody>() as Rigidbody;
+                Rigidbody rigidbody = go.AddComponent<Rigidbody>();
                 rigidbody.useGravity = false;
                 rigidbody.drag = 4;
                 rigidbody.angularDrag = 0.05f;

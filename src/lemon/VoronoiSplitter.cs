@@ -277,12 +277,12 @@ public class VoronoiSplitter : MeshSplitter {
 
         // Physics
         if ((componentBits & (int)MeshSplitter.ComponentBits.BOX_COLLIDER) != 0) {
-            BoxCollider col = go.AddComponent<BoxCollider>() as BoxCollider;
+            BoxCollider col = go.AddComponent<BoxCollider>();
             // A flat shard would give a collider with zero depth, so depth is set to 1.
             col.size = new Vector3(col.size.x, col.size.y, 1);
         }
         if ((componentBits & (int)MeshSplitter.ComponentBits.RIGIDBODY) != 0) {
-            Rigidbody rigidbody = go.AddComponent<Rigidbody>() as Rigidbody;
+            Rigidbody rigidbody = go.AddComponent<Rigidbody>();
             rigidbody.useGravity = false;
             rigidbody.drag = 4;
             rigidbody.angularDrag = 0.05f;

@@ -117,7 +117,7 @@ namespace lemon.graphic {
 			// Binds renderTexture as _MainTex of the given material, so renderTexture must already
 			// exist when this is called.
 			m_material = material;
-			m_material.SetTexture("_MainTex", (Texture)renderTexture);
+			m_material.SetTexture("_MainTex", renderTexture);
 		}
 
 		/// <summary>
