@@ -187,7 +187,7 @@ public class Emitter : MonoBehaviour
         }
 
         // Update goal
-        m_nextParticleTimeGoal = m_nextParticleTimeGoal + (1.0f / (float)particlesPerSecond);
+        m_nextParticleTimeGoal = m_nextParticleTimeGoal + (1.0f / particlesPerSecond);
 
         // Push on active list
         m_activeParticles.AddLast(particleNode);

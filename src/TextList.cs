@@ -60,7 +60,7 @@ public class TextList : lemon.LemonObject
     Vector3 initialPos = Vector3.zero;
     // Default step spreads the title and elements evenly over height: with 3 elements and height 2
     // each step is 0.5 down.
-    Vector3 minStepSingleElement = Vector3.down * height / (float)(elements.Count+1);
+    Vector3 minStepSingleElement = Vector3.down * height / (elements.Count+1);
 
     // A non-zero stepSize overrides the even spacing and also ignores align, leaving the title at
     // the origin.

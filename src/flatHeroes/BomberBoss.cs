@@ -566,7 +566,7 @@ namespace flatHeroes
 
 			m_spawnBulletsAction.Stop();
 			m_spawnBulletsAction.Clear();
-			BulletFormations bulletFormation = (BulletFormations)Random.Range((int)0, (int)BulletFormations.Count);
+			BulletFormations bulletFormation = (BulletFormations)Random.Range(0, (int)BulletFormations.Count);
 			// Use a random wait to combat ramp up of bullet density caused by their spawning in rapid succession
 			float waitGlobalFactor = 2.5f-.3f*m_currentHitPoints;
             // The spacing between bullets scales with hit points: 0.3 s apart at 3 points, 0.1 s
@@ -579,7 +579,7 @@ namespace flatHeroes
 					for(int i=0; i<numBullets; i++) {
 						// Spreads the bullets from 0 to 1 with ±0.05 jitter. The position maps
 						// this onto ±0.8 of the half width in height.
-						float divisionPoint = (float)(i)/(float)(numBullets-1)+Random.Range(-.05f, .05f);
+						float divisionPoint = i/(float)(numBullets-1)+Random.Range(-.05f, .05f);
 						Vector3 position = new Vector3(scenarioWidthHalf*.9f, (divisionPoint-.5f)*1.6f*scenarioWidthHalf, 0);
 						m_spawnBulletsAction.Add(new SpawnBulletAction(this, position));
 						m_spawnBulletsAction.Add(new WaitAction(.1f*waitSameFormation));
@@ -589,7 +589,7 @@ namespace flatHeroes
 				case BulletFormations.UpDown:
 					numBullets = Mathf.CeilToInt(Random.Range(3f, 5f)*waitGlobalFactor);
 					for(int i=0; i<numBullets; i++) {
-						float divisionPoint = (float)(i)/(float)(numBullets-1)+Random.Range(-.05f, .05f);
+						float divisionPoint = i/(float)(numBullets-1)+Random.Range(-.05f, .05f);
 						Vector3 position = new Vector3(scenarioWidthHalf*.9f, -(divisionPoint-.5f)*1.6f*scenarioWidthHalf, 0);
 						m_spawnBulletsAction.Add(new SpawnBulletAction(this, position));
 						m_spawnBulletsAction.Add(new WaitAction(.1f*waitSameFormation));
@@ -600,12 +600,12 @@ namespace flatHeroes
 					ActionParallelList parallelSpawn = new ActionParallelList();
 					int numBulletsAtOnce = Mathf.CeilToInt(Random.Range(2f, 4f)*waitGlobalFactor);
 					for(int i=0; i<numBulletsAtOnce; i++) {
-						float divisionPoint = (float)(i)/(float)(numBulletsAtOnce-1)+Random.Range(-.05f, .05f);
+						float divisionPoint = i/(float)(numBulletsAtOnce-1)+Random.Range(-.05f, .05f);
 						Vector3 position = new Vector3(scenarioWidthHalf*.9f, -(divisionPoint-.5f)*1.6f*scenarioWidthHalf, 0);
 						parallelSpawn.Add(new SpawnBulletAction(this, position));
 					}
 					m_spawnBulletsAction.Add(parallelSpawn);
-					m_spawnBulletsAction.Add(new WaitAction((float)numBulletsAtOnce*.07f*waitSameFormation));
+					m_spawnBulletsAction.Add(new WaitAction(numBulletsAtOnce*.07f*waitSameFormation));
 					break;
 			}
 			

@@ -288,7 +288,7 @@ namespace flatHeroes
 					// only be made for a slot actually being used.
 					if(m_owner.CanIUseThisHorizontalSlot(slot))
 					{
-						float posX = (float)slot2 / (float)m_owner.horizontalSlots;
+						float posX = slot2 / (float)m_owner.horizontalSlots;
 
 						bombPosition = fromPosition + dir * (areaSize * (slot2 - currentSlot + 0.5f)  / m_owner.horizontalSlots);
 						return true;
@@ -339,7 +339,7 @@ namespace flatHeroes
 
 					if(m_owner.CanIUseThisVerticalSlot(slot))
 					{
-						float posY = (float)slot2 / (float)m_owner.verticalSlots;
+						float posY = slot2 / (float)m_owner.verticalSlots;
 
 						bombPosition = fromPosition + dir * (areaSize * (slot2 - currentSlot + 0.5f)  / m_owner.verticalSlots);
 						return true;

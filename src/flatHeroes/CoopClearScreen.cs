@@ -600,7 +600,7 @@ public class CoopClearScreen : lemon.ActionList {
 			m_activePlayersBeforeFinish[i] = false;
 		}
 		for(int i = 0; i < m_gameManagersSet.playerManager.numActivePlayers; i++){
-			m_activePlayersBeforeFinish[(int)m_gameManagersSet.playerManager.activePlayers[i].GetPlayerIndex()] = true;
+			m_activePlayersBeforeFinish[m_gameManagersSet.playerManager.activePlayers[i].GetPlayerIndex()] = true;
 		}
 		base.OnStart();
 	}
@@ -907,8 +907,8 @@ public class CoopClearScreen : lemon.ActionList {
 			
 				dot.GetComponent<Renderer>().material.color = whiteOut;
 				ColorInterpolation dotAppear = new ColorMaterialInterpolation(dot.GetComponent<Renderer>().material, whiteOut, pcColor, 0.5f, Ease.OutBack);
-				popAndFillAction.AddWithDelay(dotAppear, 0.05f * (float)i);
-				popAndFillAction.AddWithDelay(dotPosition, 0.05f * (float)i);
+				popAndFillAction.AddWithDelay(dotAppear, 0.05f * i);
+				popAndFillAction.AddWithDelay(dotPosition, 0.05f * i);
 				if(levelIsCompleted){
 					GameObject dotFilling = m_levelDotsFilling[i];
 					dotFilling.SetActive(true);
@@ -919,16 +919,16 @@ public class CoopClearScreen : lemon.ActionList {
 					// The last filled dot in the row grows a little larger, to 1.3.
 					if(i == (numLevelsInWorld - 2)) dotFillingFinalSize = 1.3f;
 					ScaleInterpolation dotFillingGrow = new ScaleInterpolation(dotFilling.transform, Vector3.zero, Vector3.one * dotFillingFinalSize, 0.2f, Ease.Explosion);
-					fillingAction.AddWithDelay(dotFillingGrow, 0.2f * (float)i);
+					fillingAction.AddWithDelay(dotFillingGrow, 0.2f * i);
 					ScaleInterpolation dotHitScale = new ScaleInterpolation(dot.transform, Vector3.one, Vector3.one * 3.0f, 0.4f, Ease.OutCubic);
 					ColorInterpolation dotHitColor = new ColorMaterialInterpolation(dot.GetComponent<Renderer>().material, whiteIn, whiteOut, 0.4f, Ease.OutCubic);
-					fillingAction.AddWithDelay(dotHitScale, 0.2f * (float)i + 0.05f);
-					fillingAction.AddWithDelay(dotHitColor, 0.2f * (float)i + 0.05f);
+					fillingAction.AddWithDelay(dotHitScale, 0.2f * i + 0.05f);
+					fillingAction.AddWithDelay(dotHitColor, 0.2f * i + 0.05f);
 					// Each filled dot plays the next sound in sequence after
 					// ProgressBar_Celebration_Touch, so the enum must hold consecutive entries for
 					// every dot index.
-					SoundLibrary.EffectList effect = (SoundLibrary.EffectList)((int)SoundLibrary.EffectList.ProgressBar_Celebration_Touch + (int)i);
-					fillingAction.AddWithDelay(new SoundLibrary.CallPlaySoundAction(effect), 0.2f * (float)i + 0.05f);
+					SoundLibrary.EffectList effect = (SoundLibrary.EffectList)((int)SoundLibrary.EffectList.ProgressBar_Celebration_Touch + i);
+					fillingAction.AddWithDelay(new SoundLibrary.CallPlaySoundAction(effect), 0.2f * i + 0.05f);
 
 					Vector3 dotUpValue = finalPosition + Vector3.up * 0.2f;
 					float popTimeForFilInEffect = 0.4f;

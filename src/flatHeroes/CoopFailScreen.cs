@@ -192,7 +192,7 @@ namespace flatHeroes
 				// 0.5.
 				if (numRetries > respawnInfo.numDiesUntilStartReducingSlowMoSpeed)
 				{
-					m_slowMoIntro.multiplier = Mathf.Lerp(respawnInfo.initialSlowMoFactor, respawnInfo.finalSlowMoFactor, (float)(numRetries - respawnInfo.numDiesUntilStartReducingSlowMoSpeed) / (float)respawnInfo.numRetryTimesToMaxSlowMoSpeed);
+					m_slowMoIntro.multiplier = Mathf.Lerp(respawnInfo.initialSlowMoFactor, respawnInfo.finalSlowMoFactor, (numRetries - respawnInfo.numDiesUntilStartReducingSlowMoSpeed) / (float)respawnInfo.numRetryTimesToMaxSlowMoSpeed);
 				}
 				else
 				{
@@ -206,7 +206,7 @@ namespace flatHeroes
 				// 0.22 s.
 				if (numRetries > respawnInfo.numDiesUntilStartReducingSlowMoTime)
 				{
-					m_slowMoTime.waitTime = Mathf.Lerp(respawnInfo.initialSlowMoTime, respawnInfo.finalSlowMoTime, (float)(numRetries - respawnInfo.numDiesUntilStartReducingSlowMoTime) / (float)respawnInfo.numRetryTimesToMaxSlowMoTime);
+					m_slowMoTime.waitTime = Mathf.Lerp(respawnInfo.initialSlowMoTime, respawnInfo.finalSlowMoTime, (numRetries - respawnInfo.numDiesUntilStartReducingSlowMoTime) / (float)respawnInfo.numRetryTimesToMaxSlowMoTime);
 				}
 				else
 				{

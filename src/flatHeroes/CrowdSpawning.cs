@@ -518,7 +518,7 @@ namespace flatHeroes
 						// Waves spread over the round by index. With 3 or fewer, they are
 						// compressed into the first 70%. Example: 3 waves, j = 2 gives 2/3 * 0.7 ≈
 						// 0.47, and with a 35 s window waitTime is 35 * 0.9 * 0.47 ≈ 14.7 s.
-						float timeLerp = (float)j / (float)winnerOption.optionWaves.Count;
+						float timeLerp = j / (float)winnerOption.optionWaves.Count;
 						if (winnerOption.optionWaves.Count <= 3)
 						{
 							timeLerp *= 0.7f;
@@ -526,11 +526,11 @@ namespace flatHeroes
 						else if( j > 0 && UnityEngine.Random.value < 0.4f)
 						{
 							float minSpawnDelayOffset = 0f;
-							float maxSpawnDelayOffset = (float)(winnerOption.optionWaves.Count - 1); 
+							float maxSpawnDelayOffset = winnerOption.optionWaves.Count - 1; 
 							// For longer lists, 40% of the later waves get up to (count - 1) /
 							// count of extra offset. timeLerp can then exceed 1, pushing the spawn
 							// past the next voting window.
-							timeLerp += UnityEngine.Random.Range(minSpawnDelayOffset, maxSpawnDelayOffset) / (float)winnerOption.optionWaves.Count;
+							timeLerp += UnityEngine.Random.Range(minSpawnDelayOffset, maxSpawnDelayOffset) / winnerOption.optionWaves.Count;
 						}
 
 						float waitTime = m_timeToVote * 0.9f * timeLerp;
@@ -569,7 +569,7 @@ namespace flatHeroes
 				{
 					average += m_voteTimePassedPerMessage[i];
 				}
-				average /= (float)m_voteTimePassedPerMessage.Count;
+				average /= m_voteTimePassedPerMessage.Count;
 
 				// The estimate is weighted 80% toward the average vote time and 20% toward the
 				// first vote's time. Example: first vote at 4 s, average 20 s gives 16.8. With a
@@ -842,7 +842,7 @@ namespace flatHeroes
 			
 			enemyTypeString = GetStringForOptionWaveType( option.waveType );
 
-			optionTextMesh.text = "'" + enemyTypeString + "'<size=40> (+" + OnlineLeaderboards.LeaderboardEntry.GetFormattedScore((float)option.score, OnlineLeaderboards.ScoreFormat.Points) + ")</size>";
+			optionTextMesh.text = "'" + enemyTypeString + "'<size=40> (+" + OnlineLeaderboards.LeaderboardEntry.GetFormattedScore(option.score, OnlineLeaderboards.ScoreFormat.Points) + ")</size>";
 			option.SetEnemyIcons( usedTypes, m_enemyIcons, StyleManager.currentPalette.special );
 		}
 

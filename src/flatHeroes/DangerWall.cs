@@ -86,7 +86,7 @@ namespace flatHeroes
 			for (int i=0;i<m_quadList.Count-1;++i)
 			{
 				// With two quads, i = 0 gives 0.5: it moves 2.5 units and starts after 0.1 s.
-				float quadPercentage = (float)(i+1)/(float)m_quadList.Count;
+				float quadPercentage = (i+1)/(float)m_quadList.Count;
 				Vector3 dPos = -up*m_moveDistance*quadPercentage;
 				PositionInterpolation moveAnimation = new PositionInterpolation(m_quadList[i].transform,m_offset,dPos+m_offset,m_moveDuration,Ease.Explosion);
 

@@ -76,7 +76,7 @@ namespace flatHeroes
 
             // Each chunk is 1/numSlides of the player's width, so with a width of 2 and numSlides
             // 4 a chunk is 0.5 across and the numSlides*numSlides chunks tile the square exactly.
-            Vector3 chunkScale = Vector3.one * transform.localScale.x / (float)numSlides;
+            Vector3 chunkScale = Vector3.one * transform.localScale.x / numSlides;
             chunks = new GameObject[numSlides * numSlides];
             Palette.ColorType paletteColor = (Palette.ColorType)m_owner.GetPlayerIndex();
 

@@ -210,7 +210,7 @@ namespace flatHeroes
 
             // Progress follows the leading side. With 4 points it is 4 / 10 = 0.4, and it feeds
             // the music experience through UpdateCompletePercenage.
-            UpdateCompletePercenage(((float)maxScored) / m_scoreGoal);
+            UpdateCompletePercenage(maxScored / m_scoreGoal);
 
 			return m_currentMatchCompleted;
 		}

@@ -855,7 +855,7 @@ namespace flatHeroes
 			
 				// This must match the rotation GameSubMenu applies when moving along the main
 				// menu.
-				m_iconNode.transform.Rotate(Vector3.back * (float)(totalIndex) * 90f);
+				m_iconNode.transform.Rotate(Vector3.back * totalIndex * 90f);
 			}
 		}
 		

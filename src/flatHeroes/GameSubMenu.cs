@@ -73,7 +73,7 @@ namespace flatHeroes
                 if (m_rotationAction == null)
                 {
                     Transform menuNode = m_playerSquares[0].transform.parent;
-                    m_rotationAction = new RotationInterpolation(menuNode, Vector3.back * (float)GetOptionIndex(m_currMenuOption) * 90f, 0.2f, Ease.InOutQuad);
+                    m_rotationAction = new RotationInterpolation(menuNode, Vector3.back * GetOptionIndex(m_currMenuOption) * 90f, 0.2f, Ease.InOutQuad);
                     m_rotationAction.useCurrentValueAsStart = true;
                 }
 
@@ -368,7 +368,7 @@ namespace flatHeroes
 					{
 						int totalIndex = GetOptionIndex(m_currMenuOption);
 						
-						m_rotationAction.Set(m_playerSquares[0].transform.parent.eulerAngles, Vector3.back * (float)(totalIndex) * 90f, 0.25f, Ease.InOutQuad);
+						m_rotationAction.Set(m_playerSquares[0].transform.parent.eulerAngles, Vector3.back * totalIndex * 90f, 0.25f, Ease.InOutQuad);
 						if(m_rotationAction.IsActive())
 						{
 							m_rotationAction.Start();
@@ -408,7 +408,7 @@ namespace flatHeroes
 					{
 						int totalIndex = GetOptionIndex(m_currMenuOption);
 						
-						m_rotationAction.Set(m_playerSquares[0].transform.parent.eulerAngles, Vector3.back * (float)(totalIndex) * 90f, 0.25f, Ease.InOutQuad);
+						m_rotationAction.Set(m_playerSquares[0].transform.parent.eulerAngles, Vector3.back * totalIndex * 90f, 0.25f, Ease.InOutQuad);
 						if(m_rotationAction.IsActive())
 						{
 							m_rotationAction.Start();
@@ -425,7 +425,7 @@ namespace flatHeroes
 					AudioSource playedSound = SoundEffectPlayer.main.PlaySound(SoundLibrary.EffectList.MenuSelectOption);
 					// The cursor position is mapped to a stereo pan from -0.5 (first entry) to
 					// +0.5 (last entry).
-					float soundPan = ((float)m_currMenuOption / (float)(m_menuOptions.Length-1));
+					float soundPan = (m_currMenuOption / (float)(m_menuOptions.Length-1));
 					soundPan = -(1f - soundPan - 0.5f);
 					playedSound.panStereo = soundPan;
 					
@@ -759,7 +759,7 @@ namespace flatHeroes
 					if(m_menu.m_subMenuTitle == "MainMenu" && m_menu.m_currMenuOption != m_menu.m_menuOptions.Length-1)
                     {
                         int totalIndex = m_menu.GetOptionIndex(m_menu.m_currMenuOption);
-                        GameSubMenu.m_rotationAction.Set(m_menu.m_playerSquares[0].transform.parent.eulerAngles, Vector3.back * (float)(totalIndex) * 90f, 0.25f, Ease.InOutQuad);
+                        GameSubMenu.m_rotationAction.Set(m_menu.m_playerSquares[0].transform.parent.eulerAngles, Vector3.back * totalIndex * 90f, 0.25f, Ease.InOutQuad);
                         if (GameSubMenu.m_rotationAction.IsActive())
                         {
                             GameSubMenu.m_rotationAction.Start();

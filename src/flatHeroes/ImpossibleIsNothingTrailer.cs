@@ -232,7 +232,7 @@ namespace flatHeroes
                 ppospx += space;
 
                 // Fraction from 0 to 1 across the players; divides by zero when numPlayers is 1.
-                float perc = (float)(i) / (float)(PlayerManager.numPlayers - 1);
+                float perc = i / (float)(PlayerManager.numPlayers - 1);
 
                 // Each player rises 2 units into place, staggered by 0.12 s; both speed ends are
                 // 0.6, so the lerp gives 0.6 s for all.

@@ -515,7 +515,7 @@ namespace flatHeroes
 			// Missiles younger than 2 s give no near-miss score. Otherwise the score is 3 minus
 			// the last squared distance to the target, at least 0.5, and it is raised by 30% if
 			// the target was in view.
-			if ((double)m_lifeTime < 2.0)
+			if (m_lifeTime < 2.0)
 			{
 				return 0f;
 			}

@@ -315,7 +315,7 @@ namespace flatHeroes
             for (int i = 0; i < 3; i++)
             {
                 // Three stripes at y = -0.13, 0 and 0.13, one per team index 0 to 2.
-                m_teamStripes[i] = new TeamStripe(teamStripeDisplace * (float) (i-1));
+                m_teamStripes[i] = new TeamStripe(teamStripeDisplace * (i-1));
             }
 
             GamePad.onControllerConected.Subscribe(OnControllerChanged);

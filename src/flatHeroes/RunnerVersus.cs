@@ -134,7 +134,7 @@ namespace flatHeroes {
 				// which keeps the division safe.
 				for(int i = 0; i < runnerTeam.Count; i ++){
 					if(runnerTeam[i].IsAlive())
-					m_playerTimes[runnerTeam[i].GetPlayerIndex()] += Time.deltaTime / (float) aliveRunners;
+					m_playerTimes[runnerTeam[i].GetPlayerIndex()] += Time.deltaTime / aliveRunners;
 				}
 			}
 			CalculateMatchPercentage ();

@@ -347,11 +347,11 @@ namespace flatHeroes
                 Vector3 titlePosition = camera.ScreenToWorldPoint(new Vector3(0.5f * Screen.width, 0.9f * Screen.height, 2));
                 m_titleText.transform.position = titlePosition;
 
-                Vector2 nextButtonPosition2D = new Vector2((float)Screen.width * 0.95f, (float)Screen.height * 0.19049999f);
+                Vector2 nextButtonPosition2D = new Vector2(Screen.width * 0.95f, Screen.height * 0.19049999f);
 
                 m_nextButton.SetPosition2D(nextButtonPosition2D.x, nextButtonPosition2D.y);
                 m_retryButton.SetPosition2D(nextButtonPosition2D.x, nextButtonPosition2D.y);
-                m_menuButton.SetPosition2D((float)Screen.width * 0.95f, (float)Screen.height * 0.085f);
+                m_menuButton.SetPosition2D(Screen.width * 0.95f, Screen.height * 0.085f);
 
                 m_retryButton.SetSideText(GameMetaMode.current.GetRestartText(), Horizontal.Left);
 

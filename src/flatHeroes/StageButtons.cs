@@ -107,8 +107,8 @@ namespace flatHeroes {
 		public void PlaceButtonsOnScreen(float offsetY)
 		{
 			Camera mainCamera = Camera.main;
-			float w = (float)mainCamera.pixelWidth;
-			float h = (float)mainCamera.pixelHeight;
+			float w = mainCamera.pixelWidth;
+			float h = mainCamera.pixelHeight;
 			float bot = 0.3105f + offsetY; // magic number
 
 			// update buttons' height

@@ -820,7 +820,7 @@ namespace flatHeroes
 			}
 			else
 			{
-				float rand = (float) (m_hits-1) / (float) (m_hitsToDefeat-1);
+				float rand = (m_hits-1) / (float) (m_hitsToDefeat-1);
 				m_angryLevel = (AngryLevel) (int) (1 + (rand * 4));
 			}
 		}

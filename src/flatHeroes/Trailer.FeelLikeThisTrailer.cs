@@ -297,7 +297,7 @@ namespace flatHeroes
 
                     // Spreads each player's appear time between the max and min values. Both are
                     // 0.6 here, so every player takes 0.6 s.
-                    float factor = (float)i / (float) (numPlayers - 1);
+                    float factor = i / (float) (numPlayers - 1);
                     float playerAppearTime = Mathf.Lerp (appearTimeMax, appearTimeMin, factor);
 
                     // Show and square shape run at once, before the slide is queued, so players

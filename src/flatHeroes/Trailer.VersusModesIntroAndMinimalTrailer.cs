@@ -455,7 +455,7 @@ namespace flatHeroes
                     // pc runs from 0 for the first hero to 1 for the last, so at least two players
                     // are needed. With four heroes, pc is 0, 1/3, 2/3 and 1, giving durations of
                     // 0.2, 0.3, 0.4 and 0.5 s with starts staggered at 0, 0.08, 0.16 and 0.24 s.
-                    float pc = ((float)i) / (float)(PlayerManager.numPlayers - 1);
+                    float pc = i / (float)(PlayerManager.numPlayers - 1);
 
                     float spd = Mathf.Lerp(see, soa, pc);
 

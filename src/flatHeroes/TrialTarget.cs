@@ -73,11 +73,11 @@ namespace flatHeroes{
 				for(int i = 0;i < m_numCircles;++i){
 					// Rings are spaced evenly from the centre: with 3 circles and a 0.3 max, the
 					// inner radii are 0, 0.1 and 0.2, each 0.05 thick.
-					float inRadius = m_maxRadius * ((float)i / (float)m_numCircles);
+					float inRadius = m_maxRadius * (i / (float)m_numCircles);
 					float outRadius = inRadius + m_circleThickness;
 					
 					m_appearAnimation.Add(m_circles[i].Expand(0, 0, inRadius, outRadius, 
-						0.7f * ((float)(i+1)/(float)m_numCircles), 1.2f, 0.05f, Ease.OutBack));
+						0.7f * ((i+1)/(float)m_numCircles), 1.2f, 0.05f, Ease.OutBack));
 				}
 				
 				m_appearAnimation.Execute();

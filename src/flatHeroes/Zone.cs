@@ -239,8 +239,8 @@ namespace flatHeroes
 			if( !float.IsNaN( nextPosition.x ) )
 			{
 				float bounds = usableWidth * 0.5f;
-				float newXGrap = Mathf.Clamp( (float)nextPosition.x , -bounds, bounds);
-				float newYGrap = Mathf.Clamp( (float)nextPosition.y , -bounds, bounds);
+				float newXGrap = Mathf.Clamp( nextPosition.x , -bounds, bounds);
+				float newYGrap = Mathf.Clamp( nextPosition.y , -bounds, bounds);
 				// A queued position is clamped into the grid, and its cell is saved so the next
 				// random pick avoids it.
 				m_lastZoneGridX = (int)( (newXGrap + bounds) / positionSize );
@@ -287,8 +287,8 @@ namespace flatHeroes
 			m_lastZoneGridY = randomYGridIndex;
 			// A random jitter inside the chosen cell is added, and the result is shifted so the
 			// grid is centred on zero.
-			float randomX = (float)randomXGridIndex * positionSize + Random.Range(0f,positionSize) - usableWidth * 0.5f;
-			float randomY = (float)randomYGridIndex * positionSize + Random.Range(0f,positionSize) - usableWidth * 0.5f;
+			float randomX = randomXGridIndex * positionSize + Random.Range(0f,positionSize) - usableWidth * 0.5f;
+			float randomY = randomYGridIndex * positionSize + Random.Range(0f,positionSize) - usableWidth * 0.5f;
 			
 			return new Vector3(randomX, randomY, zPlane );
 		}

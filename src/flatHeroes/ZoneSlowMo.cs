@@ -27,7 +27,7 @@ namespace flatHeroes
 			int numPlayersInArea = GetNumPlayersInArea();
 			// Each player inside halves the speed step: one player gives 0.5, and two or more
 			// clamp to 0.2.
-			float slowMoFactor = 1-((float)numPlayersInArea)*0.5f;
+			float slowMoFactor = 1-numPlayersInArea*0.5f;
 			slowMoFactor = Mathf.Clamp(slowMoFactor, 0.2f, 1f	);
 			
 			// Time scale eases toward the target using unscaled time, so the easing speed does not

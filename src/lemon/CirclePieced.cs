@@ -87,7 +87,7 @@ namespace lemon
 			// At least one ring; ring thickness is an equal share of the band. Example: 4 rings
 			// each get 0.25.
 			numRings = Mathf.Max(numRings, 1);
-			float thic = 1f / (float)numRings;
+			float thic = 1f / numRings;
 
 			m_cuts = new List<List<float>>();
 			m_pieces = new List<List<Piece>>();
@@ -435,13 +435,13 @@ namespace lemon
 			m_trianglesSplitter = new List<TriangleSplitter>();
 			m_splitTriangles = new ActionParallelList();
 
-			float timePerRing = 1f / (float)numRings;
+			float timePerRing = 1f / numRings;
 
 			for (int r = 0; r < numRings; r++)
 			{
 				//percentatges del temps total
-				float minRing = 1 -  ((float)(r + 1)/ (float)numRings);
-				float maxRing = 1 -  ((float)(r + 1)/ (float)numRings);
+				float minRing = 1 -  ((r + 1)/ (float)numRings);
+				float maxRing = 1 -  ((r + 1)/ (float)numRings);
 
 				maxRing += timePerRing;
 

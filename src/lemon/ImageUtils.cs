@@ -9,7 +9,7 @@ namespace lemon
         {
             if (image != null && alpha > 0)
             {
-                float imageAspect = (float)image.width / (float)image.height;
+                float imageAspect = image.width / (float)image.height;
                 Vector2 pivotPosition = new Vector2(position.x * Screen.width, position.y * Screen.height);
                 float sizeRelativeToScreen = size * Screen.width;
 
@@ -35,7 +35,7 @@ namespace lemon
         {
             if (image != null)
             {
-                float imageAspect = (float)image.width / (float)image.height;
+                float imageAspect = image.width / (float)image.height;
                 Vector2 pivotPosition = new Vector2(position.x * Screen.width, position.y * Screen.height);
                 float sizeRelativeToScreen = size * Screen.width;
 

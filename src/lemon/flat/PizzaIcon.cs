@@ -60,7 +60,7 @@ namespace lemon.flat
 			{
 				float rowRadious = 0f;
 				//spacing between rows
-				float rowRadiousIncrement = 1f / (float)numPeperonniRows; 
+				float rowRadiousIncrement = 1f / numPeperonniRows; 
 				
 				//define the circle
 				float circumference = 0.5f;

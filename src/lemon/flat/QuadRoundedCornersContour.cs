@@ -649,7 +649,7 @@ namespace lemon.flat
 		/// </summary>
 		private void GenerateCorner(float radius, float angleOffset, Vector3 cornerPos, Vector3 previousVertex, Vector3 lastVertex)
 		{
-			float segmentAngle = 1.5707964f / (float)this.numSegmentsPerCorner;
+			float segmentAngle = 1.5707964f / this.numSegmentsPerCorner;
 			float angle = angleOffset;
 			for (int i = 1; i < this.numSegmentsPerCorner; i++)
 			{

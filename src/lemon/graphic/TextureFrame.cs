@@ -21,7 +21,7 @@ namespace lemon.graphic{
 		/// <value>The aspect ratio.</value>
 		public float aspectRatio {
 			// For example a 1024x512 texture gives 2. A height of zero gives infinity.
-			get { return (float)m_texture.width / (float)m_texture.height; }
+			get { return m_texture.width / (float)m_texture.height; }
 		}
 
 		/// <summary>
