@@ -84,7 +84,7 @@ namespace flatHeroes
 		{
 			c_triangle.topPos = 2f;
 			c_triangle.downPos = 0f;
-			c_triangle.overture = (float)Math.PI / 4f;
+			c_triangle.overture = Mathf.PI / 4f;
 			c_triangle.Init();
 			m_wallLayer = 1 << LayerMask.NameToLayer("WallLayer");
 			m_platformLayer = 1 << LayerMask.NameToLayer("PlatformLayer");

@@ -108,7 +108,7 @@ namespace flatHeroes
 					m_roundedQuad.material.shader = ShaderUtils.diffuse;
 					// Starts fully collapsed; the show action interpolates this space value from
 					// this same amount to 0, so both must match.
-					m_roundedQuad.space = -6.2831855f;
+					m_roundedQuad.space = -MathUtils.twoPIf;
 					m_roundedQuad.color = StyleManager.currentPalette.special;
 					m_roundedQuad.Init();
 					m_roundedQuad.transform.SetParentAndReset(m_mainNode.transform);
@@ -262,12 +262,12 @@ namespace flatHeroes
 
                         ActionParallelList setToDeploy = new ActionParallelList();
                         setToDeploy.Add(new SetRotationAction (m_roundedQuad.transform, Quaternion.identity, true));
-						setToDeploy.Add(new RoundedQuad.SetSpace(m_roundedQuad, -6.2831855f));
+						setToDeploy.Add(new RoundedQuad.SetSpace(m_roundedQuad, -MathUtils.twoPIf));
                         ActionParallelList start = new ActionParallelList();
                         start.Add(setToDeploy);
                         start.Add(new ActivateRenderer(m_rendererVisibilityCheck, true));
                         start.Add(new SoundLibrary.CallPlaySoundAction(SoundLibrary.EffectList.ShieldShow, gameObject));
-						start.Add(new RoundedQuad.SpaceInterpolation(m_roundedQuad, -6.2831855f, 0f, generateTime, Ease.OutCubic));
+						start.Add(new RoundedQuad.SpaceInterpolation(m_roundedQuad, -MathUtils.twoPIf, 0f, generateTime, Ease.OutCubic));
 						m_roundedQuad.color = StyleManager.currentPalette.special;
                         m_showAction.Add(start);
 

@@ -231,7 +231,7 @@ namespace lemon
 			float offsetRadious = width + (outRadius - width) * 0.5f;
 
 			//How large is each angle of the segment (space of 0 belongs to space between angles)
-			float segmentAngle = (6.28318530718f - Mathf.Abs (space))/numSegments;
+			float segmentAngle = (MathUtils.twoPIf - Mathf.Abs (space))/numSegments;
 
 			//The collider has to be in the middle of the space between segment angles (so its pivot in the middle of it can look nay well
 			//otherwise the space would be divided between inside and outside the actual circe and it wouldnt look good)

@@ -169,7 +169,7 @@ namespace lemon
 			expandAnimation.Add(m_insideRadiousInterpolation);
 
 			//Automatically fill the space between edges of the mesh
-			m_autoFillAnimation = new FloatInterpolation(6.28318530718f, 0, 0.2f, Ease.OutSin);
+			m_autoFillAnimation = new FloatInterpolation(MathUtils.twoPIf, 0, 0.2f, Ease.OutSin);
 		}
 
 		public Action Expand()
@@ -255,7 +255,7 @@ namespace lemon
 		public Action AutoFill(float time)
 		{
 			// Closes the ring from fully open (2π) to 0.
-			return AutoFill(time, 6.28318530718f, 0);
+			return AutoFill(time, MathUtils.twoPIf, 0);
 		}
 
 		public Action AutoFill(float time, float toSpace)
@@ -292,7 +292,7 @@ namespace lemon
 		public void RecentreMesh()
 		{
 			//Get the average vector of the circle
-			float angle = angleOffset - (6.28318530718f - space) * 0.5f;
+			float angle = angleOffset - (MathUtils.twoPIf - space) * 0.5f;
 
 
 			float middleAngleSin = Mathf.Sin (angle);
@@ -331,7 +331,7 @@ namespace lemon
 			Vector3[] normals = new Vector3[totalVertices];
 
 			//How large is each angle of the segment
-			float segmentAngle = (6.28318530718f - Mathf.Abs (space))/numSegments;
+			float segmentAngle = (MathUtils.twoPIf - Mathf.Abs (space))/numSegments;
 
 			float startRadians = space;
 
@@ -689,9 +689,9 @@ namespace lemon
 				// The sign of the starting gap sets the direction. UpdateVertices treats a
 				// negative space by its magnitude and with a different start angle.
 				if (rotationDirection == RotationDirection.ClockWise)
-					Set(time, 6.28318530718f, 0);
+					Set(time, MathUtils.twoPIf, 0);
 				else
-					Set(time, -6.28318530718f, 0);
+					Set(time, -MathUtils.twoPIf, 0);
 			}
 
 			public FillCircleAction(Circle circle, float time, float fromSpace, float toSpace)

@@ -235,7 +235,7 @@ namespace lemon.flat
                 theta = Mathf.Acos(Vector3.Dot(dir, Vector3.up));
 
                 if (dir.x < 0.0f)
-                    theta = 6.28318548f - theta;
+                    theta = MathUtils.twoPIf - theta;
 
                 // Arc span from its chord: 2·asin(chord / 2r).
                 totAngle = Mathf.Asin((startPosition - endPosition).magnitude * 0.5f / radius) * 2.0f;

@@ -637,7 +637,7 @@ namespace lemon.flat
 			this.AddUniformSegment(downEdgeRight, downEdgeLeft);
 			if (this.cornerDownLeftRadius > 0f)
 			{
-				this.GenerateCorner(downLeftRadius, (float)Math.PI, downLeftArcCenter, downEdgeLeft, leftEdgeDown);
+				this.GenerateCorner(downLeftRadius, Mathf.PI, downLeftArcCenter, downEdgeLeft, leftEdgeDown);
 			}
 			this.AddLastUniformSegment(leftEdgeDown);
 		}

@@ -90,7 +90,7 @@ namespace lemon.flat
 
 
                 // Degrees to radians for the arm end positions.
-                float rad = 0.0174532925f * branchPos;
+                float rad = Mathf.Deg2Rad * branchPos;
 
                 var posA = new Vector3(Mathf.Cos(rad), Mathf.Sin(rad), 0) * (coreSize * 0.5f);
                 // The opposite end of the same bar, at half the core length from the centre.
