@@ -623,15 +623,15 @@ public class ScenarioArea : MonoBehaviour {
         }
         hideAnimationContent.Add(deactivatePlatformsHide);
 
-        ActionParallelList svdf = new ActionParallelList();
+        ActionParallelList parentPlayers = new ActionParallelList();
         
         PlayerStats[] players = PlayerManager.main.allPlayers;
-        ActionParallelList cherpa = new ActionParallelList();
+        ActionParallelList setPlayersDiePosition = new ActionParallelList();
         // Every player is set to its die position as part of the appear animation.
         for (int i = 0; i < players.Length; i++)
         {
-            svdf.Add(new SetParentAction(players[i].transform, transform));
-            cherpa.Add(new DelegateAction(players[i].SetDiePosition));
+            parentPlayers.Add(new SetParentAction(players[i].transform, transform));
+            setPlayersDiePosition.Add(new DelegateAction(players[i].SetDiePosition));
         }
         
         m_replaceByReplica = new ActionParallelList();
@@ -656,7 +656,7 @@ public class ScenarioArea : MonoBehaviour {
         // Platforms start spawning 0.2s into the appear animation.
         m_appearAnimation.AddWithDelay(c_scenarioPlatforms.SpawnAnimation(), 0.2f);
         m_showInmediate.Add(c_scenarioPlatforms.ShowInmediate());
-        m_appearAnimation.Add(cherpa);
+        m_appearAnimation.Add(setPlayersDiePosition);
         // Danger elements are activated one second into the appear animation. GenerateScenario
         // refills this list on each call.
         m_appearAnimation.AddWithDelay(m_activateDangerElements, 1f);
