@@ -564,8 +564,8 @@ namespace flatHeroes
                     // is the first team after sorting.
                     float newSquareWidth = squareWidth * 0.2f + squareWidth / numMaxInTeam * 0.8f;
                     float sizeRatio = newSquareWidth / PlayerStats.defaultScale;
-                    WinnerSquareSetScaleAction wsssa = new WinnerSquareSetScaleAction(winer, winer.GetScale() * sizeRatio, 0.5f, Ease.InOutCirc);
-                    squaresMove.Add(wsssa);
+                    WinnerSquareSetScaleAction winerSquareScale = new WinnerSquareSetScaleAction(winer, winer.GetScale() * sizeRatio, 0.5f, Ease.InOutCirc);
+                    squaresMove.Add(winerSquareScale);
                     ActionParallelList winerSquareMovement = new ActionParallelList();
                     Vector3 targetPosition = m_leaderboard.GetPlayerSquarePosition(player.GetPlayerIndex());
                     // The z is raised by 0.015 so the square lands in a separate depth layer from
@@ -584,18 +584,18 @@ namespace flatHeroes
                     winerSquareMovement.AddWithDelay(new ExecuteAction(m_gamepadVibrate), 0.9f);
 
                     // Set player to the winner square
-                    WinnerSquareSetFollowPlayerAction wssfpa = new WinnerSquareSetFollowPlayerAction(winer, false);
+                    WinnerSquareSetFollowPlayerAction winerSquareStopFollow = new WinnerSquareSetFollowPlayerAction(winer, false);
                     // This order matters: the square stops following its player, flies to the
                     // leaderboard, drops its target, is hidden, and only then is the point added
                     // to the leaderboard.
-                    WinnerSquareSetTargetAction wa = new WinnerSquareSetTargetAction(winer, null);
+                    WinnerSquareSetTargetAction winerSquareDropTarget = new WinnerSquareSetTargetAction(winer, null);
 
                     ActionList winerSquareAction = new ActionList();
 
                     winerSquareAction.Add(winer.Show());
-                    winerSquareAction.Add(wssfpa);
+                    winerSquareAction.Add(winerSquareStopFollow);
                     winerSquareAction.Add(winerSquareMovement);
-                    winerSquareAction.Add(wa);
+                    winerSquareAction.Add(winerSquareDropTarget);
 
                     winerSquareAction.Add(new ActivateGameObject(winer.gameObject, false));
                     winerSquareAction.Add(new SoundLibrary.CallPlaySoundAction(SoundLibrary.EffectList.GainWinnerSquare));
