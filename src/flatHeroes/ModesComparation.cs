@@ -74,34 +74,34 @@ namespace flatHeroes
                 switch (chart)
                 {
                     case Charts.totalTimePlayed:
-                        PieChart ppie = m_charts[chartIndex] as PieChart; ppie.Init("time played", chartValues, modesName, modeColors, textColor, ValueFormat.Mode.TimeDHMS);
+                        PieChart totalTimePlayedChart = m_charts[chartIndex] as PieChart; totalTimePlayedChart.Init("time played", chartValues, modesName, modeColors, textColor, ValueFormat.Mode.TimeDHMS);
                         break;
                     case Charts.averageMatchTime:
-                        PieChart apie = m_charts[chartIndex] as PieChart; apie.Init("average match time", chartValues, modesName, modeColors, textColor, ValueFormat.Mode.TimeDHMS);
+                        PieChart averageMatchTimeChart = m_charts[chartIndex] as PieChart; averageMatchTimeChart.Init("average match time", chartValues, modesName, modeColors, textColor, ValueFormat.Mode.TimeDHMS);
                         break;
                     case Charts.matchsStarted:
-                        BarChart stara = m_charts[chartIndex] as BarChart; stara.Init("matches started", chartValues, modeColors, textColor);
+                        BarChart matchesStartedChart = m_charts[chartIndex] as BarChart; matchesStartedChart.Init("matches started", chartValues, modeColors, textColor);
                         break;
                     case Charts.matchsFinished:
-                        BarChart fina = m_charts[chartIndex] as BarChart; fina.Init("matches finished", chartValues, modeColors, textColor);
+                        BarChart matchesFinishedChart = m_charts[chartIndex] as BarChart; matchesFinishedChart.Init("matches finished", chartValues, modeColors, textColor);
                         break;
                     case Charts.matchsAborts:
-                        BarChart abota = m_charts[chartIndex] as BarChart; abota.Init("matches aborted", chartValues, modeColors, textColor);
+                        BarChart matchesAbortedChart = m_charts[chartIndex] as BarChart; matchesAbortedChart.Init("matches aborted", chartValues, modeColors, textColor);
                         break;
                     case Charts.abortAverageTime:
-                        PieChart aborta = m_charts[chartIndex] as PieChart; aborta.Init("average abort time", chartValues, modesName, modeColors, textColor, ValueFormat.Mode.TimeDHMS);
+                        PieChart abortAverageTimeChart = m_charts[chartIndex] as PieChart; abortAverageTimeChart.Init("average abort time", chartValues, modesName, modeColors, textColor, ValueFormat.Mode.TimeDHMS);
                         break;
                     case Charts.matchsRestarts:
-                        BarChart resa = m_charts[chartIndex] as BarChart; resa.Init("matches restarted", chartValues, modeColors, textColor);
+                        BarChart matchesRestartedChart = m_charts[chartIndex] as BarChart; matchesRestartedChart.Init("matches restarted", chartValues, modeColors, textColor);
                         break;
                     case Charts.restartAverageTime:
-                        PieChart resat = m_charts[chartIndex] as PieChart; resat.Init("average restart time", chartValues, modesName, modeColors, textColor, ValueFormat.Mode.TimeDHMS);
+                        PieChart restartAverageTimeChart = m_charts[chartIndex] as PieChart; restartAverageTimeChart.Init("average restart time", chartValues, modesName, modeColors, textColor, ValueFormat.Mode.TimeDHMS);
                         break;
                     case Charts.restartMinTime:
-                        BarChart resmint = m_charts[chartIndex] as BarChart; resmint.Init("restart min time", chartValues, modeColors, textColor);
+                        BarChart restartMinTimeChart = m_charts[chartIndex] as BarChart; restartMinTimeChart.Init("restart min time", chartValues, modeColors, textColor);
                         break;
                     case Charts.restartMaxTime:
-                        BarChart resmaxt = m_charts[chartIndex] as BarChart; resmaxt.Init("restart max time", chartValues, modeColors, textColor);
+                        BarChart restartMaxTimeChart = m_charts[chartIndex] as BarChart; restartMaxTimeChart.Init("restart max time", chartValues, modeColors, textColor);
                         break;
                 }
             }
