@@ -585,12 +585,12 @@ namespace flatHeroes
 
 		int ComparePartyScores(PlayerStats a, PlayerStats b)
 		{
-			float astance = Game.partyMetaMode.GetPlayerScore(a.GetPlayerIndex());
-			float bstance = Game.partyMetaMode.GetPlayerScore(b.GetPlayerIndex());
+			float aScore = Game.partyMetaMode.GetPlayerScore(a.GetPlayerIndex());
+			float bScore = Game.partyMetaMode.GetPlayerScore(b.GetPlayerIndex());
 
 			// Reversed comparison so higher scores sort first.
-			if (astance < bstance) return 1;
-			if (astance > bstance) return -1;
+			if (aScore < bScore) return 1;
+			if (aScore > bScore) return -1;
 
 			return 0;
 		}
