@@ -257,9 +257,9 @@ public partial class Trailer : ActionList
 
             // OnNextStep and the countdown update run as soon as the step starts, at the same
             // moment as the delayed children are scheduled.
-            ActionList ozeAl = new ActionList();
-            ozeAl.Add(new DelegateAction(OnNextStep));
-            ozeAl.Add(updateCountDownAction);
+            ActionList stepStart = new ActionList();
+            stepStart.Add(new DelegateAction(OnNextStep));
+            stepStart.Add(updateCountDownAction);
             GameObject multTarget = new GameObject();
             ActionList simulateTwirlyTwirlyAction = new ActionList();
             // Time is scaled to 0.2 for 0.04 s and then restored, giving a brief slow-motion
@@ -271,33 +271,33 @@ public partial class Trailer : ActionList
             // Start times add up: captions and game start at 0.14, HackStuff2 at 0.24, the replay
             // at 1.04, the triangle at 1.54, the carousel at 5.34, the scenario slide at 5.74, the
             // time dip at 10.64, and the caption revert at 13.44.
-            ActionParallelList asd = new ActionParallelList();
-            asd.Add(ozeAl);
+            ActionParallelList surviveStep = new ActionParallelList();
+            surviveStep.Add(stepStart);
             time += 0.14f;
-            asd.AddWithDelay(showAction, time);
-            asd.AddWithDelay(new Game.SetStateAction(Game.State.InGame), time);
-            asd.AddWithDelay(Game.Get().StartGame(), time);
+            surviveStep.AddWithDelay(showAction, time);
+            surviveStep.AddWithDelay(new Game.SetStateAction(Game.State.InGame), time);
+            surviveStep.AddWithDelay(Game.Get().StartGame(), time);
             time += 0.1f;
-            asd.AddWithDelay(new DelegateAction(HackStuff2), time);
+            surviveStep.AddWithDelay(new DelegateAction(HackStuff2), time);
             time += 0.8f;
-            asd.AddWithDelay(playPreLoad, time);
+            surviveStep.AddWithDelay(playPreLoad, time);
             time += 0.5f;
-            asd.AddWithDelay(bumpAppearTriangle, time);
+            surviveStep.AddWithDelay(bumpAppearTriangle, time);
             time += 3.8f;
-            asd.AddWithDelay(new lemon.ExecuteAction(m_replaysCarrousel.Show()), time);
+            surviveStep.AddWithDelay(new lemon.ExecuteAction(m_replaysCarrousel.Show()), time);
             time += 0.4f;
-            asd.AddWithDelay(moveAction, time);
+            surviveStep.AddWithDelay(moveAction, time);
             // A parallel list ends only when its longest child ends, so this wait holds the step
             // open until the time dip at 10.64.
-            asd.AddWithDelay(new WaitAction(4.9f), time);
+            surviveStep.AddWithDelay(new WaitAction(4.9f), time);
             time += 4.9f;
-            asd.AddWithDelay(simulateTwirlyTwirlyAction, time);
+            surviveStep.AddWithDelay(simulateTwirlyTwirlyAction, time);
             time += 2.8f;
-            asd.AddWithDelay(a_6_2, time);
+            surviveStep.AddWithDelay(a_6_2, time);
             // Keeps the whole step running for at least 13.44 + 8.4 = 21.84 s, so the next step
             // cannot start early.
-            asd.AddWithDelay(new WaitAction(8.4f), time);
-            return asd;
+            surviveStep.AddWithDelay(new WaitAction(8.4f), time);
+            return surviveStep;
         }
 
         void HackStuffFinal() {
@@ -406,26 +406,26 @@ public partial class Trailer : ActionList
             hidePauseGameText.Add(textThe.Hide());
 
             time = 0;
-            ActionList ozeAl = new ActionList();
-            ozeAl.Add(new DelegateAction(OnNextStep));
-            ozeAl.Add(updateCountDownAction);
-            ActionParallelList asd = new ActionParallelList();
+            ActionList stepStart = new ActionList();
+            stepStart.Add(new DelegateAction(OnNextStep));
+            stepStart.Add(updateCountDownAction);
+            ActionParallelList pauseTheGameStep = new ActionParallelList();
             // The previous caption starts hiding at 0, and the pause caption appears 0.3 s later,
             // so the two do not overlap.
-            asd.AddWithDelay(hideSurviveAsManyLevels, time);
-            asd.Add(ozeAl);
+            pauseTheGameStep.AddWithDelay(hideSurviveAsManyLevels, time);
+            pauseTheGameStep.Add(stepStart);
 
 
             time += 0.3f;
-            asd.AddWithDelay(appearPauseText, time);
+            pauseTheGameStep.AddWithDelay(appearPauseText, time);
             time += 0.02f;
 
-            asd.AddWithDelay(m_pauseEffect, time);
+            pauseTheGameStep.AddWithDelay(m_pauseEffect, time);
 
             // Holds the step open for at least 1.32 s, since the pause effect starts at 0.32 and
             // this wait runs alongside it.
-            asd.AddWithDelay(new lemon.WaitAction(1f), time);
-            return asd;
+            pauseTheGameStep.AddWithDelay(new lemon.WaitAction(1f), time);
+            return pauseTheGameStep;
         }
     }
 }
