@@ -212,7 +212,7 @@ namespace flatHeroes
             ppoc.overrideSpaceBetweenPlayers = 1.65f;
             ppoc.moveTime = 0.2f;
 
-            ActionParallelList asapl = new ActionParallelList();
+            ActionParallelList playersRise = new ActionParallelList();
             float delay = 0;
             float delayBetween = 0.12f;
             float playerSpeed = 0.6f;
@@ -236,7 +236,7 @@ namespace flatHeroes
 
                 // Each player rises 2 units into place, staggered by 0.12 s; both speed ends are
                 // 0.6, so the lerp gives 0.6 s for all.
-                asapl.AddWithDelay(new PositionInterpolation(PlayerManager.main.allPlayers[i].transform, ppos2, ppos, Mathf.Lerp(playerSpeed, playerSpeedScaleSpeed, perc), Ease.OutBackSuperLight), delay);
+                playersRise.AddWithDelay(new PositionInterpolation(PlayerManager.main.allPlayers[i].transform, ppos2, ppos, Mathf.Lerp(playerSpeed, playerSpeedScaleSpeed, perc), Ease.OutBackSuperLight), delay);
                 delay += delayBetween;
             }
 
@@ -277,25 +277,25 @@ namespace flatHeroes
             Color endColor = StyleManager.currentPalette.enemy;
             Ease explotionOut = Ease.OutQuad;
 
-            ActionParallelList asap2121 = new ActionParallelList();
+            ActionParallelList titleFlash = new ActionParallelList();
             // Bar stretches to 2× width in 0.2 s while it fades from the special colour to a
             // transparent enemy colour, and the label turns to the enemy colour over 0.6 s.
-            asap2121.Add(new ScaleXInterpolation(rrr.transform, 2f, 0.2f, Ease.OutQuadCubic));
-            asap2121.Add(new ActivateGameObject(rrr.gameObject, true));
+            titleFlash.Add(new ScaleXInterpolation(rrr.transform, 2f, 0.2f, Ease.OutQuadCubic));
+            titleFlash.Add(new ActivateGameObject(rrr.gameObject, true));
             LemonObject.ColorObjectInterpolation coi = new LemonObject.ColorObjectInterpolation(rrr, StyleManager.currentPalette.special, new Color(endColor.r, endColor.g, endColor.b, 0), 0.2f, Ease.Linear);
-            asap2121.Add(coi);
+            titleFlash.Add(coi);
             LemonObject.ColorObjectInterpolation coi2 = new LemonObject.ColorObjectInterpolation(this.title.textLabel, StyleManager.currentPalette.special, endColor, 0.6f, explotionOut);
-            asap2121.Add(coi2);
+            titleFlash.Add(coi2);
 
-            ActionParallelList asap212 = new ActionParallelList();
-            asap212.Add(new PositionInterpolation(this.title.transform, Vector3.down * 2.5f, Vector3.up * 0.26f, 0.6f, Ease.OutQuad));
-            asap212.Add(this.title.Show());
+            ActionParallelList titleRise = new ActionParallelList();
+            titleRise.Add(new PositionInterpolation(this.title.transform, Vector3.down * 2.5f, Vector3.up * 0.26f, 0.6f, Ease.OutQuad));
+            titleRise.Add(this.title.Show());
             // Players start rising 0.5 s after the title starts moving up.
-            asap212.AddWithDelay(asapl, 0.5f);
+            titleRise.AddWithDelay(playersRise, 0.5f);
 
-            ActionParallelList asap21234 = new ActionParallelList();
-            asap21234.Add(new DelegateAction(new VoidDelegate(HackStuffTitle)));
-            asap21234.AddWithDelay(this.title.textLabel.SetState(MenuLabel.State.Expanded), 0.2f);
+            ActionParallelList titleExpand = new ActionParallelList();
+            titleExpand.Add(new DelegateAction(new VoidDelegate(HackStuffTitle)));
+            titleExpand.AddWithDelay(this.title.textLabel.SetState(MenuLabel.State.Expanded), 0.2f);
 
             // Switches the game to the in-game state at build time, before any queued action runs.
             new Game.SetStateAction(Game.State.InGame).Execute();
@@ -323,12 +323,12 @@ namespace flatHeroes
             time += 0.12f;
             // Extra 0.2 s pause after the last word before the title rises.
             time += 0.2f;
-            AddWithDelay(asap212, time);
+            AddWithDelay(titleRise, time);
             time += 0.5f;
-            AddWithDelay(asap21234, time);
+            AddWithDelay(titleExpand, time);
             time += 0.5f;
             time += 0.3f;
-            AddWithDelay(asap2121, time);
+            AddWithDelay(titleFlash, time);
             time += 0.3f;
             AddWithDelay(inText.Show(), time);
             time += 0.12f;
@@ -529,25 +529,25 @@ namespace flatHeroes
             Color cc3 = StyleManager.currentPalette.special;
             cc3 = new Color(cc3.r, cc3.g, cc3.b, StyleManager.Get().GetBackgroundInfoAlpha());
 
-            Triangle t34 = Resources.Load("triangle", typeof(Triangle)) as Triangle;
-            Triangle ed22 = GameObject.Instantiate(t34);
-            ed22.Init();
-            ed22.transform.position = new Vector3(-0.5f, 0, 0.2f) + Vector3.up * 0.248f;
-            ed22.transform.Rotate(Vector3.forward * 270f);
-            ed22.GetComponent<Renderer>().material.color = cc3;
-            ed22.topPos = 0;
-            ed22.downPos = 0;
-            ed22.overture = 0.9424779f;
+            Triangle prefabTriangle = Resources.Load("triangle", typeof(Triangle)) as Triangle;
+            Triangle triangle = GameObject.Instantiate(prefabTriangle);
+            triangle.Init();
+            triangle.transform.position = new Vector3(-0.5f, 0, 0.2f) + Vector3.up * 0.248f;
+            triangle.transform.Rotate(Vector3.forward * 270f);
+            triangle.GetComponent<Renderer>().material.color = cc3;
+            triangle.topPos = 0;
+            triangle.downPos = 0;
+            triangle.overture = 0.9424779f;
 
             ActionParallelList asp21 = new ActionParallelList();
-            asp21.Add(new Triangle.SetEdgeAction(ed22, Vertical.Top, 0f));
-            asp21.Add(new Triangle.SetEdgeAction(ed22, Vertical.Down, 0f));
+            asp21.Add(new Triangle.SetEdgeAction(triangle, Vertical.Top, 0f));
+            asp21.Add(new Triangle.SetEdgeAction(triangle, Vertical.Down, 0f));
 
             ActionParallelList asp22 = new ActionParallelList();
             asp22.Add(asp21);
-            asp22.Add(ed22.MoveTop(1.2f, 0.3f, Ease.OutBack));
+            asp22.Add(triangle.MoveTop(1.2f, 0.3f, Ease.OutBack));
 
-            asp22.Add(new DelayedAction(ed22.MoveDown(1.2f, 0.2f, Ease.InCirc), 0.4f));
+            asp22.Add(new DelayedAction(triangle.MoveDown(1.2f, 0.2f, Ease.InCirc), 0.4f));
 
             Camera vanis = Camera.main;
             Vector3 pos = vanis.ScreenToWorldPoint(new Vector3(vanis.pixelWidth * 0.8f, vanis.pixelHeight * 0.935f, 15f));
@@ -579,14 +579,14 @@ namespace flatHeroes
             ChangeColorPaletteAction.Get().AddLemonObject(m_timerTextB, Palette.ColorType.Attack);
             m_timerTextB.gameObject.SetActive(true);
 
-            LemonObject.ColorObjectInterpolation fghf = new StyleManager.ColorFHObjectInterpolation(m_timerTextA, Palette.ColorType.Special, 0.3f, Ease.InOutSin);
+            LemonObject.ColorObjectInterpolation timerTextAToSpecialColor = new StyleManager.ColorFHObjectInterpolation(m_timerTextA, Palette.ColorType.Special, 0.3f, Ease.InOutSin);
             // Fades from the current colour to the special colour, so it works whatever colour the
             // timer has when it runs.
-            fghf.useCurrentValueAsStart = true;
+            timerTextAToSpecialColor.useCurrentValueAsStart = true;
 
             m_resetStopWatch = new ActionParallelList();
             m_resetStopWatch.Add(new ChallengeMode.StopWatchInterpolation(m_timerTextA, 0, 0, 0.3f, Ease.OutQuad));
-            m_resetStopWatch.Add(fghf);
+            m_resetStopWatch.Add(timerTextAToSpecialColor);
 
             // Swap stuff
             float speedSwapText = 0.6f;
@@ -766,11 +766,11 @@ namespace flatHeroes
             adsasss2.GenerateFadeMovementShow3(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, Vector3.up * 0.1f);
 
             // The asterisk and footnote lists are built but are not added to this step's timeline.
-            PositionInterpolation asd = new PositionInterpolation(inText.transform, new Vector3(8.8f, 0, 0), 0.2f, Ease.OutQuad);
-            asd.useCurrentValueAsStart = true;
+            PositionInterpolation moveInTextRight = new PositionInterpolation(inText.transform, new Vector3(8.8f, 0, 0), 0.2f, Ease.OutQuad);
+            moveInTextRight.useCurrentValueAsStart = true;
 
             ActionParallelList pargen222 = new ActionParallelList();
-            pargen222.Add(asd);
+            pargen222.Add(moveInTextRight);
             pargen222.AddWithDelay(new TextMeshSetText(appText.textMesh, "Survive as many levels*"), 0.15f);
 
             ActionList alist = new ActionList();
@@ -778,12 +778,12 @@ namespace flatHeroes
             alist.Add(new WaitAction(0.1f));
             alist.Add(adsasss2.Show());
 
-            PositionInterpolation asd2 = new PositionInterpolation(inText.transform, new Vector3(8.55f, 0, 0), 0.2f, Ease.OutQuad);
-            asd2.useCurrentValueAsStart = true;
+            PositionInterpolation moveInTextBack = new PositionInterpolation(inText.transform, new Vector3(8.55f, 0, 0), 0.2f, Ease.OutQuad);
+            moveInTextBack.useCurrentValueAsStart = true;
 
             ActionParallelList pargen2222 = new ActionParallelList();
             pargen2222.Add(new TextMeshSetText(appText.textMesh, "Survive as many levels"));
-            pargen2222.Add(asd2);
+            pargen2222.Add(moveInTextBack);
 
             ActionList alist222 = new ActionList();
             alist222.Add(pargen2222);
@@ -993,25 +993,25 @@ namespace flatHeroes
             Color cc2 = StyleManager.currentPalette.special;
             cc2 = new Color(cc2.r, cc2.g, cc2.b, StyleManager.Get().GetBackgroundInfoAlpha());
 
-            Triangle t343 = Resources.Load("triangle", typeof(Triangle)) as Triangle;
-            Triangle ed2223 = GameObject.Instantiate(t343);
-            ed2223.Init();
-            ed2223.transform.position = new Vector3(-0.5f, 0, 0.2f) + Vector3.up * 0.248f;
-            ed2223.transform.Rotate(Vector3.forward * 270f);
-            ed2223.GetComponent<Renderer>().material.color = cc2;
-            ed2223.topPos = 0;
-            ed2223.downPos = 0;
-            ed2223.overture = 0.9424779f;
+            Triangle prefabTriangle = Resources.Load("triangle", typeof(Triangle)) as Triangle;
+            Triangle triangle = GameObject.Instantiate(prefabTriangle);
+            triangle.Init();
+            triangle.transform.position = new Vector3(-0.5f, 0, 0.2f) + Vector3.up * 0.248f;
+            triangle.transform.Rotate(Vector3.forward * 270f);
+            triangle.GetComponent<Renderer>().material.color = cc2;
+            triangle.topPos = 0;
+            triangle.downPos = 0;
+            triangle.overture = 0.9424779f;
 
             ActionParallelList asp213 = new ActionParallelList();
-            asp213.Add(new Triangle.SetEdgeAction(ed2223, Vertical.Top, 0f));
-            asp213.Add(new Triangle.SetEdgeAction(ed2223, Vertical.Down, 0f));
+            asp213.Add(new Triangle.SetEdgeAction(triangle, Vertical.Top, 0f));
+            asp213.Add(new Triangle.SetEdgeAction(triangle, Vertical.Down, 0f));
 
             ActionParallelList asp223 = new ActionParallelList();
             asp223.Add(asp213);
-            asp223.Add(ed2223.MoveTop(1.2f, 0.3f, Ease.OutBack));
+            asp223.Add(triangle.MoveTop(1.2f, 0.3f, Ease.OutBack));
 
-            asp223.Add(new DelayedAction(ed2223.MoveDown(1.2f, 0.2f, Ease.InCirc), 0.4f));
+            asp223.Add(new DelayedAction(triangle.MoveDown(1.2f, 0.2f, Ease.InCirc), 0.4f));
 
             Vector3 position = Vector3.forward * 1.58f;
             delay = 0;
@@ -1546,13 +1546,13 @@ namespace flatHeroes
             // Reads index 0, then 1, then 3; a fourth call runs past the end of the table.
             int indexxClass = usedPlayers[playerIndex++];
 
-            GameObject[] asdasdsvv = m_replaysCarrousel.secondReplay.playerManager.allPlayers[2].c_dieAndRespawn.chunks;
+            GameObject[] chunks = m_replaysCarrousel.secondReplay.playerManager.allPlayers[2].c_dieAndRespawn.chunks;
             Vector3 reactPos = PlayerManager.main.allPlayers[indexxClass].transform.position;
-            for (int i = 0; i < asdasdsvv.Length; i++)
+            for (int i = 0; i < chunks.Length; i++)
             {
-                Rigidbody asdt = asdasdsvv[i].GetComponent<Rigidbody>();
-                Vector3 asdpos = asdt.transform.position - reactPos;
-                asdt.velocity += asdpos * 0.4f;
+                Rigidbody chunkBody = chunks[i].GetComponent<Rigidbody>();
+                Vector3 awayFromPlayer = chunkBody.transform.position - reactPos;
+                chunkBody.velocity += awayFromPlayer * 0.4f;
             }
         }
 
@@ -1709,11 +1709,11 @@ namespace flatHeroes
             adsasss2.transform.localScale = Vector3.one * 0.032f;
             adsasss2.GenerateFadeMovementShow3(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, Vector3.up * 0.1f);
 
-            PositionInterpolation asd = new PositionInterpolation(inText.transform, new Vector3(8.8f, 0, 0), 0.2f, Ease.OutQuad);
-            asd.useCurrentValueAsStart = true;
+            PositionInterpolation moveInTextRight = new PositionInterpolation(inText.transform, new Vector3(8.8f, 0, 0), 0.2f, Ease.OutQuad);
+            moveInTextRight.useCurrentValueAsStart = true;
 
             ActionParallelList pargen222 = new ActionParallelList();
-            pargen222.Add(asd);
+            pargen222.Add(moveInTextRight);
             pargen222.AddWithDelay(new TextMeshSetText(appText.textMesh, "Survive as many levels*"), 0.15f);
 
             ActionList alist = new ActionList();
@@ -1721,12 +1721,12 @@ namespace flatHeroes
             alist.Add(new WaitAction(0.1f));
             alist.Add(adsasss2.Show());
 
-            PositionInterpolation asd2 = new PositionInterpolation(inText.transform, new Vector3(8.55f, 0, 0), 0.2f, Ease.OutQuad);
-            asd2.useCurrentValueAsStart = true;
+            PositionInterpolation moveInTextBack = new PositionInterpolation(inText.transform, new Vector3(8.55f, 0, 0), 0.2f, Ease.OutQuad);
+            moveInTextBack.useCurrentValueAsStart = true;
 
             ActionParallelList pargen2222 = new ActionParallelList();
             pargen2222.Add(new TextMeshSetText(appText.textMesh, "Survive as many levels"));
-            pargen2222.Add(asd2);
+            pargen2222.Add(moveInTextBack);
 
             ActionList alist222 = new ActionList();
             alist222.Add(pargen2222);
@@ -1899,11 +1899,11 @@ namespace flatHeroes
             wayText.transform.localScale = Vector3.one * 0.032f;
             wayText.GenerateFadeMovementShow3(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, Vector3.up * 0.1f);
 
-            PositionInterpolation asd = new PositionInterpolation(inText.transform, new Vector3(8.8f, 0, 0), 0.2f, Ease.OutQuad);
-            asd.useCurrentValueAsStart = true;
+            PositionInterpolation moveInTextRight = new PositionInterpolation(inText.transform, new Vector3(8.8f, 0, 0), 0.2f, Ease.OutQuad);
+            moveInTextRight.useCurrentValueAsStart = true;
 
             ActionParallelList pargen222 = new ActionParallelList();
-            pargen222.Add(asd);
+            pargen222.Add(moveInTextRight);
             pargen222.AddWithDelay(new TextMeshSetText(dieText.textMesh, "*"), 0.15f);
 
             ActionList alist = new ActionList();
@@ -1911,12 +1911,12 @@ namespace flatHeroes
             alist.Add(new WaitAction(0.1f));
             alist.Add(wayText.Show());
 
-            PositionInterpolation asd2 = new PositionInterpolation(inText.transform, new Vector3(8.55f, 0, 0), 0.2f, Ease.OutQuad);
-            asd2.useCurrentValueAsStart = true;
+            PositionInterpolation moveInTextBack = new PositionInterpolation(inText.transform, new Vector3(8.55f, 0, 0), 0.2f, Ease.OutQuad);
+            moveInTextBack.useCurrentValueAsStart = true;
 
             ActionParallelList pargen2222 = new ActionParallelList();
             pargen2222.Add(new TextMeshSetText(dieText.textMesh, "Survive as many levels"));
-            pargen2222.Add(asd2);
+            pargen2222.Add(moveInTextBack);
 
             ActionList alist222 = new ActionList();
             alist222.Add(pargen2222);
@@ -2005,25 +2005,25 @@ namespace flatHeroes
             Color cc = StyleManager.currentPalette.special;
             cc = new Color(cc.r, cc.g, cc.b, StyleManager.Get().GetBackgroundInfoAlpha());
 
-            Triangle t3 = Resources.Load("triangle", typeof(Triangle)) as Triangle;
-            Triangle ed22 = GameObject.Instantiate(t3);
-            ed22.Init();
-            ed22.transform.position = new Vector3(-0.5f, 0, 0.2f) + Vector3.up * 0.248f;
-            ed22.transform.Rotate(Vector3.forward * 270f);
-            ed22.GetComponent<Renderer>().material.color = cc;
-            ed22.topPos = 0;
-            ed22.downPos = 0;
-            ed22.overture = 0.9424779f;
+            Triangle prefabTriangle = Resources.Load("triangle", typeof(Triangle)) as Triangle;
+            Triangle triangle = GameObject.Instantiate(prefabTriangle);
+            triangle.Init();
+            triangle.transform.position = new Vector3(-0.5f, 0, 0.2f) + Vector3.up * 0.248f;
+            triangle.transform.Rotate(Vector3.forward * 270f);
+            triangle.GetComponent<Renderer>().material.color = cc;
+            triangle.topPos = 0;
+            triangle.downPos = 0;
+            triangle.overture = 0.9424779f;
 
             ActionParallelList asp21 = new ActionParallelList();
-            asp21.Add(new Triangle.SetEdgeAction(ed22, Vertical.Top, 0f));
-            asp21.Add(new Triangle.SetEdgeAction(ed22, Vertical.Down, 0f));
+            asp21.Add(new Triangle.SetEdgeAction(triangle, Vertical.Top, 0f));
+            asp21.Add(new Triangle.SetEdgeAction(triangle, Vertical.Down, 0f));
 
             ActionParallelList asp22 = new ActionParallelList();
             asp22.Add(asp21);
-            asp22.Add(ed22.MoveTop(1.2f, 0.3f, Ease.OutBack));
+            asp22.Add(triangle.MoveTop(1.2f, 0.3f, Ease.OutBack));
 
-            asp22.Add(new DelayedAction(ed22.MoveDown(1.2f, 0.2f, Ease.InCirc), 0.4f));
+            asp22.Add(new DelayedAction(triangle.MoveDown(1.2f, 0.2f, Ease.InCirc), 0.4f));
 
             Vector3 position = Vector3.forward * 1.58f;
             time = 0;
@@ -2145,7 +2145,7 @@ namespace flatHeroes
             pg.AddWithDelay(new InGameMessageManager.ShowMessageAction(rr, "<b><size=40>SuchViewer</size></b>: is it up to 4 players? yay!"), time);
 
             // The chat slides 5 units left once the votes are done.
-            Action pggg = new PositionInterpolationRelative(rr.transform, new Vector3(-5, 0, 0), 0.5f, Ease.InBackLight);
+            Action moveChatOut = new PositionInterpolationRelative(rr.transform, new Vector3(-5, 0, 0), 0.5f, Ease.InBackLight);
 
             CrowdSpawning pog = new GameObject("crowdSpawning").AddComponent<CrowdSpawning>();
             pog.gameObject.SetActive(false);
@@ -2199,7 +2199,7 @@ namespace flatHeroes
             agh.AddWithDelay(willStayFake, delay);
             // Chat removal and vote hiding happen once the last vote has had time.
             delay += voteTime;
-            agh.AddWithDelay(pggg, delay);
+            agh.AddWithDelay(moveChatOut, delay);
             agh.AddWithDelay(crowedActivate, delay);
 
             return agh;
