@@ -520,10 +520,10 @@ namespace flatHeroes
             red.transform.localPosition = new Vector3(0, 0.15f, 8);
             red.Init();
 
-            ActionParallelList actionpllll = new ActionParallelList();
+            ActionParallelList showCountDown = new ActionParallelList();
             // Plays the countdown 1.8 times faster.
-            actionpllll.timeFactor = 1.8f;
-            actionpllll.Add(red.Show());
+            showCountDown.timeFactor = 1.8f;
+            showCountDown.Add(red.Show());
 
 
             Color cc3 = StyleManager.currentPalette.special;
@@ -662,8 +662,8 @@ namespace flatHeroes
             needActivateAsap.Add(new DelegateAction(new VoidDelegate(OnStopWatchAStarts)));
 
             time = 0;
-            PositionInterpolation myAsucks = new PositionInterpolation(this.stepsCircle.transform, new Vector3(-1.9147f, -1.5129f, 3.694f), 0.4f, Ease.OutCubic);
-            myAsucks.useCurrentValueAsStart = true;
+            PositionInterpolation moveStepsCircle = new PositionInterpolation(this.stepsCircle.transform, new Vector3(-1.9147f, -1.5129f, 3.694f), 0.4f, Ease.OutCubic);
+            moveStepsCircle.useCurrentValueAsStart = true;
 
             // =============
             // replay things
@@ -677,16 +677,16 @@ namespace flatHeroes
             // preloaded data.
             int preloadedDataIndex = ReplayManager.main.PreloadData("/TrailerIIN/MainDie1");
 
-            ActionList pidrl = new ActionList();
-            pidrl.Add(ReplayManager.main.GenerateUsePreloadDataAction(preloadedDataIndex));
-            pidrl.Add(ReplayManager.main.GenerateReplayFromSaveAction(0));
+            ActionList playPreloadedReplay = new ActionList();
+            playPreloadedReplay.Add(ReplayManager.main.GenerateUsePreloadDataAction(preloadedDataIndex));
+            playPreloadedReplay.Add(ReplayManager.main.GenerateReplayFromSaveAction(0));
 
             ActionParallelList die1 = new ActionParallelList();
             // Advances the circle to stage 1 before its update runs in the same list.
             die1.Add(new DelegateAction(new VoidDelegate(OnNextStep)));
 
             die1.Add(new SetParentAction(startTheGameParent, Camera.main.transform));
-            die1.Add(myAsucks);
+            die1.Add(moveStepsCircle);
             die1.Add(updateCountDownAction);
             time += 0.3f;
             die1.AddWithDelay(al0, time);
@@ -704,8 +704,8 @@ namespace flatHeroes
             die1.AddWithDelay(new DelegateAction(new VoidDelegate(HackStuff2)), time);
             die1.AddWithDelay(new Game.SetStateAction(Game.State.InGame), time);
             die1.AddWithDelay(Game.Get().StartGame(), time);
-            die1.AddWithDelay(actionpllll, time);
-            die1.AddWithDelay(pidrl, time);
+            die1.AddWithDelay(showCountDown, time);
+            die1.AddWithDelay(playPreloadedReplay, time);
             time += 0.6f;
             // The timer appears 0.6 s after the replay starts.
             die1.AddWithDelay(needActivateAsap, time);
@@ -724,13 +724,13 @@ namespace flatHeroes
             Vector3 pushDistanceOut = Vector3.down * 0.6f;
 
             // The -1 + 1 cancel out, so x is 0.58.
-            Vector3 khadkw = new Vector3(0.58f - 1 + 1, 0.52f, 0f);
+            Vector3 captionOffset = new Vector3(0.58f - 1 + 1, 0.52f, 0f);
             Transform untilThingsGetIntense = new GameObject("Survive until things get intense").transform;
             untilThingsGetIntense.parent = this.textParent;
             untilThingsGetIntense.ResetLocal();
             // Caption depth follows the camera distance: with cameraFar 14.8, z is -3.12.
             untilThingsGetIntense.transform.localPosition = new Vector3(-3.43f, -7.13f, -this.cameraFar + 11.68f);
-            untilThingsGetIntense.transform.localPosition += khadkw;
+            untilThingsGetIntense.transform.localPosition += captionOffset;
 
             TextObject appText = this.CreateText("Survive", FontType.CorbertRegular);
             appText.transform.parent = untilThingsGetIntense;
@@ -757,13 +757,13 @@ namespace flatHeroes
             hardText.GenerateFadeMovementShow3(aparitionSpeed, 0.6f, Ease.OutCubic, Ease.OutCubic, pushDistance2, pushDistanceOut);
 
 
-            TextObject adsasss2 = this.CreateText("*Over 100 beautifully challenging handcrafted levels + epic bosses", FontType.CorbertRegular);
-            adsasss2.transform.parent = untilThingsGetIntense;
-            adsasss2.transform.localPosition = new Vector3(0.58f, -0.88f, 0);
-            adsasss2.textMesh.anchor = TextAnchor.MiddleLeft;
-            adsasss2.textMesh.fontSize = 100;
-            adsasss2.transform.localScale = Vector3.one * 0.032f;
-            adsasss2.GenerateFadeMovementShow3(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, Vector3.up * 0.1f);
+            TextObject footnoteText = this.CreateText("*Over 100 beautifully challenging handcrafted levels + epic bosses", FontType.CorbertRegular);
+            footnoteText.transform.parent = untilThingsGetIntense;
+            footnoteText.transform.localPosition = new Vector3(0.58f, -0.88f, 0);
+            footnoteText.textMesh.anchor = TextAnchor.MiddleLeft;
+            footnoteText.textMesh.fontSize = 100;
+            footnoteText.transform.localScale = Vector3.one * 0.032f;
+            footnoteText.GenerateFadeMovementShow3(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, Vector3.up * 0.1f);
 
             // The asterisk and footnote lists are built but are not added to this step's timeline.
             PositionInterpolation moveInTextRight = new PositionInterpolation(inText.transform, new Vector3(8.8f, 0, 0), 0.2f, Ease.OutQuad);
@@ -776,7 +776,7 @@ namespace flatHeroes
             ActionList alist = new ActionList();
             alist.Add(pargen222);
             alist.Add(new WaitAction(0.1f));
-            alist.Add(adsasss2.Show());
+            alist.Add(footnoteText.Show());
 
             PositionInterpolation moveInTextBack = new PositionInterpolation(inText.transform, new Vector3(8.55f, 0, 0), 0.2f, Ease.OutQuad);
             moveInTextBack.useCurrentValueAsStart = true;
@@ -787,7 +787,7 @@ namespace flatHeroes
 
             ActionList alist222 = new ActionList();
             alist222.Add(pargen2222);
-            alist222.Add(adsasss2.Hide());
+            alist222.Add(footnoteText.Hide());
 
             float delay = 0;
 
@@ -848,12 +848,12 @@ namespace flatHeroes
             Vector3 pushDistanceOut = Vector3.down * 0.6f;
             Ease aparitionEase2 = Ease.OutBackLight;
 
-            Vector3 khadkw = new Vector3(0.58f - 1 + 1, 0.52f, 0f);
+            Vector3 captionOffset = new Vector3(0.58f - 1 + 1, 0.52f, 0f);
             Transform dieInACoolWay = new GameObject("DieCool").transform;
             dieInACoolWay.parent = this.textParent;
             dieInACoolWay.ResetLocal();
             dieInACoolWay.transform.localPosition = new Vector3(-3.43f, -7.13f, -this.cameraFar + 11.68f);
-            dieInACoolWay.transform.localPosition += khadkw;
+            dieInACoolWay.transform.localPosition += captionOffset;
 
             TextObject dieText = this.CreateText("Die", FontType.CorbertRegular);
             dieText.transform.parent = dieInACoolWay;
@@ -1021,30 +1021,30 @@ namespace flatHeroes
             yy12.Add(updateCountDownAction);
 
             // Empty object used as the key that ties the time multiplier to its finish action.
-            GameObject uuu = new GameObject();
+            GameObject multTarget = new GameObject();
             ActionList yy22 = new ActionList();
             // Time runs at 0.12× for 0.4 s; the wait is probably counted in scaled time, so it
             // lasts longer in real time.
-            yy22.Add(new MultiplyTimeAction(uuu, 0.12f));
+            yy22.Add(new MultiplyTimeAction(multTarget, 0.12f));
             yy22.Add(new DelegateAction(new VoidDelegate(StopStopWatch)));
             yy22.Add(new WaitAction(0.4f));
-            yy22.Add(new FinishTimeMultiplierAction(uuu));
+            yy22.Add(new FinishTimeMultiplierAction(multTarget));
 
-            ActionParallelList ludy2 = new ActionParallelList();
-            ludy2.AddWithDelay(yy12, delay);
-            ludy2.AddWithDelay(hideSurviviveUntilThingsGetIntense, delay);
-            ludy2.AddWithDelay(al0, delay);
-            ludy2.AddWithDelay(yy22, delay);
+            ActionParallelList dieInACoolWayStep = new ActionParallelList();
+            dieInACoolWayStep.AddWithDelay(yy12, delay);
+            dieInACoolWayStep.AddWithDelay(hideSurviviveUntilThingsGetIntense, delay);
+            dieInACoolWayStep.AddWithDelay(al0, delay);
+            dieInACoolWayStep.AddWithDelay(yy22, delay);
             delay += 0.18f;
             // ExecuteAction starts the carousel without waiting for it, so this step's list can
             // end before the carousel does.
-            ludy2.AddWithDelay(new ExecuteAction(m_replaysCarrousel.Show()), delay);
+            dieInACoolWayStep.AddWithDelay(new ExecuteAction(m_replaysCarrousel.Show()), delay);
             delay += 0.2f;
-            ludy2.AddWithDelay(moveOutScenario, delay);
+            dieInACoolWayStep.AddWithDelay(moveOutScenario, delay);
             delay += 0.1f;
             // The timer swap comes after the scenario starts moving out: 0.48 s into the step.
-            ludy2.AddWithDelay(m_swapStopWatchToB, delay);
-            return ludy2;
+            dieInACoolWayStep.AddWithDelay(m_swapStopWatchToB, delay);
+            return dieInACoolWayStep;
         }
 
         /// <summary>
@@ -1058,12 +1058,12 @@ namespace flatHeroes
             float aparitionSpeed = 0.4f;
             Vector3 pushDistanceOut = Vector3.down * 0.6f;
 
-            Vector3 khadkw = new Vector3(0.58f, 0.52f, 0f);
+            Vector3 captionOffset = new Vector3(0.58f, 0.52f, 0f);
             Transform repeatParent = new GameObject("Repeat x3").transform;
             repeatParent.parent = this.textParent;
             repeatParent.ResetLocal();
             repeatParent.transform.localPosition = new Vector3(-3.43f, -7.13f, -this.cameraFar + 11.68f);
-            repeatParent.transform.localPosition += khadkw;
+            repeatParent.transform.localPosition += captionOffset;
 
             TextObject repeatText = this.CreateText("Repeat", FontType.CorbertRegular);
             repeatText.transform.parent = repeatParent;
@@ -1096,14 +1096,14 @@ namespace flatHeroes
             nextClick.Add(new DelegateAction(new VoidDelegate(OnNextStep)));
             nextClick.Add(updateCountDownAction);
 
-            GameObject uuu = new GameObject();
+            GameObject multTarget = new GameObject();
             // One slow-motion list is added twice below; it relies on ActionList being able to run
             // again.
             ActionList slowMotion = new ActionList();
-            slowMotion.Add(new MultiplyTimeAction(uuu, 0.18f));
+            slowMotion.Add(new MultiplyTimeAction(multTarget, 0.18f));
             slowMotion.Add(new DelegateAction(new VoidDelegate(StopStopWatch)));
             slowMotion.Add(new WaitAction(0.12f));
-            slowMotion.Add(new FinishTimeMultiplierAction(uuu));
+            slowMotion.Add(new FinishTimeMultiplierAction(multTarget));
 
             ActionParallelList repeatList = new ActionParallelList();
             repeatList.AddWithDelay(nextClick, time);
@@ -1140,12 +1140,12 @@ namespace flatHeroes
             float aparitionSpeed = 0.4f;
             Vector3 pushDistanceOut = Vector3.down * 0.6f;
 
-            Vector3 khadkw = new Vector3(0.58f, 0.52f, 0f);
+            Vector3 captionOffset = new Vector3(0.58f, 0.52f, 0f);
             Transform beatParent = new GameObject("Beat your Record").transform;
             beatParent.parent = this.textParent;
             beatParent.ResetLocal();
             beatParent.transform.localPosition = new Vector3(-3.43f, -7.13f, -this.cameraFar + 11.68f);
-            beatParent.transform.localPosition += khadkw;
+            beatParent.transform.localPosition += captionOffset;
 
             TextObject beatText = this.CreateText("Beat", FontType.CorbertRegular);
             beatText.transform.parent = beatParent;
@@ -1182,22 +1182,22 @@ namespace flatHeroes
             hideBeatYourRecord.Add(yourText.Hide());
             hideBeatYourRecord.Add(recordText.Hide());
 
-            QuadContour quaaad = new QuadContour();
+            QuadContour panelContour = new QuadContour();
             float yya = 1.35f;
-            quaaad.quadVertices[0] = new Vector3(-2, yya, 0);
-            quaaad.quadVertices[1] = new Vector3(12, yya, 0);
+            panelContour.quadVertices[0] = new Vector3(-2, yya, 0);
+            panelContour.quadVertices[1] = new Vector3(12, yya, 0);
             // The lower-left corner is at -1 and the upper-left one at -2, which tilts the panel's
             // left edge.
-            quaaad.quadVertices[2] = new Vector3(-1, -yya, 0);
-            quaaad.quadVertices[3] = new Vector3(12f, -yya, 0);
+            panelContour.quadVertices[2] = new Vector3(-1, -yya, 0);
+            panelContour.quadVertices[3] = new Vector3(12f, -yya, 0);
             float yyb = 0.98f;
             // 98% of the way to the background colour, so the panel is only just visible.
             Color nn = Color.Lerp(StyleManager.currentPalette.special, StyleManager.currentPalette.background, yyb);
-            Shape yyy = Shape.GenerateGameObject();
-            yyy.SetOutContour(quaaad);
-            yyy.color = nn;
-            yyy.transform.localPosition = new Vector3(10, 0, -4);
-            yyy.transform.localScale = new Vector3(1, 1, 1);
+            Shape panel = Shape.GenerateGameObject();
+            panel.SetOutContour(panelContour);
+            panel.color = nn;
+            panel.transform.localPosition = new Vector3(10, 0, -4);
+            panel.transform.localScale = new Vector3(1, 1, 1);
 
             float timeMove = 0.4f;
             Ease moveEase = Ease.Explosion;
@@ -1206,11 +1206,11 @@ namespace flatHeroes
             float aaj = 0.8f;
             float lineOffset = 0.55f;
 
-            PositionInterpolation sda = new PositionInterpolation(yyy.transform, new Vector3(8.4f, 0, -4), new Vector3(-5, 0, -4), timeMove, moveEase);
+            PositionInterpolation slidePanelIn = new PositionInterpolation(panel.transform, new Vector3(8.4f, 0, -4), new Vector3(-5, 0, -4), timeMove, moveEase);
 
-            MovieTexture ridmas = GamePrefabs.Get().gifMovie;
-            MovieTextureFrame trailerGif = MovieTextureFrame.GenerateGameObject(ridmas);
-            trailerGif.transform.SetParentAndReset(yyy.transform);
+            MovieTexture gifMovie = GamePrefabs.Get().gifMovie;
+            MovieTextureFrame trailerGif = MovieTextureFrame.GenerateGameObject(gifMovie);
+            trailerGif.transform.SetParentAndReset(panel.transform);
             trailerGif.transform.localPosition = new Vector3(6.43f, 0, -0.84f);
             trailerGif.transform.localScale = Vector3.one * 1.8f;
             trailerGif.material.shader = ShaderUtils.unlit;
@@ -1224,7 +1224,7 @@ namespace flatHeroes
             aparitionSpeed = 0f;
 
             Transform gifParent = new GameObject("And get an awesome GIF").transform;
-            gifParent.parent = yyy.transform;
+            gifParent.parent = panel.transform;
             gifParent.ResetLocal();
             gifParent.transform.localPosition = new Vector3(4.6f, 0.4111111f, -0.28f);
             gifParent.transform.localScale = new Vector3(0.54f, 0.54f, 0.54f);
@@ -1264,7 +1264,7 @@ namespace flatHeroes
             showGetGif.AddWithDelay(gifText.Show(), time);
 
             Transform leaderboardsParent = new GameObject("Climb in the leaderboards").transform;
-            leaderboardsParent.parent = yyy.transform;
+            leaderboardsParent.parent = panel.transform;
             leaderboardsParent.ResetLocal();
             leaderboardsParent.transform.localPosition = new Vector3(5.07f, 0.28f, -2.77f);
             leaderboardsParent.transform.localScale = new Vector3(0.4f, 0.4f, 0.4f);
@@ -1318,7 +1318,7 @@ namespace flatHeroes
             leaderboardsText.GenerateFadeMovementShow3(aparitionSpeed, 0.4f, Ease.OutQuad, Ease.OutQuad, pushDistance, pushDistanceOut);
 
             Transform leaderboardIcon = new GameObject("Leaderboard Icon").transform;
-            leaderboardIcon.SetParentAndReset(yyy.transform);
+            leaderboardIcon.SetParentAndReset(panel.transform);
             leaderboardIcon.transform.localPosition = new Vector3(6.75f, 0.66f, -1.141f);
 
             ActionParallelList climbRows = new ActionParallelList();
@@ -1391,7 +1391,7 @@ namespace flatHeroes
 
             time = 0;
             ActionParallelList panelIn = new ActionParallelList();
-            panelIn.Add(sda);
+            panelIn.Add(slidePanelIn);
             panelIn.Add(new CameraPositionInterpolation(Vector3.back * (cameraFar + moveDist), scaleMove, Ease.Explosion));
             time += 0.4f;
             panelIn.AddWithDelay(showGetGif, time);
@@ -1411,7 +1411,7 @@ namespace flatHeroes
             panelIn.AddWithDelay(climbRows, time);
 
             ActionParallelList panelOut = new ActionParallelList();
-            panelOut.Add(new PositionInterpolationRelative(yyy.transform, new Vector3(-13.5f, 0, 0), timeMove, moveEase));
+            panelOut.Add(new PositionInterpolationRelative(panel.transform, new Vector3(-13.5f, 0, 0), timeMove, moveEase));
             // Camera goes back out to cameraFar + 0.95, 1.9 units further than the zoom-in
             // distance cameraFar - 0.95.
             panelOut.Add(new CameraPositionInterpolation(Vector3.back * (cameraFar - moveDist), aaj, Ease.OutQuad));
@@ -1430,11 +1430,11 @@ namespace flatHeroes
             nextClick.Add(new DelegateAction(new VoidDelegate(OnNextStep)));
             nextClick.Add(updateCountDownAction);
 
-            GameObject uuu = new GameObject();
+            GameObject multTarget = new GameObject();
             ActionList yy22 = new ActionList();
-            yy22.Add(new MultiplyTimeAction(uuu, 0.14f));
+            yy22.Add(new MultiplyTimeAction(multTarget, 0.14f));
             yy22.Add(new WaitAction(1.3f));
-            yy22.Add(new FinishTimeMultiplierAction(uuu));
+            yy22.Add(new FinishTimeMultiplierAction(multTarget));
 
             ActionParallelList beatList = new ActionParallelList();
             beatList.AddWithDelay(nextClick, time);
@@ -1662,12 +1662,12 @@ namespace flatHeroes
             Vector3 pushDistance = Vector3.left * 0.6f;
             float aparitionSpeed = 0.4f;
             Vector3 pushDistance2 = Vector3.down * 0.6f;
-            Vector3 khadkw = new Vector3(0.58f - 1 + 1, 0.52f, 0f);
+            Vector3 captionOffset = new Vector3(0.58f - 1 + 1, 0.52f, 0f);
             Transform untilThingsGetIntense = new GameObject("Also...").transform;
             untilThingsGetIntense.parent = this.textParent;
             untilThingsGetIntense.ResetLocal();
             untilThingsGetIntense.transform.localPosition = new Vector3(-3.43f, -7.13f, -this.cameraFar + 11.68f);
-            untilThingsGetIntense.transform.localPosition += khadkw;
+            untilThingsGetIntense.transform.localPosition += captionOffset;
 
             TextObject appText = this.CreateText("Bring", FontType.CorbertRegular);
             appText.transform.parent = untilThingsGetIntense;
@@ -1701,13 +1701,13 @@ namespace flatHeroes
             this.CopyTextPropertiesAndSetPosition(appText, hardssText);
             hardssText.GenerateFadeMovementShow3(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, pushDistance, pushDistance2);
 
-            TextObject adsasss2 = this.CreateText("*Over 100 beautifully challenging handcrafted levels + epic bosses", FontType.CorbertRegular);
-            adsasss2.transform.parent = untilThingsGetIntense;
-            adsasss2.transform.localPosition = new Vector3(0.58f, -0.88f, 0);
-            adsasss2.textMesh.anchor = TextAnchor.MiddleLeft;
-            adsasss2.textMesh.fontSize = 100;
-            adsasss2.transform.localScale = Vector3.one * 0.032f;
-            adsasss2.GenerateFadeMovementShow3(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, Vector3.up * 0.1f);
+            TextObject footnoteText = this.CreateText("*Over 100 beautifully challenging handcrafted levels + epic bosses", FontType.CorbertRegular);
+            footnoteText.transform.parent = untilThingsGetIntense;
+            footnoteText.transform.localPosition = new Vector3(0.58f, -0.88f, 0);
+            footnoteText.textMesh.anchor = TextAnchor.MiddleLeft;
+            footnoteText.textMesh.fontSize = 100;
+            footnoteText.transform.localScale = Vector3.one * 0.032f;
+            footnoteText.GenerateFadeMovementShow3(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, Vector3.up * 0.1f);
 
             PositionInterpolation moveInTextRight = new PositionInterpolation(inText.transform, new Vector3(8.8f, 0, 0), 0.2f, Ease.OutQuad);
             moveInTextRight.useCurrentValueAsStart = true;
@@ -1719,7 +1719,7 @@ namespace flatHeroes
             ActionList alist = new ActionList();
             alist.Add(pargen222);
             alist.Add(new WaitAction(0.1f));
-            alist.Add(adsasss2.Show());
+            alist.Add(footnoteText.Show());
 
             PositionInterpolation moveInTextBack = new PositionInterpolation(inText.transform, new Vector3(8.55f, 0, 0), 0.2f, Ease.OutQuad);
             moveInTextBack.useCurrentValueAsStart = true;
@@ -1730,7 +1730,7 @@ namespace flatHeroes
 
             ActionList alist222 = new ActionList();
             alist222.Add(pargen2222);
-            alist222.Add(adsasss2.Hide());
+            alist222.Add(footnoteText.Hide());
 
             // Takes the players of carousel replay 4, so the carousel must already have been built
             // by the die step.
@@ -1835,11 +1835,11 @@ namespace flatHeroes
             nextClick.Add(new DelegateAction(new VoidDelegate(OnNextStep)));
             nextClick.Add(updateCountDownAction);
 
-            GameObject uuu = new GameObject();
+            GameObject multTarget = new GameObject();
             ActionList yy22 = new ActionList();
-            yy22.Add(new MultiplyTimeAction(uuu, 0.2f));
+            yy22.Add(new MultiplyTimeAction(multTarget, 0.2f));
             yy22.Add(new WaitAction(0.04f));
-            yy22.Add(new FinishTimeMultiplierAction(uuu));
+            yy22.Add(new FinishTimeMultiplierAction(multTarget));
 
             ActionParallelList ss = new ActionParallelList();
             // Hides the Twitch caption built by the Twitch step, which must be generated before
@@ -1864,12 +1864,12 @@ namespace flatHeroes
             Vector3 pushDistanceOut = Vector3.down * 0.6f;
             Ease aparitionEase2 = Ease.OutBackLight;
 
-            Vector3 khadkw = new Vector3(0.58f - 1 + 1, 0.52f, 0f);
+            Vector3 captionOffset = new Vector3(0.58f - 1 + 1, 0.52f, 0f);
             Transform dieInACoolWay = new GameObject("UnlockAllTheMaps").transform;
             dieInACoolWay.parent = this.textParent;
             dieInACoolWay.ResetLocal();
             dieInACoolWay.transform.localPosition = new Vector3(-3.43f, -7.13f, -this.cameraFar + 11.68f);
-            dieInACoolWay.transform.localPosition += khadkw;
+            dieInACoolWay.transform.localPosition += captionOffset;
 
             TextObject dieText = this.CreateText("Unlock", FontType.CorbertRegular);
             dieText.transform.parent = dieInACoolWay;
@@ -2034,31 +2034,31 @@ namespace flatHeroes
             lve.Add(new DelegateAction(new VoidDelegate(OnNextStep)));
             lve.Add(updateCountDownAction);
 
-            GameObject uuu = new GameObject();
+            GameObject multTarget = new GameObject();
             ActionList yy22 = new ActionList();
-            yy22.Add(new MultiplyTimeAction(uuu, 0.12f));
+            yy22.Add(new MultiplyTimeAction(multTarget, 0.12f));
             yy22.Add(new WaitAction(0.4f));
-            yy22.Add(new FinishTimeMultiplierAction(uuu));
+            yy22.Add(new FinishTimeMultiplierAction(multTarget));
 
-            ActionParallelList ludy = new ActionParallelList();
-            ludy.AddWithDelay(lve, time);
-            ludy.AddWithDelay(hideBringYourFriends, time);
-            ludy.AddWithDelay(al0, time);
-            ludy.AddWithDelay(new SetParentAction(stepsCircle.transform, Camera.main.transform), time);
+            ActionParallelList unlockAllMapsStep = new ActionParallelList();
+            unlockAllMapsStep.AddWithDelay(lve, time);
+            unlockAllMapsStep.AddWithDelay(hideBringYourFriends, time);
+            unlockAllMapsStep.AddWithDelay(al0, time);
+            unlockAllMapsStep.AddWithDelay(new SetParentAction(stepsCircle.transform, Camera.main.transform), time);
             // Text and circle are parented to the camera so they stay on screen while the
             // carousels scroll.
-            ludy.AddWithDelay(new SetParentAction(textParent, Camera.main.transform), time);
-            ludy.AddWithDelay(new ExecuteAction(m_replaysCarrouselUnlockThem.Show()), time);
+            unlockAllMapsStep.AddWithDelay(new SetParentAction(textParent, Camera.main.transform), time);
+            unlockAllMapsStep.AddWithDelay(new ExecuteAction(m_replaysCarrouselUnlockThem.Show()), time);
             time += 0.2f;
-            ludy.AddWithDelay(new PositionInterpolationRelative(m_replaysCarrouselUnlockThem.transform, m_replaysCarrouselUnlockThem.offsetBetweenReplays * -5, 2.2f, appear), time);
+            unlockAllMapsStep.AddWithDelay(new PositionInterpolationRelative(m_replaysCarrouselUnlockThem.transform, m_replaysCarrouselUnlockThem.offsetBetweenReplays * -5, 2.2f, appear), time);
             // The first carousel scrolls by the same offset so both move as one column.
-            ludy.AddWithDelay(new PositionInterpolationRelative(m_replaysCarrousel.transform, m_replaysCarrouselUnlockThem.offsetBetweenReplays * -5, 2.2f, appear), time);
+            unlockAllMapsStep.AddWithDelay(new PositionInterpolationRelative(m_replaysCarrousel.transform, m_replaysCarrouselUnlockThem.offsetBetweenReplays * -5, 2.2f, appear), time);
             time += 0.2f;
 
             time += 0.2f;
-            ludy.AddWithDelay(moveOutScenario, time);
+            unlockAllMapsStep.AddWithDelay(moveOutScenario, time);
 
-            return ludy;
+            return unlockAllMapsStep;
         }
 
         /// <summary>
@@ -2072,12 +2072,12 @@ namespace flatHeroes
             float aparitionSpeed = 0.4f;
             Vector3 pushDistanceOut = Vector3.down * 0.6f;
 
-            Vector3 khadkw = new Vector3(0.58f - 1 + 1, 0.52f, 0f);
+            Vector3 captionOffset = new Vector3(0.58f - 1 + 1, 0.52f, 0f);
             Transform untilThingsGetIntense = new GameObject("Twitch integration").transform;
             untilThingsGetIntense.parent = this.textParent;
             untilThingsGetIntense.ResetLocal();
             untilThingsGetIntense.localPosition = new Vector3(-3.43f, -7.13f, -this.cameraFar + 11.68f);
-            untilThingsGetIntense.localPosition += khadkw;
+            untilThingsGetIntense.localPosition += captionOffset;
 
             TextObject appText = this.CreateText("Also...", FontType.CorbertRegular);
             appText.transform.parent = untilThingsGetIntense;
@@ -2189,20 +2189,20 @@ namespace flatHeroes
             hideTwitchIntegration.Add(inText.Hide());
             hideTwitchIntegration.Add(theText.Hide());
 
-            ActionParallelList agh = new ActionParallelList();
-            agh.Add(new SetParentAction(stepsCircle.transform, null));
-            agh.AddWithDelay(hideBeatYourRecord, delay);
-            agh.AddWithDelay(showTwitchIntegration, delay);
-            agh.AddWithDelay(pg, delay);
+            ActionParallelList twitchIntegrationStep = new ActionParallelList();
+            twitchIntegrationStep.Add(new SetParentAction(stepsCircle.transform, null));
+            twitchIntegrationStep.AddWithDelay(hideBeatYourRecord, delay);
+            twitchIntegrationStep.AddWithDelay(showTwitchIntegration, delay);
+            twitchIntegrationStep.AddWithDelay(pg, delay);
             // Votes begin 0.5 s before the last chat message.
             delay += time - 0.5f;
-            agh.AddWithDelay(willStayFake, delay);
+            twitchIntegrationStep.AddWithDelay(willStayFake, delay);
             // Chat removal and vote hiding happen once the last vote has had time.
             delay += voteTime;
-            agh.AddWithDelay(moveChatOut, delay);
-            agh.AddWithDelay(crowedActivate, delay);
+            twitchIntegrationStep.AddWithDelay(moveChatOut, delay);
+            twitchIntegrationStep.AddWithDelay(crowedActivate, delay);
 
-            return agh;
+            return twitchIntegrationStep;
         }
 
         /// <summary>
@@ -2216,13 +2216,13 @@ namespace flatHeroes
             float aparitionSpeed = 0f;
             Vector3 pushDistance2 = Vector3.down * 0.4f;
 
-            Transform dontstopplz = new GameObject("BeAHero").transform;
-            dontstopplz.parent = this.textParent;
-            dontstopplz.ResetLocal();
-            dontstopplz.localPosition = new Vector3(-3.43f, -7.13f, -this.cameraFar + 11.68f);
+            Transform beAHeroParent = new GameObject("BeAHero").transform;
+            beAHeroParent.parent = this.textParent;
+            beAHeroParent.ResetLocal();
+            beAHeroParent.localPosition = new Vector3(-3.43f, -7.13f, -this.cameraFar + 11.68f);
 
             TextObject beText = this.CreateText("Become", FontType.CorbertRegular);
-            beText.transform.parent = dontstopplz;
+            beText.transform.parent = beAHeroParent;
             beText.transform.localPosition = new Vector3(0, 0, 0f);
             beText.textMesh.anchor = TextAnchor.MiddleLeft;
             beText.textMesh.fontSize = 100;
@@ -2281,7 +2281,7 @@ namespace flatHeroes
 
             float distancee = 0.588f;
             pushDistance = Vector3.down * 0.1f;
-            Vector3 distfq = Vector3.zero;
+            Vector3 noPushDistance = Vector3.zero;
             aparitionSpeed = 0.4f;
             pushDistance2 = Vector3.up * 0.3f;
 
@@ -2298,13 +2298,13 @@ namespace flatHeroes
             CopyTextPropertiesAndSetPosition(patext, an);
             an.GenerateFadeMovementShow(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, pushDistance, pushDistance2);
 
-            TextObject ysdfg = Trailer.CreateText("action", FontType.CorbertRegular);
-            CopyTextPropertiesAndSetPosition(patext, ysdfg);
-            ysdfg.GenerateFadeMovementShow(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, distfq, pushDistance2);
+            TextObject actionText = Trailer.CreateText("action", FontType.CorbertRegular);
+            CopyTextPropertiesAndSetPosition(patext, actionText);
+            actionText.GenerateFadeMovementShow(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, noPushDistance, pushDistance2);
 
-            TextObject xce = Trailer.CreateText("game", FontType.CorbertRegular);
-            CopyTextPropertiesAndSetPosition(patext, xce);
-            xce.GenerateFadeMovementShow(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, pushDistance, pushDistance2);
+            TextObject gameText = Trailer.CreateText("game", FontType.CorbertRegular);
+            CopyTextPropertiesAndSetPosition(patext, gameText);
+            gameText.GenerateFadeMovementShow(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, pushDistance, pushDistance2);
 
             ActionParallelList al30 = new ActionParallelList();
 
@@ -2314,28 +2314,28 @@ namespace flatHeroes
             time += 0.12f;
             // An extra 0.12 s pause before "action".
             time += 0.12f;
-            al30.AddWithDelay(ysdfg.Show(), time);
+            al30.AddWithDelay(actionText.Show(), time);
             time += 0.12f;
-            al30.AddWithDelay(xce.Show(), time);
+            al30.AddWithDelay(gameText.Show(), time);
 
-            TextObject cvv = Trailer.CreateText("Get the demo like now!", FontType.CorbertRegular);
-            cvv.transform.localPosition = new Vector3(-2.66f, -2.01f, -0.02999973f);
-            cvv.textMesh.anchor = TextAnchor.MiddleLeft;
-            cvv.textMesh.fontSize = 80;
-            cvv.transform.localScale = Vector3.one * 0.06f;
-            cvv.GenerateFadeMovementShow(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, pushDistance, pushDistance2);
+            TextObject getTheDemoText = Trailer.CreateText("Get the demo like now!", FontType.CorbertRegular);
+            getTheDemoText.transform.localPosition = new Vector3(-2.66f, -2.01f, -0.02999973f);
+            getTheDemoText.textMesh.anchor = TextAnchor.MiddleLeft;
+            getTheDemoText.textMesh.fontSize = 80;
+            getTheDemoText.transform.localScale = Vector3.one * 0.06f;
+            getTheDemoText.GenerateFadeMovementShow(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, pushDistance, pushDistance2);
 
-            ActionParallelList jk2 = new ActionParallelList();
+            ActionParallelList lowerCircleAndText = new ActionParallelList();
             time = 0;
-            jk2.Add(new PositionYInterpolation(stepsCircle.transform, -2.98f, 0.8f, Ease.OutQuad));
-            jk2.Add(new PositionYInterpolation(textParent.transform, 0.222f, 0.8f, Ease.OutQuad));
+            lowerCircleAndText.Add(new PositionYInterpolation(stepsCircle.transform, -2.98f, 0.8f, Ease.OutQuad));
+            lowerCircleAndText.Add(new PositionYInterpolation(textParent.transform, 0.222f, 0.8f, Ease.OutQuad));
             time += 0.2f;
 
-            GameObject uuu = new GameObject();
+            GameObject multTarget = new GameObject();
             ActionList yy22 = new ActionList();
-            yy22.Add(new MultiplyTimeAction(uuu, 0.22f));
+            yy22.Add(new MultiplyTimeAction(multTarget, 0.22f));
             yy22.Add(new WaitAction(0.2f));
-            yy22.Add(new FinishTimeMultiplierAction(uuu));
+            yy22.Add(new FinishTimeMultiplierAction(multTarget));
 
             time = 0;
             TestSettings.Get().finishWaveWithLogo = true;
@@ -2345,7 +2345,7 @@ namespace flatHeroes
             coopClearScreen.logoScaleFactor = 1.28f;
             coopClearScreen.logoUpFactor = 0.548f;
 
-            ActionParallelList ffffffffffffff = new ActionParallelList();
+            ActionParallelList playersHop = new ActionParallelList();
             Vector3 teleportDistance = Vector3.up * 0.085f;
             time = 0;
 
@@ -2355,79 +2355,79 @@ namespace flatHeroes
 
                 Transform transform1 = m_finalReplay.playerManager.allPlayers[i].transform;
 
-                ActionList kokokokoko = new ActionList();
-                kokokokoko.Add(new PositionInterpolationRelative(transform1, teleportDistance, 0.18f, Ease.OutCubic));
-                kokokokoko.Add(new PositionInterpolationRelative(transform1, -teleportDistance, 0.18f, Ease.InQuad));
-                ffffffffffffff.AddWithDelay(kokokokoko, time);
+                ActionList playerHop = new ActionList();
+                playerHop.Add(new PositionInterpolationRelative(transform1, teleportDistance, 0.18f, Ease.OutCubic));
+                playerHop.Add(new PositionInterpolationRelative(transform1, -teleportDistance, 0.18f, Ease.InQuad));
+                playersHop.AddWithDelay(playerHop, time);
                 time += 0.06f;
             }
 
-            Vector3 gggg = Vector3.up * 0.06f;
-            Color klfkfd = new Color(StyleManager.currentPalette.special.r, StyleManager.currentPalette.special.g, StyleManager.currentPalette.special.b, 0);
+            Vector3 logoShowDistance = Vector3.up * 0.06f;
+            Color transparentSpecial = new Color(StyleManager.currentPalette.special.r, StyleManager.currentPalette.special.g, StyleManager.currentPalette.special.b, 0);
 
-            TextureFrame steany = TextureFrame.GenerateGameObject("NotGameStuff/promotion/Trailer/steam_white");
-            steany.transform.localPosition = new Vector3(-0.6f, -0.97f, -5);
-            steany.transform.localScale = Vector3.one * 0.2f;
-            steany.GenerateFadeMovementShow3(0.4f, 0.2f, Ease.OutQuad, Ease.Explosion, gggg);
-            steany.color = klfkfd;
+            TextureFrame steamLogo = TextureFrame.GenerateGameObject("NotGameStuff/promotion/Trailer/steam_white");
+            steamLogo.transform.localPosition = new Vector3(-0.6f, -0.97f, -5);
+            steamLogo.transform.localScale = Vector3.one * 0.2f;
+            steamLogo.GenerateFadeMovementShow3(0.4f, 0.2f, Ease.OutQuad, Ease.Explosion, logoShowDistance);
+            steamLogo.color = transparentSpecial;
 
             TextureFrame windy = TextureFrame.GenerateGameObject("NotGameStuff/promotion/Trailer/windowsLogo_white");
             windy.transform.localPosition = new Vector3(-0.2f, -0.97f, -5);
             windy.transform.localScale = Vector3.one * 0.18f;
-            windy.GenerateFadeMovementShow3(0.4f, 0.2f, Ease.OutQuad, Ease.OutQuad, gggg);
-            windy.color = klfkfd;
+            windy.GenerateFadeMovementShow3(0.4f, 0.2f, Ease.OutQuad, Ease.OutQuad, logoShowDistance);
+            windy.color = transparentSpecial;
 
             TextureFrame sorryWrongOsx = TextureFrame.GenerateGameObject("NotGameStuff/promotion/Trailer/OsxMavericksLogo_white2");
             sorryWrongOsx.transform.localPosition = new Vector3(0.21f, -0.97f, -5);
             sorryWrongOsx.transform.localScale = Vector3.one * 0.2f;
-            sorryWrongOsx.GenerateFadeMovementShow3(0.4f, 0.2f, Ease.OutQuad, Ease.OutQuad, gggg);
-            sorryWrongOsx.color = klfkfd;
+            sorryWrongOsx.GenerateFadeMovementShow3(0.4f, 0.2f, Ease.OutQuad, Ease.OutQuad, logoShowDistance);
+            sorryWrongOsx.color = transparentSpecial;
 
             TextureFrame itchio = TextureFrame.GenerateGameObject("NotGameStuff/promotion/Trailer/availableOnItchIOBadge");
             itchio.transform.localPosition = new Vector3(0.62f, -0.97f, -5);
-            itchio.GenerateFadeMovementShow3(0.5f, 0.2f, Ease.OutQuad, Ease.OutQuad, gggg);
+            itchio.GenerateFadeMovementShow3(0.5f, 0.2f, Ease.OutQuad, Ease.OutQuad, logoShowDistance);
 
             // Scaled after its show animation is set up.
             itchio.transform.localScale = Vector3.one * 0.6f;
-            itchio.color = klfkfd;
+            itchio.color = transparentSpecial;
 
-            Action iiuaeg = new SoundEffectPlayer.PlayerVolumeInterpolation(m_finalReplay.replayGameSet.soundEffectPlayer, 0, 0.2f, Ease.OutQuad);
+            Action fadeOutReplaySound = new SoundEffectPlayer.PlayerVolumeInterpolation(m_finalReplay.replayGameSet.soundEffectPlayer, 0, 0.2f, Ease.OutQuad);
 
-            Action i23233 = new SoundEffectPlayer.PlayerVolumeInterpolation(SoundEffectPlayer.main, 0, 0.2f, Ease.OutQuad);
+            Action fadeOutMainSound = new SoundEffectPlayer.PlayerVolumeInterpolation(SoundEffectPlayer.main, 0, 0.2f, Ease.OutQuad);
 
             time = 0;
             // Logo screen, hiding the caption and lifting the timer out of view start together;
             // the replay stops 0.1 s in.
-            ActionParallelList idfhsg = new ActionParallelList();
-            idfhsg.Add(coopClearScreen);
-            idfhsg.Add(hideBecomeAHero);
-            idfhsg.AddWithDelay(m_finalReplay.StopAction(), 0.1f);
-            idfhsg.Add(new PositionInterpolationRelative(m_timerTextA.transform, Vector3.up * 2.4f, 0.4f, Ease.Explosion));
+            ActionParallelList showLogo = new ActionParallelList();
+            showLogo.Add(coopClearScreen);
+            showLogo.Add(hideBecomeAHero);
+            showLogo.AddWithDelay(m_finalReplay.StopAction(), 0.1f);
+            showLogo.Add(new PositionInterpolationRelative(m_timerTextA.transform, Vector3.up * 2.4f, 0.4f, Ease.Explosion));
 
-            ActionParallelList asd34 = new ActionParallelList();
+            ActionParallelList becomeAHeroStep = new ActionParallelList();
 
-            asd34.Add(jk2);
-            asd34.Add(hideUnlockAllTheMaps);
+            becomeAHeroStep.Add(lowerCircleAndText);
+            becomeAHeroStep.Add(hideUnlockAllTheMaps);
             time += 0.2f;
-            asd34.AddWithDelay(al0, time);
+            becomeAHeroStep.AddWithDelay(al0, time);
             time += 1.1f;
-            asd34.AddWithDelay(idfhsg, time);
+            becomeAHeroStep.AddWithDelay(showLogo, time);
             time += 0.4f;
             // Both sound players fade out 0.4 s after the logo.
-            asd34.AddWithDelay(iiuaeg, time);
-            asd34.AddWithDelay(i23233, time);
+            becomeAHeroStep.AddWithDelay(fadeOutReplaySound, time);
+            becomeAHeroStep.AddWithDelay(fadeOutMainSound, time);
             time += 0.8f;
-            asd34.AddWithDelay(m_replaysCarrouselUnlockThem.Hide(), time);
+            becomeAHeroStep.AddWithDelay(m_replaysCarrouselUnlockThem.Hide(), time);
             time += 0.8f;
-            asd34.AddWithDelay(al30, time);
+            becomeAHeroStep.AddWithDelay(al30, time);
             time += 1.8f;
-            asd34.AddWithDelay(ffffffffffffff, time);
+            becomeAHeroStep.AddWithDelay(playersHop, time);
             time += 1;
-            asd34.AddWithDelay(cvv.Show(), time);
+            becomeAHeroStep.AddWithDelay(getTheDemoText.Show(), time);
             time += 0.5f;
-            asd34.AddWithDelay(itchio.Show(), time);
+            becomeAHeroStep.AddWithDelay(itchio.Show(), time);
 
-            return asd34;
+            return becomeAHeroStep;
         }
 
         /// <summary>
