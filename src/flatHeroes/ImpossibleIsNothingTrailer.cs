@@ -85,19 +85,19 @@ namespace flatHeroes
         public ImpossibleIsNothingTrailer()
         {
 
-            GameObject gg = new GameObject();
-            AudioSource aa = gg.AddComponent<AudioSource>();
+            GameObject musicObject = new GameObject();
+            AudioSource musicSource = musicObject.AddComponent<AudioSource>();
             // The music track is triggered by SoundPlayAction below, timed just before the first
             // caption word.
-            AudioClip th = Resources.Load("NotGameStuff/promotion/trailer/FH_trailer_audio") as AudioClip;
-            aa.clip = th;
+            AudioClip musicClip = Resources.Load("NotGameStuff/promotion/trailer/FH_trailer_audio") as AudioClip;
+            musicSource.clip = musicClip;
 
-            ScenarioArea ssa = GameObject.FindObjectOfType<ScenarioArea>();
+            ScenarioArea scenarioArea = GameObject.FindObjectOfType<ScenarioArea>();
             // Turns off the background fill and camera fitting so the trailer can place the camera
             // itself.
             BackgroundFill.Get().mode = BackgroundFill.Mode.Innactive;
-            ssa.fitCamera = false;
-            ssa.c_scenarioPlatforms.PreCreatePlatforms(true);
+            scenarioArea.fitCamera = false;
+            scenarioArea.c_scenarioPlatforms.PreCreatePlatforms(true);
             Game.Get().SetMode(Game.Mode.Coop);
             // Enemies are allowed to spawn for the intro game; the first step sets this back to
             // true before loading the replay level.
@@ -189,10 +189,10 @@ namespace flatHeroes
             // instance stays in every step's action list.
             this.updateCountDownAction = new WrapAction(this.stepsCircle.UpdateCountDown());
             this.stepsCircle.borderCircle.gameObject.SetActive(true);
-            ActionParallelList al = new ActionParallelList();
-            al.Add(this.stepsCircle.Show());
+            ActionParallelList showStepsCircle = new ActionParallelList();
+            showStepsCircle.Add(this.stepsCircle.Show());
             // Border fill runs counter-clockwise over 0.31 s while the circle appears.
-            al.Add(new Circle.FillCircleAction(stepsCircle.borderCircle, 0.31f, RotationDirection.CounterClockWise));
+            showStepsCircle.Add(new Circle.FillCircleAction(stepsCircle.borderCircle, 0.31f, RotationDirection.CounterClockWise));
 
             ActionParallelList hideHowtoPlay = new ActionParallelList();
             hideHowtoPlay.Add(howText.Hide());
@@ -208,9 +208,9 @@ namespace flatHeroes
             m_powHandler = new GameObject("pow handler").transform;
             m_powHandler.localPosition = new Vector3(-17, 25.41f, -128);
 
-            PlacePlayersOnCenter ppoc = new PlacePlayersOnCenter();
-            ppoc.overrideSpaceBetweenPlayers = 1.65f;
-            ppoc.moveTime = 0.2f;
+            PlacePlayersOnCenter placePlayers = new PlacePlayersOnCenter();
+            placePlayers.overrideSpaceBetweenPlayers = 1.65f;
+            placePlayers.moveTime = 0.2f;
 
             ActionParallelList playersRise = new ActionParallelList();
             float delay = 0;
@@ -256,22 +256,22 @@ namespace flatHeroes
             float ti = 1;
             float delayToExplotion = 0.9f;
 
-            RoundedQuad rrr = RoundedQuad.GenerateGameObject();
-            rrr.outWidth = 4.16322f;
-            rrr.outHeight = 0.66f;
+            RoundedQuad flashBar = RoundedQuad.GenerateGameObject();
+            flashBar.outWidth = 4.16322f;
+            flashBar.outHeight = 0.66f;
             // Inner width is 0.1 narrower than the outer one, which leaves a thin bar that only
             // shows as a border flash.
-            rrr.inWidth = rrr.outWidth - 0.1f;
-            rrr.inHeight = rrr.outHeight;
-            rrr.outCornerRadius = 0.1f;
-            rrr.MakeInsideRadiusRelativeToOutside();
-            rrr.Init();
-            rrr.GetComponent<Renderer>().material.shader = ShaderUtils.transparentDiffuse;
-            rrr.GetComponent<Renderer>().material.color = StyleManager.currentPalette.special;
-            rrr.transform.SetParentAndReset(this.title.textLabel.transform);
-            rrr.transform.localPosition = new Vector3(-0.5f, 0, -0.1f);
+            flashBar.inWidth = flashBar.outWidth - 0.1f;
+            flashBar.inHeight = flashBar.outHeight;
+            flashBar.outCornerRadius = 0.1f;
+            flashBar.MakeInsideRadiusRelativeToOutside();
+            flashBar.Init();
+            flashBar.GetComponent<Renderer>().material.shader = ShaderUtils.transparentDiffuse;
+            flashBar.GetComponent<Renderer>().material.color = StyleManager.currentPalette.special;
+            flashBar.transform.SetParentAndReset(this.title.textLabel.transform);
+            flashBar.transform.localPosition = new Vector3(-0.5f, 0, -0.1f);
             // Kept hidden until the flash list activates it.
-            rrr.gameObject.SetActive(false);
+            flashBar.gameObject.SetActive(false);
 
 
             Color endColor = StyleManager.currentPalette.enemy;
@@ -280,12 +280,12 @@ namespace flatHeroes
             ActionParallelList titleFlash = new ActionParallelList();
             // Bar stretches to 2× width in 0.2 s while it fades from the special colour to a
             // transparent enemy colour, and the label turns to the enemy colour over 0.6 s.
-            titleFlash.Add(new ScaleXInterpolation(rrr.transform, 2f, 0.2f, Ease.OutQuadCubic));
-            titleFlash.Add(new ActivateGameObject(rrr.gameObject, true));
-            LemonObject.ColorObjectInterpolation coi = new LemonObject.ColorObjectInterpolation(rrr, StyleManager.currentPalette.special, new Color(endColor.r, endColor.g, endColor.b, 0), 0.2f, Ease.Linear);
-            titleFlash.Add(coi);
-            LemonObject.ColorObjectInterpolation coi2 = new LemonObject.ColorObjectInterpolation(this.title.textLabel, StyleManager.currentPalette.special, endColor, 0.6f, explotionOut);
-            titleFlash.Add(coi2);
+            titleFlash.Add(new ScaleXInterpolation(flashBar.transform, 2f, 0.2f, Ease.OutQuadCubic));
+            titleFlash.Add(new ActivateGameObject(flashBar.gameObject, true));
+            LemonObject.ColorObjectInterpolation flashBarFade = new LemonObject.ColorObjectInterpolation(flashBar, StyleManager.currentPalette.special, new Color(endColor.r, endColor.g, endColor.b, 0), 0.2f, Ease.Linear);
+            titleFlash.Add(flashBarFade);
+            LemonObject.ColorObjectInterpolation titleLabelToEnemyColor = new LemonObject.ColorObjectInterpolation(this.title.textLabel, StyleManager.currentPalette.special, endColor, 0.6f, explotionOut);
+            titleFlash.Add(titleLabelToEnemyColor);
 
             ActionParallelList titleRise = new ActionParallelList();
             titleRise.Add(new PositionInterpolation(this.title.transform, Vector3.down * 2.5f, Vector3.up * 0.26f, 0.6f, Ease.OutQuad));
@@ -303,13 +303,13 @@ namespace flatHeroes
             // Intro timeline: at 2 s the scene is reset by HackStuff, the music starts at 2.87 s,
             // and the caption words appear 0.12 s apart from 3 s.
             time = 0;
-            Add(ppoc);
+            Add(placePlayers);
             AddWithDelay(Game.Get().StartGame(), time);
             time += 2;
             AddWithDelay(new DelegateAction(new VoidDelegate(HackStuff)), time);
             time += 0.9f;
             // Music is started 0.03 s before the first word so the sound lines up with it.
-            AddWithDelay(new SoundPlayAction(aa), time - 0.03f);
+            AddWithDelay(new SoundPlayAction(musicSource), time - 0.03f);
             time += 0.1f;
             AddWithDelay(howText.Show(), time);
             time += 0.12f;
@@ -333,7 +333,7 @@ namespace flatHeroes
             AddWithDelay(inText.Show(), time);
             time += 0.12f;
             time += 0.2f;
-            AddWithDelay(al, time);
+            AddWithDelay(showStepsCircle, time);
             time += 0.14f;
             AddWithDelay(stepsText.Show(), time);
             // The intro captions stay on screen for 0.8 s before they are hidden.
