@@ -526,28 +526,28 @@ namespace flatHeroes
             showCountDown.Add(red.Show());
 
 
-            Color cc3 = StyleManager.currentPalette.special;
-            cc3 = new Color(cc3.r, cc3.g, cc3.b, StyleManager.Get().GetBackgroundInfoAlpha());
+            Color triangleColor = StyleManager.currentPalette.special;
+            triangleColor = new Color(triangleColor.r, triangleColor.g, triangleColor.b, StyleManager.Get().GetBackgroundInfoAlpha());
 
             Triangle prefabTriangle = Resources.Load("triangle", typeof(Triangle)) as Triangle;
             Triangle triangle = GameObject.Instantiate(prefabTriangle);
             triangle.Init();
             triangle.transform.position = new Vector3(-0.5f, 0, 0.2f) + Vector3.up * 0.248f;
             triangle.transform.Rotate(Vector3.forward * 270f);
-            triangle.GetComponent<Renderer>().material.color = cc3;
+            triangle.GetComponent<Renderer>().material.color = triangleColor;
             triangle.topPos = 0;
             triangle.downPos = 0;
             triangle.overture = 0.9424779f;
 
-            ActionParallelList asp21 = new ActionParallelList();
-            asp21.Add(new Triangle.SetEdgeAction(triangle, Vertical.Top, 0f));
-            asp21.Add(new Triangle.SetEdgeAction(triangle, Vertical.Down, 0f));
+            ActionParallelList closeTriangle = new ActionParallelList();
+            closeTriangle.Add(new Triangle.SetEdgeAction(triangle, Vertical.Top, 0f));
+            closeTriangle.Add(new Triangle.SetEdgeAction(triangle, Vertical.Down, 0f));
 
-            ActionParallelList asp22 = new ActionParallelList();
-            asp22.Add(asp21);
-            asp22.Add(triangle.MoveTop(1.2f, 0.3f, Ease.OutBack));
+            ActionParallelList bumpAppearTriangle = new ActionParallelList();
+            bumpAppearTriangle.Add(closeTriangle);
+            bumpAppearTriangle.Add(triangle.MoveTop(1.2f, 0.3f, Ease.OutBack));
 
-            asp22.Add(new DelayedAction(triangle.MoveDown(1.2f, 0.2f, Ease.InCirc), 0.4f));
+            bumpAppearTriangle.Add(new DelayedAction(triangle.MoveDown(1.2f, 0.2f, Ease.InCirc), 0.4f));
 
             Camera vanis = Camera.main;
             Vector3 pos = vanis.ScreenToWorldPoint(new Vector3(vanis.pixelWidth * 0.8f, vanis.pixelHeight * 0.935f, 15f));
@@ -990,28 +990,28 @@ namespace flatHeroes
             // Prewarm runs at build time so the replays are ready before the carousel is shown.
             m_replaysCarrousel.Prewarm().Execute();
 
-            Color cc2 = StyleManager.currentPalette.special;
-            cc2 = new Color(cc2.r, cc2.g, cc2.b, StyleManager.Get().GetBackgroundInfoAlpha());
+            Color triangleColor = StyleManager.currentPalette.special;
+            triangleColor = new Color(triangleColor.r, triangleColor.g, triangleColor.b, StyleManager.Get().GetBackgroundInfoAlpha());
 
             Triangle prefabTriangle = Resources.Load("triangle", typeof(Triangle)) as Triangle;
             Triangle triangle = GameObject.Instantiate(prefabTriangle);
             triangle.Init();
             triangle.transform.position = new Vector3(-0.5f, 0, 0.2f) + Vector3.up * 0.248f;
             triangle.transform.Rotate(Vector3.forward * 270f);
-            triangle.GetComponent<Renderer>().material.color = cc2;
+            triangle.GetComponent<Renderer>().material.color = triangleColor;
             triangle.topPos = 0;
             triangle.downPos = 0;
             triangle.overture = 0.9424779f;
 
-            ActionParallelList asp213 = new ActionParallelList();
-            asp213.Add(new Triangle.SetEdgeAction(triangle, Vertical.Top, 0f));
-            asp213.Add(new Triangle.SetEdgeAction(triangle, Vertical.Down, 0f));
+            ActionParallelList closeTriangle = new ActionParallelList();
+            closeTriangle.Add(new Triangle.SetEdgeAction(triangle, Vertical.Top, 0f));
+            closeTriangle.Add(new Triangle.SetEdgeAction(triangle, Vertical.Down, 0f));
 
-            ActionParallelList asp223 = new ActionParallelList();
-            asp223.Add(asp213);
-            asp223.Add(triangle.MoveTop(1.2f, 0.3f, Ease.OutBack));
+            ActionParallelList bumpAppearTriangle = new ActionParallelList();
+            bumpAppearTriangle.Add(closeTriangle);
+            bumpAppearTriangle.Add(triangle.MoveTop(1.2f, 0.3f, Ease.OutBack));
 
-            asp223.Add(new DelayedAction(triangle.MoveDown(1.2f, 0.2f, Ease.InCirc), 0.4f));
+            bumpAppearTriangle.Add(new DelayedAction(triangle.MoveDown(1.2f, 0.2f, Ease.InCirc), 0.4f));
 
             Vector3 position = Vector3.forward * 1.58f;
             delay = 0;
@@ -2002,28 +2002,28 @@ namespace flatHeroes
             // The last replay is kept for the final logo screen.
             m_finalReplay = m_replaysCarrouselUnlockThem.GetReplayScenario(replaysArrayLength - 1);
 
-            Color cc = StyleManager.currentPalette.special;
-            cc = new Color(cc.r, cc.g, cc.b, StyleManager.Get().GetBackgroundInfoAlpha());
+            Color triangleColor = StyleManager.currentPalette.special;
+            triangleColor = new Color(triangleColor.r, triangleColor.g, triangleColor.b, StyleManager.Get().GetBackgroundInfoAlpha());
 
             Triangle prefabTriangle = Resources.Load("triangle", typeof(Triangle)) as Triangle;
             Triangle triangle = GameObject.Instantiate(prefabTriangle);
             triangle.Init();
             triangle.transform.position = new Vector3(-0.5f, 0, 0.2f) + Vector3.up * 0.248f;
             triangle.transform.Rotate(Vector3.forward * 270f);
-            triangle.GetComponent<Renderer>().material.color = cc;
+            triangle.GetComponent<Renderer>().material.color = triangleColor;
             triangle.topPos = 0;
             triangle.downPos = 0;
             triangle.overture = 0.9424779f;
 
-            ActionParallelList asp21 = new ActionParallelList();
-            asp21.Add(new Triangle.SetEdgeAction(triangle, Vertical.Top, 0f));
-            asp21.Add(new Triangle.SetEdgeAction(triangle, Vertical.Down, 0f));
+            ActionParallelList closeTriangle = new ActionParallelList();
+            closeTriangle.Add(new Triangle.SetEdgeAction(triangle, Vertical.Top, 0f));
+            closeTriangle.Add(new Triangle.SetEdgeAction(triangle, Vertical.Down, 0f));
 
-            ActionParallelList asp22 = new ActionParallelList();
-            asp22.Add(asp21);
-            asp22.Add(triangle.MoveTop(1.2f, 0.3f, Ease.OutBack));
+            ActionParallelList bumpAppearTriangle = new ActionParallelList();
+            bumpAppearTriangle.Add(closeTriangle);
+            bumpAppearTriangle.Add(triangle.MoveTop(1.2f, 0.3f, Ease.OutBack));
 
-            asp22.Add(new DelayedAction(triangle.MoveDown(1.2f, 0.2f, Ease.InCirc), 0.4f));
+            bumpAppearTriangle.Add(new DelayedAction(triangle.MoveDown(1.2f, 0.2f, Ease.InCirc), 0.4f));
 
             Vector3 position = Vector3.forward * 1.58f;
             time = 0;
