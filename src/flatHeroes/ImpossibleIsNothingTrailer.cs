@@ -498,13 +498,13 @@ namespace flatHeroes
             ActionParallelList hidePlayers = new ActionParallelList();
 
             // Players 0, 2 and 3 fly off screen; player 1 stays because the wave is centred on it.
-            PositionInterpolationRelative asapi1 = new PositionInterpolationRelative(PlayerManager.main.allPlayers[0].transform, Vector3.left * 10.3f, disappearSpeed, Ease.Explosion);
-            PositionInterpolationRelative asapi2 = new PositionInterpolationRelative(PlayerManager.main.allPlayers[2].transform, Vector3.right * 12.3f, disappearSpeed, Ease.Explosion);
-            PositionInterpolationRelative asapi3 = new PositionInterpolationRelative(PlayerManager.main.allPlayers[3].transform, Vector3.right * 10.3f, disappearSpeed, Ease.Explosion);
+            PositionInterpolationRelative flyOutPlayer0 = new PositionInterpolationRelative(PlayerManager.main.allPlayers[0].transform, Vector3.left * 10.3f, disappearSpeed, Ease.Explosion);
+            PositionInterpolationRelative flyOutPlayer2 = new PositionInterpolationRelative(PlayerManager.main.allPlayers[2].transform, Vector3.right * 12.3f, disappearSpeed, Ease.Explosion);
+            PositionInterpolationRelative flyOutPlayer3 = new PositionInterpolationRelative(PlayerManager.main.allPlayers[3].transform, Vector3.right * 10.3f, disappearSpeed, Ease.Explosion);
 
-            hidePlayers.Add(asapi1);
-            hidePlayers.AddWithDelay(asapi2, 0.04f);
-            hidePlayers.Add(asapi3);
+            hidePlayers.Add(flyOutPlayer0);
+            hidePlayers.AddWithDelay(flyOutPlayer2, 0.04f);
+            hidePlayers.Add(flyOutPlayer3);
 
             al3.Add(hidePlayersAndTitle);
             al3.Add(hidePlayers);
@@ -515,15 +515,15 @@ namespace flatHeroes
 
             // Countdown is parented to the camera 8 units in front, so it stays in view while the
             // camera moves.
-            PlayCountDown red = GameObject.Instantiate(GamePrefabs.Get().playCountDown);
-            red.transform.SetParentAndReset(Camera.main.transform);
-            red.transform.localPosition = new Vector3(0, 0.15f, 8);
-            red.Init();
+            PlayCountDown playCountDown = GameObject.Instantiate(GamePrefabs.Get().playCountDown);
+            playCountDown.transform.SetParentAndReset(Camera.main.transform);
+            playCountDown.transform.localPosition = new Vector3(0, 0.15f, 8);
+            playCountDown.Init();
 
             ActionParallelList showCountDown = new ActionParallelList();
             // Plays the countdown 1.8 times faster.
             showCountDown.timeFactor = 1.8f;
-            showCountDown.Add(red.Show());
+            showCountDown.Add(playCountDown.Show());
 
 
             Color triangleColor = StyleManager.currentPalette.special;
@@ -549,8 +549,8 @@ namespace flatHeroes
 
             bumpAppearTriangle.Add(new DelayedAction(triangle.MoveDown(1.2f, 0.2f, Ease.InCirc), 0.4f));
 
-            Camera vanis = Camera.main;
-            Vector3 pos = vanis.ScreenToWorldPoint(new Vector3(vanis.pixelWidth * 0.8f, vanis.pixelHeight * 0.935f, 15f));
+            Camera mainCamera = Camera.main;
+            Vector3 pos = mainCamera.ScreenToWorldPoint(new Vector3(mainCamera.pixelWidth * 0.8f, mainCamera.pixelHeight * 0.935f, 15f));
 
             // The stopwatch text starts from the formatted value of zero.
             StringUtils.SecondsToStopwatchResult(0, out m_stopwatchText);
@@ -601,30 +601,30 @@ namespace flatHeroes
 
             // Jumps B 1.2 to the right before it slides back to where it was, so its net position
             // never changes.
-            SetPositionRelativeAction abS = new SetPositionRelativeAction(m_timerTextB.transform, -swapPos);
+            SetPositionRelativeAction offsetTimerB = new SetPositionRelativeAction(m_timerTextB.transform, -swapPos);
 
-            PositionInterpolationRelative bcS = new PositionInterpolationRelative(m_timerTextB.transform, swapPos, speedSwapText, swapEase);
-            bcS.useLocalValues = true;
+            PositionInterpolationRelative slideInTimerB = new PositionInterpolationRelative(m_timerTextB.transform, swapPos, speedSwapText, swapEase);
+            slideInTimerB.useLocalValues = true;
 
-            ActionList l211 = new ActionList();
-            l211.name = "move in sequence";
-            l211.Add(new TextMeshSetText(m_timerTextB.textMesh, m_stopwatchText));
-            l211.Add(abS);
-            l211.Add(bcS);
-            m_swapStopWatchToB.Add(l211);
+            ActionList moveInTimerB = new ActionList();
+            moveInTimerB.name = "move in sequence";
+            moveInTimerB.Add(new TextMeshSetText(m_timerTextB.textMesh, m_stopwatchText));
+            moveInTimerB.Add(offsetTimerB);
+            moveInTimerB.Add(slideInTimerB);
+            m_swapStopWatchToB.Add(moveInTimerB);
 
-            PositionInterpolationRelative po4 = new PositionInterpolationRelative(m_timerTextA.transform, swapPos, speedSwapText, swapEase);
-            po4.useLocalValues = true;
+            PositionInterpolationRelative slideOutTimerA = new PositionInterpolationRelative(m_timerTextA.transform, swapPos, speedSwapText, swapEase);
+            slideOutTimerA.useLocalValues = true;
 
             // After sliding out, A jumps back to where it was so the next swap starts from the
             // same layout.
-            SetPositionRelativeAction po3 = new SetPositionRelativeAction(m_timerTextA.transform, -swapPos);
+            SetPositionRelativeAction resetTimerA = new SetPositionRelativeAction(m_timerTextA.transform, -swapPos);
 
-            ActionList l23 = new ActionList();
-            l23.name = "move out sequence";
-            l23.Add(po4);
-            l23.Add(po3);
-            m_swapStopWatchToB.Add(l23);
+            ActionList moveOutTimerA = new ActionList();
+            moveOutTimerA.name = "move out sequence";
+            moveOutTimerA.Add(slideOutTimerA);
+            moveOutTimerA.Add(resetTimerA);
+            m_swapStopWatchToB.Add(moveOutTimerA);
 
             m_swapStopWatchToA = new ActionParallelList();
             // Mirror of the swap to B with the roles of the two timers reversed.
@@ -632,28 +632,28 @@ namespace flatHeroes
             m_swapStopWatchToA.Add(new LemonObject.ColorAlphaObjectInterpolation(m_timerTextA, 1, speedSwapText, swapEase));
             m_swapStopWatchToA.Add(new LemonObject.ColorAlphaObjectInterpolation(m_timerTextB, 0, speedSwapText, swapEase));
 
-            SetPositionRelativeAction abS2 = new SetPositionRelativeAction(m_timerTextA.transform, -swapPos);
+            SetPositionRelativeAction offsetTimerA = new SetPositionRelativeAction(m_timerTextA.transform, -swapPos);
 
-            PositionInterpolationRelative bcS2 = new PositionInterpolationRelative(m_timerTextA.transform, swapPos, speedSwapText, swapEase);
-            bcS2.useLocalValues = true;
+            PositionInterpolationRelative slideInTimerA = new PositionInterpolationRelative(m_timerTextA.transform, swapPos, speedSwapText, swapEase);
+            slideInTimerA.useLocalValues = true;
 
-            ActionList l212 = new ActionList();
-            l212.name = "move in sequence";
-            l212.Add(new TextMeshSetText(m_timerTextA.textMesh, m_stopwatchText));
-            l212.Add(abS2);
-            l212.Add(bcS2);
-            m_swapStopWatchToA.Add(l212);
+            ActionList moveInTimerA = new ActionList();
+            moveInTimerA.name = "move in sequence";
+            moveInTimerA.Add(new TextMeshSetText(m_timerTextA.textMesh, m_stopwatchText));
+            moveInTimerA.Add(offsetTimerA);
+            moveInTimerA.Add(slideInTimerA);
+            m_swapStopWatchToA.Add(moveInTimerA);
 
-            PositionInterpolationRelative po4X = new PositionInterpolationRelative(m_timerTextB.transform, swapPos, speedSwapText, swapEase);
-            po4X.useLocalValues = true;
+            PositionInterpolationRelative slideOutTimerB = new PositionInterpolationRelative(m_timerTextB.transform, swapPos, speedSwapText, swapEase);
+            slideOutTimerB.useLocalValues = true;
 
-            SetPositionRelativeAction po3X = new SetPositionRelativeAction(m_timerTextB.transform, -swapPos);
+            SetPositionRelativeAction resetTimerB = new SetPositionRelativeAction(m_timerTextB.transform, -swapPos);
 
-            ActionList l23X = new ActionList();
-            l23X.name = "move out sequence";
-            l23X.Add(po4X);
-            l23X.Add(po3X);
-            m_swapStopWatchToA.Add(l23X);
+            ActionList moveOutTimerB = new ActionList();
+            moveOutTimerB.name = "move out sequence";
+            moveOutTimerB.Add(slideOutTimerB);
+            moveOutTimerB.Add(resetTimerB);
+            m_swapStopWatchToA.Add(moveOutTimerB);
 
             ActionParallelList needActivateAsap = new ActionParallelList();
             needActivateAsap.Add(new ActivateGameObject(m_timerTextA.gameObject, true));
