@@ -769,25 +769,25 @@ namespace flatHeroes
             PositionInterpolation moveInTextRight = new PositionInterpolation(inText.transform, new Vector3(8.8f, 0, 0), 0.2f, Ease.OutQuad);
             moveInTextRight.useCurrentValueAsStart = true;
 
-            ActionParallelList pargen222 = new ActionParallelList();
-            pargen222.Add(moveInTextRight);
-            pargen222.AddWithDelay(new TextMeshSetText(appText.textMesh, "Survive as many levels*"), 0.15f);
+            ActionParallelList addAsterisk = new ActionParallelList();
+            addAsterisk.Add(moveInTextRight);
+            addAsterisk.AddWithDelay(new TextMeshSetText(appText.textMesh, "Survive as many levels*"), 0.15f);
 
-            ActionList alist = new ActionList();
-            alist.Add(pargen222);
-            alist.Add(new WaitAction(0.1f));
-            alist.Add(footnoteText.Show());
+            ActionList showFootnote = new ActionList();
+            showFootnote.Add(addAsterisk);
+            showFootnote.Add(new WaitAction(0.1f));
+            showFootnote.Add(footnoteText.Show());
 
             PositionInterpolation moveInTextBack = new PositionInterpolation(inText.transform, new Vector3(8.55f, 0, 0), 0.2f, Ease.OutQuad);
             moveInTextBack.useCurrentValueAsStart = true;
 
-            ActionParallelList pargen2222 = new ActionParallelList();
-            pargen2222.Add(new TextMeshSetText(appText.textMesh, "Survive as many levels"));
-            pargen2222.Add(moveInTextBack);
+            ActionParallelList removeAsterisk = new ActionParallelList();
+            removeAsterisk.Add(new TextMeshSetText(appText.textMesh, "Survive as many levels"));
+            removeAsterisk.Add(moveInTextBack);
 
-            ActionList alist222 = new ActionList();
-            alist222.Add(pargen2222);
-            alist222.Add(footnoteText.Hide());
+            ActionList hideFootnote = new ActionList();
+            hideFootnote.Add(removeAsterisk);
+            hideFootnote.Add(footnoteText.Hide());
 
             float delay = 0;
 
@@ -825,15 +825,15 @@ namespace flatHeroes
             nextClick.Add(new DelegateAction(new VoidDelegate(OnNextStep)));
             nextClick.Add(updateCountDownAction);
 
-            ActionParallelList ss = new ActionParallelList();
+            ActionParallelList untilThingsGetIntenseStep = new ActionParallelList();
             // Detaches the circle from the camera so it stays put in the world while this step
             // runs.
-            ss.Add(new SetParentAction(stepsCircle.transform, null));
-            ss.AddWithDelay(startTheGameHide, delay);
-            ss.AddWithDelay(nextClick, delay);
-            ss.AddWithDelay(gen, delay);
+            untilThingsGetIntenseStep.Add(new SetParentAction(stepsCircle.transform, null));
+            untilThingsGetIntenseStep.AddWithDelay(startTheGameHide, delay);
+            untilThingsGetIntenseStep.AddWithDelay(nextClick, delay);
+            untilThingsGetIntenseStep.AddWithDelay(gen, delay);
 
-            return ss;
+            return untilThingsGetIntenseStep;
         }
 
         /// <summary>
@@ -1016,25 +1016,25 @@ namespace flatHeroes
             Vector3 position = Vector3.forward * 1.58f;
             delay = 0;
 
-            ActionList yy12 = new ActionList();
-            yy12.Add(new DelegateAction(new VoidDelegate(OnNextStep)));
-            yy12.Add(updateCountDownAction);
+            ActionList nextClick = new ActionList();
+            nextClick.Add(new DelegateAction(new VoidDelegate(OnNextStep)));
+            nextClick.Add(updateCountDownAction);
 
             // Empty object used as the key that ties the time multiplier to its finish action.
             GameObject multTarget = new GameObject();
-            ActionList yy22 = new ActionList();
+            ActionList slowMotion = new ActionList();
             // Time runs at 0.12× for 0.4 s; the wait is probably counted in scaled time, so it
             // lasts longer in real time.
-            yy22.Add(new MultiplyTimeAction(multTarget, 0.12f));
-            yy22.Add(new DelegateAction(new VoidDelegate(StopStopWatch)));
-            yy22.Add(new WaitAction(0.4f));
-            yy22.Add(new FinishTimeMultiplierAction(multTarget));
+            slowMotion.Add(new MultiplyTimeAction(multTarget, 0.12f));
+            slowMotion.Add(new DelegateAction(new VoidDelegate(StopStopWatch)));
+            slowMotion.Add(new WaitAction(0.4f));
+            slowMotion.Add(new FinishTimeMultiplierAction(multTarget));
 
             ActionParallelList dieInACoolWayStep = new ActionParallelList();
-            dieInACoolWayStep.AddWithDelay(yy12, delay);
+            dieInACoolWayStep.AddWithDelay(nextClick, delay);
             dieInACoolWayStep.AddWithDelay(hideSurviviveUntilThingsGetIntense, delay);
             dieInACoolWayStep.AddWithDelay(al0, delay);
-            dieInACoolWayStep.AddWithDelay(yy22, delay);
+            dieInACoolWayStep.AddWithDelay(slowMotion, delay);
             delay += 0.18f;
             // ExecuteAction starts the carousel without waiting for it, so this step's list can
             // end before the carousel does.
@@ -1431,16 +1431,16 @@ namespace flatHeroes
             nextClick.Add(updateCountDownAction);
 
             GameObject multTarget = new GameObject();
-            ActionList yy22 = new ActionList();
-            yy22.Add(new MultiplyTimeAction(multTarget, 0.14f));
-            yy22.Add(new WaitAction(1.3f));
-            yy22.Add(new FinishTimeMultiplierAction(multTarget));
+            ActionList slowMotion = new ActionList();
+            slowMotion.Add(new MultiplyTimeAction(multTarget, 0.14f));
+            slowMotion.Add(new WaitAction(1.3f));
+            slowMotion.Add(new FinishTimeMultiplierAction(multTarget));
 
             ActionParallelList beatList = new ActionParallelList();
             beatList.AddWithDelay(nextClick, time);
             beatList.AddWithDelay(hideRepeatText, time);
             time += 0.2f;
-            beatList.AddWithDelay(yy22, time);
+            beatList.AddWithDelay(slowMotion, time);
             beatList.AddWithDelay(showBeatYourRecord, time);
             time += 0.3f;
             beatList.AddWithDelay(panelSequence, time);
@@ -1712,25 +1712,25 @@ namespace flatHeroes
             PositionInterpolation moveInTextRight = new PositionInterpolation(inText.transform, new Vector3(8.8f, 0, 0), 0.2f, Ease.OutQuad);
             moveInTextRight.useCurrentValueAsStart = true;
 
-            ActionParallelList pargen222 = new ActionParallelList();
-            pargen222.Add(moveInTextRight);
-            pargen222.AddWithDelay(new TextMeshSetText(appText.textMesh, "Survive as many levels*"), 0.15f);
+            ActionParallelList addAsterisk = new ActionParallelList();
+            addAsterisk.Add(moveInTextRight);
+            addAsterisk.AddWithDelay(new TextMeshSetText(appText.textMesh, "Survive as many levels*"), 0.15f);
 
-            ActionList alist = new ActionList();
-            alist.Add(pargen222);
-            alist.Add(new WaitAction(0.1f));
-            alist.Add(footnoteText.Show());
+            ActionList showFootnote = new ActionList();
+            showFootnote.Add(addAsterisk);
+            showFootnote.Add(new WaitAction(0.1f));
+            showFootnote.Add(footnoteText.Show());
 
             PositionInterpolation moveInTextBack = new PositionInterpolation(inText.transform, new Vector3(8.55f, 0, 0), 0.2f, Ease.OutQuad);
             moveInTextBack.useCurrentValueAsStart = true;
 
-            ActionParallelList pargen2222 = new ActionParallelList();
-            pargen2222.Add(new TextMeshSetText(appText.textMesh, "Survive as many levels"));
-            pargen2222.Add(moveInTextBack);
+            ActionParallelList removeAsterisk = new ActionParallelList();
+            removeAsterisk.Add(new TextMeshSetText(appText.textMesh, "Survive as many levels"));
+            removeAsterisk.Add(moveInTextBack);
 
-            ActionList alist222 = new ActionList();
-            alist222.Add(pargen2222);
-            alist222.Add(footnoteText.Hide());
+            ActionList hideFootnote = new ActionList();
+            hideFootnote.Add(removeAsterisk);
+            hideFootnote.Add(footnoteText.Hide());
 
             // Takes the players of carousel replay 4, so the carousel must already have been built
             // by the die step.
@@ -1836,20 +1836,20 @@ namespace flatHeroes
             nextClick.Add(updateCountDownAction);
 
             GameObject multTarget = new GameObject();
-            ActionList yy22 = new ActionList();
-            yy22.Add(new MultiplyTimeAction(multTarget, 0.2f));
-            yy22.Add(new WaitAction(0.04f));
-            yy22.Add(new FinishTimeMultiplierAction(multTarget));
+            ActionList slowMotion = new ActionList();
+            slowMotion.Add(new MultiplyTimeAction(multTarget, 0.2f));
+            slowMotion.Add(new WaitAction(0.04f));
+            slowMotion.Add(new FinishTimeMultiplierAction(multTarget));
 
-            ActionParallelList ss = new ActionParallelList();
+            ActionParallelList bringFriendsStep = new ActionParallelList();
             // Hides the Twitch caption built by the Twitch step, which must be generated before
             // this one.
-            ss.AddWithDelay(hideTwitchIntegration, time);
+            bringFriendsStep.AddWithDelay(hideTwitchIntegration, time);
             time += 0.4f;
-            ss.AddWithDelay(al0, time);
-            ss.AddWithDelay(m_playersJoinIn, time);
+            bringFriendsStep.AddWithDelay(al0, time);
+            bringFriendsStep.AddWithDelay(m_playersJoinIn, time);
 
-            return ss;
+            return bringFriendsStep;
         }
 
         /// <summary>
@@ -1902,25 +1902,25 @@ namespace flatHeroes
             PositionInterpolation moveInTextRight = new PositionInterpolation(inText.transform, new Vector3(8.8f, 0, 0), 0.2f, Ease.OutQuad);
             moveInTextRight.useCurrentValueAsStart = true;
 
-            ActionParallelList pargen222 = new ActionParallelList();
-            pargen222.Add(moveInTextRight);
-            pargen222.AddWithDelay(new TextMeshSetText(dieText.textMesh, "*"), 0.15f);
+            ActionParallelList addAsterisk = new ActionParallelList();
+            addAsterisk.Add(moveInTextRight);
+            addAsterisk.AddWithDelay(new TextMeshSetText(dieText.textMesh, "*"), 0.15f);
 
-            ActionList alist = new ActionList();
-            alist.Add(pargen222);
-            alist.Add(new WaitAction(0.1f));
-            alist.Add(wayText.Show());
+            ActionList showFootnote = new ActionList();
+            showFootnote.Add(addAsterisk);
+            showFootnote.Add(new WaitAction(0.1f));
+            showFootnote.Add(wayText.Show());
 
             PositionInterpolation moveInTextBack = new PositionInterpolation(inText.transform, new Vector3(8.55f, 0, 0), 0.2f, Ease.OutQuad);
             moveInTextBack.useCurrentValueAsStart = true;
 
-            ActionParallelList pargen2222 = new ActionParallelList();
-            pargen2222.Add(new TextMeshSetText(dieText.textMesh, "Survive as many levels"));
-            pargen2222.Add(moveInTextBack);
+            ActionParallelList removeAsterisk = new ActionParallelList();
+            removeAsterisk.Add(new TextMeshSetText(dieText.textMesh, "Survive as many levels"));
+            removeAsterisk.Add(moveInTextBack);
 
-            ActionList alist222 = new ActionList();
-            alist222.Add(pargen2222);
-            alist222.Add(wayText.Hide());
+            ActionList hideFootnote = new ActionList();
+            hideFootnote.Add(removeAsterisk);
+            hideFootnote.Add(wayText.Hide());
 
             float time = 0;
             ActionParallelList al0 = new ActionParallelList();
@@ -2030,18 +2030,18 @@ namespace flatHeroes
 
             Ease appear = Ease.InBackOutQuad;
 
-            ActionList lve = new ActionList();
-            lve.Add(new DelegateAction(new VoidDelegate(OnNextStep)));
-            lve.Add(updateCountDownAction);
+            ActionList nextClick = new ActionList();
+            nextClick.Add(new DelegateAction(new VoidDelegate(OnNextStep)));
+            nextClick.Add(updateCountDownAction);
 
             GameObject multTarget = new GameObject();
-            ActionList yy22 = new ActionList();
-            yy22.Add(new MultiplyTimeAction(multTarget, 0.12f));
-            yy22.Add(new WaitAction(0.4f));
-            yy22.Add(new FinishTimeMultiplierAction(multTarget));
+            ActionList slowMotion = new ActionList();
+            slowMotion.Add(new MultiplyTimeAction(multTarget, 0.12f));
+            slowMotion.Add(new WaitAction(0.4f));
+            slowMotion.Add(new FinishTimeMultiplierAction(multTarget));
 
             ActionParallelList unlockAllMapsStep = new ActionParallelList();
-            unlockAllMapsStep.AddWithDelay(lve, time);
+            unlockAllMapsStep.AddWithDelay(nextClick, time);
             unlockAllMapsStep.AddWithDelay(hideBringYourFriends, time);
             unlockAllMapsStep.AddWithDelay(al0, time);
             unlockAllMapsStep.AddWithDelay(new SetParentAction(stepsCircle.transform, Camera.main.transform), time);
@@ -2332,10 +2332,10 @@ namespace flatHeroes
             time += 0.2f;
 
             GameObject multTarget = new GameObject();
-            ActionList yy22 = new ActionList();
-            yy22.Add(new MultiplyTimeAction(multTarget, 0.22f));
-            yy22.Add(new WaitAction(0.2f));
-            yy22.Add(new FinishTimeMultiplierAction(multTarget));
+            ActionList slowMotion = new ActionList();
+            slowMotion.Add(new MultiplyTimeAction(multTarget, 0.22f));
+            slowMotion.Add(new WaitAction(0.2f));
+            slowMotion.Add(new FinishTimeMultiplierAction(multTarget));
 
             time = 0;
             TestSettings.Get().finishWaveWithLogo = true;
