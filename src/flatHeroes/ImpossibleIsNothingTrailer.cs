@@ -1183,19 +1183,19 @@ namespace flatHeroes
             hideBeatYourRecord.Add(recordText.Hide());
 
             QuadContour panelContour = new QuadContour();
-            float yya = 1.35f;
-            panelContour.quadVertices[0] = new Vector3(-2, yya, 0);
-            panelContour.quadVertices[1] = new Vector3(12, yya, 0);
+            float panelHalfHeight = 1.35f;
+            panelContour.quadVertices[0] = new Vector3(-2, panelHalfHeight, 0);
+            panelContour.quadVertices[1] = new Vector3(12, panelHalfHeight, 0);
             // The lower-left corner is at -1 and the upper-left one at -2, which tilts the panel's
             // left edge.
-            panelContour.quadVertices[2] = new Vector3(-1, -yya, 0);
-            panelContour.quadVertices[3] = new Vector3(12f, -yya, 0);
-            float yyb = 0.98f;
+            panelContour.quadVertices[2] = new Vector3(-1, -panelHalfHeight, 0);
+            panelContour.quadVertices[3] = new Vector3(12f, -panelHalfHeight, 0);
+            float panelBackgroundBlend = 0.98f;
             // 98% of the way to the background colour, so the panel is only just visible.
-            Color nn = Color.Lerp(StyleManager.currentPalette.special, StyleManager.currentPalette.background, yyb);
+            Color panelColor = Color.Lerp(StyleManager.currentPalette.special, StyleManager.currentPalette.background, panelBackgroundBlend);
             Shape panel = Shape.GenerateGameObject();
             panel.SetOutContour(panelContour);
-            panel.color = nn;
+            panel.color = panelColor;
             panel.transform.localPosition = new Vector3(10, 0, -4);
             panel.transform.localScale = new Vector3(1, 1, 1);
 
@@ -1203,7 +1203,7 @@ namespace flatHeroes
             Ease moveEase = Ease.Explosion;
             float moveDist = -0.95f;
             float scaleMove = 2.8f;
-            float aaj = 0.8f;
+            float zoomOutTime = 0.8f;
             float lineOffset = 0.55f;
 
             PositionInterpolation slidePanelIn = new PositionInterpolation(panel.transform, new Vector3(8.4f, 0, -4), new Vector3(-5, 0, -4), timeMove, moveEase);
@@ -1414,7 +1414,7 @@ namespace flatHeroes
             panelOut.Add(new PositionInterpolationRelative(panel.transform, new Vector3(-13.5f, 0, 0), timeMove, moveEase));
             // Camera goes back out to cameraFar + 0.95, 1.9 units further than the zoom-in
             // distance cameraFar - 0.95.
-            panelOut.Add(new CameraPositionInterpolation(Vector3.back * (cameraFar - moveDist), aaj, Ease.OutQuad));
+            panelOut.Add(new CameraPositionInterpolation(Vector3.back * (cameraFar - moveDist), zoomOutTime, Ease.OutQuad));
 
             ActionList panelSequence = new ActionList();
             // The whole panel sequence ignores slow motion, so its timing stays fixed in seconds.
@@ -1530,10 +1530,10 @@ namespace flatHeroes
 
         void HackStuff2()
         {
-            Vector3 intros = Vector3.up * 0.34f;
-            Game.Get().GetScenarioArea().transform.position = intros;
-            PlayerManager.main.transform.position = intros;
-            EnemyManager.main.transform.position = intros;
+            Vector3 sceneOffset = Vector3.up * 0.34f;
+            Game.Get().GetScenarioArea().transform.position = sceneOffset;
+            PlayerManager.main.transform.position = sceneOffset;
+            EnemyManager.main.transform.position = sceneOffset;
         }
 
         /// <summary>
@@ -2099,79 +2099,79 @@ namespace flatHeroes
             this.CopyTextPropertiesAndSetPosition(inText, theText);
             theText.GenerateFadeMovementShow3(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, pushDistance, pushDistanceOut);
 
-            InGameMessageManager rr = new GameObject("twitchChat").AddComponent<InGameMessageManager>();
-            rr.transform.position = new Vector3(-6.23f, 9.41f, 0);
+            InGameMessageManager twitchChat = new GameObject("twitchChat").AddComponent<InGameMessageManager>();
+            twitchChat.transform.position = new Vector3(-6.23f, 9.41f, 0);
             // The chat runs in real time, so slow motion does not slow the messages.
-            rr.timeMode = TimeMode.Real;
-            rr.initPosX = 0.05f;
-            rr.initPosY = 0.8f;
-            rr.anchorTransform = rr.transform;
-            rr.messagesCanPush = true;
-            rr.maxWidth = 1.3f;
-            rr.maxMessages = 24;
-            rr.textSize = 0.033f;
-            rr.fontType = FontType.OpenSansRegular;
-            rr.appearOffset = new Vector3(-100, 0, 0);
-            rr.timePerMessage = 10f;
-            rr.Init();
+            twitchChat.timeMode = TimeMode.Real;
+            twitchChat.initPosX = 0.05f;
+            twitchChat.initPosY = 0.8f;
+            twitchChat.anchorTransform = twitchChat.transform;
+            twitchChat.messagesCanPush = true;
+            twitchChat.maxWidth = 1.3f;
+            twitchChat.maxMessages = 24;
+            twitchChat.textSize = 0.033f;
+            twitchChat.fontType = FontType.OpenSansRegular;
+            twitchChat.appearOffset = new Vector3(-100, 0, 0);
+            twitchChat.timePerMessage = 10f;
+            twitchChat.Init();
 
-            ActionParallelList pg = new ActionParallelList();
+            ActionParallelList chatMessages = new ActionParallelList();
             float time = 0;
-            pg.AddWithDelay(new InGameMessageManager.ShowMessageAction(rr, "<b><size=40>Hooman788</size></b>: there's no way you can survive this!"), time);
+            chatMessages.AddWithDelay(new InGameMessageManager.ShowMessageAction(twitchChat, "<b><size=40>Hooman788</size></b>: there's no way you can survive this!"), time);
             time += 0.1f;
-            pg.AddWithDelay(new InGameMessageManager.ShowMessageAction(rr, "<b><size=40>MoonMoon</size></b>: LOL!"), time);
+            chatMessages.AddWithDelay(new InGameMessageManager.ShowMessageAction(twitchChat, "<b><size=40>MoonMoon</size></b>: LOL!"), time);
             time += 0.1f;
-            pg.AddWithDelay(new InGameMessageManager.ShowMessageAction(rr, "<b><size=40>Hooman788</size></b>: close one!"), time);
+            chatMessages.AddWithDelay(new InGameMessageManager.ShowMessageAction(twitchChat, "<b><size=40>Hooman788</size></b>: close one!"), time);
             time += 0.1f;
-            pg.AddWithDelay(new InGameMessageManager.ShowMessageAction(rr, "<b><size=40>SuchViewer</size></b>: this is game is the best!"), time);
+            chatMessages.AddWithDelay(new InGameMessageManager.ShowMessageAction(twitchChat, "<b><size=40>SuchViewer</size></b>: this is game is the best!"), time);
 
-            pg.AddWithDelay(new InGameMessageManager.ShowMessageAction(rr, "<b><size=40>Hooman788</size></b>: noob!!"), time);
+            chatMessages.AddWithDelay(new InGameMessageManager.ShowMessageAction(twitchChat, "<b><size=40>Hooman788</size></b>: noob!!"), time);
             time += 0.1f;
-            pg.AddWithDelay(new InGameMessageManager.ShowMessageAction(rr, "<b><size=40>SirHonkalot</size></b>: Always the hardest option!"), time);
+            chatMessages.AddWithDelay(new InGameMessageManager.ShowMessageAction(twitchChat, "<b><size=40>SirHonkalot</size></b>: Always the hardest option!"), time);
             time += 0.1f;
-            pg.AddWithDelay(new InGameMessageManager.ShowMessageAction(rr, "<b><size=40>_Senpai_</size></b>: Did you ever hear the tragedy of Darth Plagueis The Wise?"), time);
+            chatMessages.AddWithDelay(new InGameMessageManager.ShowMessageAction(twitchChat, "<b><size=40>_Senpai_</size></b>: Did you ever hear the tragedy of Darth Plagueis The Wise?"), time);
             time += 0.1f;
-            pg.AddWithDelay(new InGameMessageManager.ShowMessageAction(rr, "<b><size=40>Hooman788</size></b>: stop trolling pls!"), time);
-            pg.AddWithDelay(new InGameMessageManager.ShowMessageAction(rr, "<b><size=40>_Senpai_</size></b>: I thought not"), time);
+            chatMessages.AddWithDelay(new InGameMessageManager.ShowMessageAction(twitchChat, "<b><size=40>Hooman788</size></b>: stop trolling pls!"), time);
+            chatMessages.AddWithDelay(new InGameMessageManager.ShowMessageAction(twitchChat, "<b><size=40>_Senpai_</size></b>: I thought not"), time);
             time += 0.1f;
-            pg.AddWithDelay(new InGameMessageManager.ShowMessageAction(rr, "<b><size=40>EldeVia</size></b>: We made this"), time);
+            chatMessages.AddWithDelay(new InGameMessageManager.ShowMessageAction(twitchChat, "<b><size=40>EldeVia</size></b>: We made this"), time);
             time += 0.1f;
-            pg.AddWithDelay(new InGameMessageManager.ShowMessageAction(rr, "<b><size=40>DetectiveGrowl</size></b>: Cuac!"), time);
+            chatMessages.AddWithDelay(new InGameMessageManager.ShowMessageAction(twitchChat, "<b><size=40>DetectiveGrowl</size></b>: Cuac!"), time);
             time += 0.1f;
-            pg.AddWithDelay(new InGameMessageManager.ShowMessageAction(rr, "<b><size=40>MuchViewer</size></b>: Oooh, that's Flat Heroes!"), time);
+            chatMessages.AddWithDelay(new InGameMessageManager.ShowMessageAction(twitchChat, "<b><size=40>MuchViewer</size></b>: Oooh, that's Flat Heroes!"), time);
             time += 0.1f;
-            pg.AddWithDelay(new InGameMessageManager.ShowMessageAction(rr, "<b><size=40>DogesAndBirbs</size></b>: Send n***s"), time);
+            chatMessages.AddWithDelay(new InGameMessageManager.ShowMessageAction(twitchChat, "<b><size=40>DogesAndBirbs</size></b>: Send n***s"), time);
             time += 0.1f;
-            pg.AddWithDelay(new InGameMessageManager.ShowMessageAction(rr, "<b><size=40>SuchViewer</size></b>: is it up to 4 players? yay!"), time);
+            chatMessages.AddWithDelay(new InGameMessageManager.ShowMessageAction(twitchChat, "<b><size=40>SuchViewer</size></b>: is it up to 4 players? yay!"), time);
 
             // The chat slides 5 units left once the votes are done.
-            Action moveChatOut = new PositionInterpolationRelative(rr.transform, new Vector3(-5, 0, 0), 0.5f, Ease.InBackLight);
+            Action moveChatOut = new PositionInterpolationRelative(twitchChat.transform, new Vector3(-5, 0, 0), 0.5f, Ease.InBackLight);
 
-            CrowdSpawning pog = new GameObject("crowdSpawning").AddComponent<CrowdSpawning>();
-            pog.gameObject.SetActive(false);
+            CrowdSpawning crowdSpawning = new GameObject("crowdSpawning").AddComponent<CrowdSpawning>();
+            crowdSpawning.gameObject.SetActive(false);
             ActionParallelList willStayFake = new ActionParallelList();
             float voteTime = 0;
             // The vote object starts inactive and is turned on with the vote sequence.
-            willStayFake.AddWithDelay(new ActivateGameObject(pog.gameObject, true), voteTime);
-            willStayFake.AddWithDelay(new DelegateAction(new VoidDelegate(pog.OnLevelStart)), voteTime);
+            willStayFake.AddWithDelay(new ActivateGameObject(crowdSpawning.gameObject, true), voteTime);
+            willStayFake.AddWithDelay(new DelegateAction(new VoidDelegate(crowdSpawning.OnLevelStart)), voteTime);
             voteTime += 2f;
-            willStayFake.AddWithDelay(new CrowdSpawning.AddFakeVoteToOptionAction(pog, "Hooman788", 2), voteTime);
+            willStayFake.AddWithDelay(new CrowdSpawning.AddFakeVoteToOptionAction(crowdSpawning, "Hooman788", 2), voteTime);
             voteTime += 0.3f;
-            willStayFake.AddWithDelay(new CrowdSpawning.AddFakeVoteToOptionAction(pog, "_Senpai_", 1), voteTime);
+            willStayFake.AddWithDelay(new CrowdSpawning.AddFakeVoteToOptionAction(crowdSpawning, "_Senpai_", 1), voteTime);
             voteTime += 0.5f;
-            willStayFake.AddWithDelay(new CrowdSpawning.AddFakeVoteToOptionAction(pog, "EldeVia", 2), voteTime);
+            willStayFake.AddWithDelay(new CrowdSpawning.AddFakeVoteToOptionAction(crowdSpawning, "EldeVia", 2), voteTime);
             voteTime += 0.5f;
-            willStayFake.AddWithDelay(new CrowdSpawning.AddFakeVoteToOptionAction(pog, "DetectiveGrowl", 2), voteTime);
+            willStayFake.AddWithDelay(new CrowdSpawning.AddFakeVoteToOptionAction(crowdSpawning, "DetectiveGrowl", 2), voteTime);
             voteTime += 0.2f;
-            willStayFake.AddWithDelay(new CrowdSpawning.AddFakeVoteToOptionAction(pog, "MuchViewer", 0), voteTime);
+            willStayFake.AddWithDelay(new CrowdSpawning.AddFakeVoteToOptionAction(crowdSpawning, "MuchViewer", 0), voteTime);
             voteTime += 0.2f;
-            willStayFake.AddWithDelay(new CrowdSpawning.AddFakeVoteToOptionAction(pog, "SuchViewer", 1), voteTime);
+            willStayFake.AddWithDelay(new CrowdSpawning.AddFakeVoteToOptionAction(crowdSpawning, "SuchViewer", 1), voteTime);
             voteTime += 0.2f;
-            willStayFake.AddWithDelay(new CrowdSpawning.AddFakeVoteToOptionAction(pog, "DogesAndBirbs", 0), voteTime);
+            willStayFake.AddWithDelay(new CrowdSpawning.AddFakeVoteToOptionAction(crowdSpawning, "DogesAndBirbs", 0), voteTime);
             voteTime += 0.3f;
-            willStayFake.AddWithDelay(new CrowdSpawning.AddFakeVoteToOptionAction(pog, "MoonMoon", 2), voteTime);
+            willStayFake.AddWithDelay(new CrowdSpawning.AddFakeVoteToOptionAction(crowdSpawning, "MoonMoon", 2), voteTime);
 
-            Action crowedActivate = new ActivateGameObject(pog.gameObject, false);
+            Action deactivateCrowdSpawning = new ActivateGameObject(crowdSpawning.gameObject, false);
 
             float delay = 0;
             ActionParallelList al2 = new ActionParallelList();
@@ -2193,14 +2193,14 @@ namespace flatHeroes
             twitchIntegrationStep.Add(new SetParentAction(stepsCircle.transform, null));
             twitchIntegrationStep.AddWithDelay(hideBeatYourRecord, delay);
             twitchIntegrationStep.AddWithDelay(showTwitchIntegration, delay);
-            twitchIntegrationStep.AddWithDelay(pg, delay);
+            twitchIntegrationStep.AddWithDelay(chatMessages, delay);
             // Votes begin 0.5 s before the last chat message.
             delay += time - 0.5f;
             twitchIntegrationStep.AddWithDelay(willStayFake, delay);
             // Chat removal and vote hiding happen once the last vote has had time.
             delay += voteTime;
             twitchIntegrationStep.AddWithDelay(moveChatOut, delay);
-            twitchIntegrationStep.AddWithDelay(crowedActivate, delay);
+            twitchIntegrationStep.AddWithDelay(deactivateCrowdSpawning, delay);
 
             return twitchIntegrationStep;
         }
@@ -2286,31 +2286,31 @@ namespace flatHeroes
             pushDistance2 = Vector3.up * 0.3f;
 
             // These texts are made without the caption parent, so they sit in world space.
-            TextObject patext = Trailer.CreateText("A", FontType.CorbertRegular);
-            patext.transform.localPosition = new Vector3(-1.12f, distancee, 0f);
-            patext.textMesh.anchor = TextAnchor.MiddleLeft;
-            patext.textMesh.fontSize = 100;
-            patext.transform.localScale = Vector3.one * 0.028f;
-            patext.GenerateFadeMovementShow(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, pushDistance, pushDistance2);
-            SetStartSentence(patext);
+            TextObject aText = Trailer.CreateText("A", FontType.CorbertRegular);
+            aText.transform.localPosition = new Vector3(-1.12f, distancee, 0f);
+            aText.textMesh.anchor = TextAnchor.MiddleLeft;
+            aText.textMesh.fontSize = 100;
+            aText.transform.localScale = Vector3.one * 0.028f;
+            aText.GenerateFadeMovementShow(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, pushDistance, pushDistance2);
+            SetStartSentence(aText);
 
-            TextObject an = Trailer.CreateText("minimalistic", FontType.CorbertRegular);
-            CopyTextPropertiesAndSetPosition(patext, an);
-            an.GenerateFadeMovementShow(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, pushDistance, pushDistance2);
+            TextObject minimalisticText = Trailer.CreateText("minimalistic", FontType.CorbertRegular);
+            CopyTextPropertiesAndSetPosition(aText, minimalisticText);
+            minimalisticText.GenerateFadeMovementShow(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, pushDistance, pushDistance2);
 
             TextObject actionText = Trailer.CreateText("action", FontType.CorbertRegular);
-            CopyTextPropertiesAndSetPosition(patext, actionText);
+            CopyTextPropertiesAndSetPosition(aText, actionText);
             actionText.GenerateFadeMovementShow(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, noPushDistance, pushDistance2);
 
             TextObject gameText = Trailer.CreateText("game", FontType.CorbertRegular);
-            CopyTextPropertiesAndSetPosition(patext, gameText);
+            CopyTextPropertiesAndSetPosition(aText, gameText);
             gameText.GenerateFadeMovementShow(aparitionSpeed, 0.4f, Ease.OutCubic, Ease.OutCubic, pushDistance, pushDistance2);
 
             ActionParallelList al30 = new ActionParallelList();
 
-            al30.AddWithDelay(patext.Show(), time);
+            al30.AddWithDelay(aText.Show(), time);
             time += 0.12f;
-            al30.AddWithDelay(an.Show(), time);
+            al30.AddWithDelay(minimalisticText.Show(), time);
             time += 0.12f;
             // An extra 0.12 s pause before "action".
             time += 0.12f;
