@@ -332,12 +332,12 @@ namespace flatHeroes
 						interp1.useLocalValues = false;
 						var interp2 = new ScaleInterpolation(stats.transform, 0, PlayerStats.defaultScale, 0.200f, Ease.OutBackLight);
 
-						ActionParallelList apl = new ActionParallelList();
-						apl.Add(new ActivatePlayerAction(idx));
-						apl.Add(interp1);
-						apl.Add(interp2);
-						apl.Add(stats.Show());
-						selectPlayers.AddWithDelay(apl, delaySelectPlayer);
+						ActionParallelList selectPlayer = new ActionParallelList();
+						selectPlayer.Add(new ActivatePlayerAction(idx));
+						selectPlayer.Add(interp1);
+						selectPlayer.Add(interp2);
+						selectPlayer.Add(stats.Show());
+						selectPlayers.AddWithDelay(selectPlayer, delaySelectPlayer);
 						delaySelectPlayer += intervalSelectPlayer;
 						index++;
 					}
@@ -486,29 +486,29 @@ namespace flatHeroes
 				endPosSetX.useLocal = false;
 				endPosSetX.offset = delta;
 
-				ActionParallelList flabStep4 = new ActionParallelList();
-				flabStep4.Add(endPosSetX);
-				flabStep4.Add(interp1);
-				flabStep4.Add(new RotationInterpolationEuler(winnerSquare.transform, new Vector3(0, 0, -180), 1, Ease.OutCirc));
+				ActionParallelList winnerSquareMovement = new ActionParallelList();
+				winnerSquareMovement.Add(endPosSetX);
+				winnerSquareMovement.Add(interp1);
+				winnerSquareMovement.Add(new RotationInterpolationEuler(winnerSquare.transform, new Vector3(0, 0, -180), 1, Ease.OutCirc));
 
 				var vibration = new ActionParallelList();
 				vibration.timeMode = TimeMode.Real;
 				vibration.Add(new GamePadVibrateAction(0, VibrateRotor.Strong, 1f, 0.6f, 0.2f, Ease.OutCirc));
 				vibration.AddWithDelay(new GamePadVibrateAction(0, VibrateRotor.Weak, 1f, 0.6f, 0.13f, Ease.OutCirc), 0.07f);
 				// Vibration runs separately in real time so it is not bound to the token timeline.
-				flabStep4.AddWithDelay(new ExecuteAction(vibration), 0.9f);
+				winnerSquareMovement.AddWithDelay(new ExecuteAction(vibration), 0.9f);
 
 				WinnerSquareSetFollowPlayerAction setFollowTarget = new WinnerSquareSetFollowPlayerAction(winnerSquare, false);
 				WinnerSquareSetTargetAction resetTarget = new WinnerSquareSetTargetAction(winnerSquare, null);
 
-				ActionList ll = new ActionList();
-				ll.Add(setFollowTarget);
-				ll.Add(flabStep4);
-				ll.Add(resetTarget);
-				ll.Add(new ActivateGameObject(winnerSquare.gameObject, false));
-				ll.Add(new SoundLibrary.CallPlaySoundAction(SoundLibrary.EffectList.GainWinnerSquare));
+				ActionList winnerSquareAction = new ActionList();
+				winnerSquareAction.Add(setFollowTarget);
+				winnerSquareAction.Add(winnerSquareMovement);
+				winnerSquareAction.Add(resetTarget);
+				winnerSquareAction.Add(new ActivateGameObject(winnerSquare.gameObject, false));
+				winnerSquareAction.Add(new SoundLibrary.CallPlaySoundAction(SoundLibrary.EffectList.GainWinnerSquare));
 
-				applatSquaresToPlayers.AddWithDelay(ll, delay);
+				applatSquaresToPlayers.AddWithDelay(winnerSquareAction, delay);
 				delay += delayInterval;
 			}
 
