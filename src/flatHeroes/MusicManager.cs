@@ -661,13 +661,17 @@ namespace flatHeroes
             {
                 // Example: with time scale 0.5, factor 1 and a step of 0.1, a pitch of 1 becomes
                 // 0.95.
-                m_pitch = Mathf.Lerp(m_pitch,Time.timeScale,TimeManager.realDeltaTime*currentSong.pitchFollowFactor) * pitchFactor;
+                m_pitch = Mathf.Lerp(m_pitch,wantedPitch,TimeManager.realDeltaTime*currentSong.pitchFollowFactor);
 
                 OnPitchChange();
             }
 
             // Fade in & out Layers if is necessary 
-           (m_currentSong as SongLayered).CheckLayers();
+            SongLayered layeredSong = m_currentSong as SongLayered;
+            if(layeredSong != null)
+            {
+                layeredSong.CheckLayers();
+            }
 
             // A song that ended either restarts (loop) or moves forward in the history or picks a
             // new song.
@@ -765,7 +769,7 @@ namespace flatHeroes
                 // Cancels a running smooth transition and restores full transition volume, so a
                 // manual pick never starts quiet.
                 m_nextSongSmooth.Stop();
-                m_transitionVolume = 1f;
+                transitionVolume = 1f;
                 if(m_currentSong==song)
     	        {
     	        	song.numRepetitionTimes ++;
