@@ -34,14 +34,14 @@ namespace flatHeroes
 
 		
 		/// <summary>
-		/// Builds every layer up front, named after its enum value, so layers always holds NUM
+		/// Builds every layer up front, named after its enum value, so layers always holds Count
 		/// entries in enum order.
 		/// </summary>
 		public SongLayered()
 		{
 			// create the layers.
 			layers = new SongLayer[ (int)SongLayer.Type.Count];
-			// Relies on NUM being the last enum value, so the first NUM names line up with the
+			// Relies on Count being the last enum value, so the first Count names line up with the
 			// layer indices.
 			string[] 	enumNames = Enum.GetNames( typeof(SongLayer.Type) ) ;
 			
