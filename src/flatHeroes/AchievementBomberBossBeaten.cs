@@ -8,8 +8,8 @@ namespace flatHeroes
 		public AchievementBomberBossBeaten(AchievementManager manager, lemon.Achievement.Value value) : 
 		base(manager, value, "The King of Flat", "Defeat world seven boss")
 		{
-			// Subscribes to HangingBoss, the same event as the world two class.
-			HangingBoss.onBeaten.Subscribe(Unlock);
+			// Unlocks on the first BomberBoss beaten event.
+			BomberBoss.onBeaten.Subscribe(Unlock);
 		}
 	}
 }
