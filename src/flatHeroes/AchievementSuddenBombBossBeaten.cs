@@ -8,8 +8,8 @@ namespace flatHeroes
 		public AchievementSuddenBombBossBeaten(AchievementManager manager, lemon.Achievement.Value value) : 
 		base(manager, value, "Pim Pam Pum", "Defeat world eight boss")
 		{
-			// Subscribes to HangingBoss, the same event as the world two class.
-			HangingBoss.onBeaten.Subscribe(Unlock);
+			// Unlocks on the first SuddenBombBoss beaten event.
+			SuddenBombBoss.onBeaten.Subscribe(Unlock);
 		}
 	}
 }
