@@ -44,6 +44,7 @@ namespace flatHeroes
             SpeedRunWorld9,
             SpeedRunWorld10,
             SpeedRunWorld11,
+            SpeedRunWorld12,
             SpeedRunWorld13,
             SpeedRunWorld14,
             SpeedRunWorld15,
