@@ -66,17 +66,17 @@ namespace lemon {
                     gObj.transform.localScale = Vector3.one * rand;
                     gObj.GetComponent<Rigidbody>().drag = Mathf.Log10(rand + 10) * 5;
                 }
-            
-                // Extra velocity is only applied inside the randomSizes branch.
-                if (m_extraVelocity.sqrMagnitude > 0) {
-                    for (int i = 0; i < m_splitter.numPieces; ++i) {
-                        GameObject gObj = m_splitter.pieces[i];
-                        Vector3 pos = gObj.transform.position - m_origin;
-                        // The added speed falls off with squared distance from the origin; the max
-                        // with 1 keeps shards within one unit from getting more than the full
-                        // extraVelocity.
-                        m_splitter.pieces[i].GetComponent<Rigidbody>().velocity += m_extraVelocity / Mathf.Max(pos.sqrMagnitude, 1);
-                    }
+            }
+
+            // Extra velocity is added whether or not sizes were randomized.
+            if (m_extraVelocity.sqrMagnitude > 0) {
+                for (int i = 0; i < m_splitter.numPieces; ++i) {
+                    GameObject gObj = m_splitter.pieces[i];
+                    Vector3 pos = gObj.transform.position - m_origin;
+                    // The added speed falls off with squared distance from the origin; the max
+                    // with 1 keeps shards within one unit from getting more than the full
+                    // extraVelocity.
+                    m_splitter.pieces[i].GetComponent<Rigidbody>().velocity += m_extraVelocity / Mathf.Max(pos.sqrMagnitude, 1);
                 }
             }
             // Finishes in a single step.
