@@ -65,16 +65,16 @@ namespace lemon {
                     gObj.transform.localScale = Vector3.one * rand;
                     gObj.GetComponent<Rigidbody>().drag = Mathf.Log10(rand + 10) * 5;
                 }
-            
-                // Only reached when randomSizes is true.
-                if (m_extraVelocity.sqrMagnitude > 0) {
-                    for (int i = 0; i < m_splitter.numPieces; ++i) {
-                        GameObject gObj = m_splitter.pieces[i];
-                        Vector3 pos = gObj.transform.position - m_origin;
-                        // Velocity boost divides by squared distance, clamped to at least 1; a
-                        // shard 2 units away gets a quarter of extraVelocity.
-                        m_splitter.pieces[i].GetComponent<Rigidbody>().velocity += m_extraVelocity / Mathf.Max(pos.sqrMagnitude, 1);
-                    }
+            }
+
+            // Added whether or not randomSizes is set.
+            if (m_extraVelocity.sqrMagnitude > 0) {
+                for (int i = 0; i < m_splitter.numPieces; ++i) {
+                    GameObject gObj = m_splitter.pieces[i];
+                    Vector3 pos = gObj.transform.position - m_origin;
+                    // Velocity boost divides by squared distance, clamped to at least 1; a
+                    // shard 2 units away gets a quarter of extraVelocity.
+                    m_splitter.pieces[i].GetComponent<Rigidbody>().velocity += m_extraVelocity / Mathf.Max(pos.sqrMagnitude, 1);
                 }
             }
             return ActionStatus.Stopped;
