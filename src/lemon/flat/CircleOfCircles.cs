@@ -122,10 +122,15 @@ namespace lemon.flat
 		
 		public void Reset()
 		{
+			// The explosion effect spins the ring from no rotation.
+			transform.localRotation = Quaternion.identity;
 			for (int i = 0; i < numSubCircles; i++)
 			{
 				subCircles[i].transform.localPosition = m_initialPositions[i];
 				subCircles[i].space = m_initialSpaces[i];
+				subCircles[i].angleOffset = 0;
+				subCircles[i].outRadius = outRadius;
+				subCircles[i].inRadius = inRadius;
 			}
 			
 			// The rigidbodies exist only after AddRigidBodies. Checking the first arc stands for
