@@ -75,9 +75,9 @@ public class TwoSidedMeshControl : MonoBehaviour
 
         sideA.transform.parent = gameObj.transform;
         sideA.transform.ResetLocal();
-        sideB.transform.Rotate(new Vector3(0, -180, -180));
         sideB.transform.parent = gameObj.transform;
         sideB.transform.ResetLocal();
+        sideB.transform.Rotate(new Vector3(0, -180, -180));
 
         var result = gameObj.AddComponent<TwoSidedMeshControl>();
         result.renderA = sideA;
