@@ -60,11 +60,11 @@ namespace flatHeroes
 					// is rotated.
 					Vector3 gravityDir = Physics.gravity.normalized;
 					float gravityAimSpeed = Vector3.Dot(GetComponent<Rigidbody>().velocity, gravityDir);
-					if (gravityAimSpeed < -1.0f)
+					if (gravityAimSpeed > 1.0f)
 					{
 						float targetHeight = Vector3.Dot(direction, gravityDir);
-						// A target below us (negative height) or far to the side relative to its
-						// height means a mid-air jump is needed to reach it.
+						// A target above us (negative height) or far to the side relative to its
+						// depth below us means a mid-air jump is needed to reach it.
 						if (targetHeight < 0.0f || distance > targetHeight*1.5)
 							m_jumpButton = true;
 					}
