@@ -110,7 +110,7 @@ public class VoronoiSplitter : MeshSplitter {
 
         // Grows the Voronoi clip rectangle by the center's offset, because the rectangle is
         // centered on the origin, not on the mesh center.
-        extents.Scale(new Vector3(1 + Mathf.Abs(center.x), 1 + Mathf.Abs(center.y)));
+        extents += new Vector3(Mathf.Abs(center.x), Mathf.Abs(center.y));
 
         Rectf bounds = new Rectf(-extents.x, -extents.y, extents.x * 2, extents.y * 2);
 
@@ -301,12 +301,10 @@ public class VoronoiSplitter : MeshSplitter {
     }
 
     /// <summary>
-    /// The signed angle between the two points is rounded to an integer, so points less than half a
-    /// degree apart compare as equal.
+    /// Orders the points by their angle around the centroid, clockwise, so the sort gives a fan.
     /// </summary>
     int CompareVertices(Vector3 a, Vector3 b) {
-        float angle = MathUtils.AngleSigned(a, b, Vector3.forward);
-        return Mathf.RoundToInt(angle);
+        return Mathf.Atan2(b.y, b.x).CompareTo(Mathf.Atan2(a.y, a.x));
     }
 
     /// <summary>

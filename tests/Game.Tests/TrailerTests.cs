@@ -74,6 +74,21 @@ public class TrailerTests
 		Assert.Contains("meshes built under ShapeTest: 1", view);
 		Assert.Contains("meshes built under LogoMosaic: 440", view);
 		Assert.Contains("spawned: 5", view);
+		// A small quad off the origin splits into pieces that tile it: no cell lost, no triangle overlapping.
+		GameObject quad = GameObject.CreatePrimitive(PrimitiveType.Quad);
+		quad.GetComponent<MeshFilter>().mesh.vertices = System.Array.ConvertAll(quad.GetComponent<MeshFilter>().mesh.vertices, v => v * 0.4f + new Vector3(0.6f, 0.6f));
+		lemon.VoronoiSplitter splitter = quad.AddComponent<lemon.VoronoiSplitter>();
+		splitter.Init(quad, 10, 1, lemon.VoronoiSplitter.PointsComposition.linear, 0);
+		float area = 0;
+		for (int p = 0; p < splitter.numPieces; p++)
+		{
+			Mesh piece = splitter.pieces[p].GetComponent<MeshFilter>().mesh;
+			Vector3[] v = piece.vertices;
+			int[] t = piece.triangles;
+			for (int i = 0; i < t.Length; i += 3)
+				area += Mathf.Abs(Vector3.Cross(v[t[i + 1]] - v[t[i]], v[t[i + 2]] - v[t[i]]).z) / 2;
+		}
+		Assert.Equal(0.16f, area, 3);
 		Assert.Empty(GameRun.Exceptions());
 	}
 
