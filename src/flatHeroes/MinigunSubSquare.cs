@@ -271,11 +271,11 @@ namespace flatHeroes {
 					}
 				}
 				Die(null, Enemy.DieCause.Unknown);
-				SoundLibrary.Get().PlaySound(SoundLibrary.EffectList.MinigunSquareExplode, gameObject);
-				StopAirSoundLoop();
-
-				m_shakeOnCollide.Execute();
 			}
+			SoundLibrary.Get().PlaySound(SoundLibrary.EffectList.MinigunSquareExplode, gameObject);
+			StopAirSoundLoop();
+
+			m_shakeOnCollide.Execute();
 		}
 
 		/// <summary>
