@@ -171,9 +171,12 @@ namespace flatHeroes
 			{
 				FlatHeroesTitle logoTile = FlatHeroesTitle.GenerateGameObject();
 				logoTile.name = "logo level title";
-				// LogoStageSmash keeps the inspector value; at the default -1 the logo scale is
-				// -0.9.
-				logoTile.transform.localScale = Vector3.one*(forceScenarioSize*0.9f);
+				// LogoStageSmash keeps the inspector value; unused (0 or less), the logo keeps its
+				// own scale.
+				if(forceScenarioSize > 0)
+				{
+					logoTile.transform.localScale = Vector3.one*(forceScenarioSize*0.9f);
+				}
 				logoTile.transform.localPosition = Vector3.up*0.36f;
 				logoTile.Show().Execute();
 			}
