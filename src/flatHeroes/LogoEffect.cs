@@ -231,9 +231,9 @@ public class LogoEffect : ActionParallelList {
     	// Colors use alpha 0 so that each text fades in through its own show action.
     	BackgroundFill.Get().mode = BackgroundFill.Mode.Innactive;
 
-        // When useCurrentPaletteColor is true the inspector color is used, and the palette color
+        // When useCurrentPaletteColor is true the palette color is used, and the inspector color
         // when it is false.
-        Color newColor = useCurrentPaletteColor?color:StyleManager.currentPalette.special;
+        Color newColor = useCurrentPaletteColor?StyleManager.currentPalette.special:color;
         newColor = new Color(newColor.r, newColor.g, newColor.b, 0);
 
         m_titleLogo.color = newColor;

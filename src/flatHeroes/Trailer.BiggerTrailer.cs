@@ -566,7 +566,7 @@ namespace flatHeroes
 				LogoEffect logo = new LogoEffect(previuosReplayObject.playerManager.allPlayers[0], false);
 				logo.m_anchor = anchor.transform;
 				logo.color = targetColor;
-				logo.useCurrentPaletteColor = true;
+				logo.useCurrentPaletteColor = false;
 				logo.timeFactor = 0.07f;
 
 
