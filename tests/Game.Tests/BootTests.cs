@@ -27,4 +27,13 @@ public class BootTests
 		Assert.DoesNotContain("Campaign", GameRun.Do("4 Select", "wait 200"));
 		Assert.Empty(GameRun.Exceptions());
 	}
+
+	[Fact]
+	public void LogoStageSmashShowsTheLogoUprightOverItsBattle()
+	{
+		GameRun.Boot("LogoStageSmash");
+		GameRun.Do("wait 300");
+		Assert.Equal(UnityEngine.Vector3.one, UnityEngine.GameObject.Find("logo level title").transform.localScale);
+		Assert.Empty(GameRun.Exceptions());
+	}
 }
