@@ -35,11 +35,11 @@ namespace lemon.flat
 
 		public void SetArrowMode(float width, float height, float cornerRadius, float arrowHeight, int numSegmentsPerCorner, Vector3 showDirection)
 		{
-			initialShape.numShapePoints = numSegmentsPerCorner;
+			initialShape.numSegmentsPerCorner = numSegmentsPerCorner;
 			// The start shape has half the height and no arrow tip, and the blend grows it into
 			// the final arrow.
 			initialShape.SetArrow(width, height * 0.5f, 0f, cornerRadius);
-			finalShape.numShapePoints = numSegmentsPerCorner;
+			finalShape.numSegmentsPerCorner = numSegmentsPerCorner;
 			finalShape.SetArrow(width, height, arrowHeight, cornerRadius);
 
 
