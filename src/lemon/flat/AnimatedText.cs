@@ -191,7 +191,7 @@ namespace lemon.flat
                     break;
             }
 
-
+            m_appearAction.Execute();
 
 
 
