@@ -19,18 +19,20 @@ namespace lemon.flat
         public float        showTime = 0.2f;
         public float        hideTime = 0.2f;
 
-        public static ButtonCrossSymbol GenerateGameObject()
+        public static ButtonOptionsToPlaySymbol GenerateGameObject()
         {
             var gameObject = new GameObject();
 
             // remove collider for button
             GameObject.Destroy(gameObject.GetComponent<Collider>());
 
-            var buttonCrossSymbol = gameObject.AddComponent<ButtonCrossSymbol>();
+            var buttonCrossSymbol = gameObject.AddComponent<ButtonOptionsToPlaySymbol>();
             buttonCrossSymbol.m_lineA = Shape.GenerateGameObject();
             buttonCrossSymbol.m_lineA.transform.SetParentAndReset( buttonCrossSymbol.transform );
             buttonCrossSymbol.m_lineB = Shape.GenerateGameObject();
             buttonCrossSymbol.m_lineB.transform.SetParentAndReset( buttonCrossSymbol.transform );
+            buttonCrossSymbol.m_lineC = Shape.GenerateGameObject();
+            buttonCrossSymbol.m_lineC.transform.SetParentAndReset( buttonCrossSymbol.transform );
             
             return buttonCrossSymbol;
         }
