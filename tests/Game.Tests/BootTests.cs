@@ -36,4 +36,14 @@ public class BootTests
 		Assert.Equal(UnityEngine.Vector3.one, UnityEngine.GameObject.Find("logo level title").transform.localScale);
 		Assert.Empty(GameRun.Exceptions());
 	}
+
+	[Fact]
+	public void TheNoneStateShowsAnArrowWithFourSegmentsACorner()
+	{
+		GameRun.Boot("None");
+		GameRun.Do("wait 300");
+		lemon.flat.GenericShape arrow = UnityEngine.GameObject.Find("arrow").GetComponent<lemon.flat.GenericShape>();
+		Assert.Equal(6 * (1 + 4), arrow.finalShape.numShapeVertices);
+		Assert.Empty(GameRun.Exceptions());
+	}
 }
